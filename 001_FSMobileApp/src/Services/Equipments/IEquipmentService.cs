@@ -1,0 +1,18 @@
+using FSMobileApp.Models.Ticket;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using EvleLio.Entity.FS;
+namespace FSMobileApp.Services.Equipments
+{
+    public interface IEquipmentService
+    {
+        Task<Equipment> SaveJobsiteEquipmentAsync(Equipment equipmentData);
+        /// <summary>
+        /// Records an operation against a work ticket; equipmentId may be null.
+        /// </summary>
+        Task SaveOfflineTransactions(Guid workTicketID, string operation, Guid? equipmentId);
+
+        Task<List<EquipmentLinkedItem>> GetEquipmentsLinkedHistory(Guid? equipmentId);
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using FSMobileApp.ViewModels;
+using FSMobileApp.Models;
+using System.IO;
+using System.Reflection;
+using Xamarin.Forms;
+using System.Threading.Tasks;
+using FSMobileApp.Extension;
+
+namespace FSMobileApp.Views
+{
+    public partial class PaymentView : WorkOrderBaseView
+    {
+		private const string NormalFormat = "{0:N}";
+		private const string PriceFormat = "{0:C}";
+
+		public PaymentView()
+        {
+            InitializeComponent();
+
+			((PaymentViewModel)this.BindingContext).IsBusy = true;
+			this.MoreButton.IsVisible = false;
+
+			wvCardConnectIFrame.Source = LoadHTMLFileFromResource();
+
+			if (this.BindingContext is PaymentViewModel customerPaymentViewModel)
+			{
+				customerPaymentViewModel.WebView = wvCardConnectIFrame;
+			}
+
+			// Removing before adding keeps each handler subscribed once.
+			amountEntry.Focused -= OnAmountFocused;
+			amountEntry.Focused += OnAmountFocused;
+			amountEntry.Unfocused -= OnAmountUnFocused;
+			amountEntry.Unfocused += OnAmountUnFocused;
+
+		}
+
+
+
+        protected override async void OnAppearing()
+		{
+
+			base.OnAppearing();
+
+			yearsPicker.SelectedIndex = 0;
+			monthPicker.SelectedIndex = 0;
+
+			//Handling Android Initial Amount Issue
+			await Task.Delay(Device.RuntimePlatform == Device.iOS ? 500 : 1500);
+
+			FormatPrice(PriceFormat);
+
+			((PaymentViewModel)this.BindingContext).IsBusy = false;
+
+		}
+
+		private void FormatPrice(string formatType)
+		{
+			if (this.BindingContext is PaymentViewModel customerPaymentViewModel)
+			{
+				// Detached while Text is set so currency symbols and commas never reach the length
+				// and decimal check.
+				amountEntry.TextChanged -= Handle_AmountTextChanged;
+
+				if (customerPaymentViewModel?.PaidDetail != null)
+				{
+
+					// The editing form uses Convert.ToString rather than "{0:N}", so it has no
+					// group separators: 1234.5 shows as "1234.5" while editing and as "$1,234.50"
+					// under "{0:C}" in en-US.
+					string formattedAmount = formatType == PaymentView.NormalFormat ?
+					Convert.ToString(customerPaymentViewModel.PaidDetail?.Amount ?? 0) :
+					String.Format(formatType, customerPaymentViewModel.PaidDetail?.Amount);
+					amountEntry.Text = formattedAmount;
+
+				}
+
+				amountEntry.TextChanged += Handle_AmountTextChanged;
+			}
+
+		}
+
+		private HtmlWebViewSource LoadHTMLFileFromResource()
+		{
+			HtmlWebViewSource source = new HtmlWebViewSource();
+
+			using (StreamReader htmlStream = new StreamReader(typeof(PaymentView).GetTypeInfo().Assembly.GetManifestResourceStream("FSMobileApp.Raw.IFrame.html")))
+			{
+				string html = htmlStream.ReadToEnd();
+
+				html = html.Replace("[CARDCONNECTURL]", GlobalSetting.Instance.CardConnectURL);
+
+				source.Html = html;
+			};
+
+			return source;
+		}
+
+		void Handle_AmountTextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
+		{
+
+			// Detached so edits made by this handler or ToValidateMaxLength do not re-enter it.
+			amountEntry.TextChanged -= Handle_AmountTextChanged;
+
+			if (String.IsNullOrEmpty(amountEntry?.Text))
+			{
+
+				if (this.BindingContext is PaymentViewModel customerPaymentViewModel)
+				{
+					if (customerPaymentViewModel?.PaidDetail?.Amount != 0)
+					{
+						amountEntry.Text = "";
+					}
+
+				}
+
+				amountEntry.TextChanged += Handle_AmountTextChanged;
+
+				return;
+
+			}
+
+			// Caps the value at 1,000,000 and at two decimal places.
+			amountEntry.ToValidateMaxLength(Convert.ToDecimal(1000000), maxDecimalPoints: 2);
+
+			amountEntry.TextChanged += Handle_AmountTextChanged;
+
+		}
+
+		void OnAmountFocused(object sender, FocusEventArgs e)
+		{
+
+			if (this.BindingContext is PaymentViewModel customerPaymentViewModel)
+			{
+				// A zero amount shows an empty field while editing instead of "0".
+				if (customerPaymentViewModel?.PaidDetail?.Amount == 0)
+				{
+
+					amountEntry.TextChanged -= Handle_AmountTextChanged;
+					amountEntry.Text = "";
+					amountEntry.TextChanged += Handle_AmountTextChanged;
+
+					return;
+				}
+			}
+
+			this.FormatPrice(PaymentView.NormalFormat);
+
+		}
+
+		void OnAmountUnFocused(object sender, FocusEventArgs e)
+		{
+			if (amountEntry != null)
+			{
+				// A field left empty is taken as an amount of 0.
+				if (String.IsNullOrEmpty(amountEntry?.Text))
+				{
+					if (this.BindingContext is PaymentViewModel customerPaymentViewModel)
+					{
+						if (customerPaymentViewModel?.PaidDetail?.Amount != 0)
+						{
+							customerPaymentViewModel.PaidDetail.Amount = 0;
+						}
+					}
+				}
+			}
+
+			this.FormatPrice(PaymentView.PriceFormat);
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			this.BackToWorkOrder();
+			// Returning true keeps the default back navigation from running.
+			return true;
+		}
+		public async Task BackToWorkOrder()
+		{
+			if (this.BindingContext is PaymentViewModel model)
+			{
+				await model.BackToHomePressed();
+			}
+		}
+
+
+
+	}
+}

@@ -1,0 +1,45 @@
+using EvleLio.Entity.FS.Estimate;
+using EvleLio.Entity.FS.Job;
+using EvleLio.Utils;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace EvleLio.DatabaseService.FS.Estimate
+{
+    /// <summary>
+    /// Local store for estimate service types, kept in step with the list received from the server
+    /// by matching on ID.
+    /// </summary>
+    public class EstimateServiceTypeService : Repository<EstimateServiceType>
+    {
+        /// <summary>
+        /// Upserts one row per item, one lookup per item; an empty list writes nothing, and local
+        /// rows absent from the list are kept.
+        /// </summary>
+        public async Task Save(List<EstimateServiceType> estimateServiceTypes)
+        {
+            foreach (var estimateServiceType in estimateServiceTypes)
+            {
+                var serverEstimateTerm = await Get(x => x.ID == estimateServiceType.ID);
+
+                if (serverEstimateTerm != null)
+                {
+                    serverEstimateTerm.ID = estimateServiceType.ID;
+                    serverEstimateTerm.CompanyID = estimateServiceType.CompanyID;
+                    serverEstimateTerm.Name = estimateServiceType.Name;
+                    serverEstimateTerm.Description = estimateServiceType.Description;
+                    // IsDeleted is copied rather than acted on, so deleted service types stay in
+                    // the table with the flag set.
+                    serverEstimateTerm.IsDeleted = estimateServiceType.IsDeleted;
+                    serverEstimateTerm.IsActive = estimateServiceType.IsActive;
+
+                    await Update(serverEstimateTerm);
+                }
+                else
+                {
+                    await Insert(estimateServiceType);
+                }
+            }
+        }
+    }
+}

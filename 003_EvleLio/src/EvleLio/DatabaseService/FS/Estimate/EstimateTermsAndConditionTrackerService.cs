@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using EvleLio.Entity.FS.Estimate;
+using EvleLio.Utils;
+using EvleLio.Entity.FS.Job;
+
+namespace EvleLio.DatabaseService.FS.Estimate
+{
+    /// <summary>
+    /// Local store for terms-and-conditions trackers; writes go through the children-aware calls so
+    /// related rows are saved along with each tracker.
+    /// </summary>
+    public class EstimateTermsAndConditionTrackerService : Repository<EstimateTermsAndConditionTracker>
+    {
+        /// <summary>
+        /// Upserts each tracker by ID; trackers missing from the incoming list are left untouched.
+        /// </summary>
+        public async Task Save(List<EstimateTermsAndConditionTracker> estimateTermsTrackers)
+        {
+            foreach (var estimateTracker in estimateTermsTrackers)
+            {
+                var serverEstimateTerm = await Get(x => x.ID == estimateTracker.ID);
+
+                if (serverEstimateTerm != null)
+                {
+                    serverEstimateTerm.EstimateTermsAndConditionID = estimateTracker.EstimateTermsAndConditionID;
+                    serverEstimateTerm.Content = estimateTracker.Content;
+                    serverEstimateTerm.TimeStamp = estimateTracker.TimeStamp;
+                    serverEstimateTerm.ID = estimateTracker.ID;
+                    
+                    // The children-aware update is used here, unlike the plain update for service
+                    // types, so related child rows are written as well.
+                    await UpdateWithChildren(serverEstimateTerm);
+                }
+                else
+                {
+                    await InsertWithChildren(estimateTracker);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvleLio.Entity.FS;
+using EvleLio.Utils;
+
+namespace EvleLio.DatabaseService.FS
+{
+    /// <summary>
+    /// Bulk-inserts into an empty table, otherwise upserts each record by ID.
+    /// </summary>
+    public class InventoryService : Repository<Inventory>
+    {
+        public async System.Threading.Tasks.Task Save(List<Inventory> entity)
+        {
+            var items = await Get();
+            if (items?.Count <= 0)
+            {
+                await InsertAll(entity);
+            }
+            else
+            {
+                // The async lambda given to ForEach is not awaited, so Save can return before
+                // these writes finish.
+                entity?.ForEach(async item =>
+                {
+                    var result = await Get(x => x.ID == item.ID);
+                    if (result == null)
+                    {
+                        await Insert(item);
+                    }
+                    else
+                    {
+                        await Update(item);
+                    }
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using EvleLio.Entity.FS;
+using EvleLio.Utils;
+
+namespace EvleLio.DatabaseService.FS
+{
+    /// <summary>
+    /// Service Item Labor service
+    /// </summary>
+    public class ServiceItemLaborService : Repository<ServiceItemLabor>
+    {
+        /// <summary>
+        /// Save
+        /// </summary>
+        /// <param name="entity"></param>
+        /// <returns></returns>
+        public async Task Save(List<ServiceItemLabor> entity)
+        {
+            List<ServiceItemLabor> services = await Get();
+            // An empty table takes the bulk insert; a null result from Get skips it because the
+            // comparison is false.
+            if (services?.Count <= 0)
+            {
+                await InsertAll(entity);
+            }
+            else
+            {
+                // The async lambda is not awaited by ForEach, so Save can return before these
+                // inserts and updates finish.
+                entity?.ForEach(async (item) =>
+                {
+                    if (await Get(x => x.ID == item.ID) == null)
+                    {
+                        await Insert(item);
+                    }
+                    else
+                    {
+                        // The incoming object replaces the whole stored row.
+                        await Update(item);
+                    }
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Linq;
+using EvleLio.Entity.FS;
+using EvleLio.Utils;
+using SQLiteNetExtensions.Attributes;
+
+namespace EvleLio.DatabaseService.FS
+{
+    /// <summary>
+    /// Service service
+    /// </summary>
+    public class ServiceItemService : Repository<ServiceItem>
+    {
+        /// <summary>
+        /// Save
+        /// </summary>
+        /// <param name="serviceItem"></param>
+        /// <returns></returns>
+        public async Task Save(List<ServiceItem> serviceItem)
+        {
+            serviceItem?.ForEach((item) =>
+                {
+                    // The server path is kept as the original before any local copy replaces
+                    // ImagePath.
+                    item.OriginalImageFilePath = item.ImagePath;
+                });
+            List<ServiceItem> serviceItems = await Get();
+            // An empty table takes the bulk insert path, with no per-item lookups.
+            if (serviceItems?.Count <= 0)
+            {
+                await InsertAll(serviceItem);
+            }
+            else
+            {
+                // The async lambda is not awaited by ForEach, so Save can return before these
+                // writes finish.
+                serviceItem?.ForEach(async (item) =>
+                {
+                    ServiceItem serviceJobSiteAssetInDb = await Get(x => x.ID == item.ID);
+                    if (serviceJobSiteAssetInDb == null)
+                    {
+                        await Insert(item);
+                    }
+                    else
+                    {
+                        serviceJobSiteAssetInDb.Description = item.Description;
+                        serviceJobSiteAssetInDb.ItemNumber = item.ItemNumber;
+                        serviceJobSiteAssetInDb.Description = item.Description;
+                        serviceJobSiteAssetInDb.Note = item.Note;
+                        serviceJobSiteAssetInDb.ImagePath = item.ImagePath;
+                        serviceJobSiteAssetInDb.OriginalImageFilePath = item.ImagePath;
+                        serviceJobSiteAssetInDb.IsDirty = item.IsDirty;
+                        // A synced item points again at the server image, so the flag is reset and
+                        // the image must be stored locally again.
+                        serviceJobSiteAssetInDb.IsImageStored = false;
+                        await Update(serviceJobSiteAssetInDb);
+                    }
+                });
+            }
+        }
+
+        /// <summary>
+        /// UpdateImagePath
+        /// </summary>
+        /// <param name="itemID"></param>
+        /// <param name="imagePath"></param>
+        /// <returns></returns>
+        public async Task UpdateImagePath(Guid itemID, string imagePath)
+        {
+            ServiceItem item = await Get(x => x.ID == itemID);
+            if (item != null)
+            {
+                item.ImagePath = imagePath;
+                // Marks ImagePath as a local stored copy; Save resets this flag on the next sync.
+                item.IsImageStored = true;
+                await Update(item);
+            }
+        }
+    }
+}

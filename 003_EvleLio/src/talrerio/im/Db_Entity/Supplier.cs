@@ -1,0 +1,7 @@
+using SQLite;
+using SQLiteNetExtensions.Attributes;
+
+namespace talrerio.im.Db_Entity
+{
+
+}
