@@ -1,4 +1,3 @@
-using Entity.Common;
 using EvleLio.Entity.Common;
 using SQLite;
 using System;
@@ -42,7 +41,20 @@ namespace EvleLio.Utils
         MaterialReqired = 1,
         Approval = 2,
         Total = 3,
-        PayAndComplete = 4
+        PayAndComplete = 4,
+        Default,
+        Master,
+        Parts,
+        Payment,
+        Task,
+        WorkItem,
+        ReleaseBack,
+        WorkOrder,
+        NONE,
+        WorkTicket_ALL,
+        WorkTicketAttachment_ALL,
+        MaterialsRequired_ALL,
+        AddItem
     }
 
     /// <summary>
@@ -56,6 +68,23 @@ namespace EvleLio.Utils
         Pricebook = 3,
         Catalog = 4,
         BuisnessEntities = 5,
-        All = 6
+        All = 6,
+        Store,
+        AllWithOutImages,
+        SystemTablesWeb,
+        CategoriesWeb,
+        PriceBookWeb,
+        CatalogWeb,
+        BusinessEntitiesWeb,
+        WebAPI,
+        ExportImport,
+        FieldService,
+        Default,
+        Estimate,
+        ItemMaster,
+        GetSyncList,
+        items,
+        UpdateEstimate,
+        AppointmentService
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using Xamarin.Essentials;
 using SQLite;
-using EvleLio.Utils.Net;
-using EvleLio.Utils.Net.Interface;
 using EvleLio.Entity.FS;
 using System.Linq;
 using EvleLio.Entity.Common;

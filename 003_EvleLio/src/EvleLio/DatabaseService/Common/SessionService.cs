@@ -1,6 +1,4 @@
-using Entity.Common;
 using EvleLio.Entity.Common;
-using EvleLio.Entity.Settings;
 using EvleLio.Utils;
 using SQLite;
 using System;

@@ -69,8 +69,7 @@ namespace EvleLio.DatabaseService.Common
                 }
                 else
                 {
-                    // On an empty table, one row is created per SyncType value, All included (six
-                    // rows, types 1 to 6).
+                    // On an empty table, one row is created per SyncType value, All included.
                     foreach (SyncType stype in Enum.GetValues(typeof(SyncType)))
                         await UpdateSyncFunc(null, (int)stype);
                 }

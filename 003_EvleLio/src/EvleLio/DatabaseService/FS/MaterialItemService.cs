@@ -358,7 +358,7 @@ namespace EvleLio.DatabaseService.FS
         /// </summary>
         private string FormatSearchTextForQuery(string searchText)
         {
-            searchText = Common.ReplaceSpecialCharacters(searchText);
+            searchText = Utils.Common.ReplaceSpecialCharacters(searchText);
             return searchText.Replace("'", "''");
         }
     }

@@ -54,7 +54,7 @@ namespace EvleLio.DatabaseService.FS
             }
             catch (Exception ex)
             {
-                Common.PrintMessage("Exception in DeleteAttachmentsOfWorkTicket method -> " + ex.StackTrace);
+                Utils.Common.PrintMessage("Exception in DeleteAttachmentsOfWorkTicket method -> " + ex.StackTrace);
             }
         }
 

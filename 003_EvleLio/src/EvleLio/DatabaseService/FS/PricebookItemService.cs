@@ -49,7 +49,7 @@ namespace EvleLio.DatabaseService.FS
             }
             catch (Exception ex)
             {
-                Common.PrintMessage("PricebookItemService >> ReIndexes: " + ex.Message);
+                Utils.Common.PrintMessage("PricebookItemService >> ReIndexes: " + ex.Message);
             }
         }
 
@@ -127,7 +127,7 @@ namespace EvleLio.DatabaseService.FS
 
         private string FormatSearchTextForQuery(string searchText)
         {
-            searchText = Common.ReplaceSpecialCharacters(searchText);
+            searchText = Utils.Common.ReplaceSpecialCharacters(searchText);
             return searchText.Replace("'", "''");
         }
     }

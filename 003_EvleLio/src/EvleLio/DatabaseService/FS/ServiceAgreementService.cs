@@ -6,10 +6,6 @@ using EvleLio.Utils;
 using SQLiteNetExtensions.Attributes;
 using System.Threading.Tasks;
 using System.Net.Http;
-using EvleLio.Utils.Extensions;
-using EvleLio.Utils.Common;
-using EvleLio.Utils.Network;
-using TaskStatus = EvleLio.Entity.FS.TaskStatus;
 
 namespace EvleLio.DatabaseService.FS
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
 using System.Threading.Tasks;
-using EvleLio.Utils.Extensions;
 
 namespace EvleLio.DatabaseService.FS
 {

@@ -1,6 +1,5 @@
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
-using EvleLio.Utils.Network;
 using System;
 using System.Threading.Tasks;
 

@@ -2,7 +2,6 @@ using EvleLio.Entity.FS;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using EvleLio.Enum;
 using EvleLio.Models;
 using EvleLio.Utils;
 

@@ -19,7 +19,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
 
                 if (item == null)
                 {
-                   await InsertWithChildren(location, true);
+                   await InsertWithChildren(location);
                 }
             }
         }

@@ -19,9 +19,9 @@ namespace EvleLio.DatabaseService.FS.Estimate
             {
                 var item = await Get(x => x.ID == estimateMaterialItem.ID);
                 if (item != null)
-                    await Update(estimateMaterialItem, true);
+                    await Update(estimateMaterialItem);
                 else
-                    await Insert(estimateMaterialItem, true);
+                    await Insert(estimateMaterialItem);
                 // Runs after the item row is written, for both inserts and updates.
                 await SaveEstimateMaterialItemsLocations(estimateMaterialItem);
             }
@@ -36,10 +36,10 @@ namespace EvleLio.DatabaseService.FS.Estimate
         {
             // Loads all location records and filters them in memory, so the cost grows with the
             // whole table, not with this item.
-            var oldLocations = await DataManager.Instance.EstimateLocationStockInfoService.Get(true);
+            var oldLocations = await DataManager.Instance.EstimateLocationStockInfoService.Get();
             var olderLocations = oldLocations?.Where(x => x.EstimateMaterialItemID == estimateMaterialItem.ID)?.ToList();
             if (olderLocations?.Count > 0)
-                await DataManager.Instance.EstimateLocationStockInfoService.DeleteAllWithChildren(olderLocations, true);
+                await DataManager.Instance.EstimateLocationStockInfoService.DeleteAllWithChildren(olderLocations);
             if (estimateMaterialItem?.LocationStockInfo?.Count > 0)
             {
                 await DataManager.Instance.EstimateLocationStockInfoService.Save(estimateMaterialItem.LocationStockInfo);

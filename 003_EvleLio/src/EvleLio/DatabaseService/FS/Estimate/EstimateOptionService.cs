@@ -22,11 +22,11 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 // Updates the stored row, not the incoming one, so changed option fields are not
                 // written here.
                 if (item != null)
-                    await Update(item, true);
+                    await Update(item);
                 else
                 {
                     estimateOption.EstimateID = estimateId;
-                    await Insert(estimateOption, true);
+                    await Insert(estimateOption);
                 }
                 await AddChildRecords(estimateOption);
             }
@@ -39,10 +39,10 @@ namespace EvleLio.DatabaseService.FS.Estimate
             if (estimateOption.Discount != null)
             {
                 estimateOption.Discount.EstimateOptionID = estimateOption.ID;
-                var oldDiscount = await DataManager.Instance.EstimateDiscountService.Get(x => x.EstimateOptionID == estimateOption.ID, true);
+                var oldDiscount = await DataManager.Instance.EstimateDiscountService.Get(x => x.EstimateOptionID == estimateOption.ID);
                 if (oldDiscount != null)
                 {
-                    await DataManager.Instance.EstimateDiscountService.DeleteWithChildren(oldDiscount, true);
+                    await DataManager.Instance.EstimateDiscountService.DeleteWithChildren(oldDiscount);
                 }
                 await DataManager.Instance.EstimateDiscountService.Save(estimateOption.Discount);
             }
@@ -51,17 +51,17 @@ namespace EvleLio.DatabaseService.FS.Estimate
             estimateOption.Items?.ForEach(x => x.EstimateOptionID = estimateOption.ID);
             // Items and material items are always deleted and saved again, so a null or empty list
             // clears all stored children.
-            var oldItems = await DataManager.Instance.EstimateItemService.Get(true);
+            var oldItems = await DataManager.Instance.EstimateItemService.Get();
             var olderItems = oldItems?.Where(x => x.EstimateOptionID == estimateOption.ID)?.ToList();
             if (olderItems?.Count > 0)
-                await DataManager.Instance.EstimateItemService.DeleteAllWithChildren(olderItems, true);
+                await DataManager.Instance.EstimateItemService.DeleteAllWithChildren(olderItems);
             await DataManager.Instance.EstimateItemService.Save(estimateOption.Items);
 
             estimateOption.MaterialItems?.ForEach(x => x.EstimateOptionID = estimateOption.ID);
-            var oldMaterialItems = await DataManager.Instance.EstimateMaterialItemService.Get(true);
+            var oldMaterialItems = await DataManager.Instance.EstimateMaterialItemService.Get();
             var olderMaterialItems = oldMaterialItems?.Where(x => x.EstimateOptionID == estimateOption.ID)?.ToList();
             if (olderMaterialItems?.Count > 0)
-                await DataManager.Instance.EstimateMaterialItemService.DeleteAllWithChildren(olderMaterialItems, true);
+                await DataManager.Instance.EstimateMaterialItemService.DeleteAllWithChildren(olderMaterialItems);
             await DataManager.Instance.EstimateMaterialItemService.Save(estimateOption.MaterialItems);
         }
 
@@ -72,7 +72,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
 
         public async Task<List<EstimateOption>> GetEstimateOptions(Guid estimateId)
         {
-            var estimateOptions = await DataManager.Instance.EstimateOptionService.Get(true);
+            var estimateOptions = await DataManager.Instance.EstimateOptionService.Get();
             return estimateOptions?.Where(x => x.EstimateID == estimateId)?.ToList();
         }
     }

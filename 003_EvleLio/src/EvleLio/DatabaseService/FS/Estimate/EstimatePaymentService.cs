@@ -22,7 +22,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 // find this row.
                 payment.ID = estimateID;
                 payment.EstimateID = estimateID;
-                await Insert(payment, true);
+                await Insert(payment);
             }
             else
             {

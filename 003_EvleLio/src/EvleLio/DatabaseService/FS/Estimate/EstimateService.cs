@@ -1,6 +1,5 @@
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
-using EvleLio.Entity.FS.Models;
 using EvleLio.Extension;
 using EvleLio.Utils;
 using System;
@@ -49,13 +48,13 @@ namespace EvleLio.DatabaseService.FS.Estimate
 
                     await Insert(estimate);
 
-                    if (estimate.Contact != null) { await DataManager.Instance.ContactService.Update(estimate.Contact, estimateID: estimate.ID); };
-                    if (estimate.Priority != null) { await DataManager.Instance.PriorityService.Update(estimate.Priority, estimateID: estimate.ID); };
-                    if (estimate.ServiceType != null) { await DataManager.Instance.ServiceTypeService.Update(estimate.ServiceType, estimateID: estimate.ID); };
-                    if (estimate.Customer != null) { await DataManager.Instance.CustomerService.Save(estimate.Customer, estimateID: estimate.ID); };
+                    if (estimate.Contact != null) { await DataManager.Instance.ContactService.Update(estimate.Contact, null, estimateID: estimate.ID, IsEstimate: true); };
+                    if (estimate.Priority != null) { await DataManager.Instance.PriorityService.Update(estimate.Priority, null, estimateID: estimate.ID, IsEstimate: true); };
+                    if (estimate.ServiceType != null) { await DataManager.Instance.ServiceTypeService.Update(estimate.ServiceType, null, estimateID: estimate.ID, IsEstimate: true); };
+                    if (estimate.Customer != null) { await DataManager.Instance.CustomerService.Save(estimate.Customer, null, estimateID: estimate.ID, IsEstimate: true); };
 
-                    if (estimate.JobSite != null) { await DataManager.Instance.JobSiteService.Save(estimate.JobSite, estimateID: estimate.ID); }
-                    if (estimate.UserAppointments?.Count > 0) { await DataManager.Instance.UserAppointmentService.Save(estimate.UserAppointments, estimateID: estimate.ID); }
+                    if (estimate.JobSite != null) { await DataManager.Instance.JobSiteService.Save(estimate.JobSite, null, estimateID: estimate.ID, IsEstimate: true); }
+                    if (estimate.UserAppointments?.Count > 0) { await DataManager.Instance.UserAppointmentService.Save(estimate.UserAppointments, null, estimateId: estimate.ID, IsEstimate: true); }
 
                     if (estimate.Payment != null)
                     {
@@ -219,13 +218,13 @@ namespace EvleLio.DatabaseService.FS.Estimate
             // Related records are saved after the header; when no stored row exists, dbEstimate is
             // null and the lines using dbEstimate.ID throw.
             if (estimate.Payment != null) estimate.Payment.EstimateID = estimate.ID;
-            if (estimate.PromisedTime != null) { await DataManager.Instance.PromisedTimeService.Update(estimate.PromisedTime, estimateID: dbEstimate.ID); };
-            if (estimate.JobSite != null) { await DataManager.Instance.JobSiteService.Update(estimate.JobSite, estimateID: dbEstimate.ID); };
-            if (estimate.Contact != null) { await DataManager.Instance.ContactService.Update(estimate.Contact, estimateID: dbEstimate.ID); };
-            if (estimate.Priority != null) { await DataManager.Instance.PriorityService.Update(estimate.Priority, estimateID: estimate.ID); };
-            if (estimate.ServiceType != null) { await DataManager.Instance.ServiceTypeService.Update(estimate.ServiceType, estimateID: estimate.ID); };
-            if (estimate.Customer != null) { await DataManager.Instance.CustomerService.Save(estimate.Customer, estimateID: dbEstimate.ID); };
-            if (estimate.UserAppointments?.Count > 0) { await DataManager.Instance.UserAppointmentService.Save(estimate.UserAppointments, estimateID: estimate.ID); }
+            if (estimate.PromisedTime != null) { await DataManager.Instance.PromisedTimeService.Update(estimate.PromisedTime, null, estimateID: dbEstimate.ID, IsEstimate: true); };
+            if (estimate.JobSite != null) { await DataManager.Instance.JobSiteService.Update(estimate.JobSite, null, estimateID: dbEstimate.ID, IsEstimate: true); };
+            if (estimate.Contact != null) { await DataManager.Instance.ContactService.Update(estimate.Contact, null, estimateID: dbEstimate.ID, IsEstimate: true); };
+            if (estimate.Priority != null) { await DataManager.Instance.PriorityService.Update(estimate.Priority, null, estimateID: estimate.ID, IsEstimate: true); };
+            if (estimate.ServiceType != null) { await DataManager.Instance.ServiceTypeService.Update(estimate.ServiceType, null, estimateID: estimate.ID, IsEstimate: true); };
+            if (estimate.Customer != null) { await DataManager.Instance.CustomerService.Save(estimate.Customer, null, estimateID: dbEstimate.ID, IsEstimate: true); };
+            if (estimate.UserAppointments?.Count > 0) { await DataManager.Instance.UserAppointmentService.Save(estimate.UserAppointments, null, estimateId: estimate.ID, IsEstimate: true); }
 
             if (estimate.Payment != null)
             {

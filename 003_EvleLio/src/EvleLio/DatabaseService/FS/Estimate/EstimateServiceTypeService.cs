@@ -1,5 +1,4 @@
 using EvleLio.Entity.FS.Estimate;
-using EvleLio.Entity.FS.Job;
 using EvleLio.Utils;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Utils;
-using EvleLio.Entity.FS.Job;
 
 namespace EvleLio.DatabaseService.FS.Estimate
 {
