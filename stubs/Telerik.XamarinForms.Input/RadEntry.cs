@@ -1,0 +1,8 @@
+// Stand-in for Telerik UI for Xamarin (Telerik.XamarinForms.Input), written from this app's calls:
+// RadEntry, a Xamarin.Forms Entry (Text, CursorPosition, Focused).
+using Xamarin.Forms;
+
+namespace Telerik.XamarinForms.Input
+{
+    public class RadEntry : Entry { }
+}

@@ -1,0 +1,35 @@
+// Stand-in for Telerik UI for Xamarin (Telerik.XamarinForms.Primitives), written from this app's calls:
+// RadSlideView, which shows one item of ItemsSource at a time (SelectedIndex, two-way). Nothing is drawn.
+using System.Collections;
+using Telerik.XamarinForms.Common;
+using Xamarin.Forms;
+
+namespace Telerik.XamarinForms.Primitives
+{
+    public class RadSlideView : ContentView
+    {
+        public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<RadSlideView, IEnumerable>(nameof(ItemsSource));
+        public static readonly BindableProperty ItemTemplateProperty = Bindable.Create<RadSlideView, DataTemplate>(nameof(ItemTemplate));
+        public static readonly BindableProperty SelectedIndexProperty = Bindable.Create<RadSlideView, int>(nameof(SelectedIndex), 0, BindingMode.TwoWay);
+        public static readonly BindableProperty ShowButtonsProperty = Bindable.Create<RadSlideView, bool>(nameof(ShowButtons), true);
+        public static readonly BindableProperty ShowIndicatorsProperty = Bindable.Create<RadSlideView, bool>(nameof(ShowIndicators), true);
+        public static readonly BindableProperty IsSwipingEnabledProperty = Bindable.Create<RadSlideView, bool>(nameof(IsSwipingEnabled), true);
+        public static readonly BindableProperty SlideButtonsColorProperty = Bindable.Create<RadSlideView, Color>(nameof(SlideButtonsColor), Color.Default);
+        public static readonly BindableProperty VerticalContentOptionsProperty = Bindable.Create<RadSlideView, LayoutOptions>(nameof(VerticalContentOptions), LayoutOptions.Fill);
+
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public bool ShowButtons { get => (bool)GetValue(ShowButtonsProperty); set => SetValue(ShowButtonsProperty, value); }
+        public bool ShowIndicators { get => (bool)GetValue(ShowIndicatorsProperty); set => SetValue(ShowIndicatorsProperty, value); }
+        public bool IsSwipingEnabled { get => (bool)GetValue(IsSwipingEnabledProperty); set => SetValue(IsSwipingEnabledProperty, value); }
+        public Color SlideButtonsColor { get => (Color)GetValue(SlideButtonsColorProperty); set => SetValue(SlideButtonsColorProperty, value); }
+        public LayoutOptions VerticalContentOptions { get => (LayoutOptions)GetValue(VerticalContentOptionsProperty); set => SetValue(VerticalContentOptionsProperty, value); }
+    }
+}
+
+namespace Telerik.XamarinForms.Primitives.SlideView.Commands
+{
+    /// <summary>The parameter a slide view's command gets when it has moved to another slide.</summary>
+    public class SlideViewSlidedToIndexCommandContext { }
+}
