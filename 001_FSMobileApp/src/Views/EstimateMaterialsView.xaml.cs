@@ -2,9 +2,21 @@ using System.Collections.Generic;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
+using FSMobileApp.ViewModels.EstimateOptionsSubViewModels;
+using FSMobileApp.Views.Templates.Cells;
+using System;
+using System.ComponentModel;
+using Telerik.XamarinForms.DataControls;
+using Telerik.XamarinForms.DataControls.ListView;
+using Xamarin.Forms.Xaml;
+using FSMobileApp.ViewModels;
 
 namespace FSMobileApp.Views
 {
+    /// <summary>
+    /// Este contenido muestra la vista de los materiales relacionados a un estima
+    /// </summary>
+    [XamlFilePath("Views/EstimateOptionsSubViews/EstimateMaterialsView.xaml")]
     public partial class EstimateMaterialsView : ContentView
     {
         public EstimateMaterialsView()
@@ -129,6 +141,173 @@ namespace FSMobileApp.Views
             if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
                 return value;
             throw new KeyNotFoundException(key);
+        }
+
+		#region [ Private Properties ]
+		private EstimateMaterialsViewModel viewModel;
+		#endregion
+
+		public EstimateMaterialsView(EstimateOptionsViewModel parentViewModel) : base()
+		{
+            try
+            {
+                // Loading and collapsing hang on IsVisible changes, so the handler is attached
+                // before anything else is built.
+                PropertyChanged += OnPropertyChanged;
+				viewModel = new EstimateMaterialsViewModel(parentViewModel);
+				var listView = new RadListView();
+				#region Setting template
+				var materialsListTemplate = new DataTemplate(() =>
+				{
+					var materialCell = new MaterialRequiredCell();
+					// Zero widths and a hidden issued quantity drop the issue, swap and issued
+					// columns, which this list does not use.
+					materialCell.SetValue(MaterialRequiredCell.GridColumnWidthIssueProperty, 0);
+					materialCell.SetValue(MaterialRequiredCell.IssuedQtyVisibleProperty, false);
+					materialCell.SetValue(MaterialRequiredCell.GridColumnWidthForSwapArrowProperty, 0);
+					materialCell.SetValue(MaterialRequiredCell.GridColumnWidthForIssuedQtyProperty, 0);
+					AutomationProperties.SetIsInAccessibleTree(materialCell, true);
+					// Source is this view because the cell's own BindingContext is the row item,
+					// so the commands resolve on the view model instead.
+					materialCell.SetBinding(MaterialRequiredCell.DescriptionExpandCommandProperty,
+						new Binding("BindingContext.OnMaterialDescriptionToggleCommand", source: this));
+					materialCell.SetBinding(MaterialRequiredCell.ItemTapCommandProperty,
+						new Binding("BindingContext.MaterialItemDetailCommand", source: this));
+					return new ListViewTemplateCell { View = materialCell };
+				});
+            #endregion
+
+				listView.ItemTemplate = materialsListTemplate;
+				Content = listView;
+				BindingContext = viewModel;
+				// Resolves against the view model set just above.
+				SetBinding(IsBusyProperty, "IsBusy");
+				BindingContext = viewModel;
+			}
+			catch (Exception ex)
+			{
+				// Any failure here is reported as a crash and leaves the view partly built.
+				Rosie.Core.Rosie.HandleException(ex, Rosie.Core.ExceptionTypeEnum.Crash);
+			}
+
+		}
+
+		#region Events
+		/// <summary>
+		/// Handles the property change and overriden the IsVisible, if is visible will load the data, othewise will be gray.
+		/// </summary>
+		/// <param name="sender">Sender.</param>
+		/// <param name="args">Arguments.</param>
+		void OnPropertyChanged(object sender, PropertyChangedEventArgs args)
+		{
+			if (args.PropertyName == "IsVisible" && IsVisible)
+			{
+				LoadData();
+			}
+            else if (args.PropertyName == "IsVisible" && !IsVisible)
+            {
+                if (viewModel != null && viewModel.SelectedMaterial != null)
+                    viewModel.SelectedMaterial.IsDescriptionExpanded = false;
+                
+            }
+		}
+		#endregion
+		#region ContentView Overriden Methods
+		/// <summary>
+		/// Loads the data which is the mobile materials of the employee.
+		/// </summary>
+		public void LoadData ()
+		{
+            // Skips the load while one is still running, so repeated visibility changes don't
+            // start overlapping loads.
+            if (viewModel != null && viewModel.LoadCommand != null && !viewModel.LoadCommand.IsExecuting)
+				viewModel.LoadCommand.Execute(null);
+		}
+		#endregion
+
+        private DataTemplate CreateDeleteItemSwipeTemplate()
+        {
+            // The factory runs once per swiped row, so every row gets its own grid and controls.
+            return new DataTemplate(() =>
+            {
+                var grid = new Grid
+                {
+                    ColumnSpacing = 0d,
+                    RowSpacing = 0d,
+                    BackgroundColor = Color.Red
+                };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                // The star column takes the leftover width, pushing the icon and label to the
+                // right edge.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+                var deleteStack = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    BackgroundColor = Color.Red
+                };
+                Grid.SetColumn(deleteStack, 1);
+
+                var deleteIcon = new Label
+                {
+                    BackgroundColor = Color.Red,
+                    Text = MaterialIcon.Delete,
+                    FontSize = (double)FindStaticResource("MaterialIconSize"),
+                    HorizontalOptions = LayoutOptions.End,
+                    Margin = new Thickness(5d, 0d),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    TextColor = (Color)FindStaticResource("WhiteColor"),
+                    FontFamily = (string)FindStaticResource("MaterialIcon")
+                };
+                // Each row gets a distinct automation id from its LineCounter, e.g. 3 gives
+                // "MaterialsRequiredView_Item_Delete_3".
+                deleteIcon.SetBinding(Element.AutomationIdProperty, new Binding("LineCounter", stringFormat: "MaterialsRequiredView_Item_Delete_{0}"));
+                Grid.SetColumn(deleteIcon, 0);
+                deleteStack.Children.Add(deleteIcon);
+
+                var deleteLabel = new Label
+                {
+                    Style = (Style)FindStaticResource("DeleteLabelStyle")
+                };
+                deleteLabel.SetBinding(Element.AutomationIdProperty, new Binding("LineCounter", stringFormat: "MaterialsRequiredView_Item_DeleteLabel_{0}"));
+                deleteStack.Children.Add(deleteLabel);
+
+                grid.Children.Add(deleteStack);
+
+                var deleteButton = new Button
+                {
+                    BackgroundColor = Color.Transparent,
+                    Text = ""
+                };
+                deleteButton.SetBinding(Element.AutomationIdProperty, new Binding("LineCounter", stringFormat: "MaterialsRequiredView_Item_DeleteMaterialItemCommand_{0}"));
+                // Spans both columns and is added last, so the transparent button sits over the
+                // whole strip and catches any tap on it.
+                Grid.SetColumnSpan(deleteButton, 2);
+                // Binds through this view rather than the row, because inside the template the
+                // binding context is the material item; the command lives on the view's model, so
+                // "source: this" reaches it.
+                deleteButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.DeleteMaterialItemCommand", source: this));
+                // "." passes the swiped row's own item, so the command knows which material to
+                // remove.
+                deleteButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+
+                grid.Children.Add(deleteButton);
+
+                return grid;
+            });
+        }
+
+        /// <summary>
+        /// Looks in this view's resources first and falls back to the application's; a key missing
+        /// from both throws.
+        /// </summary>
+        private object FindStaticResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return value;
+
+            return Application.Current.Resources[key];
         }
     }
 }

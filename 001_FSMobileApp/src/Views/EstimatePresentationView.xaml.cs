@@ -13,17 +13,128 @@ using FSMobileApp.Views.Templates;
 using EvleLio;
 using Telerik.XamarinForms.Input;
 using Syncfusion.SfRichTextEditor.XForms;
+using System.Collections.Generic;
+using System.Linq;
+using Acr.UserDialogs;
+using FSMobileApp.Helpers;
+using FSMobileApp.Utils;
+using FSMobileApp.Views.Jobsite;
+using FSMobileApp.Views.Templates.Cells;
+using FSMobileServices.Constants;
+using FSMobileServices.Extensions;
+using FSMobileServices.Helpers;
+using FSMobileServices.Models;
+using FSMobileServices.Services;
+using FSMobileServices.Services.OfflineService;
+using Newtonsoft.Json;
+using SignaturePad.Forms;
+using Telerik.XamarinForms.Primitives;
+using NavigationParameters = FSMobileServices.NavigationParameters;
+using FSMobileApp.Extension;
+using FSMobileApp.Models;
+using FSMobileApp.ViewModels.Base;
+using Telerik.XamarinForms.DataControls.ListView;
+using FSMobileApp.Interfaces;
+using FSMobileApp.Extensions;
+using Telerik.XamarinForms.DataControls;
+using FSMobileApp.Resources.Strings;
+using FSMobileApp.SettingsManager;
+using FSMobileApp.SQLiteEntities;
+using FSMobileApp.JobDataManager;
+using Plugin.Media.Abstractions;
+using System.ComponentModel;
+using FSMobileApp.Const;
+using SQLite;
+using Plugin.Media;
+using System.IO;
+using FSMobileApp.DataManagement;
+using FSMobileApp.Examples;
+using AutoMapper;
+using FSMobileApp.MappingProfiles;
+using FSMobileApp.TalreRioAPIClient.Models;
 
 namespace FSMobileApp.Views
 {
     [XamlFilePath("Views/EstimatePresentationView.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EstimatePresentationView : WorkOrderBaseView
     {
         public EstimatePresentationView()
         {
+            // InitializeComponent must run first: materialsRequiredTemplate and AttachmentExpander
+            // come from the XAML and are null until it has run.
             InitializeComponent();
             // This must follow InitializeComponent, which creates MoreButton from the XAML.
             MoreButton.IsVisible = false;
+
+            // LoadTemplate runs for every cell the list creates, so each material gets its own
+            // cell instance.
+            materialsRequiredTemplate.LoadTemplate = () =>
+            {
+                var cell = new Views.Templates.Cells.MaterialRequiredCell();
+                cell.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+
+                return new ViewCell
+                {
+                    View = cell
+                };
+            };
+
+            // Three items per row. Any platform other than iOS or Android matches neither
+            // OnPlatform entry and gets a spacing of 0.
+            var attachmentFilesView = new RadListView
+            {
+                ItemTemplate = new DataTemplate(() =>
+                {
+                    var cell = new Views.Templates.Cells.AttachmentFileGridCell();
+                    cell.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+
+                    return new ViewCell {View = cell};
+                }),
+                LayoutDefinition = new ListViewGridLayout
+                {
+                    SpanCount = 3,
+                    ItemLength = 250,
+                    HorizontalItemSpacing = new OnPlatform<double>()
+                    {
+                        Platforms =
+                        {
+                            new On { Platform = new List<string> { "iOS" }, Value = 10d },
+                            new On { Platform = new List<string> { "Android" }, Value = 5d }
+                        }
+                    },
+                    VerticalItemSpacing = new OnPlatform<double>()
+                    {
+                        Platforms =
+                        {
+                            new On { Platform = new List<string> { "iOS" }, Value = 10d },
+                            new On { Platform = new List<string> { "Android" }, Value = 5d }
+                        }
+                    }
+                }
+            };
+            // With AutomationIndex 2, the AutomationId becomes
+            // "ImagesView_SlideView_AttachmentFiles_2".
+            attachmentFilesView.SetBinding(Element.AutomationIdProperty,
+                new Binding("AutomationIndex", stringFormat: "ImagesView_SlideView_AttachmentFiles_{0}"));
+            attachmentFilesView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+            // This binding resolves against the BindingContext the view inherits, so the grid
+            // follows AttachmentFiles whenever that context changes.
+            attachmentFilesView.SetBinding(RadListView.ItemsSourceProperty, new Binding("AttachmentFiles"));
+
+            AttachmentExpander.Content = new ContentView
+            {
+                Content = attachmentFilesView
+            };
+
+    		// The handler is attached to a static-style settings event and is never detached here,
+    		// so the view stays subscribed for as long as CustomSettings holds the handler.
+    		CustomSettings.OnPropertyChanged += OnCustomSettingChanged;
+
+            if (Device.RuntimePlatform == Device.Android)
+            {
+                this.OptionNameLabel.VerticalTextAlignment = TextAlignment.Center;
+            }
         }
 
         private void StrokeCompleted(object sender, EventArgs e)
@@ -40,6 +151,495 @@ namespace FSMobileApp.Views
             // This runs on every size change, so the panels keep the current width.
             GridInnerLayoutConvert.WidthRequest = width;
             GridInnerLayoutMerge.WidthRequest = width;
+        }
+
+        private async void EstimateSendButton_OnClicked(object sender, EventArgs e)
+        {
+            var referenceView = (EstimateOptionView)EstimateOptionViewReference;
+            DocumentTemplate doc = null;
+            var templates = new List<DocumentTemplate>();
+            
+            // A visible loader means an envelope send is already running, so repeated taps return
+            // here instead of sending twice.
+            if (ActivityLoader.IsVisible)
+            {
+                return;
+            }
+
+            if (referenceView?.EstimatePresentationGroup != null)
+            {
+                // The device is checked for a connection before anything is saved, so nothing is
+                // saved or synced when it is offline.
+                if (!await DependencyService.Get<INetworkUtil>().Ping().ConfigureAwait(true))
+                {
+                    await _dialogService.AlertAsync(FSMobileUI.Resources.LanguageResources.No_Internet_Connection,
+                        FSMobileUI.Resources.LanguageResources.No_Internet_Connection_Content,
+                        FSMobileUI.Resources.LanguageResources.Ok);
+                    return;
+                }
+
+                // A selected version tab replaces the stored version; with no selection the
+                // earlier _estimateVersion is kept.
+                if (EstimateVersionTab != null && EstimateVersionTab.SelectedItem != null)
+                {
+                    _estimateVersion = (EstimateVersion)EstimateVersionTab.SelectedItem;
+                }
+
+                var presentation = referenceView.EstimatePresentationGroup.FirstOrDefault(c =>
+                    c.EstimatePresentation.OtherId == _selectedPresentationId);
+                if (presentation != null)
+                {
+                    presentation.EstimatePresentation.EstimateVersionId = _estimateVersion.Id;
+                    presentation.EstimatePresentation.EstimateVersion = _estimateVersion;
+                    // These flags mark the presentation as a device-side change with no submission
+                    // time before it is stored.
+                    presentation.EstimatePresentation.IsLocal = true;
+                    presentation.EstimatePresentation.Submittedon = null;
+                    presentation.EstimatePresentation.UpdatedOnDevice = DateTime.UtcNow;
+                    presentation.EstimatePresentation.UpdateLocation = true;
+                    
+                    // The choice is saved and sync starts before the confirmation question, so it
+                    // stays saved even if the user cancels.
+                    CrudWorkOrderEstimatePresentation.CreateOrUpdate(presentation.EstimatePresentation);
+                    Ioc.Resolve<ISyncManager>().RunSyncFlowNow();
+
+                    // A copy of the estimate items is stored as JSON under the "PricebookItems"
+                    // preference key.
+                    var PricebookItemsDup = new List<EstimateItem>(_estimate.EstimateItems);
+                    var PricebookItemsJson = JsonConvert.SerializeObject(PricebookItemsDup);
+                    Preferences.Set("PricebookItems", PricebookItemsJson);
+                    
+                    doc = new DocumentTemplate();
+                    doc.Visible = true;
+                    doc.Company = _estimate?.Company;
+                    doc.WorkOrder = _workOrder;
+                    doc.WorkOrderEstimate = _estimate;
+                    doc.EstimatePresentation = presentation.EstimatePresentation;
+                    doc.ContactName = _workOrder?.Contact?.Name;
+                    doc.CompanyName = _company?.Name;
+                    // doc.WorkOrderEstimate is the same object as _estimate, so this also sets
+                    // PricebookItems on _estimate.
+                    doc.WorkOrderEstimate.PricebookItems = new List<EstimateItem>(_estimate.EstimateItems);
+                    doc.ConvertAllToSale = ConvertAllToSaleJobsite.IsVisible;
+                    templates.Add(doc);
+                }
+            }
+
+            // doc stays null when no group exists or no presentation matches
+            // _selectedPresentationId; both cases show the toast.
+            if (doc != null)
+            {
+                var result = await QuestionAsync(FSMobileUI.Resources.LanguageResources.Ask_Send_Estimate,
+                    FSMobileUI.Resources.LanguageResources.Estimate,
+                    FSMobileUI.Resources.LanguageResources.Continue, FSMobileUI.Resources.LanguageResources.Cancel);
+
+                if (result)
+                {
+                    await PresentationPopup.DismissAsync();
+                    ActivityLoader.IsRunning = true;
+                    ActivityLoader.IsVisible = true;
+                    var docusignService = new DocusignService();
+
+                    // Envelopes are sent one after another, in list order.
+                    foreach (var template in templates)
+                    {
+                        await docusignService.SendEnvelopeToSign(_dialogService, template, _isOnlyMaterialsEstimate);
+                    }
+                }
+            }
+            else
+            {
+                NotificationDialogService.ToastMessage(dialogConfig =>
+                {
+                    dialogConfig.Message = FSMobileUI.Resources.LanguageResources.No_Items_Were_Selected;
+                });
+            }
+        }
+
+        public void ReloadView()
+        {
+            // Setting Estimate to null and then back gives bindings a real value change, so they
+            // refresh with the same instance.
+            var estimate = ((EstimatePresentationViewModel)BindingContext).Estimate;
+            if (estimate != null)
+            {
+                ((EstimatePresentationViewModel)BindingContext).Estimate = null;
+                ((EstimatePresentationViewModel)BindingContext).Estimate = estimate;
+            }
+        }
+        
+        public void SaveAndReload()
+        {
+            CrudWorkOrderEstimatePresentation.CreateOrUpdateOnly(_estimatePresentationDB);
+            
+            Ioc.Resolve<ISyncManager>().RunSyncFlowNow();
+            ReloadView();
+        }
+
+        private DataTemplate CreateWorkOrderItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var itemCell = new WorkOrderItemsCell
+                {
+                    AutomationId = "WorkOrderDetailsView_ItemsList_WorkOrderItemsCell"
+                };
+                AutomationProperties.SetIsInAccessibleTree(itemCell, true);
+                // The commands bind to the option view's BindingContext, not to the row's own
+                // item.
+                itemCell.SetBinding(WorkOrderItemsCell.ItemTapCommandProperty,
+                    new Binding("BindingContext.ItemDetailCommand", source: EstimateOptionViewReference));
+                itemCell.SetBinding(WorkOrderItemsCell.OpenNoteCommandProperty,
+                    new Binding("BindingContext.OpenNoteCommand", source: EstimateOptionViewReference));
+
+                return new ViewCell { View = itemCell };
+            });
+        }
+
+        private DataTemplate CreateSpacerTemplate()
+        {
+            // Blank 150-unit row used as padding in the list.
+            return new DataTemplate(() => new BoxView { HeightRequest = 150d });
+        }
+
+        private DataTemplate CreateMaterialHeaderTemplate()
+        {
+            // The factory runs once for each header the list creates. Every header gets its own
+            // grid, and its bindings resolve against that header's BindingContext.
+            return new DataTemplate(() =>
+            {
+                // This grid has nine columns. Column 0 (15 units) and column 8 (40 units) get no
+                // header, so they leave room that lines up with the item rows. Ten-unit spacing
+                // between nine columns uses 80 units.
+                var grid = new Grid
+                {
+                    ColumnSpacing = 10,
+                    Padding = new Thickness(0, 5, 10, 5)
+                };
+
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(15) });
+                // The star columns split the width left after the fixed and bound columns in a
+                // 5:2:1:1:1 ratio. For example, 300 spare units give 150, 60, 30, 30 and 30.
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                var swapArrowColumn = new ColumnDefinition();
+                // No converter is used here, so GridColumnWidthForSwapArrow must already supply a
+                // GridLength; any other type will not apply as a width.
+                swapArrowColumn.SetBinding(ColumnDefinition.WidthProperty, new Binding("GridColumnWidthForSwapArrow"));
+                grid.ColumnDefinitions.Add(swapArrowColumn);
+
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                var issuedQtyColumn = new ColumnDefinition();
+                // Unlike the swap-arrow column, this width goes through gridLengthConverter, so
+                // GridColumnWidthForIssuedQty can be a value other than a GridLength.
+                issuedQtyColumn.SetBinding(ColumnDefinition.WidthProperty,
+                    new Binding("GridColumnWidthForIssuedQty", converter: (IValueConverter)GetHeaderResource("gridLengthConverter")));
+                grid.ColumnDefinitions.Add(issuedQtyColumn);
+
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40) });
+
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
+
+                var materialLabel = new Label
+                {
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    Text = TranslateHeader("MaterialInformation")
+                };
+                // Each label's column index must match the order in which the definitions were
+                // added above. Inserting a column means renumbering every later SetColumn call.
+                Grid.SetColumn(materialLabel, 1);
+                grid.Children.Add(materialLabel);
+
+                var stockingLocationLabel = new Label
+                {
+                    Text = TranslateHeader("StockingLocation"),
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(stockingLocationLabel, 2);
+                grid.Children.Add(stockingLocationLabel);
+
+                var requiredLabel = new Label
+                {
+                    Text = TranslateHeader("Required"),
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(requiredLabel, 3);
+                grid.Children.Add(requiredLabel);
+
+                var swapArrowLabel = new Label
+                {
+                    Text = MaterialIcon.ArrowForward,
+                    FontSize = (double)GetHeaderResource("ExtraBigSize"),
+                    FontFamily = (string)GetHeaderResource("MaterialIcon"),
+                    TextColor = (Color)GetHeaderResource("BlueColor"),
+                    HeightRequest = 40,
+                    WidthRequest = 40,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(swapArrowLabel, 4);
+                // Hiding the arrow leaves column 4 in place, so its bound width decides whether
+                // the space stays reserved.
+                swapArrowLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("HideSwapArrowVisible"));
+                var swapTap = new TapGestureRecognizer();
+                swapTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SwapAllIssuedQtyInIssueCommand"));
+                swapArrowLabel.GestureRecognizers.Add(swapTap);
+                grid.Children.Add(swapArrowLabel);
+
+                var issuedLabel = new Label
+                {
+                    Text = TranslateHeader("Issued"),
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(issuedLabel, 5);
+                grid.Children.Add(issuedLabel);
+
+                var issuedTitleLabel = new Label
+                {
+                    Text = TranslateHeader("IssuedTitle"),
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                issuedTitleLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IssuedQtyVisible"));
+                Grid.SetColumn(issuedTitleLabel, 6);
+                grid.Children.Add(issuedTitleLabel);
+
+                var uomLabel = new Label
+                {
+                    Text = TranslateHeader("UOM"),
+                    Style = (Style)GetHeaderResource("HeadingLabelStyle"),
+                    HorizontalTextAlignment = TextAlignment.Center
+                };
+                Grid.SetColumn(uomLabel, 7);
+                grid.Children.Add(uomLabel);
+
+                return grid;
+            });
+        }
+
+        /// <summary>
+        /// Page-level resources take precedence, so a page can override an application-wide style
+        /// or colour. If the key is missing from both, the application dictionary indexer throws.
+        /// The casts at the call sites also throw if a resource has a different type.
+        /// </summary>
+        private object GetHeaderResource(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+            {
+                return value;
+            }
+            return Application.Current.Resources[key];
+        }
+
+        private static string TranslateHeader(string key)
+        {
+            // ProvideValue is called directly with no service provider because only Text is needed
+            // to produce the translated string.
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
+        }
+
+        /// <summary>
+        /// Function that gets called when a property selected value has changes. If the
+        /// rate structure has changed, update the estimate view model
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        protected void OnCustomSettingChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Only a change of the selected property triggers a new rate-structure lookup. Other
+            // setting changes are ignored.
+            if (e.PropertyName == ApplicationConstants.SelectedPropertyIdSettingKey)
+            {
+                // The returned task is discarded on purpose. The settings change does not wait for
+                // the lookup, and exceptions from it are not observed here.
+                _ = EstimateOptionViewReference.FindUsedRateStructure();
+            }
+        }
+
+        /// <summary>
+        /// Builds the list cell that shows an image attachment with its description and date.
+        /// </summary>
+        private ListViewTemplateCell LoadImageAttachmentCell()
+        {
+            var cell = new ListViewTemplateCell();
+            cell.SetValue(AutomationProperties.IsInAccessibleTreeProperty, (bool?)true);
+
+            var container = new StackLayout
+            {
+                Padding = Device.RuntimePlatform == Device.Android ? new Thickness(5) : new Thickness(0),
+                Spacing = 0,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+
+            var frame = new Frame
+            {
+                Visual = VisualMarker.Material,
+                HasShadow = true,
+                Padding = new Thickness(0),
+                CornerRadius = 5,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+
+            var grid = new Grid
+            {
+                RowSpacing = 0,
+                ColumnSpacing = 0,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            // The rows are image (star), description (42) and date (35). The two 40-wide outer
+            // columns leave the date centred in column 1, while the image and description span all
+            // three.
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(42) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(35) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40) });
+
+            var cachedImageView = new CachedImage
+            {
+                StyleId = "cachedImageView",
+                BackgroundColor = Color.Transparent,
+                Aspect = Aspect.AspectFill,
+                HeightRequest = 130,
+                IsEnabled = true,
+                CacheType = FFImageLoading.Cache.CacheType.All
+            };
+            // Giving the cell its own name scope lets each generated cell register
+            // "cachedImageView" without clashing with the page or with other cells.
+            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(cell, nameScope);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("cachedImageView", cachedImageView);
+
+            // Automation ids follow the pattern "ImagesView_AttachmentFiles_<Part>_{index}". For
+            // example, AutomationIndex 2 gives "ImagesView_AttachmentFiles_Image_2" here.
+            cachedImageView.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_AttachmentFiles_Image_{0}"));
+            Grid.SetRow(cachedImageView, 0);
+            Grid.SetColumnSpan(cachedImageView, 3);
+            cachedImageView.SetBinding(CachedImage.SourceProperty,
+                new Binding("ThumbnailUrl", converter: (IValueConverter)LookupResource("ImageFileToImageSourceConverter")));
+
+            // When IsOffline is true, this trigger replaces the ThumbnailUrl binding with the
+            // stored FileStream bytes. The Value is the string "true", and the trigger relies on
+            // the binding's value being compared equal to it.
+            var offlineTrigger = new DataTrigger(typeof(CachedImage))
+            {
+                Binding = new Binding("IsOffline"),
+                Value = "true"
+            };
+            offlineTrigger.Setters.Add(new Setter
+            {
+                Property = CachedImage.SourceProperty,
+                Value = new Binding("FileStream", converter: (IValueConverter)LookupResource("ByteToImageSourceConverter"))
+            });
+            cachedImageView.Triggers.Add(offlineTrigger);
+
+            var expandImageTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            expandImageTap.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_AttachmentFiles_ExpandImageCommand_{0}"));
+            // Each cell's binding context is its attachment item, so the command is bound against
+            // EstimateOptionViewReference's context instead. The tapped item itself is passed as
+            // the parameter.
+            expandImageTap.SetBinding(TapGestureRecognizer.CommandProperty,
+                new Binding("BindingContext.ExpandImageAttachmentCommand", source: EstimateOptionViewReference));
+            expandImageTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            cachedImageView.GestureRecognizers.Add(expandImageTap);
+            grid.Children.Add(cachedImageView);
+
+            var descriptionLabel = new Label
+            {
+                TextColor = (Color)LookupResource("DarkestGrayColor"),
+                FontSize = (double)LookupResource("LittleSize"),
+                Margin = new Thickness(8, 5, 8, 10),
+                HeightRequest = 42,
+                MaxLines = 3,
+                LineBreakMode = LineBreakMode.TailTruncation
+            };
+            descriptionLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_AttachmentFiles_Description_{0}"));
+            Grid.SetRow(descriptionLabel, 1);
+            Grid.SetColumnSpan(descriptionLabel, 3);
+            descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
+            grid.Children.Add(descriptionLabel);
+
+            var createdDateLabel = new Label
+            {
+                Style = (Style)LookupResource("LabelStyle")
+            };
+            createdDateLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_AttachmentFiles_CreatedDateString_{0}"));
+            Grid.SetRow(createdDateLabel, 2);
+            Grid.SetColumn(createdDateLabel, 1);
+            // Only the month/day/year part of DateTime is shown. The format is fixed and does not
+            // follow the culture.
+            createdDateLabel.SetBinding(Label.TextProperty, new Binding("DateTime", stringFormat: "{0:MM/dd/yyyy}"));
+            grid.Children.Add(createdDateLabel);
+
+            frame.Content = grid;
+            container.Children.Add(frame);
+            cell.View = container;
+            return cell;
+        }
+
+        /// <summary>
+        /// Looks up a resource on this page first and then in the application resources.
+        /// </summary>
+        private object LookupResource(string key)
+        {
+            // Page resources take precedence over application resources with the same key.
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+            {
+                return value;
+            }
+
+            object appValue = null;
+            // Null-conditional calls skip the lookup when there is no current application or it
+            // has no resources, so appValue stays null. An unknown key also returns null, and the
+            // casts in the cell builder would then throw for the Color and double entries.
+            Application.Current?.Resources?.TryGetValue(key, out appValue);
+            return appValue;
+        }
+
+        private DataTemplate CreateAttachmentsSlideTemplate()
+        {
+            // The factory runs once per slide, so every slide builds a separate list bound to its
+            // own Attachments.
+            return new DataTemplate(() =>
+            {
+                var attachmentsList = new RadListView();
+                // Each slide's list gets its own automation id from its AutomationIndex, so index
+                // 2 gives "ImagesView_SlideView_AttachmentFiles_2".
+                attachmentsList.SetBinding(AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_SlideView_AttachmentFiles_{0}"));
+                AutomationProperties.SetIsInAccessibleTree(attachmentsList, true);
+                attachmentsList.SetBinding(RadListView.ItemsSourceProperty, new Binding("Attachments"));
+                attachmentsList.ItemTemplate = CreateAttachmentItemTemplate();
+                attachmentsList.LayoutDefinition = new ListViewGridLayout
+                {
+                    SpanCount = 3,
+                    ItemLength = 250d,
+                    HorizontalItemSpacing = GetAttachmentItemSpacing(),
+                    VerticalItemSpacing = GetAttachmentItemSpacing()
+                };
+
+                return new ContentView { Content = attachmentsList };
+            });
+        }
+
+        /// <summary>
+        /// Used for both axes, and any platform other than iOS or Android gets no gap.
+        /// </summary>
+        private static double GetAttachmentItemSpacing()
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+                return 10d;
+            if (Device.RuntimePlatform == Device.Android)
+                return 5d;
+            return 0d;
         }
     }
 }

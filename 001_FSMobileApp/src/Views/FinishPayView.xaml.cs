@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace FSMobileApp.Views
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FinishPayView : WorkOrderBaseView
     {
         public FinishPayView()

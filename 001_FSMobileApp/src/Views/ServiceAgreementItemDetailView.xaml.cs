@@ -4,11 +4,22 @@ using FSMobileApp.Extension;
 using FSMobileApp.ViewModels;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
+using FSMobileApp.Renderer;
+using Telerik.XamarinForms.Input;
+using FSMobileApp.ViewModels.Popups;
+using FSMobileApp.Models.SchedulerModels;
+using FSMobileApp.Models.DataModels;
+using Xamarin.Forms.Shapes;
 
 namespace FSMobileApp.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceAgreementItemDetailView : ContentView
     {
+        /// <summary>
+        /// The transparent button over the thumbnail binds to this through x:Reference and sends
+        /// its own binding context as the parameter; while null, taps do nothing.
+        /// </summary>
         public static readonly BindableProperty ImageTapCommandProperty =
            BindableProperty.Create(nameof(ImageTapCommand), typeof(ICommand), typeof(ServiceAgreementItemDetailView), null);
 

@@ -11,6 +11,26 @@ using System.Windows.Input;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using System.IO;
+using FFImageLoading.Forms;
+using FSMobileApp.Common;
+using FSMobileApp.Common.Interfaces.Platform_Interfaces;
+using FSMobileApp.Common.Interfaces.Platform_Interfaces.Search;
+using FSMobileApp.Constants;
+using FSMobileApp.DataAccess.Service;
+using FSMobileApp.Helpers.Extentions;
+using FSMobileApp.Interfaces;
+using FSMobileApp.Models.Enums;
+using FSMobileApp.Models.Localization;
+using FSMobileApp.Models.Redux.State;
+using FSMobileApp.Views.Templates;
+using Plugin.Media;
+using Syncfusion.SfPdfViewer.XForms;
+using Xamarin.Essentials;
+using Xamarin.Forms.Internals;
+using FSMobileApp.Controls;
+using FSMobileApp.ViewModels.Base;
+using FFImageLoading.Cache;
 
 namespace FSMobileApp.Views
 {
@@ -252,5 +272,220 @@ namespace FSMobileApp.Views
             int.TryParse(QuantityEntry.Text, out int number);
             IncrementBtnStyle = number >= maxQuantityBound ? (Style)Application.Current.Resources["IncrementBtnDisableStyle"] : (Style)Application.Current.Resources["IncrementBtnEnableStyle"];
         }
+
+		private sealed partial class eq
+		{
+			internal object LoadDataTemplate()
+			{
+				var grid = new Grid
+				{
+					Padding = new Thickness(5.0, 0.0),
+					RowSpacing = 5.0,
+					ColumnSpacing = 0.0
+				};
+
+				var selectedTrigger = new DataTrigger(typeof(Grid))
+				{
+					Binding = new Binding("IsSelected"),
+					Value = "True"
+				};
+				grid.Triggers.Add(selectedTrigger);
+
+				var unselectedTrigger = new DataTrigger(typeof(Grid))
+				{
+					Binding = new Binding("IsSelected"),
+					Value = "False"
+				};
+				grid.Triggers.Add(unselectedTrigger);
+
+				grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
+				grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(25) });
+
+				var radioLabel = new Label();
+				// Each element gets a per-row automation id, for example index 3 gives
+				// "PopUp_RadioButton_3".
+				radioLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PopUp_RadioButton_{0}"));
+				Grid.SetRow(radioLabel, 0);
+				radioLabel.Style = (Style)FindResource("MaterialIconLabelStyle");
+				radioLabel.Text = MaterialIcon.RadioUnChecked;
+				radioLabel.TextColor = (Color)FindResource("GrayColor");
+				radioLabel.VerticalTextAlignment = TextAlignment.Center;
+				radioLabel.HorizontalTextAlignment = TextAlignment.Center;
+				radioLabel.VerticalOptions = LayoutOptions.Center;
+				radioLabel.HorizontalOptions = LayoutOptions.Center;
+
+				// Unselected look is the label's own values; this trigger only swaps in the
+				// checked icon and blue while IsSelected is true, and reverts when it turns false.
+				var radioTrigger = new DataTrigger(typeof(Label))
+				{
+					Binding = new Binding("IsSelected"),
+					Value = "True"
+				};
+				radioTrigger.Setters.Add(new Setter
+				{
+					Property = Label.TextColorProperty,
+					Value = FindResource("BlueColor")
+				});
+				radioTrigger.Setters.Add(new Setter
+				{
+					Property = Label.TextProperty,
+					Value = MaterialIcon.RadioChecked
+				});
+				radioLabel.Triggers.Add(radioTrigger);
+				grid.Children.Add(radioLabel);
+
+				var titleLabel = new Label();
+				titleLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PopUp_Title_{0}"));
+				Grid.SetRow(titleLabel, 1);
+				titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
+				titleLabel.TextColor = Color.Black;
+				titleLabel.VerticalTextAlignment = TextAlignment.Start;
+				titleLabel.Style = (Style)FindResource("TabTextLabelStyle");
+				grid.Children.Add(titleLabel);
+
+				// A transparent box spanning both rows sits on top of the icon and title, so a tap
+				// anywhere in the row hits one recognizer.
+				var boxView = new BoxView();
+				boxView.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PopUp_WorkStatusButton_{0}"));
+				Grid.SetRow(boxView, 0);
+				Grid.SetRowSpan(boxView, 2);
+				boxView.BackgroundColor = Color.Transparent;
+
+				var tapGestureRecognizer = new TapGestureRecognizer();
+				tapGestureRecognizer.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PopUp_WorkStatusCheckboxCommand_{0}"));
+				// The command lives on the page's view model, not on the row item, so the binding
+				// sources the named page and walks its BindingContext; the row item itself goes as
+				// the parameter. If the page name is not found, the source is null and taps do
+				// nothing.
+				tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.WorkStatusCheckboxCommand", source: FindReference("ServiceItemDetailsPage")));
+				tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+				tapGestureRecognizer.NumberOfTapsRequired = 1;
+				boxView.GestureRecognizers.Add(tapGestureRecognizer);
+				grid.Children.Add(boxView);
+
+				return grid;
+			}
+
+			/// <summary>
+			/// Searches parent resources first in their stored order and falls back to application
+			/// resources, where a missing key throws.
+			/// </summary>
+			private object FindResource(string key)
+			{
+				if (parentValues != null)
+				{
+					foreach (object parent in parentValues)
+					{
+						if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue(key, out object value))
+						{
+							return value;
+						}
+					}
+				}
+				return Application.Current.Resources[key];
+			}
+
+			/// <summary>
+			/// Returns the first parent name scope's match, or null when no parent has the name.
+			/// </summary>
+			private object FindReference(string name)
+			{
+				if (parentValues != null)
+				{
+					foreach (object parent in parentValues)
+					{
+						if (parent is BindableObject bindable)
+						{
+							object target = NameScope.GetNameScope(bindable)?.FindByName(name);
+							if (target != null)
+							{
+								return target;
+							}
+						}
+					}
+				}
+				return null;
+			}
+		}
+
+		private DataTemplate CreateAttachmentTemplate ()
+		{
+			return new DataTemplate (() =>
+			{
+				var grid = new Grid { RowSpacing = 0 };
+				grid.RowDefinitions.Add (new RowDefinition { Height = new GridLength (80) });
+
+				var frame = new Frame
+				{
+					Padding = new Thickness (0, 5),
+					Margin = new Thickness (0, 10, 0, 0),
+					HasShadow = false,
+					BorderColor = Color.Transparent,
+					CornerRadius = 10
+				};
+
+				// Only the selected item gets the blue border.
+				var selectedTrigger = new DataTrigger (typeof (Frame))
+				{
+					Binding = new Binding ("IsSelected"),
+					Value = "true"
+				};
+				selectedTrigger.Setters.Add (new Setter { Property = Frame.BorderColorProperty, Value = FindResource ("ShadowBlueColor") });
+				frame.Triggers.Add (selectedTrigger);
+
+				var unselectedTrigger = new DataTrigger (typeof (Frame))
+				{
+					Binding = new Binding ("IsSelected"),
+					Value = "false"
+				};
+				unselectedTrigger.Setters.Add (new Setter { Property = Frame.BorderColorProperty, Value = Color.Transparent });
+				frame.Triggers.Add (unselectedTrigger);
+
+				// A path that fails to load shows notfound.png instead.
+				var image = new CachedImage
+				{
+					Aspect = Aspect.AspectFit,
+					WidthRequest = 70,
+					HorizontalOptions = LayoutOptions.FillAndExpand,
+					CacheType = CacheType.All,
+					ErrorPlaceholder = ImageSource.FromFile ("notfound.png")
+				};
+				// AutomationIndex 3 gives "AttachmentsList_AttachmentPath3"; the button's id below
+				// gives "AttachmentsList_ImageTapCommand_3".
+				image.SetBinding (AutomationIdProperty, new Binding ("AutomationIndex", stringFormat: "AttachmentsList_AttachmentPath{0}"));
+				image.SetBinding (CachedImage.SourceProperty, new Binding ("AttachmentPath"));
+				frame.Content = image;
+				grid.Children.Add (frame);
+
+				// Transparent button added after the frame shares its grid cell, so it sits on top
+				// and takes the tap for the whole thumbnail, passing the bound attachment item to
+				// the page's ImageTapCommand.
+				var button = new Button
+				{
+					BackgroundColor = Color.Transparent,
+					Text = "",
+					Visual = VisualMarker.Default
+				};
+				button.SetBinding (AutomationIdProperty, new Binding ("AutomationIndex", stringFormat: "AttachmentsList_ImageTapCommand_{0}"));
+				button.SetBinding (Button.CommandProperty, new Binding ("ImageTapCommand", source: FindByName ("ServiceItemDetailsPage")));
+				button.SetBinding (Button.CommandParameterProperty, new Binding ("."));
+				grid.Children.Add (button);
+
+				return grid;
+			});
+		}
+
+		/// <summary>
+		/// Looks in this view's resources first, then the application's; returns null when neither
+		/// has the key.
+		/// </summary>
+		private object FindResource (string key)
+		{
+			if (Resources != null && Resources.TryGetValue (key, out var value))
+				return value;
+			if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue (key, out value))
+				return value;
+			return null;
+		}
     }
 }

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Essentials;
 
 namespace FSMobileApp.Views.Templates
 {
@@ -9,5 +10,37 @@ namespace FSMobileApp.Views.Templates
 			// Named elements such as title and DoneBtn stay null until this runs.
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// The handler skips the empty default, so the label keeps its XAML text until Title is
+		/// assigned.
+		/// </summary>
+		public static readonly BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(AgreementDetailPopup), string.Empty, BindingMode.OneWay, null, (bindable, oldVal, newval) =>
+		{
+			AgreementDetailPopup detailPopup = bindable as AgreementDetailPopup;
+			if (detailPopup != null)
+			{
+				string data = (string)newval;
+				detailPopup.title.Text = data;
+			}
+		});
+
+		/// <summary>
+		/// The default is read once at type initialization and won't follow rotation; the handler
+		/// skips the default, so the grid keeps its XAML width until ChangeWidth is set.
+		/// </summary>
+		public static readonly BindableProperty ChangeWidthProperty = BindableProperty.Create("ChangeWidth", typeof(double), typeof(AgreementDetailPopup), DeviceDisplay.MainDisplayInfo.Width, BindingMode.TwoWay,
+			null, (bindable, oldVal, newVal) =>
+			{
+				var control = (AgreementDetailPopup)bindable;
+				if (control != null && newVal is double)
+				{
+					double data = (double)newVal;
+					control.GridInnerLayout.WidthRequest = data;
+				}
+			});
+		public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(AgreementDetailPopup), default(bool), propertyChanged: null);
+        public static readonly BindableProperty IsShowingSavingProperty = BindableProperty.Create(nameof(IsShowingSaving), typeof(bool), typeof(AgreementDetailPopup), default(bool), propertyChanged: null);
+        public static readonly BindableProperty ModelProperty = BindableProperty.Create(nameof(Model), typeof(object), typeof(AgreementDetailPopup), null, BindingMode.TwoWay);
 	}
 }

@@ -83,6 +83,8 @@ namespace FSMobileApp.Views.Templates.Cells
 
 		public MaterialRequiredCell()
 		{
+            // Builds the compiled XAML layout; bindings using x:Reference ContentView resolve
+            // against this view.
 			InitializeComponent();
 			// The label's width is only known after layout, so measuring waits for SizeChanged
 			// instead of running here.
