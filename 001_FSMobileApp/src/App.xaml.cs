@@ -18,7 +18,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using FSMobileApp.Extension;
 using FSMobileApp.Services;
-using FSMobileApp.Settings;
 
 namespace FSMobileApp
 {

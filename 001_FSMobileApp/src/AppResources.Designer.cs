@@ -2631,5 +2631,70 @@ namespace FSMobileApp {
                 return ResourceManager.GetString("CanNotMergeSAError", resourceCulture);
             }
         }
+        public static string EstimateLabel {
+            get {
+                return ResourceManager.GetString("EstimateLabel", resourceCulture);
+            }
+        }
+        public static string ServicePeriodCaption {
+            get {
+                return ResourceManager.GetString("ServicePeriodCaption", resourceCulture);
+            }
+        }
+        public static string lblServiceContractTitle {
+            get {
+                return ResourceManager.GetString("lblServiceContractTitle", resourceCulture);
+            }
+        }
+        public static string Cancel {
+            get {
+                return ResourceManager.GetString("Cancel", resourceCulture);
+            }
+        }
+        public static string Estimate {
+            get {
+                return ResourceManager.GetString("Estimate", resourceCulture);
+            }
+        }
+        public static string LoginErrorText {
+            get {
+                return ResourceManager.GetString("LoginErrorText", resourceCulture);
+            }
+        }
+        public static string MBDepartmentGeneralMaintenance {
+            get {
+                return ResourceManager.GetString("MBDepartmentGeneralMaintenance", resourceCulture);
+            }
+        }
+        public static string MBSubjectLengthValidation {
+            get {
+                return ResourceManager.GetString("MBSubjectLengthValidation", resourceCulture);
+            }
+        }
+        public static string OkButtonText {
+            get {
+                return ResourceManager.GetString("OkButtonText", resourceCulture);
+            }
+        }
+        public static string TotalPaid {
+            get {
+                return ResourceManager.GetString("TotalPaid", resourceCulture);
+            }
+        }
+        public static string TxtReplaceEnterSubject {
+            get {
+                return ResourceManager.GetString("TxtReplaceEnterSubject", resourceCulture);
+            }
+        }
+        public static string SerialNumber {
+            get {
+                return ResourceManager.GetString("SerialNumber", resourceCulture);
+            }
+        }
+        public static string SystemName {
+            get {
+                return ResourceManager.GetString("SystemName", resourceCulture);
+            }
+        }
     }
 }

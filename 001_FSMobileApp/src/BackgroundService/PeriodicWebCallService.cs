@@ -2,7 +2,6 @@ using EvleLio.Utils;
 using System;
 using System.Threading.Tasks;
 using Matcha.BackgroundService;
-using FSMobileApp.Services.Base;
 using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Services.Configuration;
 

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FSMobileApp.Models.Estimate;
-using FSMobileApp.Models.UOM;
 using FSMobileApp.Models.Ticket;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
-using EvleLio.Extention;
 using EvleLio.Utils;
 using Entity = EvleLio.Entity;
 

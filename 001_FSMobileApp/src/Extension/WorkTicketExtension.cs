@@ -1,7 +1,6 @@
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
-using EvleLio.Utils.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;

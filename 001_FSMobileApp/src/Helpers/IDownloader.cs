@@ -18,4 +18,16 @@ namespace FSMobileApp.Helpers
         bool FileExists(string name);
         event EventHandler<DownloadEventArgs> OnFileDownloaded;
     }
+
+    public class DownloadEventArgs : EventArgs
+    {
+        public bool FileSaved { get; }
+        public string FilePath { get; }
+
+        public DownloadEventArgs(bool fileSaved, string filePath = null)
+        {
+            FileSaved = fileSaved;
+            FilePath = filePath;
+        }
+    }
 }

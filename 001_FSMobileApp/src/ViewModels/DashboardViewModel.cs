@@ -17,13 +17,9 @@ using EvleLio.Entity.FS.Estimate;
 using EvleLio.Utils;
 
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.ViewModels.Interfaces;
-using FSMobileApp.Models.Customers;
 using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Extension;
-using FSMobileApp.Services.Customers;
-using FSMobileApp.ViewModels.Estimates;
 using FSMobileApp.Services.SyncService;
 using FSMobileApp.Services.Estimate;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FSMobileApp.Enums;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models.Ticket;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FSMobileApp.Enums;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models.Documents;
 using FSMobileApp.Models.Email;

@@ -7,7 +7,6 @@ using FSMobileApp.Extension;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS.Estimate;
-using EvleLio.Entity.FS.WorkTicket;
 using EvleLio.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -18,11 +18,11 @@ using EvleLio;
 using EvleLio.Utils;
 using EvleLio.Entity.FS;
 using FSMobileApp.Views.Templates.Cells;
-using FSMobileApp.Views.Templates.PopupPages;
 using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.Services.Ticket;
 using FSMobileApp.Extension;
 using EvleLio.Models;
+using PaidDetail = FSMobileApp.Models.Ticket.PaidDetail;
 
 namespace FSMobileApp.ViewModels
 {

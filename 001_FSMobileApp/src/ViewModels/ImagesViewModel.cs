@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using FSMobileApp.Utils;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services;
 using FSMobileApp.ViewModels.Base;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
-using FSMobileApp.Models.ItemDispatch;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.JobSite;
 using FSMobileApp.ViewModels.Base;

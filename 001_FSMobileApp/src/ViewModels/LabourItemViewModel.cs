@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FSMobileApp.Controls;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models;
@@ -20,6 +19,7 @@ using EvleLio.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Equipment = FSMobileApp.Models.Ticket.Equipment;
+using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
 
 namespace FSMobileApp.ViewModels
 {

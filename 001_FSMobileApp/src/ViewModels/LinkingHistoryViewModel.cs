@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
-using FSMobileApp.Infrastructure.Interfaces;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.Equipments;
 using FSMobileApp.Services.WorkTicket;

@@ -13,12 +13,10 @@ using FSMobileApp.Helpers;
 using FSMobileApp.Models;
 using FSMobileApp.Models.Material;
 using EvleLio.Utils;
-using FSMobileApp.Models.Database;
 using FSMobileApp.Extension;
 using EvleLio.Models;
 using EvleLio.Entity.FS.Estimate;
 using FSMobileApp.Services.ServiceAgreement;
-using EvleLio.Entity.FS.ServiceAgreement;
 using System.ComponentModel;
 using Microsoft.AppCenter.Crashes;
 

@@ -1,8 +1,6 @@
 using FSMobileApp.Helpers;
 using FSMobileApp.Models.Material;
 using FSMobileApp.Models.Ticket;
-using FSMobileApp.Resx;
-using FSMobileApp.Services.Interface;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
@@ -16,6 +14,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
 namespace FSMobileApp.ViewModels
 {
     /// <summary>

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using EvleLio.Services.WorkTicket;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using FSMobileApp.Services.Global;
 using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.Models.Ticket;
 using System.Collections.ObjectModel;
@@ -17,10 +15,7 @@ using FSMobileApp.Models.Material;
 using EvleLio.Entity.FS;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.Extension;
-using FSMobileApp.Services.SecureStorage;
 using FSMobileApp.Helpers;
-using EvleLio.Entity.AC;
-using FSMobileApp.Services.LoggerService;
 using FSMobileApp.ViewModels.Base;
 
 namespace FSMobileApp.ViewModels

@@ -22,10 +22,11 @@ using System.Data;
 using EvleLio.Entity.FS;
 using EvleLio.Models;
 using EvleLio.Utils;
-using EvleLio.Entity.FS.Common;
 using static FSMobileApp.ViewModels.Base.ConstantVariables;
 using static Telerik.XamarinForms.DataControls.ListView.ListViewLoadOnDemandCollection;
 using FSMobileApp.Helpers;
+using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using JobSite = FSMobileApp.Models.Ticket.JobSite;
 
 namespace FSMobileApp.ViewModels
 {

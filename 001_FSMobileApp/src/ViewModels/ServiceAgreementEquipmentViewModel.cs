@@ -8,6 +8,8 @@ using FSMobileApp.Models.Ticket;
 using EvleLio.Utils;
 using FSMobileApp.Extension;
 using EvleLio.Entity.FS;
+using Equipment = FSMobileApp.Models.Ticket.Equipment;
+using ServiceAgreementEquipment = FSMobileApp.Models.Ticket.ServiceAgreementEquipment;
 
 namespace FSMobileApp.ViewModels
 {

@@ -2,8 +2,6 @@ using Acr.UserDialogs;
 using AutoMapper;
 using FFImageLoading;
 using FFImageLoading.Forms;
-using FSMobileApp.Converters;
-using FSMobileApp.CustomControls;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models;
@@ -12,11 +10,9 @@ using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services;
 using FSMobileApp.Services.ServiceAgreement;
 using FSMobileApp.ViewModels.Base;
-using EvleLio.Extensions;
 using EvleLio.Models;
 using Microsoft.AppCenter.Crashes;
 using EvleLio.Utils;
-using EvleLio.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -26,7 +22,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using EvleLio.Constants.Enums.FS;
 using System.Collections;
 
 namespace FSMobileApp.ViewModels

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FSMobileApp.Extension;
 using FSMobileApp.Models;
-using FSMobileApp.Models.Menu;
 using FSMobileApp.Models.ServiceAgreements;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;

@@ -24,6 +24,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Equipment = FSMobileApp.Models.Ticket.Equipment;
+using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
 
 namespace FSMobileApp.ViewModels
 {

@@ -2,14 +2,12 @@
 
 using AutoMapper;
 using FSMobileApp.Extension;
-using FSMobileApp.Models.Picker;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.WorkTicketAttachments;
 using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Views;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
-using EvleLio.Enums;
 using EvleLio.Utils;
 using System;
 using System.Collections.Generic;

@@ -28,6 +28,7 @@ using EvleLio.Entity.FS;
 using EvleLio.Utils;
 using EvleLio.Models;
 using talrerio.im.Helpers;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
 namespace FSMobileApp.ViewModels
 {
     public class SubCategorySelectorViewModel : ViewModelBase

@@ -1,6 +1,4 @@
 using FSMobileApp.BackgroundService;
-using FSMobileApp.Common;
-using FSMobileApp.Utils;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.Common;
 using EvleLio.Entity.FS;

@@ -1,7 +1,5 @@
 using FSMobileApp.Extension;
-using FSMobileApp.Models.Stream;
 using FSMobileApp.Models.Ticket;
-using FSMobileApp.Utilities.Constants;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;

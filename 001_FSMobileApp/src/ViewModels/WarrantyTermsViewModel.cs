@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FSMobileApp.Client.DataProvider.Constants;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using FSMobileApp.ViewModels.Base;

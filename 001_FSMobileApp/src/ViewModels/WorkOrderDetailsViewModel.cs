@@ -10,7 +10,6 @@ using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Models;
 using EvleLio.Utils;
 using EvleLio.Entity.FS;
-using FSMobileApp.Models.Equipment;
 using System.Collections.ObjectModel;
 using FSMobileApp.Extension;
 using FSMobileApp.Services.WorkTicket;
@@ -21,6 +20,7 @@ using EvleLio.DatabaseService.FS;
 using FSMobileApp.Services.ServiceAgreement;
 using FSMobileApp.Models.ServiceAgreements;
 using FSMobileApp.Views;
+using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
 
 namespace FSMobileApp.ViewModels
 {

@@ -12,7 +12,6 @@ using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using static FSMobileApp.ViewModels.Base.LoggerService;
 
 namespace FSMobileApp.ViewModels
 {

@@ -1,5 +1,4 @@
 using FSMobileApp.Helpers;
-using FSMobileApp.Models.Enums;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Renderer;
 using FSMobileApp.ViewModels;
@@ -12,8 +11,6 @@ using FSMobileApp.Views.Templates;
 using Telerik.XamarinForms.Input;
 using FSMobileApp.Models;
 using FSMobileApp.Extension;
-using FSMobileApp.Helpers.PhotoHelper;
-using FSMobileApp.ViewModels.MainPanel.WarrantryViewModel;
 using Xamarin.Forms.Xaml;
 
 namespace FSMobileApp.Views

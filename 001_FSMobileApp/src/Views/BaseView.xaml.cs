@@ -2,11 +2,8 @@ using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using FSMobileApp.Extension;
 using Telerik.XamarinForms.Primitives;
-using FSMobileApp.Common.UserDialog;
 using Acr.UserDialogs;
 using FSMobileApp.Helpers;
-using FSMobileApp.Enums;
-using FSMobileApp.Utilities;
 using Matcha.BackgroundService;
 using Xamarin.Essentials;
 

@@ -1,5 +1,3 @@
-using FSMobileApp.Controls;
-using FSMobileApp.ClassExtensions;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using FSMobileApp.ViewModels;

@@ -1,7 +1,3 @@
-using FSMobileApp.Dialog;
-using FSMobileApp.Iterface;
-using FSMobileApp.Repository;
-using FSMobileApp.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using FSMobileApp.Models;
 using FSMobileApp.Renderer;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.Views.Controls;
 using System.Collections.Generic;
 
 namespace FSMobileApp.Views

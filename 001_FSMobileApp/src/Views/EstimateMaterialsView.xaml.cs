@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
-using FSMobileApp.ViewModels.EstimateOptionsSubViewModels;
 using FSMobileApp.Views.Templates.Cells;
 using System;
 using System.ComponentModel;

@@ -10,14 +10,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FSMobileApp.Helpers;
-using FSMobileApp.Services.Interface;
-using FSMobileApp.ViewModels.Estimating;
 using FSMobileApp.Views.Templates.Cells;
-using FSMobileApp.Controls.Templates;
 using FSMobileApp.Models;
-using FSMobileApp.Utils;
-using FSMobileApp.Views.Base;
-using FSMobileApp.Views.Popups;
 
 namespace FSMobileApp.Views
 {

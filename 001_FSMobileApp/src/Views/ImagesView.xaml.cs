@@ -1,13 +1,6 @@
-using FSMobileApp.Constants;
 using FSMobileApp.Models;
-using FSMobileApp.Globalization;
-using FSMobileApp.Utilities;
 using FSMobileApp.ViewModels;
-using FSMobileApp.Controls;
-using FSMobileApp.Utilities.CommonControlsHandlers;
-using FSMobileApp.Handlers;
 
-using DUT = FSMobileApp.Utilities.DateUtilities;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -18,11 +11,9 @@ using Xamarin.Essentials;
 
 
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 
 using Syncfusion.SfPdfViewer.XForms;
 
-using Telerik.XamarinForms.Common.Data;
 
 using AutoMapper;
 
@@ -31,25 +22,13 @@ using EvleLio;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 
-using FSMobileApp.Handlers.Databases.Sync.Transactions;
-using LUC = FSMobileApp.Utilities.LocalizationUtilities;
 using System.Net.Http;
-using static FSMobileApp.Globalization.LanguageResources;
-using FSMobileApp.Handlers.Databases;
-using DefectsApproval;
-using FSMobileApp.Handlers.Transactions;
 using FFImageLoading;
-using FFImageLoading.Work;
 using System;
-using FSMobileApp.Models.DataModels;
 using Plugin.Multilingual;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels.Base;
 using Telerik.XamarinForms.Primitives;
-using FSMobileApp.ViewModels.DataModels;
-using FSMobileApp.Managers;
-using EvleLio.ViewModels;
-using EvleLio.ViewModels.DataModels;
 using Telerik.XamarinForms.DataControls;
 using Telerik.XamarinForms.DataControls.ListView;
 using System.Collections.ObjectModel;

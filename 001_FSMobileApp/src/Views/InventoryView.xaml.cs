@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FSMobileApp.Controls;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels;
 using FSMobileApp.Views.Templates;
@@ -9,11 +8,7 @@ using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms.Internals;
 using Acr.UserDialogs;
 using FFImageLoading.Forms;
-using FSMobileApp.Interface;
-using FSMobileApp.Messages;
 using FSMobileApp.Models;
-using FSMobileApp.Repository;
-using Telerik.XamarinForms.DataControls.Events;
 
 namespace FSMobileApp.Views
 {

@@ -6,18 +6,11 @@ using FSMobileApp.Behaviors;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms.Xaml;
 using FSMobileApp.Views.Templates.Cells;
-using FSMobileApp.Views.Helpers;
 using FSMobileApp.Extension;
 using FFImageLoading.Forms;
-using FSMobileApp.Extensions;
 using FSMobileApp.Helpers;
-using FSMobileApp.Helpers.Interface;
-using FSMobileApp.Managers;
 using FSMobileApp.Models;
-using FSMobileApp.Resources;
 using Plugin.Permissions.Abstractions;
-using Syncfusion.SfRichTextEditor.XForms;
-using static FSMobileApp.Models.Constants;
 
 namespace FSMobileApp.Views
 {

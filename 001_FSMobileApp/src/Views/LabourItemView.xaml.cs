@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using FSMobileApp.Constants;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models;
 using FSMobileApp.Services;

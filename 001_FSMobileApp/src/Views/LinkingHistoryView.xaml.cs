@@ -3,15 +3,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms;
 using Acr.UserDialogs;
-using FSMobileApp.Model;
 using FSMobileApp.ViewModels;
-using Syncfusion.SfRichTextEditor.XForms;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.ViewModels.Cells;
 using Telerik.XamarinForms.Primitives;
 using FSMobileApp.Views.Templates.Cells;
-using FSMobileApp.Models.Cells;
-using static FSMobileApp.Constant.Constants;
 using FSMobileApp.Models;
 
 namespace FSMobileApp.Views

@@ -7,25 +7,17 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using Telerik.XamarinForms.Primitives;
 using FSMobileApp.Models.Ticket;
-using Autofac;
 using FSMobileApp.Helpers;
 using FSMobileApp.Services;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using FSMobileApp.Models;
-using FSMobileApp.Repositories.AuthenticationRepository;
-using FSMobileApp.Repositories.MediaRepository;
-using FSMobileApp.Repositories.MiscellaneousRepository;
 using FSMobileApp.Views.Templates;
-using FSMobileApp.Views.Favorites;
-using Telerik.XamarinForms.DataControls.ExpressionBuilder;
 using System.Linq;
 using FSMobileApp.ViewModels.Base;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 using FSMobileApp.Behaviors;
-using FSMobileApp.Labels;
-using Syncfusion.Pdf;
 
 namespace FSMobileApp.Views
 {

@@ -6,7 +6,6 @@ using FSMobileApp.Extension;
 using FSMobileApp.Views.Templates;
 using FSMobileApp.ViewModels;
 using FSMobileApp.Models;
-using FSMobileApp.Controls;
 using FSMobileApp.ViewModels.Base;
 
 namespace FSMobileApp.Views

@@ -12,7 +12,6 @@ using FSMobileApp.Extension;
 using FSMobileApp.Views.Templates;
 using FSMobileApp.Models;
 using FSMobileApp.Services;
-using FSMobileApp.Utils;
 
 namespace FSMobileApp.Views
 {

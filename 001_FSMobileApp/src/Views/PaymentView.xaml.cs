@@ -7,17 +7,13 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using FSMobileApp.Extension;
 using FFImageLoading.Forms;
-using FSMobileApp.Constants;
 using FSMobileApp.Helpers;
-using FSMobileApp.Models.ErpApi;
 using FSMobileApp.Services;
-using FSMobileApp.Services.Interfaces;
-using FSMobileApp.Views.ModalViews;
 using Plugin.FilePicker;
 using SignaturePad.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
-using IDialogService = FSMobileApp.Services.Interfaces.IDialogService;
+using IDialogService = FSMobileApp.Services.Dialog.IDialogService;
 
 namespace FSMobileApp.Views
 {

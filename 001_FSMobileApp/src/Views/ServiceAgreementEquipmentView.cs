@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FSMobileApp.Views
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/ServiceAgreementEquipmentView.xaml")]
 	public partial class ServiceAgreementEquipmentView : global::FSMobileApp.Views.WorkOrderBaseView
 	{
 		private ViewCell CreateEquipmentCell()

@@ -1,20 +1,12 @@
-using FSMobileApp.Infrastructure;
-using FSMobileApp.Model;
-using FSMobileApp.Util;
 using Xamarin.Forms;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.Business.Events;
-using FSMobileApp.Business.Helpers;
 using FSMobileApp.Extension;
 using System;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Xaml.Internals;
-using FSMobileApp.Repositories;
 using FSMobileApp.Models;
 using FSMobileApp.ViewModels;
-using FSMobileApp.Utils;
-using Telerik.XamarinForms.DataGrid;
 using FSMobileApp.Views;
 
 namespace FSMobileApp.Views

@@ -6,9 +6,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using FSMobileApp.Renderer;
 using Telerik.XamarinForms.Input;
-using FSMobileApp.ViewModels.Popups;
-using FSMobileApp.Models.SchedulerModels;
-using FSMobileApp.Models.DataModels;
 using Xamarin.Forms.Shapes;
 
 namespace FSMobileApp.Views

@@ -1,6 +1,5 @@
 using FSMobileApp.Extension;
 using FSMobileApp.Models.Ticket;
-using FSMobileApp.Resources;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;

@@ -15,8 +15,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using FSMobileApp.Models;
 using FSMobileApp.ViewModels;
-using static FSMobileApp.Constants.Constants;
-using FSMobileApp.Framework.WorkOrders;
 
 namespace FSMobileApp.Views
 {

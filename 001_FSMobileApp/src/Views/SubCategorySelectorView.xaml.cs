@@ -1,12 +1,10 @@
 using FSMobileApp.Models;
 using FSMobileApp.Renderer;
 using FSMobileApp.ViewModels;
-using FSMobileApp.Views.Common;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using FSMobileApp.Models.Ticket;
 using System.Linq;
-using FSMobileApp.Common;
 using Plugin.Permissions.Abstractions;
 using Telerik.XamarinForms.DataControls;
 using System.Threading.Tasks;
@@ -14,28 +12,11 @@ using FSMobileApp.Views.Templates;
 using FSMobileApp.Views.Templates.Cells;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms.Xaml;
-using FSCommonServiceSdk.DataManager.DataObjects;
-using FSCommonServiceSdk.DataManager.ServiceProxy.Utilities;
-using FSCommonServiceSdk.Enumerations;
-using FSMobileApp.Connectors.RequestPayload.POST;
-using FSMobileApp.Constants;
-using FSMobileApp.CustomControl;
-using FSMobileApp.DataAccessLayer;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
-using FSMobileApp.Helpers.sysDataExchange;
-using FSMobileApp.Models.SearchModel;
-using FSMobileApp.Models.SyncModel.Notifications;
-using FSMobileApp.OfflineBase.Objects;
-using FSMobileApp.OfflineBase.Objects_Services;
-using FSMobileApp.TempModels;
 using FSMobileApp.ViewModels.Base;
-using Xamarin.Forms.Markup;
-using static FSMobileApp.Constants.Enums;
 using System;
 using FSMobileApp.Services;
-using FSMobileApp.Services.Interface;
-using Syncfusion.SfRichTextEditor.XForms;
 
 namespace FSMobileApp.Views
 {

@@ -1,13 +1,8 @@
-using FSMobileApp.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FSMobileApp.Cells;
 using FSMobileApp.Models;
 using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.ViewModels.PopUp;
-using FSMobileApp.Services.SessionFilter;
-using FSMobileApp.Models.SessionModels;
 
 namespace FSMobileApp.Views
 {

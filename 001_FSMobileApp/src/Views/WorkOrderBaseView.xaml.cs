@@ -5,7 +5,6 @@ using FSMobileApp.Models.Base;
 using FSMobileApp.Services.SyncService;
 using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.Views.Base;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -1,4 +1,3 @@
-using FFImageLoading.Helpers;
 using FSMobileApp.ViewModels.Base;
 using Newtonsoft.Json;
 using System;

@@ -1,5 +1,3 @@
-using FFImageLoading.Helpers;
-using FSMobileApp.Controls;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using FSMobileApp.Extensions;
 using Newtonsoft.Json;
 
 namespace FSMobileApp.Models.Ticket

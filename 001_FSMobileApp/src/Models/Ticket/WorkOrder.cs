@@ -1,6 +1,4 @@
-using FSMobileApp.Constants;
 using FSMobileApp.Helpers;
-using FSMobileApp.Repositories;
 using FSMobileApp.Services.Dialog;
 using FSMobileApp.ViewModels.Base;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using FSMobileApp.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

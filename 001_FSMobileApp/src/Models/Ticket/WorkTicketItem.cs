@@ -1,4 +1,3 @@
-using FSMobileApp.Extensions;
 using FSMobileApp.Helpers;
 using FSMobileApp.Services.Logger;
 using FSMobileApp.Validations;

@@ -9,6 +9,7 @@ using EvleLio.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Equipment = EvleLio.Entity.FS.Equipment;
 
 namespace FSMobileApp.Services.Equipments
 {

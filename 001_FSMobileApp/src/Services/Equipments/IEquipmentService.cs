@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvleLio.Entity.FS;
+using Equipment = EvleLio.Entity.FS.Equipment;
 namespace FSMobileApp.Services.Equipments
 {
     public interface IEquipmentService

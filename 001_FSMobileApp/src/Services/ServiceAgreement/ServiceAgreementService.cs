@@ -11,7 +11,6 @@ using FSMobileApp.Services.Configuration;
 using FSMobileApp.Services.RequestProvider;
 using FSMobileApp.Services.Settings;
 using EvleLio.Entity.FS;
-using EvleLio.Entity.Identity;
 using EvleLio.Utils;
 using Newtonsoft.Json;
 

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 namespace FSMobileApp.Services.SyncService
 {
+    using Discount = EvleLio.Entity.FS.Discount;
     /// <summary>
     /// Each Get method returns a whole list of one entity type, with no paging or filter arguments.
     /// </summary>

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 namespace FSMobileApp.Services.Ticket
 {
+    using Discount = FSMobileApp.Models.Ticket.Discount;
     /// <summary>
     /// Represents model
     /// that exposes contract for

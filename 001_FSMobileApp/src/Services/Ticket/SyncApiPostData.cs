@@ -1,4 +1,3 @@
-using EvleLio.DataRealationObject;
 using System;
 
 namespace FSMobileApp.Services.Ticket

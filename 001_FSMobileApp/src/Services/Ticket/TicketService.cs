@@ -15,6 +15,7 @@ using EvleLio.Utils;
 
 namespace FSMobileApp.Services.Ticket
 {
+    using Discount = FSMobileApp.Models.Ticket.Discount;
     /// <summary>
     /// Loads warranty terms, posts card payments, and works out ticket and estimate totals:
     /// discount, net taxable, tax and balance due.

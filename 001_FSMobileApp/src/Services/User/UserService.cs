@@ -2,8 +2,6 @@ using FSMobileApp.Services.RequestProvider;
 using EvleLio.Entity.FS;
 using System;
 using System.Threading.Tasks;
-using LocationService = FSMobileApp.Services.SyncService.LocationService;
-using FSMobileApp.Models.Login;
 using FSMobileApp.Models.Base;
 using FSMobileApp.Helpers;
 

@@ -9,13 +9,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
-using FSMobileApp.Models.Popup;
-using EvleLio.DataRealationObject;
-using FSMobileApp.Resources;
-using EvleLio.Entity.Partner;
 using FSMobileApp.Helpers;
 using FSMobileApp.ViewModels.Base;
-using EvleLio.Utils.Enumeration;
 using System.Net;
 
 namespace FSMobileApp.Services.WorkTicket

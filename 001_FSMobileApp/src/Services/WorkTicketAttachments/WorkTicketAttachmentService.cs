@@ -1,4 +1,3 @@
-using FSMobileApp.Abstract;
 using FSMobileApp.Services.RequestProvider;
 using System;
 using System.Collections.Generic;
@@ -19,6 +18,7 @@ using System.Collections.ObjectModel;
 
 namespace FSMobileApp.Services.WorkTicketAttachments
 {
+    using WorkTicket = EvleLio.Entity.FS.WorkTicket;
     /// <summary>
     /// Uploads ticket attachments, links them to the ticket on the server and keeps the offline
     /// database in step.

@@ -1,8 +1,5 @@
-using FSMobileApp.Constants;
 using FSMobileApp.Models.Ticket;
-using FSMobileApp.Resources;
 using FSMobileApp.Views;
-using FSMobileApp.Views.Base;
 using Xamarin.Forms;
 
 namespace FSMobileApp.ViewModels.Base

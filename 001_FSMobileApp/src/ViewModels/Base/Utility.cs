@@ -3,8 +3,6 @@ using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models;
-using FSMobileApp.Models.CompanySettings;
-using FSMobileApp.Models.Inventory;
 using FSMobileApp.Models.Material;
 using FSMobileApp.Models.ServiceAgreements;
 using FSMobileApp.Models.Ticket;
@@ -28,7 +26,6 @@ using Microsoft.AppCenter.Crashes;
 using FSMobileApp.Extension;
 using FSMobileApp.Services.Dialog;
 using FSMobileApp.Services.Configuration;
-using FSMobileApp.MasterData;
 using EvleLio.Entity;
 using FSMobileApp.Services.Logger;
 

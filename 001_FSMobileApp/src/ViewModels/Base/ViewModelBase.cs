@@ -8,7 +8,6 @@ using FSMobileApp.Services.Logger;
 using FSMobileApp.Services.Navigation;
 using FSMobileApp.Services.Settings;
 using FSMobileApp.Services.SyncService;
-using FSMobileApp.ViewModels.WorkOrder;
 using FSMobileApp.Views;
 using EvleLio.Entity.Common;
 using EvleLio.Entity.FS;
@@ -23,6 +22,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using UserAppointment = FSMobileApp.Models.Ticket.UserAppointment;
 
 namespace FSMobileApp.ViewModels.Base
 {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FSMobileApp.CustomControls;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels.Base;
 using System;

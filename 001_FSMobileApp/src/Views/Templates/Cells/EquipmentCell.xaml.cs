@@ -10,7 +10,6 @@ using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;
 
 using Xamarin.Forms;
-using FSMobileApp.Enum;
 using FSMobileApp.Models;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms.Xaml;

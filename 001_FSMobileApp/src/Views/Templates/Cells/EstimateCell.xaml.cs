@@ -18,13 +18,12 @@ using System.Windows.Input;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FSMobileApp.Constants;
-using FSMobileApp.ViewModels.Templates.Items;
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Essentials;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Internals;
+using EstimateLite = FSMobileApp.Models.Estimate.EstimateLite;
 
 namespace FSMobileApp.Views.Templates.Cells
 {

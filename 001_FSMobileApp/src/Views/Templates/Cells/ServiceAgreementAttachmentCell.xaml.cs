@@ -1,9 +1,7 @@
-using FSMobileApp.Controls;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.Navigation;
 using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;
-using FSMobileApp.ViewModels.UI.Templates;
 using Matcha.BackgroundService;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using FSMobileApp.Constants;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using FSMobileApp.Helpers.Common;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using System.Collections.ObjectModel;
