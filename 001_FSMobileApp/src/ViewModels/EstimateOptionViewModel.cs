@@ -4267,7 +4267,7 @@ namespace FSMobileApp.ViewModels
             }
         }
 
-        public async override Task DoneClicked()
+        public async Task DoneClicked()
         {
             LoggerService.ACTrackEvent("EstimateOption_View", "Saved Pressed");
             Xamarin.Forms.DependencyService.Get<IKeyboardHelper>().HideKeyboard();

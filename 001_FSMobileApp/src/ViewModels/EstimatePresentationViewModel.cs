@@ -32,7 +32,6 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms.Internals;
 using static FSMobileApp.ViewModels.Base.ConstantVariables;
 using PriceBook = FSMobileApp.Models.PriceBook;
-using WorkItemType = FSMobileApp.Models.Ticket.WorkItemType;
 using AutoMapper;
 using FSMobileApp.Services.Settings;
 using FSMobileApp.Services.User;
@@ -2907,7 +2906,7 @@ namespace FSMobileApp.ViewModels
         }
         #endregion
 
-		public async override Task OnNavigatedTo(object navigationData)
+		public async override Task Initialize(object navigationData)
 		{
 			// Expected tuple: work order, estimate (null when creating a new one), editable flag,
 			// redirect-to-dashboard flag, jobsite flag. Any other payload leaves the screen unset.

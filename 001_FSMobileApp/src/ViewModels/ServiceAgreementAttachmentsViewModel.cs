@@ -10,6 +10,7 @@ using System.Windows.Input;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models.ServiceAgreements;
+using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.JobSite;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Utils;

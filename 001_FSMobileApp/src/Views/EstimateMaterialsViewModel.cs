@@ -15,10 +15,6 @@ namespace FSMobileApp.Views
         /// </summary>
         private bool itemSwipeCalled = false;
 
-        public EstimateMaterialsView()
-        {
-            InitializeComponent();
-        }
 
         private void Handle_ItemSwipeCompleted(object sender, Telerik.XamarinForms.DataControls.ListView.ItemSwipeCompletedEventArgs e)
         {

@@ -93,8 +93,6 @@ namespace FSMobileApp.Views
             }
         }
 
-		LabourModel selectedData;
-		NumericInput labourKm;
 
         private sealed partial class dc
         {

@@ -94,9 +94,6 @@ namespace FSMobileApp.Views
                     Content = MaterialItemDetailsPage.Content;
                 }
 
-                _pageService = ContainerService.Container.Resolve<IPageService>();
-                _authenticationService = ContainerService.Container.Resolve<IAuthenticationService>();
-                _miscellaneousService = ContainerService.Container.Resolve<IMiscellaneousService>();
                 _mediaService = ContainerService.Container.Resolve<IMediaService>();
 
                 // Price is capped at two decimal places. Quantity follows the app-wide setting and
@@ -278,9 +275,6 @@ namespace FSMobileApp.Views
         }
 
         #region Private members
-        IPageService _pageService;
-        IAuthenticationService _authenticationService;
-        IMiscellaneousService _miscellaneousService;
         IMediaService _mediaService;
         #endregion
 

@@ -12,10 +12,6 @@ namespace FSMobileApp.Views
 {
     public partial class MaterialRequiredItemView : BaseView
     {
-        public MaterialRequiredItemView()
-        {
-            InitializeComponent();
-        }
 
         private object FindResource(string key)
         {

@@ -478,7 +478,6 @@ namespace FSMobileApp.Views
 			return Application.Current.Resources[key];
 		}
 
-        private WorkOrderBaseView_ViewModel viewModel;
 
         private DataTemplate CreateDeleteMaterialItemTemplate()
         {

@@ -37,7 +37,7 @@ namespace FSMobileApp.Views
         /// <summary>
         /// The base view uses this name to identify the page.
         /// </summary>
-        public override string CurrentPage
+        public string CurrentPage
         {
             get { return "ServiceAgreementEquipmentView"; }
         }

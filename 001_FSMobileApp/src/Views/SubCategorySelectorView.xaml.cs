@@ -260,29 +260,6 @@ namespace FSMobileApp.Views
 		}
 
         /// <summary>
-        /// Two constructors differ only in the category type handed to the view model; the
-        /// remaining setup is repeated and has to be kept in step between them.
-        /// </summary>
-        public SubCategorySelectorView(Category category)
-        {
-            InitializeComponent();
-            BindingContext = new SubCategorySelectorViewModel(category, CloseServiceBookDialog);
-            // A missing or non-Color resource leaves the scrollbar at default(Color) rather than
-            // throwing.
-            scrollBarColor.Color = ((Resources["DarkestGrayColor"]) as Color?) ?? default;
-            Error_numeric.Keyboard = GetKeyBoardInt(false);
-            Error_symbol.Keyboard = GetKeyBoardInt(true);
-        }
-
-        public SubCategorySelectorView(AsphaltCategory category)
-        {
-            InitializeComponent();
-            BindingContext = new SubCategorySelectorViewModel(category, CloseServiceBookDialog);
-            scrollBarColor.Color = ((Resources["DarkestGrayColor"]) as Color?) ?? default;
-            Error_numeric.Keyboard = GetKeyBoardInt(false);
-            Error_symbol.Keyboard = GetKeyBoardInt(true);
-        }
-        /// <summary>
         /// Width is reported through property change, so the dialog width is recomputed on every
         /// layout change of this view.
         /// </summary>
@@ -314,11 +291,6 @@ namespace FSMobileApp.Views
         }
         void AnnexCategoryHasError_Toggled(object sender, ToggledEventArgs e)
         {
-        }
-        void CommonDialogOnTouched(object sender, TouchEventArgs e)
-        {
-            // Leaving the touch unhandled lets it pass on to the controls underneath.
-            e.Handled = false;
         }
         async void SecondCommentsTextUpdated(object sender, EventArgs e)
         {
