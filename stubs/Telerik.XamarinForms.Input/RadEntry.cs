@@ -4,5 +4,8 @@ using Xamarin.Forms;
 
 namespace Telerik.XamarinForms.Input
 {
-    public class RadEntry : Entry { }
+    public class RadEntry : Entry
+    {
+        public string WatermarkText { get => Placeholder; set => Placeholder = value; }
+    }
 }

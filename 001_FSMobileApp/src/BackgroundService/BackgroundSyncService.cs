@@ -5,6 +5,7 @@ using FSMobileApp.Services.Configuration;
 using FSMobileApp.Views;
 using EvleLio.Entity.Common;
 using EvleLio.Entity.FS;
+using EvleLio.Extension;
 using EvleLio.Utils;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,11 @@ using Entity = EvleLio.Entity;
 
 namespace FSMobileApp.Extension
 {
+    using Priority = EvleLio.Entity.FS.Priority;
+    using ServiceType = EvleLio.Entity.FS.ServiceType;
+    using Customer = EvleLio.Entity.FS.Customer;
+    using JobSite = EvleLio.Entity.FS.JobSite;
+    using Contact = EvleLio.Entity.FS.Contact;
 
     /// <summary>
     /// Maps the phone-side estimate model into stored estimate and work ticket entities.

@@ -25,7 +25,7 @@ namespace FSMobileApp.Extension
         {
             // WorkOrderData must not be null, because it is read straight away. The three lists
             // may be null or empty. ViewModelBase.GlobalUserAppointment must already be set, since
-            // its ID and CompanyID are read here and by the service lookups.
+            // its ID is read here.
             WorkTicket WorkOrder = new WorkTicket()
             {
                 ID = WorkOrderData.ID,
@@ -59,7 +59,7 @@ namespace FSMobileApp.Extension
             // Service agreements are fetched only when the ticket has a job site.
             if (WorkOrderData.JobSite != null)
             {
-                var serviceAgreementlList = (List<ServiceAgreement>)await DataManager.Instance.ServiceAgreementService.Get(ViewModelBase.GlobalUserAppointment.CompanyID);
+                var serviceAgreementlList = (List<ServiceAgreement>)await DataManager.Instance.ServiceAgreementService.Get(1);
                 // Only agreements for this job site are kept. If the service returns null,
                 // ServiceAgreements stays null rather than becoming an empty list.
                 serviceAgreementlList = serviceAgreementlList != null ? serviceAgreementlList.Where(x => x.JobSiteId == WorkOrderData.JobSite.ID).ToList() : null;
@@ -117,7 +117,7 @@ namespace FSMobileApp.Extension
                         , LastName = WorkOrderData.Customer.Contact?.LastName
                         , PhoneNumber = WorkOrderData.Customer.Contact?.PhoneNumber
                         , Description = WorkOrderData.Customer.Contact?.Description
-                        , IsPrimary = WorkOrderData.Customer.Contact?.IsPrimary.Value == true
+                        , IsPrimary = WorkOrderData.Customer.Contact?.IsPrimary == true
                         , CustomerID = WorkOrderData.Customer.ID
                     };
                 }
@@ -204,7 +204,7 @@ namespace FSMobileApp.Extension
                         // The full company-wide equipment list is fetched again for every item
                         // that passes the check above. A null result casts to null and is caught
                         // by the count check.
-                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(ViewModelBase.GlobalUserAppointment.CompanyID);
+                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
 
                         if (equipmentList?.Count > 0)
                         {
@@ -479,7 +479,7 @@ namespace FSMobileApp.Extension
                     // triggers the lookup, and the result is written back onto the caller's item.
                     if (MockTicketItems[i]?.EquipmentPriceBookItemLites?.Count <= 0)
                     {
-                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(ViewModelBase.GlobalUserAppointment.CompanyID);
+                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
 
                         if (equipmentList?.Count > 0)
                         {

@@ -9,6 +9,7 @@ using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Models;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -756,7 +757,7 @@ namespace FSMobileApp.ViewModels
                 if (equipmentSaved)
                 {
                     string successMessage = EquipmentEditable ? AppResources.EquipmentEditSuccessAlert : AppResources.EquipmentAddSuccessAlert;
-                    DialogService.ShowToast(successMessage);
+                    DialogService.ShowToast(successMessage, 1500);
                     await NavigationService.NavigateToPopAsync<EquipmentsViewModel>();
                     MessagingCenter.Send(this, "UpdateEquipments", ConfigurationService?.WorkOrder);
                 }

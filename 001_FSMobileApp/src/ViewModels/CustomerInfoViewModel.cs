@@ -439,7 +439,7 @@ namespace FSMobileApp.ViewModels
                                     }
                                     else
                                     {
-                                        await workTicketService.SaveOfflineTransactions(workTicket.ID, ConstantVariables.OperationType.Working);
+                                        await workTicketService.SaveOfflineTransactions(workTicket.ID, ConstantVariables.OperationType.Working, EvleLio.Utils.WorkOrderSubEntity.NONE);
                                     }
                                     // The local sub-status becomes working whether the call went
                                     // online or offline, and whatever the server returned. If no

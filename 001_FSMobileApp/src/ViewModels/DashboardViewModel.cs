@@ -15,6 +15,7 @@ using Telerik.XamarinForms.Primitives.SlideView.Commands;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Utils;
+using EvleLio.Extension;
 
 using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Services.WorkTicket;
@@ -372,7 +373,7 @@ namespace FSMobileApp.ViewModels
             MessagingCenter.Unsubscribe<SyncService, bool>(this, "FailedTransactionsMessage");
             MessagingCenter.Subscribe<SyncService, bool>(this, "FailedTransactionsMessage", async (sender, arg) =>
             {
-                DialogService.ShowToast(AppResources.TransferFailedError);
+                DialogService.ShowToast(AppResources.TransferFailedError, 1500);
             });
 
             MessagingCenter.Unsubscribe<SyncService, Tuple<Guid, Guid, string>>(this, "UpdateDashboardAfterSync");
@@ -655,7 +656,7 @@ namespace FSMobileApp.ViewModels
 
                             if (_workTicket != null)
                             {
-                                var paids = await syncService.GetTotalPaidsFromDB(_workTicket);
+                                await syncService.GetTotalPaidsFromDB(_workTicket);
                                 // Totals and linked equipment are rebuilt from the local store
                                 // before mapping, so the resend carries the current local figures.
                                 await syncService.PerformedCalculations(_workTicket);

@@ -21,8 +21,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using CodeTypeSystem = EvleLio.Entity.FS.CodeTypeSystem;
 using EvleLio.Entity.FS.Estimate;
+using EvleLio.Extension;
 using Attachment = FSMobileApp.Models.Email.Attachment;
 using TicketAttachment = FSMobileApp.Models.Ticket.Attachment;
 
@@ -164,8 +166,9 @@ namespace FSMobileApp.ViewModels
         /// <summary>
         /// AddValidations runs first so the four validatable fields exist before values are
         /// assigned to them. The type of navigationData picks the source: Tuple&lt;Guid, string&gt;
-        /// loads from the email service, and Tuple&lt;Guid, bool&gt; loads an estimate email and
-        /// sets IsEstimate from the bool. Any other value leaves the fields empty.
+        /// loads from the email service, a Guid alone (FinishPay's work order ID) loads that work
+        /// order's invoice email the same way, and Tuple&lt;Guid, bool&gt; loads an estimate email
+        /// and sets IsEstimate from the bool. Any other value leaves the fields empty.
         /// </summary>
         public override async Task Initialize(object navigationData = null)
         {
@@ -173,6 +176,8 @@ namespace FSMobileApp.ViewModels
             NavBackTitle = AppResources.CancelNavTitle;
             backTaps = 0;
             AddValidations();
+            if (navigationData is Guid workOrderId)
+                navigationData = Tuple.Create(workOrderId, "Invoice");
             if (navigationData is Tuple<Guid, string> tuple)
             {
                 var emailData = await emailService.GetEmailContent(tuple.Item1, tuple.Item2);
@@ -313,7 +318,7 @@ namespace FSMobileApp.ViewModels
                     {
                         // Stops at the first bad address; isValid here means an invalid address
                         // was found.
-                        isValid = Email.Validate(email) ? false : true;
+                        isValid = new IsValidEmailRule<string>().Check(email) ? false : true;
                         if (isValid)
                             break;
                     }
@@ -359,10 +364,10 @@ namespace FSMobileApp.ViewModels
             };
             if (!string.IsNullOrEmpty(FromEmail.Value) && !string.IsNullOrEmpty(ToEmail.Value))
             {
-                // Email.Validate returns true for a valid address while CheckToEmail returns true
-                // for an invalid list, so this branch runs only when both From and To are bad and
-                // shows the single combined message in place of two.
-                if (!Email.Validate(FromEmail.Value) && CheckToEmail(ToEmail.Value))
+                // IsValidEmailRule.Check returns true for a valid address while CheckToEmail
+                // returns true for an invalid list, so this branch runs only when both From and To
+                // are bad and shows the single combined message in place of two.
+                if (!new IsValidEmailRule<string>().Check(FromEmail.Value) && CheckToEmail(ToEmail.Value))
                 {
                     validationMessage += (string.IsNullOrEmpty(validationMessage) ? "" : "\n") + AppResources.EmailsValidateValidation;
                     FromEmail.IsValid = false;

@@ -8,6 +8,7 @@ using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

@@ -49,8 +49,13 @@ using Newtonsoft.Json;
 using Plugin.SimpleAudioPlayer;
 using System.Runtime.InteropServices;
 using FSMobileApp.Models.User;
+using EvleLio.Extension;
 using EstimateOption = FSMobileApp.Models.Estimate.EstimateOption;
 using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using ItemLinkedEquipment = FSMobileApp.Models.Ticket.ItemLinkedEquipment;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
+using Payment = FSMobileApp.Models.Ticket.Payment;
+using EstimateLite = EvleLio.Entity.FS.Estimate.EstimateLite;
 
 namespace FSMobileApp.ViewModels
 {
@@ -320,7 +325,7 @@ namespace FSMobileApp.ViewModels
 
         public ICommand BackPressed => new Command(async () => await BackToHomePressed());
 
-        public ICommand SaveCommand => new Command(async () => await SaveEstimate(true));
+        public ICommand SaveCommand => new Command(async () => await DoneClicked(true));
 
 		public string PopupTitle
         {
@@ -605,54 +610,18 @@ namespace FSMobileApp.ViewModels
         }
 
         /// <summary>
-        /// navigationData must be a Tuple of the work order, the estimate (null means a new
-        /// estimate), the editable flag and the estimate-appointment flag. A different shape throws
-        /// InvalidCastException. The ticket itself comes from the cached item, not from the tuple.
+        /// navigationData is the Tuple that InitializeOptionData reads: the work order, the
+        /// estimate (null means a new estimate), the editable flag and the estimate-appointment
+        /// flag. A different shape leaves the screen untouched. The ticket is loaded from the
+        /// local database by the work order's TicketID.
         /// </summary>
         public override async Task Initialize(object navigationData)
         {
-            var tuple = (Tuple<WorkOrder, EvleLio.Entity.FS.Estimate.Estimate, bool, bool>)navigationData;
-            Mode = tuple.Item1.Mode;
-            IsEditable = tuple.Item3;
-            IsEstimateAppointment = tuple.Item4;
-            WorkOrderData = TicketService.CachedItem;
-            BackTextViewMode = $"{AppResources.Estimate} (Ticket #{WorkOrderData.TicketNumber})";
-
-            await SetPriorityDepartmentList();
-
-            await SetTicketValues();
             CheckConnection();
-
-            if (tuple.Item2 == null)
-            {
-                IsNewEstimate = true;
-                SelectedEstimate = new Models.Estimate.Estimates();
-                EstimateServiceTypes = ListFactory.GetEstimateServiceTypes();
-                // New estimates default to service type "plan" for appointments and "plus"
-                // otherwise, matched ignoring case. If the code is not in the list, the type stays
-                // null.
-                SelectedEstimateServiceType = EstimateServiceTypes?.FirstOrDefault(x => String.Equals(x.Code, (IsEstimateAppointment ? "plan" : "plus"), StringComparison.OrdinalIgnoreCase));
-
-                SelectedEstimate.ServiceTypeCode = SelectedEstimateServiceType?.Code;
-                SelectedEstimate.ServiceTypeDesc = SelectedEstimateServiceType?.Description;
-                // The customer status alert only runs for new estimates, and for a jobsite it
-                // checks the location record instead of the customer.
-                CustomerStatusAlert(IsJobsite ? WorkOrderData?.Location : WorkOrderData?.Customer);
-            }
-            else
-            {
-                IsNewEstimate = false;
-                // Existing estimates look up their service type by the stored Type code, ignoring
-                // case.
-                SelectedEstimateServiceType = ListFactory.GetEstimateServiceTypes().FirstOrDefault(x => String.Equals(x.Code, tuple.Item2.Type, StringComparison.OrdinalIgnoreCase));
-            }
-
-            await CheckServiceAgreements();
-            await Load(tuple);
+            await InitializeOptionData(navigationData);
             // Every property change on the loaded estimate re-checks the details tab's dirty state
             // and the Present visibility. Initialize runs again after presenting and after sync,
             // and each run attaches this to the object then held in Estimate.
-            Estimate = SelectedEstimate;
             if (Estimate != null)
                 Estimate.PropertyChanged += (object sender, System.ComponentModel.PropertyChangedEventArgs e) =>
                 {
@@ -718,255 +687,6 @@ namespace FSMobileApp.ViewModels
             return true;
         }
         /// <summary>
-        /// Saves a new estimate, a new estimate appointment, or an update, depending on
-        /// IsNewEstimate and IsEstimateAppointment. IsNavigate false keeps the user on this page,
-        /// which the Present flow relies on.
-        /// </summary>
-        public async Task SaveEstimate(bool IsNavigate = true)
-        {
-            IsBusy = true;
-
-            // A blank subject is replaced with placeholder text before the length check, so an
-            // empty subject never blocks saving.
-            if (string.IsNullOrEmpty(Estimate?.Subject?.Trim()))
-                Estimate.Subject = AppResources.TxtReplaceEnterSubject;
-            // Subjects longer than LongTextEditorMaximumLength after trimming are rejected with an
-            // alert, and nothing is sent.
-            if (Estimate?.Subject?.Trim()?.Length <= AppConstants.LongTextEditorMaximumLength)
-            {
-                // With no department chosen, this falls back to the one matching the General
-                // Maintenance description or that DepartID. It stays null if neither exists.
-                if (SelectedDepartment == null)
-                    SelectedDepartment = Departments.FirstOrDefault(x => string.Equals(x.DepartDesc, AppResources.MBDepartmentGeneralMaintenance, StringComparison.OrdinalIgnoreCase) || String.Equals(x.DepartID, "120001", StringComparison.OrdinalIgnoreCase));
-
-
-                // Schedule fields are kept only when both the date and the start time are present.
-                // Otherwise all of them are cleared, so a half-entered schedule is never saved.
-                if (Estimate?.Date != null && Estimate?.StartTime != null)
-                {
-                    Estimate.EndDate = Estimate.Date;
-
-                    if (string.IsNullOrEmpty(Estimate?.MinuteDuration))
-                    {
-                        Estimate.HourDuration = "";
-                        Estimate.MinuteDuration = "";
-                    }
-                    else
-                        Estimate.Duration = $"{Estimate?.HourDuration}:{Estimate?.MinuteDuration}:00";
-
-                    // Builds the start moment from the date plus the time of day in StartTime. For
-                    // example, a Date at midnight with StartTime "9:30 AM" gives that day at
-                    // 09:30:00. DateTime.Parse uses the current culture and throws on text it
-                    // cannot read.
-                    DateTime startDateTime = (DateTime)Estimate.Date;
-                    DateTime startTime = DateTime.Parse(Estimate?.StartTime);
-
-                    startDateTime = startDateTime.AddHours(startTime.Hour);
-                    startDateTime = startDateTime.AddMinutes(startTime.Minute);
-                    startDateTime = startDateTime.AddSeconds(startTime.Second);
-
-                    // End and EndDate both start equal to Start, so an empty or zero duration
-                    // saves a zero-length slot.
-                    Estimate.End = startDateTime;
-
-                    Estimate.Start = startDateTime;
-                    Estimate.EndDate = startDateTime;
-                    if (!String.IsNullOrEmpty(Estimate.Duration))
-                    {
-                        // Duration has the form "H:M:00", so index 0 is hours and index 1 is
-                        // minutes. Both must be integer text here, because int.Parse throws on an
-                        // empty part.
-                        string[] hourMinArray = Estimate.Duration.Split(':');
-                        if (int.Parse(hourMinArray[0]) > 0 || int.Parse(hourMinArray[1]) > 0)
-                        {
-                            // For example, a start of 09:00 with Duration "1:45:00" gives End
-                            // 10:45, and EndDate gets the same 1:45 added, so it is also 10:45.
-                            Estimate.End = startDateTime.AddHours(int.Parse(hourMinArray[0]));
-                            Estimate.End = ((DateTime)Estimate.End).AddMinutes(int.Parse(hourMinArray[1]));
-
-                            var difference = (DateTime)Estimate.End - (DateTime)Estimate.Start;
-
-                            Estimate.EndDate = Estimate.EndDate.Value.Add(difference);
-                        }
-                    }
-                }
-                else
-                {
-                    Estimate.MinuteDuration = "";
-                    Estimate.HourDuration = "";
-                    Estimate.Duration = "";
-                    Estimate.Date = null;
-                    Estimate.StartTime = null;
-                    Estimate.End = null;
-                    Estimate.EndDate = null;
-                }
-
-                // For a jobsite, the location ID goes into CustomerID and LocationID is left
-                // empty.
-                SelectedEstimate.CustomerID = IsJobsite ? WorkOrderData?.LocationID : WorkOrderData?.CustomerID;
-                SelectedEstimate.LocationID = IsJobsite ? null : WorkOrderData?.LocationID;
-                SelectedEstimate.IdDepartment = SelectedDepartment?.DepartID;
-                SelectedEstimate.Type = SelectedEstimateServiceType?.Code;
-                SelectedEstimate.TicketID = TicketId;
-                SelectedEstimate.PriorityDesc = SelectedPriority?.Description;
-                // Without a selected priority, the fixed default key is sent.
-                SelectedEstimate.IdPriority = SelectedPriority?.Key ?? "10001";
-                if (IsNewEstimate)
-                {
-                    if (!IsEstimateAppointment)
-                    {
-                        Estimates estimate = new Estimates();
-                        // The service receives a copy, not SelectedEstimate itself, and the copy
-                        // is flagged for total calculation.
-                        estimate.CopyEstimateToNew(SelectedEstimate);
-                        estimate.IsTotalCalculationNeed = true;
-                        var serviceResult = await EstimateService.AddEstimate(estimate);
-
-                        if (serviceResult.Code == HttpCode.OK)
-                        {
-                            var estimate2 = serviceResult.Result;
-                            SetFSLogUserAction(LogUserActionEO.Save_Estimate);
-
-                            // When staying on the page, the estimate is reloaded by its new ID and
-                            // IsNewEstimate is cleared, so the next save takes the update path
-                            // instead of creating a duplicate.
-                            if (IsNavigate)
-                                await CheckAndMoveBackToEstimateList();
-                            else
-                            {
-                                IsNewEstimate = false;
-                                Estimate = await TicketService.GetEstimate(estimate2.ID);
-                                CachedInstanceMethods.IsListUpdateRequiredForTicket = true;
-                                CachedInstanceMethods.IsMapUpdateRequiredForTicket = true;
-                            }
-                            // When the ticket has no location, the cached ticket's Location is
-                            // cleared to match.
-                            if (WorkOrderData.LocationID == Guid.Empty)
-                                TicketService.CachedItem.Location = null;
-                            DataManager.Instance.EstimateLiteService.AddEstimateAppointmentToLocal(serviceResult.Result, WorkOrderData, IsEstimateAppointment);
-                           await Task.Run(async () => await SyncRequestResponse.Sync(SyncType.UpdateEstimate, WorkOrderData.ID));
-                        }
-                        else
-                            await DialogService.ShowAlertAsync(serviceResult?.Message, AppResources.LoginErrorText, AppResources.OkButtonText);
-                    }
-                    else
-                    {
-                        DateTime? start = null;
-                        DateTime? end = null;
-                        decimal hr;
-                        decimal min;
-                        bool isConverted = decimal.TryParse(SelectedEstimate.HourDuration, out hr);
-                        bool isParsed = decimal.TryParse(SelectedEstimate.MinuteDuration, out min);
-                        // TryParse leaves 0 when the text does not parse. Start and End are set
-                        // only when a date and start time exist and hours or minutes are below 1.
-                        // Otherwise the appointment is created with both null. For example, hours
-                        // "2" and minutes "0" give End = Start + 2h.
-                        if ((hr < 1 || min < 1) && !String.IsNullOrEmpty(SelectedEstimate.StartTime) && SelectedEstimate.Date.HasValue)
-                        {
-                            DateTime startDateTime = (DateTime)SelectedEstimate.Date;
-                            DateTime startTime = DateTime.Parse(SelectedEstimate.StartTime);
-
-                            startDateTime = startDateTime.AddHours(startTime.Hour);
-                            startDateTime = startDateTime.AddMinutes(startTime.Minute);
-                            startDateTime = startDateTime.AddSeconds(startTime.Second);
-
-                            start = startDateTime;
-                            end = startDateTime;
-
-                            if (hr > 0)
-                                end = start.Value.AddHours((double)hr);
-                            if (min > 0)
-                                end = end.Value.AddMinutes((double)min);
-                        }
-
-                        EvleLio.Entity.FS.AppointmentService appointment = new EvleLio.Entity.FS.AppointmentService()
-                        {
-                            Name = SelectedEstimate?.Subject,
-                            IDPriority = SelectedPriority?.Key ?? "10001",
-                            TypeCode = SelectedEstimateServiceType?.Code,
-                            ServiceTypeCode = SelectedEstimateServiceType?.Code,
-                            Duration = $"{SelectedEstimate?.HourDuration}:{SelectedEstimate?.MinuteDuration}:00",
-                            Description = SelectedEstimate?.JobDescription,
-                            IsApplyServiceAgreement = true,
-                            CategoryCode = "Estimate",
-                            ParentId = TicketId,
-                            CustomerID = IsJobsite ? (Guid?)null : WorkOrderData?.CustomerID,
-                            LocationID = IsJobsite ? WorkOrderData?.LocationID : (Guid?)null,                            
-                            Start = start,
-                            End = end
-                        };
-        
-                       
-                        var serviceResult = await ConfigurationService?.CreateAppointment(appointment);
-                        if (serviceResult?.Code == HttpCode.OK)
-                        {
-                            EvleLio.Entity.FS.Estimate.Estimate estimate = new EvleLio.Entity.FS.Estimate.Estimate();
-                            estimate.CopyEstimateToNew(SelectedEstimate);
-                            // The local estimate takes the new appointment's Id, so the local row
-                            // and the server appointment share one ID for later lookups and syncs.
-                            estimate.ID = serviceResult.Result.Id;
-                            estimate.Duration = $"{SelectedEstimate?.HourDuration}:{SelectedEstimate?.MinuteDuration}:00";
-                            estimate.IdPriority = appointment.IDPriority;
-                            await DataManager.Instance.EstimateService.CreateFromOnlineToLocal(estimate);
-                            SetFSLogUserAction(LogUserActionEO.Save_Estimate);
-                            // The appointment itself syncs first, by its own Id. The ticket's
-                            // estimates sync after local storage has been updated.
-                            await Task.Run(async () => await SyncRequestResponse.Sync(SyncType.AppointmentService, serviceResult.Result.Id));
-
-                            if (IsNavigate)
-                                await CheckAndMoveBackToEstimateList();
-                            else
-                            {
-                                IsNewEstimate = false;
-                                Estimate = await TicketService.GetEstimate(serviceResult.Result.Id);
-                                CachedInstanceMethods.IsListUpdateRequiredForTicket = true;
-                                CachedInstanceMethods.IsMapUpdateRequiredForTicket = true;
-                            }
-                            if (WorkOrderData.LocationID == Guid.Empty)
-                                TicketService.CachedItem.Location = null;
-                            DataManager.Instance.EstimateLiteService.AddEstimateAppointmentToLocal(serviceResult.Result, WorkOrderData, IsEstimateAppointment);
-                            await Task.Run(async () => await SyncRequestResponse.Sync(SyncType.UpdateEstimate, WorkOrderData.ID));
-                        }
-                        else
-                            await DialogService.ShowAlertAsync(serviceResult?.Message, AppResources.LoginErrorText, AppResources.OkButtonText);
-
-                       
-                    }
-                   
-                }
-                else
-                {
-                    // Updates send SelectedEstimate directly. Refresh flags are set whether or not
-                    // the page navigates, but the save is logged only when it stays.
-                    var serviceResult = await EstimateService.UpdateEstimate(SelectedEstimate);
-
-                    if (serviceResult.Code == HttpCode.OK)
-                    {
-                        if (IsNavigate)
-                            await CheckAndMoveBackToEstimateList();
-                        else
-                        {
-                            IsNewEstimate = false;
-                            SetFSLogUserAction(LogUserActionEO.Save_Estimate);
-                        }
-                        CachedInstanceMethods.IsListUpdateRequiredForTicket = true;
-                        CachedInstanceMethods.IsMapUpdateRequiredForTicket = true;
-                        if (WorkOrderData.LocationID == Guid.Empty)
-                            TicketService.CachedItem.Location = null;
-                        DataManager.Instance.EstimateLiteService.UpdateLocalByEstimateID(serviceResult.Result, WorkOrderData);
-                       await Task.Run(async () => await SyncRequestResponse.Sync(SyncType.UpdateEstimate, WorkOrderData.ID));
-                    }
-                    else
-                        await DialogService.ShowAlertAsync(serviceResult?.Message, AppResources.LoginErrorText, AppResources.OkButtonText);
-                }
-            }
-            else
-            {
-                await DialogService.ShowAlertAsync(AppResources.MBSubjectLengthValidation, AppResources.LoginErrorText, AppResources.OkButtonText);
-            }
-            IsBusy = false;
-        }
-        /// <summary>
         /// async void, so exceptions here are not seen by the command. presentTaps keeps a second
         /// tap from starting a parallel present.
         /// </summary>
@@ -1002,7 +722,7 @@ namespace FSMobileApp.ViewModels
             // just saved.
             if (IsEditChangedDirty)
             {
-                await SaveEstimate(IsNavigate: false);
+                await DoneClicked(IsNavigate: false);
                 detailedEstimate = await DataManager.Instance.EstimateService.GetEstimateWithOptions(Estimate?.ID);
 
                 if (detailedEstimate != null)
@@ -2059,7 +1779,7 @@ namespace FSMobileApp.ViewModels
                 }
 
                 // ...and finally reset value for priceOverride to false
-                await Utility.ApplyPriceOverride(WorkTicketItems?.ToList());
+                await Utility.ApplyPriceOverride(WorkTicketItems?.ToList(), null);
 
                 SetPriceOverrideID(alreadyPriceOverrideModel.ID);
             }
@@ -2200,7 +1920,7 @@ namespace FSMobileApp.ViewModels
                     // Here the detail constant comes first and Mode precedes the item, unlike the
                     // service and material tuples. When there is no job site, a new random ID is
                     // passed in its place.
-                    await NavigationService.NavigateToAsync<LabourItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.LabourItem,
+                    await NavigationService.NavigateToAsync<LabourItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.EstimateLabourItemDetail,
                                                                                               Mode,
                                                                                               MaterialRequiredList,
                                                                                               workTicketItem,
@@ -2231,7 +1951,7 @@ namespace FSMobileApp.ViewModels
                                                                                         WorkOrderData.WorkOrderType) as object, false);
                     break;
                 case 4:
-                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.ServiceAgreementItem,
+                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.EstimateServiceAgreementItemDetail,
                                                                                         Mode,
                                                                                         MaterialRequiredList,
                                                                                         workTicketItem,
@@ -3015,7 +2735,7 @@ namespace FSMobileApp.ViewModels
             attachment.WorkTicketID = SelectedEstimateOption.ID;
             await NavigationService.NavigateToAsync<SingleImageEditViewModel>(
                 new Tuple<FileData, WorkOrderMode, ObservableCollection<FileData>, bool>
-                     (attachment, WorkOrderMode.View, AttachmentsForCarousel, true), isModalAnimationEnable: false);
+                     (attachment, WorkOrderMode.View, AttachmentsForCarousel, true), false);
             viewImageTaps = 0;
         }
 
@@ -3519,7 +3239,7 @@ namespace FSMobileApp.ViewModels
                     // When offline, the transaction is recorded and the files are stored locally
                     // with IsOffline set. IsSuccess stays false, so the carousel is not refreshed
                     // on this path.
-                    await estimateService.SaveOfflineTransactions(this.SelectedEstimateOption.ID, "SaveEstimateAttachments");
+                    await estimateService.SaveOfflineTransactions(this.SelectedEstimateOption.ID, "SaveEstimateAttachments", null);
                     var list = new List<EvleLio.Entity.FS.OfflineAttachments>();
                     foreach (var item in attachmentfiles.GroupBy(x => x.Description))
                     {
@@ -3763,7 +3483,7 @@ namespace FSMobileApp.ViewModels
 
         public ICommand DiscountSelectionCommand => new Command(() => this.DiscountClicked());
 
-        public ICommand TotalPaidCommand => new Command(async () => await this.TotalPaidClicked());
+        public ICommand TotalPaidCommand => new Command(async () => await this.OnTotalPaidEvent());
 
         public ICommand WarrantyCommand => new Command(() => this.WarrantyClicked());
 
@@ -3964,36 +3684,6 @@ namespace FSMobileApp.ViewModels
                 LoggerService.ACTrackEvent(AnalyticsConstants.EstimateOption_View, "Open Discount Selector");
                 // The chosen discount comes back through the "DiscountObject" message.
                 await this.NavigationService.NavigateToAsync<DiscountSelectorViewModel>(this.TotalAmount, false);
-            }
-        }
-
-        /// <summary>
-        /// On Total Paid field clicked
-        /// </summary>
-        /// <returns>Task</returns>
-        private async Task TotalPaidClicked()
-        {
-            if (IsEditable)
-            {
-                LoggerService.ACTrackEvent(AnalyticsConstants.EstimateOption_View, "Open Total Paid Popup");
-                await NavigationService.NavigateToPopupAsync<TotalPaidPopupViewModel>(SelectedEstimateOption?.TotalPaid, popupData: new PopupDTO()
-                {
-                    Message = AppResources.TotalPaid,
-                    TopHeaderTitle = AppResources.Cancel,
-                    BottomLeftButtonTitle = AppResources.Cancel,
-                    BottomRightButtonClicked = (totalPaid) =>
-                    {
-                        // TotalPaid must be set before the remaining balance is worked out,
-                        // because that balance is calculated from this option.
-                        SelectedEstimateOption.TotalPaid = (decimal)totalPaid;
-
-                        // Update remaining balance
-                        SelectedEstimateOption.RemainingBalance = ticketService.CalculateRemainingBalance(SelectedEstimateOption, Estimate);
-
-                        // Make Save button for Adjust Tab enable
-                        ToggleTotalSaveButton();
-                    }
-                });
             }
         }
 
@@ -4258,7 +3948,7 @@ namespace FSMobileApp.ViewModels
 
                 this.SelectedEstimateOption = GetEstimateOption(optionNo);
 
-                await PrefillEstimateDetailsTab();
+                await AssignRelatedEntitiesNames();
                 await GetOptionItems(optionNo);
                 await GetActiveServiceAgreements(serviceAgreementService);
                 await AttachmentsInitialize();
@@ -4267,7 +3957,11 @@ namespace FSMobileApp.ViewModels
             }
         }
 
-        public async Task DoneClicked()
+        /// <summary>
+        /// Saves the estimate. IsNavigate false keeps the user on this page, which the Present
+        /// flow relies on.
+        /// </summary>
+        public async Task DoneClicked(bool IsNavigate = true)
         {
             LoggerService.ACTrackEvent("EstimateOption_View", "Saved Pressed");
             Xamarin.Forms.DependencyService.Get<IKeyboardHelper>().HideKeyboard();
@@ -4609,7 +4303,7 @@ namespace FSMobileApp.ViewModels
             }
         }
 
-        public async void deletePricebookLaborAttachment(FSMobileApp.Models.Ticket.WorkTicketItem item)
+        public async void DeletePricebookAttachments(FSMobileApp.Models.Ticket.WorkTicketItem item)
         {
             if (PricebookAttachmentsForCarousel?.Count > 0)
             {

@@ -68,6 +68,17 @@ using static EvleLio.Utils.DataManager;
 using FSMobileApp.Services.Configuration;
 using EstimateOption = FSMobileApp.Models.Estimate.EstimateOption;
 using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using EvleLio.Extension;
+using Application = Xamarin.Forms.Application;
+using Payment = FSMobileApp.Models.Ticket.Payment;
+using PaidDetail = FSMobileApp.Models.Ticket.PaidDetail;
+using ItemLinkedEquipment = FSMobileApp.Models.Ticket.ItemLinkedEquipment;
+using Priority = FSMobileApp.Models.Ticket.Priority;
+using ServiceType = FSMobileApp.Models.Ticket.ServiceType;
+using PromisedTime = FSMobileApp.Models.Ticket.PromisedTime;
+using EstimateLite = EvleLio.Entity.FS.Estimate.EstimateLite;
+using CodeTypeSystem = EvleLio.Entity.FS.CodeTypeSystem;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
 
 namespace FSMobileApp.ViewModels
 {
@@ -519,6 +530,64 @@ namespace FSMobileApp.ViewModels
         /// </summary>
         private int priceBookSelectorTaps = 0;
         private int navigateDetailTaps = 0;
+        private int materialSelectorTaps = 0;
+        private int warrantyTaps = 0;
+        private int viewImageTaps = 0;
+        private int selectImageTaps = 0;
+
+        private ITicketService ticketService;
+        private IDownloader downloader;
+        private SignaturePadView Signature;
+        public bool IsAttachmentDescriptionEdit;
+        bool IsAttachmentTabDirty;
+
+        private string cancelTitle;
+        private bool isPriceOverride;
+        private ObservableCollection<WorkTicketItem> ticketItems;
+        private int itemsCount;
+        private bool isListExpanded;
+        private bool isPriceOverrideTextVisibility;
+        private string noteText;
+        private bool notePopup;
+
+        private bool showMaterials;
+        private int matItemsCount;
+        private MaterialsRequired matItemToDelete;
+        private bool showMatPopup;
+        private bool showMatNotDeletePopup;
+        private ObservableCollection<MaterialsRequired> materialRequiredList;
+        private bool editDescriptionTextPopup;
+        private bool isMatItemsListVisible;
+        private bool isMatListExpanded;
+
+        private bool isAttachmentPresentTextVisible;
+        private bool isPricebookPresentTextVisible;
+        private ObservableCollection<TicketAttachment> mockAttachments;
+        private int attachmentCount;
+        private int index;
+        private ObservableCollection<FileData> attachmentsForCarousel;
+        private ObservableCollection<TicketAttachment> pricebookItemsAttachments;
+        private int pricebookItemAttachmentCount;
+        private int pricebookItemsindex;
+        private ObservableCollection<Attachment> pricebookAttachmentsForCarousel;
+        private Attachment editAttachment;
+        private FileData editImageAttachment;
+        private ObservableCollection<EstimateAttachmentModel> commonAttachments;
+        private int automationIndexInsideAttachment;
+        private int automationIndexOutsideAttachment;
+        private int automationIndexInsideAttachmentPricebook;
+        private int automationIndexOutsideAttachmentPricebook;
+
+        private double totalAmount;
+        private ImageSource techSignImage;
+        private ImageSource customerSignImage;
+        private bool isWarrantyTermsExist;
+        private bool signaturePopup;
+        private bool isCustomer;
+        private string signatureText;
+        private Func<Task<string>> signatureFunc;
+        private ValidatableObject<string> _CustSignature = new ValidatableObject<string>();
+        private string customerSignBtnTitle;
 
         public EstimatePresentationViewModel(IServiceAgreementService serviceAgreementService, ITicketService ticketService, IEstimateService estimateService, IWorkTicketService workTicketService)
         {
@@ -551,19 +620,19 @@ namespace FSMobileApp.ViewModels
         /// Each getter creates a new Command. Repeat taps are therefore blocked by the tap counters
         /// on the view model, not by the command.
         /// </summary>
-        public ICommand ApproveEstimateCommand => new Command(async () => await ApproveEstimateClicked());
+        public ICommand ApproveEstimateCommand => new Command(async () => await ApprovedClicked());
 
-        public ICommand DeclineEstimateCommand => new Command(async () => await DeclineEstimateClicked());
+        public ICommand DeclineEstimateCommand => new Command(async () => await DeclineEventAsync());
 
         public ICommand EmailEstimateCommand => new Command(() => EmailEstimateClicked());
 
-        public ICommand CompleteEstimateCommand => new Command(async () => await CompleteEstimateClicked());
+        public ICommand CompleteEstimateCommand => new Command(async () => await OnCompleteTapped());
 
-        public ICommand ConvertEstimateCommand => new Command(async () => await ConvertEstimateClicked());
+        public ICommand ConvertEstimateCommand => new Command(async () => await ConvertClickedAsync());
 
         public ICommand UndoApprovalCommand => new Command(async () => await UndoApprovalClicked());
 
-        public ICommand UndoDeclineCommand => new Command(async () => await UndoDeclineClicked());
+        public ICommand UndoDeclineCommand => new Command(async () => await UndoDeclinedClicked());
 
         public ICommand BackPressed => new Command(async () => await BackToHomePressed());
 
@@ -977,7 +1046,7 @@ namespace FSMobileApp.ViewModels
 
 		public ICommand ConvertToWorkOrderCommand
 		{
-			get => new Command(async () => await ConvertToWorkOrder());
+			get => new Command(() => ConvertClicked());
 		}
 
 		public ICommand MergeToWorkOrderCommand
@@ -1058,7 +1127,7 @@ namespace FSMobileApp.ViewModels
 				}
 				// Multi support is enabled only when there are more than 99 items.
 				var supportsMulti = WorkTicketItems?.Count > 99;
-				await FindMaterialItemAssociates(pricebookItemIds, workOrderItemIds, supportsMulti);
+				await AddMaterialRequired(workOrderItemIds, pricebookItemIds, supportsMulti);
 			}
 		}
 
@@ -1161,12 +1230,12 @@ namespace FSMobileApp.ViewModels
 			// The previous status is kept so it can be restored if saving the work order fails.
 			var previousStatus = Estimate?.Status;
 			var previousStatusID = Estimate?.StatusID;
-			var savedEstimate = await EstimateStatusChangeToConverted(previousStatus, previousStatusID, currentWorkOrderData);
+			var savedEstimate = await SaveEstimateInLocalDb(currentWorkOrderData, previousStatusID, previousStatus);
 			if (savedEstimate != null)
 			{
 				await UpdateStatusIds();
 				var workOrderItems = EstimateItemMergedWorkOrder(savedEstimate, workItems);
-				var workOrderMaterialItems = await MaterialRequiredItems();
+				var workOrderMaterialItems = await LoadMaterialsRequired();
 				List<FileData> fileData = new List<FileData>();
 				var attachments = await DataManager.Instance.WorkTicketService.GetWorkTicketAttachmentsByTicketID(TicketId);
 				if (attachments?.Count > 0)
@@ -1769,7 +1838,7 @@ namespace FSMobileApp.ViewModels
                     // The tuple shape differs per target. Labour and service-agreement lead with a
                     // WorkOrderItemDetail, while service and material lead with a bool. When there
                     // is no job site, a fresh Guid.NewGuid() is passed in its place.
-                    await NavigationService.NavigateToAsync<LabourItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(ConstantVariables.WorkOrderItemDetail.DetailTime, Mode, MaterialRequiredList, item1, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
+                    await NavigationService.NavigateToAsync<LabourItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(ConstantVariables.WorkOrderItemDetail.EstimateLabourItemDetail, Mode, MaterialRequiredList, item1, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
                     break;
                 case WorkTicketItemType.Service:
                     // This static flag is set before the navigation call, so it is already in
@@ -1781,7 +1850,7 @@ namespace FSMobileApp.ViewModels
                     await NavigationService.NavigateToAsync<MaterialItemViewModel>(new Tuple<bool, WorkTicketItem, WorkOrderMode, ObservableCollection<MaterialsRequired>, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(false, item1, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
                     break;
                 case WorkTicketItemType.ServiceAgreement:
-                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, Guid, bool>(ConstantVariables.WorkOrderItemDetail.DetailServiceAgreement, Mode, MaterialRequiredList, item1, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), IsPriceOverride), false);
+                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, Guid, bool>(ConstantVariables.WorkOrderItemDetail.EstimateServiceAgreementItemDetail, Mode, MaterialRequiredList, item1, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), IsPriceOverride), false);
                     break;
             }
 
@@ -2945,7 +3014,7 @@ namespace FSMobileApp.ViewModels
 					BackTextViewMode = AppResources.CancelNavTitle;
 				}
 
-				Mode = IsEditable ? WorkOrderMode.EstimateCreateOrEdit : WorkOrderMode.ViewOnly;
+				Mode = IsEditable ? WorkOrderMode.Edit : WorkOrderMode.View;
 
 				IsNewEstimate = data.Item2 == null;
 				Estimate = data.Item2?.ToAutoMap<Models.Estimate.Estimates>();
@@ -2980,7 +3049,7 @@ namespace FSMobileApp.ViewModels
 				IsDepartmentEnabled = Estimate?.DepartmentID == null;
 				AlreadySaveSignatures();
 				AddValidations();
-				await PrefillEstimateDetailsTab();
+				await LoadSelectedEstimate();
 				await GetOptionItems(optionNo);
 				await GetActiveServiceAgreements(serviceAgreementService);
 				await AttachmentsInitialize();
@@ -3310,7 +3379,7 @@ namespace FSMobileApp.ViewModels
                 {
                     Estimate = savedEstimate?.ToAutoMap<Models.Estimate.Estimates>();
 
-                    DialogService.ShowToast(AppResources.EstimateCompleteSuccess);
+                    DialogService.ShowToast(AppResources.EstimateCompleteSuccess, 1500);
 
                     // Read before conversion so the assigned user and session flag carry over to
                     // the new lite record.
@@ -3425,7 +3494,7 @@ namespace FSMobileApp.ViewModels
                 && (Estimate?.UserAppointments == null || Estimate?.UserAppointments?.Count() == 0))
             {
                 convertTaps = 0;
-                await DialogService.ShowAlertAsync(AppResources.OfflineErrorAlert);
+                await DialogService.ShowAlertAsync(AppResources.OfflineErrorAlert, "", AppResources.OkButtonTitle);
             }
             else
             {
@@ -3434,14 +3503,14 @@ namespace FSMobileApp.ViewModels
                     // A work order gets the merge-only message; any other order type gets the
                     // general cannot-convert message.
                     string message = WorkOrderData?.WorkOrderType == WorkOrderType.WorkOrder ? AppResources.CanNotConvertOnlyMergeError : AppResources.CanNotConvertEstimateError;
-                    await DialogService.ShowAlertAsync(message);
+                    await DialogService.ShowAlertAsync(message, "", AppResources.OkButtonTitle);
 
                     convertTaps = 0;
                 }
                 else if (!statusList.Contains(Estimate?.Status))
                 {
                     convertTaps = 0;
-                    await DialogService.ShowAlertAsync(AppResources.NewWorkOrderValidationMsg);
+                    await DialogService.ShowAlertAsync(AppResources.NewWorkOrderValidationMsg, "", AppResources.OkButtonTitle);
                 }
                 else
                 {
@@ -3568,7 +3637,7 @@ namespace FSMobileApp.ViewModels
                         Estimate.Status = currentEstimateStatus;
                         Estimate.TempCustomerSignImg = Estimate.CustomerSignImg = customerSign;
                         AlreadySaveSignatures();
-                        await DialogService.ShowAlertAsync(AppResources.EstimateUndoApproveFail);
+                        await DialogService.ShowAlertAsync(AppResources.EstimateUndoApproveFail, "", AppResources.OkButtonTitle);
                     }
 
                     IsBusy = false;
@@ -3576,7 +3645,7 @@ namespace FSMobileApp.ViewModels
             }
             else
             {
-                await DialogService.ShowAlertAsync(string.Format(AppResources.EstimateUndoApprovalFailed, Estimate?.Status, statusText));
+                await DialogService.ShowAlertAsync(string.Format(AppResources.EstimateUndoApprovalFailed, Estimate?.Status, statusText), "", AppResources.OkButtonTitle);
             }
             undoApprovalTaps = 0;
         }
@@ -3811,7 +3880,7 @@ namespace FSMobileApp.ViewModels
             if (SelectedPromisedTimeType?.ID != null && Estimate != null)
             {
                 Estimate.PromisedTime = new PromisedTime();
-                Estimate.PromisedTime.ID = SelectedPromisedTimeType?.ID;
+                Estimate.PromisedTime.ID = SelectedPromisedTimeType.ID;
                 Estimate.PromisedTime.PromisedName = SelectedPromisedTimeType?.Name;
                 Estimate.PromisedTime.PromisedStartTime = SelectedPromisedTimeType?.BeginTime;
                 Estimate.PromisedTime.PromisedEndTime = SelectedPromisedTimeType?.EndTime;
@@ -3839,8 +3908,8 @@ namespace FSMobileApp.ViewModels
             var userAppointment = savedEstimate?.UserAppointments?.FirstOrDefault();
             if (userAppointment != null)
             {
-                userAppointment.Status = ConstantVariables.UserAppointmentStatus.Completed;
-                userAppointment.SubStatus = ConstantVariables.UserAppointmentSubStatus.ReadyForReview;
+                userAppointment.Status = ConstantVariables.WorkOrderStatus.Completed;
+                userAppointment.SubStatus = ConstantVariables.WorkOrderSubStatus.ReadyForReview;
             }
 
             string errormessage = null;
@@ -3871,7 +3940,7 @@ namespace FSMobileApp.ViewModels
                 {
                     #region when account has user appointment behaviour then we need to check existing OfflineTransactions is available if yes then delete that data
                     var offlineTransactions = await DataManager.Instance.OfflineTransactionService.GetAllWithChildren(x => x.EntityID == savedEstimate.ID);
-                    var transactions = offlineTransactions?.Where(x => x.TransactionType == ConstantVariables.OfflineTransactionsType.EditEstimate)?.ToList();
+                    var transactions = offlineTransactions?.Where(x => x.TransactionType == ConstantVariables.TransactionType.EditEstimate)?.ToList();
                     if (transactions != null && transactions.Count > 0)
                     {
                         await DataManager.Instance.OfflineTransactionService.DeleteAllWithChildren(transactions);
@@ -3880,7 +3949,7 @@ namespace FSMobileApp.ViewModels
                 }
 
                 //Below code part is for when network not available and user operate as Saving Estimate To Server
-                await (estimateService?.SaveOfflineTransactions(IsEstimateAppointment ? savedEstimate.ID : WorkOrderData.ID, operationType: ConstantVariables.OperationType.EstimateComplete, estimateId: savedEstimate.ID, userAppointmentId: savedEstimate?.UserAppointmentId));
+                await (estimateService?.SaveOfflineTransactions(IsEstimateAppointment ? savedEstimate.ID : WorkOrderData.ID, operation: ConstantVariables.OperationType.EstimateComplete, estimateId: savedEstimate.ID, userAppointmentId: savedEstimate?.UserAppointmentId));
             }
             #endregion
 
@@ -3971,9 +4040,9 @@ namespace FSMobileApp.ViewModels
                     {
                         //Below code part is for when network not available and user operate as Estimate To Work Ticket Creation
                         await (workTicketService?.SaveOfflineTransactions
-                                                                (entityID: newWO.ID, 
-                                                                 operationType: ConstantVariables.OperationType.CreateWorkOrder, 
-                                                                 subEntity: EvleLio.Utils.WorkOrderSubEntity.NONE, toggleOffline: true,
+                                                                (workTicketID: newWO.ID, 
+                                                                 operation: ConstantVariables.OperationType.CreateWorkOrder, 
+                                                                 subEntity: EvleLio.Utils.WorkOrderSubEntity.NONE, isCreateWorkOrder: true,
                                                                  userAppointmentId: newWO.UserAppointmentId));
                     }
 

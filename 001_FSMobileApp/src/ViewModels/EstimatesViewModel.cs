@@ -11,6 +11,7 @@ using FSMobileApp.Services.Estimate;
 using FSMobileApp.Services.SyncService;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

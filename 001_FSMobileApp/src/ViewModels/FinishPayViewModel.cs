@@ -22,7 +22,10 @@ using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.Services.Ticket;
 using FSMobileApp.Extension;
 using EvleLio.Models;
+using EvleLio.Extension;
 using PaidDetail = FSMobileApp.Models.Ticket.PaidDetail;
+using Discount = FSMobileApp.Models.Ticket.Discount;
+using Payment = FSMobileApp.Models.Ticket.Payment;
 
 namespace FSMobileApp.ViewModels
 {
@@ -735,7 +738,7 @@ namespace FSMobileApp.ViewModels
                                 {
                                     // Labour lines are always shown as Completed on this screen,
                                     // with their status IDs looked up from the local database.
-                                    if (item.ItemType == (int)ItemType.Labour)
+                                    if (item.ItemType == (int)ConstantVariables.PriceBookItemType.LaborItem)
                                     {
                                         item.WorkStatusName = "Completed";
                                         item.WorkStatusCode = ConstantVariables.GetStatus(item.WorkStatusName);
@@ -1290,7 +1293,7 @@ namespace FSMobileApp.ViewModels
                             // Cleared after the reload, so nothing the reload sets can leave the
                             // screen flagged as changed.
                             IsSaveVisible = false;
-                            this.DialogService.ShowToast(AppResources.SaveSuccessAlert);
+                            this.DialogService.ShowToast(AppResources.SaveSuccessAlert, 1500);
                         }
                         catch (Exception ex)
                         {

@@ -7,6 +7,7 @@ using FSMobileApp.Extension;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
+using EvleLio.Extension;
 
 namespace FSMobileApp.ViewModels
 {

@@ -10,6 +10,7 @@ using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Extension;
 using EvleLio.Utils;
 using EvleLio.Entity.FS;
+using EvleLio.Extension;
 using System.Linq;
 using FSMobileApp.Services.WorkTicketAttachments;
 using FSMobileApp.Services.Ticket;
@@ -312,7 +313,7 @@ namespace FSMobileApp.ViewModels
             {
                 return;
             }
-            LoggerService.ACTrackEvent(LoggerService.PageNames.IMAGES, "Back", null);
+            LoggerService.ACTrackEvent(IMAGES, "Back", null);
             Device.BeginInvokeOnMainThread(async () => await NavigationService.NavigateToPopAsync<WorkOrderDetailsViewModel>());
             backTaps = 0;
         }
@@ -326,7 +327,7 @@ namespace FSMobileApp.ViewModels
             {
                 return;
             }
-            LoggerService.ACTrackEvent(LoggerService.PageNames.IMAGES, "Open Add Image", null);
+            LoggerService.ACTrackEvent(IMAGES, "Open Add Image", null);
             // This one-shot subscription removes itself after the first update from the add
             // screen.
             MessagingCenter.Unsubscribe<AddImagesViewModel, WorkOrder>(this, "UpdateFiles");
@@ -349,7 +350,7 @@ namespace FSMobileApp.ViewModels
             {
                 return;
             }
-            LoggerService.ACTrackEvent(LoggerService.PageNames.IMAGES, "Open Single Image Edit", null);
+            LoggerService.ACTrackEvent(IMAGES, "Open Single Image Edit", null);
             await NavigationService.NavigateToAsync<SingleImageEditViewModel>(Tuple.Create(attachment, WorkOrderMode.View, AttachmentsForCarousel, false), false);
             viewImageTaps = 0;
         }
@@ -377,7 +378,7 @@ namespace FSMobileApp.ViewModels
             {
                 return;
             }
-            LoggerService.ACTrackEvent(LoggerService.PageNames.IMAGES, "Edit Image", null);
+            LoggerService.ACTrackEvent(IMAGES, "Edit Image", null);
             await NavigationService.NavigateToAsync<SingleImageEditViewModel>(Tuple.Create(attachment, Mode, AttachmentsForCarousel, false), false);
             editTaps = 0;
         }
@@ -397,7 +398,7 @@ namespace FSMobileApp.ViewModels
             {
                 return;
             }
-            LoggerService.ACTrackEvent(LoggerService.PageNames.IMAGES, "Delete Image", null);
+            LoggerService.ACTrackEvent(IMAGES, "Delete Image", null);
             // The guard was already taken, so it is released here before returning.
             if (attachment == null)
             {
@@ -457,7 +458,7 @@ namespace FSMobileApp.ViewModels
                         try
                         {
                             var ticket = await WorkOrderData.ToDBWorkTicket(null, null, new List<FileData> { attachment }, null);
-                            var result = await DataManager.Instance.WorkTicketService.UpdateWorkTicket(ticket, false);
+                            await DataManager.Instance.WorkTicketService.UpdateWorkTicket(ticket, false);
                         }
                         catch (Exception ex)
                         {

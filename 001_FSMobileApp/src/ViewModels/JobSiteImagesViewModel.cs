@@ -11,6 +11,7 @@ using FSMobileApp.Services.JobSite;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using EvleLio.Extension;
 
 namespace FSMobileApp.ViewModels
 {

@@ -16,10 +16,13 @@ using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Models;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Equipment = FSMobileApp.Models.Ticket.Equipment;
 using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using JobSite = EvleLio.Entity.FS.JobSite;
+using ItemLinkedEquipment = FSMobileApp.Models.Ticket.ItemLinkedEquipment;
 
 namespace FSMobileApp.ViewModels
 {
@@ -979,7 +982,7 @@ namespace FSMobileApp.ViewModels
                 try
                 {
                     var argument = new Tuple<string, string>(ImagePath, WorkTicketItemDetail.ItemNumber);
-                    await NavigationService.NavigateToAsync<ImageWebViewModel>(argument, addToNavStackRemovingOthers: false);
+                    await NavigationService.NavigateToAsync<ImageWebViewModel>(argument, false);
                 }
                 catch (Exception ex)
                 {

@@ -12,6 +12,7 @@ using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using EvleLio.Extension;
 
 namespace FSMobileApp.ViewModels
 {

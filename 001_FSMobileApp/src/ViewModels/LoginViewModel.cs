@@ -23,6 +23,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using SettingsService = FSMobileApp.Services.Settings.ISettingsService;
+using User = EvleLio.Entity.FS.User;
 
 namespace FSMobileApp.ViewModels
 {

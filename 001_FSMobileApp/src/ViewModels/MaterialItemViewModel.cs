@@ -16,6 +16,7 @@ using EvleLio.Utils;
 using FSMobileApp.Extension;
 using EvleLio.Models;
 using EvleLio.Entity.FS.Estimate;
+using EvleLio.Extension;
 using FSMobileApp.Services.ServiceAgreement;
 using System.ComponentModel;
 using Microsoft.AppCenter.Crashes;
@@ -926,7 +927,7 @@ namespace FSMobileApp.ViewModels
             // Agreements apply only when one covers the item's category, the item is not itself an
             // agreement line, its standard price is above zero and it is not excluded.
             if (saCategories != null && saCategories.Count() > 0 &&
-                WorkTicketItemDetail.ItemType != (int)TicketItemType.ServiceAgreement &&
+                WorkTicketItemDetail.ItemType != (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem &&
                 WorkTicketItemDetail.StandardPrice > decimal.Zero && !WorkTicketItemDetail.IsAgreementExcluded)
             {
                 IsAgreementHandShakeGreyOut = false;

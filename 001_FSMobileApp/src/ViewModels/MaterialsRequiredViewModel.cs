@@ -13,10 +13,12 @@ using EvleLio.Utils;
 using EvleLio.Models;
 using FSMobileApp.Models.Material;
 using EvleLio.Entity.FS;
+using EvleLio.Extension;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.ViewModels.Base;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
 
 namespace FSMobileApp.ViewModels
 {

@@ -22,6 +22,7 @@ using System.Data;
 using EvleLio.Entity.FS;
 using EvleLio.Models;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using static FSMobileApp.ViewModels.Base.ConstantVariables;
 using static Telerik.XamarinForms.DataControls.ListView.ListViewLoadOnDemandCollection;
 using FSMobileApp.Helpers;
@@ -563,7 +564,7 @@ namespace FSMobileApp.ViewModels
             {
                 item.ItemEdited = true;
             }
-            if (item.ItemType == (int)PriceBookItemType.ServiceAgreement)
+            if (item.ItemType == (int)PriceBookItemType.ServiceAgreementItem)
             {
                 if (item.Quantity > CART_SERVICE_AGREEMENT_MAX_LIMIT)
                     item.Quantity = CART_SERVICE_AGREEMENT_MAX_LIMIT;
@@ -622,11 +623,11 @@ namespace FSMobileApp.ViewModels
                 var message = AppResources.ConfirmItemDelete;
                 // Each kind of line gets its own confirmation text: a price-overriding agreement,
                 // a completed non-agreement line, or any other line.
-                if (item.ItemType == (int)PriceBookItemType.ServiceAgreement && item.IsUsedToOverridePrice)
+                if (item.ItemType == (int)PriceBookItemType.ServiceAgreementItem && item.IsUsedToOverridePrice)
                 {
                     message = AppResources.RemoveServiceItemStaticLabel;
                 }
-                else if (item.ItemType != (int)PriceBookItemType.ServiceAgreement)
+                else if (item.ItemType != (int)PriceBookItemType.ServiceAgreementItem)
                 {
                     if (string.Equals(item.WorkStatusCode?.ToLower(), "completed"))
                     {
@@ -712,7 +713,7 @@ namespace FSMobileApp.ViewModels
         /// </summary>
         private async Task RemovedAppliedServiceAgreement(WorkTicketItem workItem)
         {
-            if (workItem.IsUsedToOverridePrice && workItem.ItemType == (int)PriceBookItemType.ServiceAgreement)
+            if (workItem.IsUsedToOverridePrice && workItem.ItemType == (int)PriceBookItemType.ServiceAgreementItem)
             {
 
                 if (parentInstance is WorkOrderDetailsViewModel _viewmodel)
@@ -900,10 +901,10 @@ namespace FSMobileApp.ViewModels
         /// </summary>
         private void UpdatePricebookItemQuantity(PriceBookLineItem arg)
         {
-            var itemToUpdate = ObservablePricebookItems?.FirstOrDefault(x => (x as SelectorTemplateClass).Item?.ID == arg.ID);
+            var itemToUpdate = ObservablePricebookItems?.FirstOrDefault(x => ((x as SelectorTemplateClass).Item as PriceBookLineItem)?.ID == arg.ID);
             if (itemToUpdate is SelectorTemplateClass template)
             {
-                var item = template.Item?.Item;
+                var item = (template.Item as PriceBookLineItem)?.Item;
                 if (item != null)
                 {
                     item.QuantityValue = arg.Item.QuantityValue;
@@ -1438,7 +1439,7 @@ namespace FSMobileApp.ViewModels
 
         private bool AlreadyExitItem(PriceBookLineItem priceBookLineItem)
         {
-            return ObservablePricebookItems.FirstOrDefault(x => (x as SelectorTemplateClass).Item?.ID == priceBookLineItem.ID) != null ? true : false;
+            return ObservablePricebookItems.FirstOrDefault(x => ((x as SelectorTemplateClass).Item as PriceBookLineItem)?.ID == priceBookLineItem.ID) != null ? true : false;
         }
 
         /// <summary>
@@ -1879,7 +1880,7 @@ namespace FSMobileApp.ViewModels
                             }
                             var workTicketItem = await Utility.GetWorkTicketPricebookItem(priceBookItem, priceItemsLastCounter);
                             // An agreement line is stored as completed as soon as it is saved.
-                            if(workTicketItem.ItemType == (int)PriceBookItemType.ServiceAgreement)
+                            if(workTicketItem.ItemType == (int)PriceBookItemType.ServiceAgreementItem)
                             {
                                 workTicketItem.WorkStatusName = "Completed";
                                 workTicketItem.WorkStatusCode = ConstantVariables.GetStatus(workTicketItem.WorkStatusName);
@@ -2092,15 +2093,15 @@ namespace FSMobileApp.ViewModels
                     await NavigationService.NavigateToAsync<LabourItemViewModel>(Tuple.Create<ConstantVariables.WorkOrderItemDetail, PriceBookLineItem, bool, PriceBookSubCategorySelectorViewModel, ObservableCollection<WorkTicketItem>, Guid>
                         (ConstantVariables.WorkOrderItemDetail.PriceBookSelector, lineItem, isNavigateFromScanner, this, CartItems, JobSite?.ID ?? Guid.NewGuid()), false);
                     break;
-                case (int)ConstantVariables.PriceBookItemType.FixedService:
+                case (int)ConstantVariables.PriceBookItemType.ServiceItem:
 
                     await NavigationService.NavigateToAsync<ServiceItemViewModel>(Tuple.Create<bool, PriceBookLineItem, bool, PriceBookSubCategorySelectorViewModel, ObservableCollection<WorkTicketItem>, Guid>(false, lineItem, isNavigateFromScanner, this, CartItems, JobSite?.ID ?? Guid.NewGuid()), false);
                     break;
-                case (int)ConstantVariables.PriceBookItemType.Material:
+                case (int)ConstantVariables.PriceBookItemType.MaterialItem:
                     await NavigationService.NavigateToAsync<MaterialItemViewModel>(Tuple.Create<bool, PriceBookLineItem, bool, PriceBookSubCategorySelectorViewModel, ObservableCollection<WorkTicketItem>, Guid>(false, lineItem, isNavigateFromScanner, this, CartItems, JobSite?.ID ?? Guid.NewGuid()), false);
                     break;
 
-                case (int)ConstantVariables.PriceBookItemType.ServiceAgreement:
+                case (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem:
                     await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create<ConstantVariables.WorkOrderItemDetail, PriceBookLineItem, bool, PriceBookSubCategorySelectorViewModel, ObservableCollection<WorkTicketItem>, bool>
                        (ConstantVariables.WorkOrderItemDetail.PriceBookSelector, lineItem, isNavigateFromScanner, this, CartItems, true), false);
                     break;

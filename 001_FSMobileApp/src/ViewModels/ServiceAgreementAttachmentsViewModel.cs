@@ -14,7 +14,9 @@ using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.JobSite;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace FSMobileApp.ViewModels
 {

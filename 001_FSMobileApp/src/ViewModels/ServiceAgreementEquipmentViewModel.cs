@@ -3,13 +3,14 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using System.Collections.ObjectModel;
 using FSMobileApp.Models.Ticket;
 using EvleLio.Utils;
 using FSMobileApp.Extension;
 using EvleLio.Entity.FS;
 using Equipment = FSMobileApp.Models.Ticket.Equipment;
-using ServiceAgreementEquipment = FSMobileApp.Models.Ticket.ServiceAgreementEquipment;
+using ServiceAgreementEquipment = EvleLio.Entity.FS.ServiceAgreementEquipment;
 
 namespace FSMobileApp.ViewModels
 {

@@ -1374,7 +1374,7 @@ namespace FSMobileApp.ViewModels
                     {
                         int index = Attachments.Where(x => x.IsDocument == false).IndexOf(SelectedAttachment);
                         Tuple<string, string, ObservableCollection<Attachment>, int> tuple = new Tuple<string, string, ObservableCollection<Attachment>, int>(ImagePath, WorkTicketItemDetail.ItemNumber, Attachments, index);
-                        await NavigationService.NavigateToAsync<ImageWebViewModel>(tuple, isModalPage: false);
+                        await NavigationService.NavigateToAsync<ImageWebViewModel>(tuple, false);
                     }
                     else
                     {
@@ -1398,7 +1398,7 @@ namespace FSMobileApp.ViewModels
                         else
                         {
                             Tuple<string, string> tuple = new Tuple<string, string>(ImagePath, WorkTicketItemDetail.ItemNumber);
-                            await NavigationService.NavigateToAsync<ImageWebViewModel>(tuple, isModalPage: false);
+                            await NavigationService.NavigateToAsync<ImageWebViewModel>(tuple, false);
                         }
                     }
                 }

@@ -18,6 +18,7 @@ using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Models;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Microsoft.AppCenter.Analytics;
 using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
@@ -25,6 +26,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Equipment = FSMobileApp.Models.Ticket.Equipment;
 using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
+using CodeTypeSystem = FSMobileApp.Models.Ticket.CodeTypeSystem;
+using ItemLinkedEquipment = FSMobileApp.Models.Ticket.ItemLinkedEquipment;
 
 namespace FSMobileApp.ViewModels
 {
@@ -696,8 +700,8 @@ namespace FSMobileApp.ViewModels
                 int maxReq = 9999;
                 // Quantity changes rescale materials only for a work-order item that has
                 // associated materials. They are skipped for price book search and for
-                // non-inventory items.
-                if (arg is WorkTicketItem ticketItem && MaterialAssociatesList?.Count > 0 && !IsNavigateFromPricebookSearch && ticketItem.ItemType != (int)PriceBookItemTypeEnum.NonInventory)
+                // labour items.
+                if (arg is WorkTicketItem ticketItem && MaterialAssociatesList?.Count > 0 && !IsNavigateFromPricebookSearch && ticketItem.ItemType != (int)ConstantVariables.PriceBookItemType.LaborItem)
                 {
                     // Materials are matched by parent item ID and by line counter, so two lines of
                     // the same price book item on one ticket keep separate materials. A null
@@ -706,7 +710,7 @@ namespace FSMobileApp.ViewModels
 
                     for (int i = 0; i < associatedMaterialsList?.Count; i++)
                     {
-                        if (ticketItem.ItemType == (int)PriceBookItemTypeEnum.AssemblyWithInventoryDetails)
+                        if (ticketItem.ItemType == (int)ConstantVariables.PriceBookItemType.ServiceItem)
                         {
                             // A material with no initial per-unit requirement keeps its current
                             // Required value.
@@ -717,9 +721,9 @@ namespace FSMobileApp.ViewModels
                             var newRequired = (associatedMaterialsList[i]?.InitialRequired * ticketItem.Quantity) > maxReq ? maxReq : (associatedMaterialsList[i]?.InitialRequired) * ticketItem.Quantity;
                             associatedMaterialsList[i].Required = Convert.ToDecimal(newRequired);
                         }
-                        else if (ticketItem.ItemType == (int)PriceBookItemTypeEnum.Inventory)
+                        else if (ticketItem.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem)
                         {
-                            // For plain inventory items, Required follows the quantity one to one.
+                            // For material items, Required follows the quantity one to one.
                             associatedMaterialsList[i].Required = Convert.ToDecimal(ticketItem.Quantity);
                         }
                     }
@@ -835,9 +839,9 @@ namespace FSMobileApp.ViewModels
             // Only agreements covering this item's category are kept, one entry per agreement
             // item, even if the category is selected several times.
             selectedCategories = selectedCategories.Where(x => x.CategoryID == WorkTicketItemDetail.CategoryID).DistinctBy(x => x.ServiceAgreementItemId).ToList();
-            // Equipment headings, items with no standard price, and items excluded from agreements
-            // never show agreements.
-            if (selectedCategories != null && selectedCategories.Count() > 0 && WorkTicketItemDetail.ItemType != (int)PriceBookItemTypeEnum.EquipmentHeading && WorkTicketItemDetail.StandardPrice > 0 && !WorkTicketItemDetail.IsAgreementExcluded)
+            // Service agreement items, items with no standard price, and items excluded from
+            // agreements never show agreements.
+            if (selectedCategories != null && selectedCategories.Count() > 0 && WorkTicketItemDetail.ItemType != (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem && WorkTicketItemDetail.StandardPrice > 0 && !WorkTicketItemDetail.IsAgreementExcluded)
             {
                 IsAgreementHandShakeGreyOut = false;
                 IsAgreementHandShakeVisible = true;
@@ -1399,7 +1403,7 @@ namespace FSMobileApp.ViewModels
                         else
                         {
                             var documentArgs = Tuple.Create(ImagePath, WorkTicketItemDetail.ItemNumber);
-                            await NavigationService.NavigateToAsync<ImageWebViewModel>(documentArgs, isModalPushAnimated: false);
+                            await NavigationService.NavigateToAsync<ImageWebViewModel>(documentArgs, false);
                         }
                     }
                     else
@@ -1408,7 +1412,7 @@ namespace FSMobileApp.ViewModels
                         // image's position among images rather than among all attachments.
                         var index = Attachments.Where(x => !x.IsDocument).IndexOf(SelectedAttachment);
                         var imageArgs = Tuple.Create(ImagePath, WorkTicketItemDetail.ItemNumber, Attachments, index);
-                        await NavigationService.NavigateToAsync<ImageWebViewModel>(imageArgs, isModalPushAnimated: false);
+                        await NavigationService.NavigateToAsync<ImageWebViewModel>(imageArgs, false);
                     }
                 }
                 catch (Exception ex)
@@ -1453,9 +1457,9 @@ namespace FSMobileApp.ViewModels
             }
             LoggerService.ACTrackEvent(SERVICE_ITEM, "Open Delete Item Popup", null);
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
-            // A completed item, other than an equipment heading, is deleted right after the
+            // A completed item, other than a service agreement item, is deleted right after the
             // warning is confirmed. The regular delete popup is not used for it.
-            if (item.WorkStatusCode?.ToLower() == "completed" && item.ItemType != (int)PriceBookItemTypeEnum.EquipmentHeading)
+            if (item.WorkStatusCode?.ToLower() == "completed" && item.ItemType != (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem)
             {
                 if (await DialogService.ShowOptionsAlertAsync(AppResources.DeleteCompletedItemWarning, AppResources.Warning, AppResources.Yes, AppResources.No))
                 {

@@ -10,6 +10,7 @@ using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Views;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

@@ -9,6 +9,7 @@ using FSMobileApp.Views;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
 using EvleLio.Utils;
+using EvleLio.Extension;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -345,7 +346,7 @@ namespace FSMobileApp.ViewModels
                     // if it is reopened.
                     if (Attachment.IsOffline)
                     {
-                        DialogService.ShowToast(AppResources.ReopenAttachmentAlert);
+                        DialogService.ShowToast(AppResources.ReopenAttachmentAlert, 1500);
                         MessagingCenter.Send(this, "UpdateFiles", ConfigurationService?.WorkOrder);
                         await NavigationService.NavigateToPopAsync<ImagesViewModel>();
                         saveTaps = 0;
@@ -408,7 +409,7 @@ namespace FSMobileApp.ViewModels
                 }
                 if (dbWorkTicket != null)
                 {
-                    DialogService.ShowToast(AppResources.DescriptionUpdateSuccessAlert);
+                    DialogService.ShowToast(AppResources.DescriptionUpdateSuccessAlert, 1500);
                     // Tells the images list to refresh its files.
                     MessagingCenter.Send(this, "UpdateFiles", ConfigurationService?.WorkOrder);
                 }

@@ -27,6 +27,7 @@ using UserDialogs = Acr.UserDialogs.UserDialogs;
 using EvleLio.Entity.FS;
 using EvleLio.Utils;
 using EvleLio.Models;
+using EvleLio.Extension;
 using talrerio.im.Helpers;
 using MaterialItem = FSMobileApp.Models.Material.MaterialItem;
 namespace FSMobileApp.ViewModels
@@ -223,7 +224,9 @@ namespace FSMobileApp.ViewModels
             // adds nothing but still notifies and pops.
             this.MaterialRequiredList = parentInstance is MaterialsRequiredViewModel ? (parentInstance as MaterialsRequiredViewModel)?.MaterialRequiredList : (parentInstance as EstimateOptionViewModel)?.MaterialRequiredList;
             NavTitle = SelectedCategory == null ? AppResources.MaterialItemsTitle : SelectedCategory?.Name;
-            NavBackTitle = SelectedCategory == null ? AppResources.MaterialsRequired : SelectedCategory.Level == (int)FSMobileAppEnum.MaterialCategoryLevel.StockingLocation ? AppResources.MaterialSelectorTitle : SelectedCategory?.previousCategory;
+            // A level-2 category is a trade opened from the root page, so its back title names the
+            // selector. The root page's own category is built below without a level (0).
+            NavBackTitle = SelectedCategory == null ? AppResources.MaterialsRequired : SelectedCategory.Level == 2 ? AppResources.MaterialSelectorTitle : SelectedCategory?.previousCategory;
             NavSubTitle = SelectedCategory == null ? ConfigurationService.UserInfo?.SelectedLocation?.Name : string.Empty ?? string.Empty;
             SelectedLocationId = SelectedCategory == null ? ConfigurationService.UserInfo.SelectedLocation.LocationId : SelectedLocationId;
             SelectedLocationInMaterial = SelectedCategory == null ? ConfigurationService.UserInfo.SelectedLocation : SelectedLocationInMaterial;
@@ -365,9 +368,9 @@ namespace FSMobileApp.ViewModels
                 IsLoadOnDemandActive = true;
 
                 Limit = 10;
-                FrequentlyUsed = SelectedIndex == (int)FSMobileAppListViewEnum.SyncedMaterialFilterType;
+                FrequentlyUsed = SelectedIndex == 2;
                 IEnumerable<SelectorTemplateClass> MaterialItems;
-                if (SelectedIndex == (int)FSMobileAppListViewEnum.MaterialItemFilterType)
+                if (SelectedIndex == 1)
                 {
                     MaterialItems = LoadDataFilter(selectedMaterialList, SearchText).Result?.Skip(ItemOffset).Take(Limit).ToObservableCollection();
                     ItemOffset = Limit;
@@ -442,7 +445,7 @@ namespace FSMobileApp.ViewModels
                 items = null;
 
                 this.IsSearching = isSearching;
-                FrequentlyUsed = SelectedIndex == (int)FSMobileAppListViewEnum.SyncedMaterialFilterType;
+                FrequentlyUsed = SelectedIndex == 2;
 
                 // Frequently used shows items only; the Selected filter pages through the local
                 // picks. At trade level without a search, only categories are shown. Otherwise
@@ -452,7 +455,7 @@ namespace FSMobileApp.ViewModels
                     items = await GetMaterialItems(null, FrequentlyUsed, SearchText, IsSearching, false, Limit, ItemOffset);
                     ItemOffset = Limit;
                 }
-                else if (SelectedIndex == (int)FSMobileAppListViewEnum.MaterialItemFilterType)
+                else if (SelectedIndex == 1)
                 {
                     var filteredItems = await LoadDataFilter(selectedMaterialList, SearchText);
                     items = filteredItems?.Skip(ItemOffset).Take(Limit).ToObservableCollection();
@@ -746,7 +749,8 @@ namespace FSMobileApp.ViewModels
         }
         /// <summary>
         /// The parameter must be an int index into Filters. Other values, or an index with no
-        /// filter, are ignored.
+        /// filter, are ignored. The indexes follow IMaterialService.GetFilters: 0 All, 1 Selected
+        /// Items, 2 Frequently Used Items.
         /// </summary>
         void ApplyFilter(object parameter)
         {
@@ -762,17 +766,17 @@ namespace FSMobileApp.ViewModels
                     switch (SelectedIndex)
                     {
                         //All filter
-                        case (int)FSMobileAppListViewEnum.AllMaterialFilterType:
+                        case 0:
                             {
-                                NavBackTitle = SelectedCategory != null ? (SelectedCategory?.Level == (int)FSMobileAppEnum.MaterialCategoryLevel.Trade ? AppResources.MaterialsRequired : SelectedCategory.Level == (int)FSMobileAppEnum.MaterialCategoryLevel.StockingLocation ? AppResources.MaterialSelectorTitle : SelectedCategory?.previousCategory) : AppResources.MaterialsRequired;
+                                NavBackTitle = SelectedCategory != null ? (SelectedCategory?.Level == 0 ? AppResources.MaterialsRequired : SelectedCategory.Level == 2 ? AppResources.MaterialSelectorTitle : SelectedCategory?.previousCategory) : AppResources.MaterialsRequired;
 
-                                this.IsNavSubTitleShow = SelectedCategory != null ? (SelectedCategory?.Level == (int)FSMobileAppEnum.MaterialCategoryLevel.Trade ? true : false) : true;
+                                this.IsNavSubTitleShow = SelectedCategory != null ? (SelectedCategory?.Level == 0 ? true : false) : true;
 
                                 // OnEditing skips its reload while IsFilterApplied is set, so
                                 // clearing SearchText here does not start a second search.
                                 IsFilterApplied = true;
                                 SearchText = string.Empty;
-                                SelectedIndex = (int)FSMobileAppListViewEnum.AllMaterialFilterType;
+                                SelectedIndex = 0;
                                 // Leaving search mode through the All filter drops the current
                                 // picks.
                                 if (IsSearching)
@@ -785,7 +789,7 @@ namespace FSMobileApp.ViewModels
                             }
 
                         //Selected filter
-                        case (int)FSMobileAppListViewEnum.MaterialItemFilterType:
+                        case 1:
                             {
                                 IsFilterApplied = true;
                                 SearchText = string.Empty;
@@ -795,7 +799,7 @@ namespace FSMobileApp.ViewModels
                                 IsFilterApplied = false;
                                 break;
                             }
-                        case (int)FSMobileAppListViewEnum.SyncedMaterialFilterType:
+                        case 2:
                             {
                                 IsFilterApplied = true;
                                 SearchText = string.Empty;
@@ -831,8 +835,8 @@ namespace FSMobileApp.ViewModels
             {
                 IsNavSubTitleShow = true;
                 this.NavSubTitle = SelectedLocationInMaterial.Name;
-                SelectedIndex = SelectedIndex == (int)FSMobileAppListViewEnum.SyncedMaterialFilterType ? SelectedIndex : (int)FSMobileAppListViewEnum.AllMaterialFilterType;
-                ShowSelectedFilter = SelectedIndex == (int)FSMobileAppListViewEnum.SyncedMaterialFilterType ? true : false;
+                SelectedIndex = SelectedIndex == 2 ? SelectedIndex : 0;
+                ShowSelectedFilter = SelectedIndex == 2 ? true : false;
                 this.IsSearching = true;
                 selectedMaterialList?.Clear();
                 await LoadDataFirstTime(IsSearching, null);
@@ -945,7 +949,7 @@ namespace FSMobileApp.ViewModels
                                     isAlert = true;
                                     break;
                                 }
-                                var materialRequired = selectedMaterialList[i].GetMaterialRequiredItem(lineCounter);
+                                var materialRequired = Utility.GetMaterialRequiredItem(selectedMaterialList[i], lineCounter);
                                 materialRequired.IsDirty = true;
                                 MaterialRequiredList?.Add(materialRequired);
                             }

@@ -244,7 +244,7 @@ namespace FSMobileApp.ViewModels
             else
             {
                 // Clears ManualSyncList first so CancelSyncProcess resets every group.
-                if (await DialogService?.ShowOptionsAlertAsync(Utils.AppResources.LogoutAlert, "", Utils.AppResources.Yes, AppResources.No))
+                if (await DialogService?.ShowOptionsAlertAsync(AppResources.LogoutAlert, "", AppResources.Yes, AppResources.No))
                 {
                     confirmCancel = true;
                     ManualSyncList.Clear();

@@ -17,10 +17,15 @@ using EvleLio.Models;
 using FSMobileApp.Helpers;
 using FSMobileApp.Services.Ticket;
 using EvleLio.DatabaseService.FS;
+using EvleLio.Extension;
 using FSMobileApp.Services.ServiceAgreement;
 using FSMobileApp.Models.ServiceAgreements;
 using FSMobileApp.Views;
 using ServiceAgreement = FSMobileApp.Models.ServiceAgreements.ServiceAgreement;
+using ServiceAgreementItem = EvleLio.Entity.FS.ServiceAgreementItem;
+using CodeTypeSystem = EvleLio.Entity.FS.CodeTypeSystem;
+using Payment = FSMobileApp.Models.Ticket.Payment;
+using PaidDetail = FSMobileApp.Models.Ticket.PaidDetail;
 
 namespace FSMobileApp.ViewModels
 {
@@ -498,7 +503,7 @@ namespace FSMobileApp.ViewModels
             {
                 return new Command(async () =>
                 {
-                    await NavigateToSpecificView((int)ConstantVariables.CustomWorkOrderDetailMenu.CustomerInfo);
+                    await NavigateToSpecificView(1);
                 });
             }
         }
@@ -509,7 +514,7 @@ namespace FSMobileApp.ViewModels
             {
                 return new Command(async () =>
                 {
-                    await NavigateToSpecificView((int)ConstantVariables.CustomWorkOrderDetailMenu.MaterialRequired);
+                    await NavigateToSpecificView(3);
                 });
             }
         }
@@ -520,7 +525,7 @@ namespace FSMobileApp.ViewModels
             {
                 return new Command(async () =>
                 {
-                    await NavigateToSpecificView((int)ConstantVariables.CustomWorkOrderDetailMenu.Payment);
+                    await NavigateToSpecificView(5);
                 });
             }
         }
@@ -753,7 +758,7 @@ namespace FSMobileApp.ViewModels
             // Upper bound for a material's scaled Required quantity.
             int RequiredQuantityMax = 9999;
             // Labor items carry no materials to rescale.
-            if (arg != null && arg!.ItemType != (int)ConstantVariables.WorkOrderItemDetail.Labor)
+            if (arg != null && arg!.ItemType != (int)ConstantVariables.PriceBookItemType.LaborItem)
             {
                 if (MaterialRequiredList?.Count > 0)
                 {
@@ -763,7 +768,7 @@ namespace FSMobileApp.ViewModels
 
                     for (int i = 0; i < materialList?.Count; i++)
                     {
-                        if (arg!.ItemType == (int)ConstantVariables.WorkOrderItemDetail.Service)
+                        if (arg!.ItemType == (int)ConstantVariables.PriceBookItemType.ServiceItem)
                         {
                             // A zero InitialRequired leaves Required unchanged. Example:
                             // InitialRequired 3 with Quantity 5 gives 15. InitialRequired 2500
@@ -773,7 +778,7 @@ namespace FSMobileApp.ViewModels
                                 materialList[i].Required = Convert.ToDecimal(materialList[i]?.InitialRequired * arg.Quantity > RequiredQuantityMax ? RequiredQuantityMax : materialList[i]?.InitialRequired * arg.Quantity);
                             }
                         }
-                        else if (arg.ItemType == (int)ConstantVariables.WorkOrderItemDetail.Material)
+                        else if (arg.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem)
                         {
                             // A material line's own Required quantity mirrors the item quantity
                             // one to one.
@@ -1035,20 +1040,20 @@ namespace FSMobileApp.ViewModels
             WorkTicketItem wItem = Utility.GetWorkTicket(item);
             switch (item.ItemType)
             {
-                case (int)ConstantVariables.WorkOrderItemDetail.Service:
+                case (int)ConstantVariables.PriceBookItemType.ServiceItem:
                     ServiceItemViewModel.IsNavigateInitial = true;
                     // The tuple shape differs per screen and must match what that screen reads. A
                     // missing job site is replaced by a new random Guid.
                     await NavigationService.NavigateToAsync<ServiceItemViewModel>(Tuple.Create(true, wItem, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
                     break;
-                case (int)ConstantVariables.WorkOrderItemDetail.Labor:
-                    await NavigationService.NavigateToAsync<LabourItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.Material, Mode, MaterialRequiredList, wItem, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
+                case (int)ConstantVariables.PriceBookItemType.LaborItem:
+                    await NavigationService.NavigateToAsync<LabourItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.WorkOrderDetail, Mode, MaterialRequiredList, wItem, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
                     break;
-                case (int)ConstantVariables.WorkOrderItemDetail.Material:
+                case (int)ConstantVariables.PriceBookItemType.MaterialItem:
                     await NavigationService.NavigateToAsync<MaterialItemViewModel>(Tuple.Create(true, wItem, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
                     break;
-                case (int)ConstantVariables.WorkOrderItemDetail.AgreementService:
-                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.Material, Mode, MaterialRequiredList, wItem, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), IsPriceOverride), false);
+                case (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem:
+                    await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.WorkOrderDetail, Mode, MaterialRequiredList, wItem, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), IsPriceOverride), false);
                     break;
             }
             navigateDetailTaps = 0;
@@ -1163,7 +1168,7 @@ namespace FSMobileApp.ViewModels
                         item.WorkStatusName = ConstantVariables.GetStatus(arg.WorkStatusName);
                         item.WorkStatusID = await DataManager.Instance.TicketItemService.GetWorkStatusId(item.WorkStatusCode);
                     }
-                    if (arg.ItemType == (int)ConstantVariables.WorkOrderItemDetail.AgreementService)
+                    if (arg.ItemType == (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem)
                     {
                         // Editing an agreement item re-evaluates the override flag and marks the
                         // ticket unsaved.
@@ -1218,7 +1223,7 @@ namespace FSMobileApp.ViewModels
                     return;
                 }
             }
-            if (item.ItemType == (int)ConstantVariables.WorkOrderItemDetail.AgreementService)
+            if (item.ItemType == (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem)
             {
                 // Only the item currently overriding prices takes the override-removal path. Other
                 // agreement items skip the issued-material check.
@@ -1401,7 +1406,7 @@ namespace FSMobileApp.ViewModels
 
                     if (IsInternetAvailable)
                     {
-                        var tupleSavedTicket = await workTicketService.PutSubWorkTicketAsync(savedTicket, ConstantVariables.OperationType.Save, WorkOrderSubEntity.Default, silentSave: false);
+                        var tupleSavedTicket = await workTicketService.PutSubWorkTicketAsync(savedTicket, ConstantVariables.OperationType.Save, WorkOrderSubEntity.Default);
                         // When Item2 is true the save ends here, without a local update or a
                         // reload.
                         if (tupleSavedTicket.Item2)
@@ -1415,7 +1420,7 @@ namespace FSMobileApp.ViewModels
                     else
                     {
                         // Offline, the save is queued by ticket ID for later sending.
-                        await workTicketService.SaveOfflineTransactions(savedTicket.ID, ConstantVariables.OperationType.Save, WorkOrderSubEntity.Default, silentSave: false, null);
+                        await workTicketService.SaveOfflineTransactions(savedTicket.ID, ConstantVariables.OperationType.Save, WorkOrderSubEntity.Default);
                     }
                     if (savedTicket != null)
                     {
@@ -1548,7 +1553,7 @@ namespace FSMobileApp.ViewModels
         {
             // True only when this item is an agreement item and is flagged. The ticket is always
             // marked unsaved.
-            IsPriceOverride = WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == (int)ConstantVariables.WorkOrderItemDetail.AgreementService).Any(x => x.IsUsedToOverridePrice) ?? false;
+            IsPriceOverride = WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem).Any(x => x.IsUsedToOverridePrice) ?? false;
             SetPriceOverrideTextVisiblity();
             IsSaveVisible = true;
         }
@@ -1570,7 +1575,8 @@ namespace FSMobileApp.ViewModels
             bool result = true;
             switch (option)
             {
-                case (int)ConstantVariables.CustomWorkOrderDetailMenu.CustomerInfo:
+                //Customer Information
+                case 1:
                     if (IsEditable)
                     {
                         result = await Save();
@@ -1581,7 +1587,8 @@ namespace FSMobileApp.ViewModels
                         await this.NavigationService.RemoveLastFromBackStackAsync();
                     }
                     break;
-                case (int)ConstantVariables.CustomWorkOrderDetailMenu.MaterialRequired:
+                //Materials Required
+                case 3:
                     if (IsEditable)
                     {
                         result = await Save();
@@ -1592,7 +1599,8 @@ namespace FSMobileApp.ViewModels
                         await this.NavigationService.RemoveLastFromBackStackAsync();
                     }
                     break;
-                case (int)ConstantVariables.CustomWorkOrderDetailMenu.Payment:
+                //Finish and Pay
+                case 5:
                     if (IsEditable)
                     {
                         result = await Save();

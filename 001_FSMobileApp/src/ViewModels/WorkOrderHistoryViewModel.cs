@@ -12,6 +12,7 @@ using FSMobileApp.Services.WorkTicket;
 using FSMobileApp.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using EvleLio.Extension;
 
 namespace FSMobileApp.ViewModels
 {
@@ -183,7 +184,7 @@ namespace FSMobileApp.ViewModels
                 return;
             }
 
-            ACTrackEvent(LoggerService.WORK_ORDER_HISTORY, "Back", null);
+            LoggerService.ACTrackEvent(WORK_ORDER_HISTORY, "Back", null);
             RemoveDownloader();
             // Only queues the pop on the main thread. The method carries on before navigation
             // ends.
@@ -238,7 +239,7 @@ namespace FSMobileApp.ViewModels
                 return;
             }
 
-            ACTrackEvent(LoggerService.WORK_ORDER_HISTORY, "Preview Invoice", null);
+            LoggerService.ACTrackEvent(WORK_ORDER_HISTORY, "Preview Invoice", null);
             // Closes the popup before the connectivity check, so it closes even when offline.
             workOrderHistoryItem.IsOpenPopup = false;
 

@@ -48,7 +48,7 @@ namespace FSMobileApp.Views
             {
                 // Leaves 200 units for the rest of the page; a 700-high page gives a 500-high
                 // collection.
-                collectionHeight = height - 200;
+                (BindingContext as AddImagesViewModel).CollectionHeight = height - 200;
                 MessagingCenter.Send<ViewModelBase>(BindingContext as ViewModelBase, "SetCollectionView");
             }
         }
@@ -240,7 +240,7 @@ namespace FSMobileApp.Views
             AutomationProperties.SetIsInAccessibleTree(attachmentsView, true);
             attachmentsView.SetBinding(ItemsView.ItemsSourceProperty, "Attachments");
 
-            var templateLoader = new AttachmentTemplateLoader();
+            var templateLoader = new av();
             var attachmentTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { attachmentTemplate, attachmentsView, attachmentsFrame, mainGrid, scrollView, this };
             templateLoader.root = this;
@@ -458,6 +458,8 @@ namespace FSMobileApp.Views
 
         private sealed partial class av
         {
+            internal object[] parentValues;
+            internal AddImagesView root;
             #region Private Methods And Functions
             /// <summary>
             /// Builds one tile: a fixed 150-unit row holding the placeholder, a transparent add

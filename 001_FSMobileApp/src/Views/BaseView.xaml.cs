@@ -19,6 +19,8 @@ namespace FSMobileApp.Views
     using Xamarin.Forms.Xaml;
     using FSMobileApp.ViewModels.Base;
     using Device = Xamarin.Forms.Device;
+    using VisualElement = Xamarin.Forms.VisualElement;
+    using Application = Xamarin.Forms.Application;
     using Xamarin.Forms.PlatformConfiguration;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
@@ -123,7 +125,7 @@ namespace FSMobileApp.Views
                 return;
             }
 
-            MainContent.SetInheritedBindingContext(BindingContext);
+            SetInheritedBindingContext(MainContent, BindingContext);
         }
 
         /// <summary>
@@ -198,29 +200,29 @@ namespace FSMobileApp.Views
 
             var animation = new Animation();
             animation.Add(
-                startFraction: 0,
-                endFraction: SlideAnimationDuration,
+                beginAt: 0,
+                finishAt: SlideAnimationDuration,
                 animation: new Animation(
                     callback: v => ToolbarSafeAreaRow.Height = v,
                     start: _safeInsetsTop,
                     end: 0));
             animation.Add(
-                startFraction: 0,
-                endFraction: SlideAnimationDuration,
+                beginAt: 0,
+                finishAt: SlideAnimationDuration,
                 animation: new Animation(
                     callback: v => Page.TranslationX = v,
                     start: 0,
                     end: Device.Info.ScaledScreenSize.Width * PageTranslation));
             animation.Add(
-                startFraction: 0,
-                endFraction: SlideAnimationDuration,
+                beginAt: 0,
+                finishAt: SlideAnimationDuration,
                 animation: new Animation(
                     callback: v => Page.Scale = v,
                     start: 1,
                     end: PageScale));
             animation.Add(
-                startFraction: 0,
-                endFraction: SlideAnimationDuration,
+                beginAt: 0,
+                finishAt: SlideAnimationDuration,
                 animation: new Animation(
                     callback: v => Page.Margin = new Thickness(0, v, 0, 0),
                     start: 0,
@@ -237,15 +239,15 @@ namespace FSMobileApp.Views
                 // 0.20–0.3875 and drops over 0.25–0.4375. The last item's drop ends exactly at
                 // 1.0.
                 animation.Add(
-                    startFraction: SlideAnimationDuration + itemAnimationDuration * i - 0.05,
-                    endFraction: SlideAnimationDuration + itemAnimationDuration * (i + 1) - 0.05,
+                    beginAt: SlideAnimationDuration + itemAnimationDuration * i - 0.05,
+                    finishAt: SlideAnimationDuration + itemAnimationDuration * (i + 1) - 0.05,
                     animation: new Animation(
                         callback: v => view.Opacity = (float)v,
                         start: 0,
                         end: 1));
                 animation.Add(
-                    startFraction: SlideAnimationDuration + itemAnimationDuration * i,
-                    endFraction: SlideAnimationDuration + itemAnimationDuration * (i + 1),
+                    beginAt: SlideAnimationDuration + itemAnimationDuration * i,
+                    finishAt: SlideAnimationDuration + itemAnimationDuration * (i + 1),
                     animation: new Animation(
                         callback: v => view.TranslationY = (float)v,
                         start: -10,
@@ -259,29 +261,29 @@ namespace FSMobileApp.Views
         {
             var animation = new Animation();
             animation.Add(
-                startFraction: 0,
-                endFraction: 1,
+                beginAt: 0,
+                finishAt: 1,
                 animation: new Animation(
                     callback: v => ToolbarSafeAreaRow.Height = v,
                     start: 0,
                     end: _safeInsetsTop));
             animation.Add(
-                startFraction: 0,
-                endFraction: 1,
+                beginAt: 0,
+                finishAt: 1,
                 animation: new Animation(
                     callback: v => Page.TranslationX = v,
                     start: Device.Info.ScaledScreenSize.Width * PageTranslation,
                     end: 0));
             animation.Add(
-                startFraction: 0,
-                endFraction: 1,
+                beginAt: 0,
+                finishAt: 1,
                 animation: new Animation(
                     callback: v => Page.Scale = v,
                     start: PageScale,
                     end: 1));
             animation.Add(
-                startFraction: 0,
-                endFraction: 1,
+                beginAt: 0,
+                finishAt: 1,
                 animation: new Animation(
                     callback: v => Page.Margin = new Thickness(0, v, 0, 0),
                     start: _safeInsetsTop,
@@ -292,15 +294,15 @@ namespace FSMobileApp.Views
                 // On collapse, all items fade and rise together over the whole 150 ms instead of
                 // being staggered.
                 animation.Add(
-                    startFraction: 0,
-                    endFraction: 1,
+                    beginAt: 0,
+                    finishAt: 1,
                     animation: new Animation(
                         callback: v => view.Opacity = (float)v,
                         start: 1,
                         end: 0));
                 animation.Add(
-                    startFraction: 0,
-                    endFraction: 1,
+                    beginAt: 0,
+                    finishAt: 1,
                     animation: new Animation(
                         callback: v => view.TranslationY = (float)v,
                         start: 0,
@@ -512,9 +514,7 @@ namespace FSMobileApp.Views
             };
             busyIndicator.SetValue(RadBusyIndicator.BusyContentProperty, busyContent);
 
-            var busyTemplateLoader = new bb { root = this };
-            var busyTemplate = new ControlTemplate(busyTemplateLoader.LoadDataTemplate);
-            busyTemplateLoader.parentValues = new object[] { busyTemplate, busyIndicator, rootGrid, this };
+            var busyTemplate = new ControlTemplate(LoadBusyTemplate);
             busyIndicator.SetValue(RadBusyIndicator.BusyContentTemplateProperty, busyTemplate);
             rootGrid.Children.Add(busyIndicator);
 

@@ -27,6 +27,9 @@ namespace FSMobileApp.Views
 
         private sealed partial class bn
         {
+            internal object[] parentValues;
+            internal DiscountSelectorView root;
+
             internal object LoadDataTemplate()
             {
                 // Builds one discount card for the list's item template; each call returns a fresh
@@ -203,18 +206,17 @@ namespace FSMobileApp.Views
             }
 
             /// <summary>
-            /// Looks in the resources of enclosing elements first, skipping providers whose
-            /// dictionary has not been created yet, and then in the application's resources. An
-            /// unknown key throws rather than returning null, so a missing style or color shows up
-            /// while the card is built.
+            /// Looks in the resources of enclosing visual elements first, and then in the
+            /// application's resources. An unknown key throws rather than returning null, so a
+            /// missing style or color shows up while the card is built.
             /// </summary>
             private object FindResource(string key)
             {
                 foreach (var parent in parentValues)
                 {
-                    // IsResourcesCreated is checked first so that reading Resources does not
-                    // create an empty dictionary on every parent in the chain.
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var value))
+                    // Only visual elements carry resources; reading Resources gives a parent that
+                    // had none an empty dictionary.
+                    if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue(key, out var value))
                         return value;
                 }
 

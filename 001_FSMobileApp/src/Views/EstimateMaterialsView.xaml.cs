@@ -15,7 +15,6 @@ namespace FSMobileApp.Views
     /// <summary>
     /// Este contenido muestra la vista de los materiales relacionados a un estima
     /// </summary>
-    [XamlFilePath("Views/EstimateOptionsSubViews/EstimateMaterialsView.xaml")]
     public partial class EstimateMaterialsView : ContentView
     {
         public EstimateMaterialsView()

@@ -33,7 +33,6 @@ using AutoMapper;
 
 namespace FSMobileApp.Views
 {
-    [XamlFilePath("Views/EstimatePresentationView.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EstimatePresentationView : WorkOrderBaseView
     {
@@ -47,7 +46,7 @@ namespace FSMobileApp.Views
 
             // LoadTemplate runs for every cell the list creates, so each material gets its own
             // cell instance.
-            materialsRequiredTemplate.LoadTemplate = () =>
+            ((Xamarin.Forms.Internals.IDataTemplate)materialsRequiredTemplate).LoadTemplate = () =>
             {
                 var cell = new Views.Templates.Cells.MaterialRequiredCell();
                 cell.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
@@ -62,13 +61,7 @@ namespace FSMobileApp.Views
             // OnPlatform entry and gets a spacing of 0.
             var attachmentFilesView = new RadListView
             {
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var cell = new Views.Templates.Cells.AttachmentFileGridCell();
-                    cell.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-
-                    return new ViewCell {View = cell};
-                }),
+                ItemTemplate = new DataTemplate(() => LoadImageAttachmentCell()),
                 LayoutDefinition = new ListViewGridLayout
                 {
                     SpanCount = 3,
@@ -105,10 +98,6 @@ namespace FSMobileApp.Views
                 Content = attachmentFilesView
             };
 
-    		// The handler is attached to a static-style settings event and is never detached here,
-    		// so the view stays subscribed for as long as CustomSettings holds the handler.
-    		CustomSettings.OnPropertyChanged += OnCustomSettingChanged;
-
             if (Device.RuntimePlatform == Device.Android)
             {
                 this.OptionNameLabel.VerticalTextAlignment = TextAlignment.Center;
@@ -131,109 +120,6 @@ namespace FSMobileApp.Views
             GridInnerLayoutMerge.WidthRequest = width;
         }
 
-        private async void EstimateSendButton_OnClicked(object sender, EventArgs e)
-        {
-            var referenceView = (EstimateOptionView)EstimateOptionViewReference;
-            DocumentTemplate doc = null;
-            var templates = new List<DocumentTemplate>();
-            
-            // A visible loader means an envelope send is already running, so repeated taps return
-            // here instead of sending twice.
-            if (ActivityLoader.IsVisible)
-            {
-                return;
-            }
-
-            if (referenceView?.EstimatePresentationGroup != null)
-            {
-                // The device is checked for a connection before anything is saved, so nothing is
-                // saved or synced when it is offline.
-                if (!await DependencyService.Get<INetworkUtil>().Ping().ConfigureAwait(true))
-                {
-                    await _dialogService.AlertAsync(FSMobileUI.Resources.LanguageResources.No_Internet_Connection,
-                        FSMobileUI.Resources.LanguageResources.No_Internet_Connection_Content,
-                        FSMobileUI.Resources.LanguageResources.Ok);
-                    return;
-                }
-
-                // A selected version tab replaces the stored version; with no selection the
-                // earlier _estimateVersion is kept.
-                if (EstimateVersionTab != null && EstimateVersionTab.SelectedItem != null)
-                {
-                    _estimateVersion = (EstimateVersion)EstimateVersionTab.SelectedItem;
-                }
-
-                var presentation = referenceView.EstimatePresentationGroup.FirstOrDefault(c =>
-                    c.EstimatePresentation.OtherId == _selectedPresentationId);
-                if (presentation != null)
-                {
-                    presentation.EstimatePresentation.EstimateVersionId = _estimateVersion.Id;
-                    presentation.EstimatePresentation.EstimateVersion = _estimateVersion;
-                    // These flags mark the presentation as a device-side change with no submission
-                    // time before it is stored.
-                    presentation.EstimatePresentation.IsLocal = true;
-                    presentation.EstimatePresentation.Submittedon = null;
-                    presentation.EstimatePresentation.UpdatedOnDevice = DateTime.UtcNow;
-                    presentation.EstimatePresentation.UpdateLocation = true;
-                    
-                    // The choice is saved and sync starts before the confirmation question, so it
-                    // stays saved even if the user cancels.
-                    CrudWorkOrderEstimatePresentation.CreateOrUpdate(presentation.EstimatePresentation);
-                    Ioc.Resolve<ISyncManager>().RunSyncFlowNow();
-
-                    // A copy of the estimate items is stored as JSON under the "PricebookItems"
-                    // preference key.
-                    var PricebookItemsDup = new List<EstimateItem>(_estimate.EstimateItems);
-                    var PricebookItemsJson = JsonConvert.SerializeObject(PricebookItemsDup);
-                    Preferences.Set("PricebookItems", PricebookItemsJson);
-                    
-                    doc = new DocumentTemplate();
-                    doc.Visible = true;
-                    doc.Company = _estimate?.Company;
-                    doc.WorkOrder = _workOrder;
-                    doc.WorkOrderEstimate = _estimate;
-                    doc.EstimatePresentation = presentation.EstimatePresentation;
-                    doc.ContactName = _workOrder?.Contact?.Name;
-                    doc.CompanyName = _company?.Name;
-                    // doc.WorkOrderEstimate is the same object as _estimate, so this also sets
-                    // PricebookItems on _estimate.
-                    doc.WorkOrderEstimate.PricebookItems = new List<EstimateItem>(_estimate.EstimateItems);
-                    doc.ConvertAllToSale = ConvertAllToSaleJobsite.IsVisible;
-                    templates.Add(doc);
-                }
-            }
-
-            // doc stays null when no group exists or no presentation matches
-            // _selectedPresentationId; both cases show the toast.
-            if (doc != null)
-            {
-                var result = await QuestionAsync(FSMobileUI.Resources.LanguageResources.Ask_Send_Estimate,
-                    FSMobileUI.Resources.LanguageResources.Estimate,
-                    FSMobileUI.Resources.LanguageResources.Continue, FSMobileUI.Resources.LanguageResources.Cancel);
-
-                if (result)
-                {
-                    await PresentationPopup.DismissAsync();
-                    ActivityLoader.IsRunning = true;
-                    ActivityLoader.IsVisible = true;
-                    var docusignService = new DocusignService();
-
-                    // Envelopes are sent one after another, in list order.
-                    foreach (var template in templates)
-                    {
-                        await docusignService.SendEnvelopeToSign(_dialogService, template, _isOnlyMaterialsEstimate);
-                    }
-                }
-            }
-            else
-            {
-                NotificationDialogService.ToastMessage(dialogConfig =>
-                {
-                    dialogConfig.Message = FSMobileUI.Resources.LanguageResources.No_Items_Were_Selected;
-                });
-            }
-        }
-
         public void ReloadView()
         {
             // Setting Estimate to null and then back gives bindings a real value change, so they
@@ -246,14 +132,6 @@ namespace FSMobileApp.Views
             }
         }
         
-        public void SaveAndReload()
-        {
-            CrudWorkOrderEstimatePresentation.CreateOrUpdateOnly(_estimatePresentationDB);
-            
-            Ioc.Resolve<ISyncManager>().RunSyncFlowNow();
-            ReloadView();
-        }
-
         private DataTemplate CreateWorkOrderItemTemplate()
         {
             return new DataTemplate(() =>
@@ -425,24 +303,6 @@ namespace FSMobileApp.Views
         }
 
         /// <summary>
-        /// Function that gets called when a property selected value has changes. If the
-        /// rate structure has changed, update the estimate view model
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        protected void OnCustomSettingChanged(object sender, PropertyChangedEventArgs e)
-        {
-            // Only a change of the selected property triggers a new rate-structure lookup. Other
-            // setting changes are ignored.
-            if (e.PropertyName == ApplicationConstants.SelectedPropertyIdSettingKey)
-            {
-                // The returned task is discarded on purpose. The settings change does not wait for
-                // the lookup, and exceptions from it are not observed here.
-                _ = EstimateOptionViewReference.FindUsedRateStructure();
-            }
-        }
-
-        /// <summary>
         /// Builds the list cell that shows an image attachment with its description and date.
         /// </summary>
         private ListViewTemplateCell LoadImageAttachmentCell()
@@ -595,7 +455,7 @@ namespace FSMobileApp.Views
                 attachmentsList.SetBinding(AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_SlideView_AttachmentFiles_{0}"));
                 AutomationProperties.SetIsInAccessibleTree(attachmentsList, true);
                 attachmentsList.SetBinding(RadListView.ItemsSourceProperty, new Binding("Attachments"));
-                attachmentsList.ItemTemplate = CreateAttachmentItemTemplate();
+                attachmentsList.ItemTemplate = new DataTemplate(() => new ci.cj { root = this, parentValues = new object[] { attachmentsList, this } }.LoadDataTemplate());
                 attachmentsList.LayoutDefinition = new ListViewGridLayout
                 {
                     SpanCount = 3,

@@ -9,6 +9,9 @@ namespace FSMobileApp.Views {
         {
             internal sealed partial class cj
             {
+                internal object[] parentValues;
+                internal EstimatePresentationView root;
+
                 internal object LoadDataTemplate() {
                     var v = new global::Telerik.XamarinForms.DataControls.ListView.ListViewTemplateCell();
                     v.SetValue(Xamarin.Forms.AutomationProperties.IsInAccessibleTreeProperty, true);

@@ -16,7 +16,6 @@ using FSMobileApp.Models;
 namespace FSMobileApp.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/EstimateOptionsSubViews/EstimatePricebookItemsView.xaml")]
     public partial class EstimatePricebookItemsView : ContentView
     {
         #region Private members

@@ -70,7 +70,7 @@ namespace FSMobileApp.Views
                 listView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, new bool?(true));
                 listView.SetBinding(RadListView.ItemsSourceProperty, new Binding("AttachmentFiles"));
 
-                var fileTemplate = new AttachmentFileTemplate();
+                var fileTemplate = new bx.bz();
                 // parentValues must be set before this runs, or this line throws.
                 int parentCount = parentValues.Length;
                 object[] values = new object[parentCount + 3];
@@ -121,6 +121,9 @@ namespace FSMobileApp.Views
 		{
 			internal sealed partial class bz
 			{
+				internal object[] parentValues;
+				internal EstimatesAttachmentsView root;
+
 				/// <summary>
 				/// Builds one attachment cell: a card with the image, the selection box, the
 				/// description, the date, and edit and delete buttons. A new tree is returned on
@@ -413,6 +416,12 @@ namespace FSMobileApp.Views
             {
                 internal object[] parentValues;
                 internal EstimatesAttachmentsView root;
+
+                // Each item of the attachments grid is the view's attachment cell.
+                internal object LoadDataTemplate()
+                {
+                    return root.CreateAttachmentTemplateCell();
+                }
             }
         }
 

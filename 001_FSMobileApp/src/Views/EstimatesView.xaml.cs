@@ -18,11 +18,6 @@ namespace FSMobileApp.Views
             // Estimates have no extra actions, so hide the shared More button.
             MoreButton.IsVisible = false;
 
-            this.ViewModel = Startup.ServiceProvider.GetService<WorkOrderBaseViewModel>();
-            // Set before the BindingContext is assigned, so bindings read the estimate mode from
-            // their first evaluation.
-            this.ViewModel.WorkOrderIsEstimate = true;
-            this.BindingContext = ViewModel;
             // This factory runs once per row, so each cell gets its own bindings.
             approvedListView.ItemTemplate = new DataTemplate(() =>
             {
@@ -53,10 +48,10 @@ namespace FSMobileApp.Views
 
             var nameScope = new Xamarin.Forms.Internals.NameScope();
             Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
-            nameScope.RegisterName("EstimateView", this);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("EstimateView", this);
             if (StyleId == null)
                 StyleId = "EstimateView";
-            nameScope.RegisterName("approvedListView", approvedListView);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("approvedListView", approvedListView);
             if (approvedListView.StyleId == null)
                 approvedListView.StyleId = "approvedListView";
 
@@ -283,15 +278,7 @@ namespace FSMobileApp.Views
 
             approvedListView.Header = headerGrid;
 
-            var estimateTemplate = new DataTemplate();
-            var templateLoader = new ck
-            {
-                parentValues = new object[] { estimateTemplate, approvedListView, mainGrid, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)estimateTemplate).LoadTemplate = templateLoader.LoadDataTemplate;
-            approvedListView.ItemTemplate = estimateTemplate;
-
+            // The item template (an EstimateCell per row) is set by the constructor.
             mainGrid.Children.Add(approvedListView);
 
             SetValue(MainContentProperty, mainGrid);

@@ -62,6 +62,10 @@ namespace FSMobileApp.Views
             base.OnAppearing();
         }
 
+		private ImagesView ImageView;
+		private Button AddImage;
+		private RadSlideView slideView;
+
 		private static object AppResource(string key)
 		{
 			return Application.Current.Resources[key];
@@ -263,7 +267,7 @@ namespace FSMobileApp.Views
 			};
 			AutomationProperties.SetIsInAccessibleTree(slideView, true);
 			Grid.SetRow(slideView, 1);
-			slideView.SetValue(Layout.PaddingProperty, new Thickness(8, 4, 8, 8));
+			slideView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(8, 4, 8, 8));
 			slideView.Margin = new Thickness(0, 0, 0, 25);
 			slideView.SetBinding(RadSlideView.ItemsSourceProperty, new Binding("TicketAttachments"));
 			slideView.SetBinding(RadSlideView.SelectedIndexProperty, new Binding("Index", BindingMode.TwoWay));
@@ -271,9 +275,7 @@ namespace FSMobileApp.Views
 			slideView.VerticalOptions = LayoutOptions.FillAndExpand;
 			slideView.SetValue(RadSlideView.VerticalContentOptionsProperty, LayoutOptions.FillAndExpand);
 
-			var slideTemplateLoader = new SlideTemplateLoader();
-			slideTemplateLoader.root = this;
-			slideView.SetValue(RadSlideView.ItemTemplateProperty, new DataTemplate(slideTemplateLoader.LoadDataTemplate));
+			slideView.SetValue(RadSlideView.ItemTemplateProperty, CreateAttachmentFilesTemplate());
 			mainGrid.Children.Add(slideView);
 
 			SetValue(WorkOrderBaseView.MainContentProperty, mainGrid);
@@ -294,7 +296,7 @@ namespace FSMobileApp.Views
                 listView.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_SlideView_AttachmentFiles_{0}"));
                 AutomationProperties.SetIsInAccessibleTree(listView, true);
                 listView.SetBinding(RadListView.ItemsSourceProperty, new Binding("AttachmentFiles"));
-                listView.ItemTemplate = new DataTemplate(CreateAttachmentFileItem);
+                listView.ItemTemplate = new DataTemplate(CreateAttachmentTemplateCell);
 
                 // Platforms other than iOS and Android get no spacing.
                 double spacing = Device.RuntimePlatform == Device.iOS ? 10
@@ -311,16 +313,6 @@ namespace FSMobileApp.Views
                 container.Content = listView;
                 return container;
             });
-        }
-
-        /// <summary>
-        /// Rebuilds AttachmentFiles from the AttachmentFilesCopy list, so each filter starts from
-        /// the full set rather than narrowing the last result. Each description is lowercased
-        /// before the Contains test, but filterString is compared as given.
-        /// </summary>
-        private void FilterAttachments(string filterString)
-        {
-            ((ImagesViewModel)this.BindingContext).AttachmentFiles = new ObservableCollection<AttachmentModel>(((ImagesViewModel)this.BindingContext).AttachmentFilesCopy.Where(a => a.Description.ToLower().Contains(filterString)));
         }
 
         /// <summary>

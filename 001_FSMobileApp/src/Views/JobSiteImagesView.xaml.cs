@@ -8,6 +8,9 @@ using Xamarin.Forms.Xaml;
 using FSMobileApp.Views.Templates.Cells;
 using FSMobileApp.Extension;
 using FFImageLoading.Forms;
+using FFImageLoading.Cache;
+using FSMobileApp.Views.Templates;
+using Xamarin.Forms.Internals;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models;
 using Plugin.Permissions.Abstractions;
@@ -82,6 +85,86 @@ namespace FSMobileApp.Views
         {
             base.OnSizeAllocated(width, height);
             GridInnerLayout.WidthRequest = width;
+        }
+
+        private JobSiteImagesView JobSiteImageView;
+        private ListView jobsiteImagesListView;
+        private BoxView PickerOverlay;
+        private Grid PickerDailog;
+        private Frame PickerContainer;
+        private Grid GridInnerLayout;
+        private ActivityIndicator activityIndicator;
+        private Button CloseButton;
+
+        private sealed partial class AttachmentItemTemplate
+        {
+            internal object[] parentValues;
+            internal JobSiteImagesView root;
+
+            /// <summary>
+            /// One row of the attachments list: the job-site image cell, whose commands come from
+            /// the page's BindingContext because the row's own BindingContext is its attachment.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var attachmentCell = new JobSiteImageCell();
+                var viewCell = new ViewCell();
+                var nameScope = new NameScope();
+                NameScope.SetNameScope(viewCell, nameScope);
+                ((INameScope)nameScope).RegisterName("JobSiteImageCell", attachmentCell);
+                if (attachmentCell.StyleId == null)
+                    attachmentCell.StyleId = "JobSiteImageCell";
+                AutomationProperties.SetIsInAccessibleTree(attachmentCell, true);
+                attachmentCell.AutomationId = "JobSiteImagesView_JobSiteImageCell";
+                attachmentCell.SetBinding(JobSiteImageCell.OpenPopUpCommandProperty,
+                    new Binding("BindingContext.OpenPopUpCommand", source: root));
+                attachmentCell.SetBinding(JobSiteImageCell.SelectedActionCommandProperty,
+                    new Binding("BindingContext.SelectedActionCommand", source: root));
+                viewCell.View = attachmentCell;
+                return viewCell;
+            }
+        }
+
+        private sealed partial class AttachmentSlideTemplate
+        {
+            internal object[] parentValues;
+            internal JobSiteImagesView root;
+
+            /// <summary>
+            /// One slide of the image popup: the attachment's picture inside a pinch-to-zoom
+            /// container.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var imageView = new CachedImage();
+                var imageLayout = new StackLayout();
+                var zoomContainer = new PinchToZoomContainer();
+                var contentView = new ContentView();
+                var nameScope = new NameScope();
+                NameScope.SetNameScope(contentView, nameScope);
+                ((INameScope)nameScope).RegisterName("imageview", imageView);
+                if (imageView.StyleId == null)
+                    imageView.StyleId = "imageview";
+                zoomContainer.SetBinding(Element.AutomationIdProperty,
+                    new Binding("AutomationIndex", stringFormat: "AttachmentSlider_PinchToZoom_{0}"));
+                zoomContainer.SetValue(Xamarin.Forms.Layout.IsClippedToBoundsProperty, true);
+                imageLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
+                imageLayout.VerticalOptions = LayoutOptions.FillAndExpand;
+                imageLayout.Spacing = 0.0;
+                imageLayout.Padding = new Thickness(0);
+                imageView.SetBinding(Element.AutomationIdProperty,
+                    new Binding("AutomationIndex", stringFormat: "AttachmentSlider_ImagePathUrl_{0}"));
+                imageView.SetBinding(CachedImage.SourceProperty, new Binding("ImagePathUrl"));
+                imageView.BackgroundColor = Color.Transparent;
+                imageView.HorizontalOptions = LayoutOptions.FillAndExpand;
+                imageView.VerticalOptions = LayoutOptions.FillAndExpand;
+                imageView.SetValue(CachedImage.ErrorPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("notfound.png"));
+                imageView.SetValue(CachedImage.CacheTypeProperty, (CacheType?)CacheType.All);
+                imageLayout.Children.Add(imageView);
+                zoomContainer.SetValue(ContentView.ContentProperty, imageLayout);
+                contentView.Content = zoomContainer;
+                return contentView;
+            }
         }
 
         /// <summary>
@@ -354,7 +437,7 @@ namespace FSMobileApp.Views
             Grid.SetColumnSpan(attachmentSlideView, 3);
             attachmentSlideView.AutomationId = "JobSiteImagesView_AttachmentSlideView";
             AutomationProperties.SetIsInAccessibleTree(attachmentSlideView, true);
-            attachmentSlideView.SetValue(Layout.PaddingProperty, new Thickness(10, 0));
+            attachmentSlideView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(10, 0));
             attachmentSlideView.SetBinding(Telerik.XamarinForms.Primitives.RadSlideView.ItemsSourceProperty, "AttachmentsForCarousel");
             attachmentSlideView.SetBinding(Telerik.XamarinForms.Primitives.RadSlideView.SelectedIndexProperty, new Binding("PositionIndex", BindingMode.TwoWay));
             attachmentSlideView.HorizontalOptions = LayoutOptions.FillAndExpand;

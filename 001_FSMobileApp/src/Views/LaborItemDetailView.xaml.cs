@@ -283,6 +283,8 @@ namespace FSMobileApp.Views
 
         private sealed partial class da
         {
+            internal object[] parentValues;
+            internal LaborItemDetailView root;
             internal object LoadDataTemplate()
             {
                 var item = new Grid();

@@ -96,6 +96,8 @@ namespace FSMobileApp.Views
 
         private sealed partial class dc
         {
+            internal object[] parentValues;
+            internal LabourItemView root;
             internal object LoadDataTemplate()
             {
                 Grid displayGrid = new Grid { Padding = new Thickness(10.0) };

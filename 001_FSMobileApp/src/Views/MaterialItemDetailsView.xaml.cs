@@ -292,6 +292,8 @@ namespace FSMobileApp.Views
 
         private sealed partial class MaterialItemTemplateLoader
         {
+            internal object[] parentValues;
+            internal MaterialItemDetailsView root;
             /// <summary>
             /// Builds one row: a 30-unit icon row and a 25-unit title row, with a transparent
             /// button spanning both so a tap anywhere on the row runs the command.

@@ -84,6 +84,15 @@ namespace FSMobileApp.Views
             }
         }
 
+        private MaterialItemView MaterialItemParentView;
+        private AgreementDetailPopup AgreementDetail;
+        private LongTextEditor LongTextPopup;
+        private BoxView PickerOverlay;
+        private Grid PickerDailog;
+        private BoxView PickerOverlayClose;
+        private Frame PickerContainer;
+        private Grid AgreementContent;
+
 		/// <summary>
 		/// The cast throws if the key is missing from the application resources or holds another
 		/// type. For double and Color the stored value must be exactly that type, because unboxing
@@ -524,10 +533,10 @@ namespace FSMobileApp.Views
 			// Keeps the agreement list reachable by accessibility tools as a group.
 			AutomationProperties.SetIsInAccessibleTree(agreementsLayout, true);
 			Grid.SetRow(agreementsLayout, 2);
-			// One entry per item in ServiceAgreements, each built by LoadDataTemplate. An empty or
+			// One entry per item in ServiceAgreements, each built by CreateMaterialItemTemplate. An empty or
 			// null source leaves only the header visible.
 			agreementsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ServiceAgreements"));
-			BindableLayout.SetItemTemplate(agreementsLayout, new DataTemplate(LoadDataTemplate));
+			BindableLayout.SetItemTemplate(agreementsLayout, CreateMaterialItemTemplate());
 			agreementListGrid.Children.Add(agreementsLayout);
 
 			agreementScroll.Content = agreementListGrid;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FSMobileApp.Views
 {
-    [XamlFilePath("Views/MaterialRequiredInventoryView.xaml")]
     public partial class MaterialRequiredInventoryView : ContentView
     {
         [System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]

@@ -19,7 +19,6 @@ namespace FSMobileApp.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 	[DesignTimeVisible(false)]
-	[XamlFilePath("Views/MaterialRequiredItemDetailsView.xaml")]
     public partial class MaterialRequiredItemDetailsView : ContentView
     {
         /// <summary>

@@ -131,6 +131,8 @@ namespace FSMobileApp.Views
 
     private sealed partial class eb
     {
+        internal object[] parentValues;
+        internal PriceBookSubCategorySelectorView root;
       internal object LoadDataTemplate()
       {
         var cell = new Telerik.XamarinForms.DataControls.ListView.ListViewTemplateCell();

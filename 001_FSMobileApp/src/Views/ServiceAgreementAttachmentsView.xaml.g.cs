@@ -38,7 +38,7 @@ namespace FSMobileApp.Views {
                 imageView.StyleId = "imageview";
             zoomContainer.SetBinding(Element.AutomationIdProperty,
                 new Binding("AutomationIndex", stringFormat: "ServiceAgreementAttachmentsView_PinchToZoom_{0}"));
-            zoomContainer.SetValue(Layout.IsClippedToBoundsProperty, true);
+            zoomContainer.SetValue(Xamarin.Forms.Layout.IsClippedToBoundsProperty, true);
             imageLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             imageLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             imageLayout.Spacing = 0.0;

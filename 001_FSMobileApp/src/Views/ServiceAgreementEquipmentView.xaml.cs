@@ -44,6 +44,8 @@ namespace FSMobileApp.Views
 
         private sealed partial class ek
         {
+            internal object[] parentValues;
+            internal ServiceAgreementEquipmentView root;
             internal object LoadDataTemplate()
             {
                 var content = new ContentView();

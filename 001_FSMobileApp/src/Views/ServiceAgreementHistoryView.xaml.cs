@@ -377,7 +377,7 @@ namespace FSMobileApp.Views
             listHeader.Children.Add(headerSeparator);
 
             ServiceHistoryListView.Header = listHeader;
-            ServiceHistoryListView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            ServiceHistoryListView.ItemTemplate = new DataTemplate(CreateServiceHistoryCell);
 
             mainGrid.Children.Add(ServiceHistoryListView);
 

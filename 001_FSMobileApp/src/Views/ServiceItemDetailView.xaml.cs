@@ -263,6 +263,8 @@ namespace FSMobileApp.Views
 
 		private sealed partial class eq
 		{
+			internal object[] parentValues;
+			internal ServiceItemDetailView root;
 			internal object LoadDataTemplate()
 			{
 				var grid = new Grid

@@ -459,7 +459,7 @@ namespace FSMobileApp.Views
             AutomationProperties.SetIsInAccessibleTree(agreementsStack, true);
             Grid.SetRow(agreementsStack, 2);
             agreementsStack.SetBinding(BindableLayout.ItemsSourceProperty, "ServiceAgreements");
-            BindableLayout.SetItemTemplate(agreementsStack, new DataTemplate(LoadServiceAgreementTemplate));
+            BindableLayout.SetItemTemplate(agreementsStack, new DataTemplate(LoadDataTemplate));
             agreementGrid.Children.Add(agreementsStack);
 
             agreementScroll.Content = agreementGrid;
@@ -478,7 +478,7 @@ namespace FSMobileApp.Views
             global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ServiceItemView));
             // Each name must match an x:Name in the layout exactly, spelling included; a name not
             // found leaves its field null.
-            ServiceItemParentView = this.FindByName<global::FSMobileApp.Views.BaseView>("ServiceItemParentView");
+            ServiceItemParentView = this.FindByName<global::FSMobileApp.Views.ServiceItemView>("ServiceItemParentView");
             LongTextPopup = this.FindByName<global::FSMobileApp.Views.Templates.LongTextEditor>("LongTextPopup");
             PickerOverlay = this.FindByName<global::Xamarin.Forms.BoxView>("PickerOverlay");
             PickerDailog = this.FindByName<global::Xamarin.Forms.Grid>("PickerDailog");

@@ -276,6 +276,8 @@ namespace FSMobileApp.Views
         #endregion
 
 		private sealed partial class ez {
+			internal object[] parentValues;
+			internal SettingsView root;
 			
 			/// <summary>
 			/// Builds one list cell. Selection turns the row blue and both labels white.

@@ -265,7 +265,7 @@ namespace FSMobileApp.Views
             }
 
             // MainContent receives the page's binding context; nothing happens until it is set.
-            MainContent.SetInheritedBindingContext(BindingContext);
+            SetInheritedBindingContext(MainContent, BindingContext);
         }
 
         #region Service animations

@@ -13,6 +13,8 @@ namespace FSMobileApp.Views
     {
         private sealed partial class ft
         {
+            internal object[] parentValues;
+            internal WorkOrderDetailsView root;
             /// <summary>
             /// Builds the header block and returns its root StackLayout. Every binding below uses
             /// the element named "WorkOrderDetail" as its source, so "BindingContext.X" paths

@@ -104,9 +104,9 @@ namespace FSMobileApp.Models.Ticket
                 {
                     switch (ItemType)
                     {
-                        case (int)ItemTypes.Material: return "DefaultMaterial.png";
-                        case (int)ItemTypes.Labor: return "DefaultLabor.png";
-                        case (int)ItemTypes.ServiceAgreement: return "DefaultServiceAgreementItem.png";
+                        case (int)TicketItemTypes.Material: return "DefaultMaterial.png";
+                        case (int)TicketItemTypes.Labor: return "DefaultLabor.png";
+                        case (int)TicketItemTypes.ServiceAgreement: return "DefaultServiceAgreementItem.png";
                         default: return "DefaultService.png";
                     }
                 }
@@ -271,7 +271,7 @@ namespace FSMobileApp.Models.Ticket
             get
             {
                 // Quantity on hand is shown only for material items.
-                return ItemType == (int)ItemTypes.Material;
+                return ItemType == (int)TicketItemTypes.Material;
             }
         }
 

@@ -15,6 +15,7 @@ using FSMobileApp.Services.Settings;
 using FSMobileApp.ViewModels.Base;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
+using EvleLio.Extension;
 using EvleLio.Models;
 using EvleLio.Utils;
 

@@ -19,5 +19,10 @@ namespace FSMobileApp.Services.SyncService
 
         public bool hierarchical { get; set; }
         public Guid userId { get; set; }
+
+        /// <summary>
+        /// True for material item requests, false for service and alias requests.
+        /// </summary>
+        public bool isMaterial { get; set; }
     }
 }

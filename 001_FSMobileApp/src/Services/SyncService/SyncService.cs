@@ -3,6 +3,7 @@ using FSMobileApp.Models.Base;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.Services.Logger;
 using FSMobileApp.Services.RequestProvider;
+using FSMobileApp.Services.Settings;
 using FSMobileApp.Services.WorkTicket;
 using EvleLio.Entity.FS;
 using EvleLio.Entity.FS.Estimate;
@@ -52,6 +53,12 @@ namespace FSMobileApp.Services.SyncService
     using CodeType = EvleLio.Entity.FS.CodeType;
     using EquipmentCategory = EvleLio.Entity.FS.EquipmentCategory;
     using ServiceAgreementItem = EvleLio.Entity.FS.ServiceAgreementItem;
+    using PaidDetail = EvleLio.Entity.FS.PaidDetail;
+    using ItemLinkedEquipment = EvleLio.Entity.FS.ItemLinkedEquipment;
+    using Equipment = EvleLio.Entity.FS.Equipment;
+    using CodeTypeSystem = EvleLio.Entity.FS.CodeTypeSystem;
+    using Payment = EvleLio.Entity.FS.Payment;
+    using Estimate = EvleLio.Entity.FS.Estimate.Estimate;
     /// <summary>
     /// Sync service.
     /// </summary>
@@ -306,14 +313,14 @@ namespace FSMobileApp.Services.SyncService
         {
             List<Inventory> inventories = null;
             bool isError = false;
-            Helpers.Settings.AppVersion = "Mar122022Inventory";
+            await ViewModelLocator.Resolve<ISettingsService>().AddOrUpdateValue("AppVersion", "Mar122022Inventory");
             bool isMore = true;
             int page = 1;
             var LocIds = "";
             LastSyncDateTime = await DataManager.Instance.SettingService.GetLastSyncDate(SyncType.ExportImport);
             // The location ids are read once, before paging starts. Every page is filtered by the
             // same locations.
-            LocIds = await DataManager.Instance.UserLocationService.GetUserLocationIds();
+            LocIds = string.Join(",", configurationService?.UserInfo?.Locations?.Select((x) => x.LocationId));
             LastSyncDateTime = LastSyncDateTime.Subtract(new TimeSpan(0, 5, 0));
             // The date window is computed once, before the loop. Every page of this query is
             // filtered by the same date.
@@ -1655,7 +1662,7 @@ namespace FSMobileApp.Services.SyncService
                                 break;
                             case "EstimateComplete":
                                 await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await CompleteEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                await SaveEstimate(transaction, transaction.EntityID, transaction.WorkTicketID);
 
                                 break;
                             case "SaveEstimateAttachments":
@@ -1867,7 +1874,7 @@ namespace FSMobileApp.Services.SyncService
                         workTicket.Payment.PaidDetails = paidDetails;
                     }
                 }
-                await CompleteWorkTicket(workTicketID, transaction, workTicket, transaction.subEntity);
+                await SyncCompleteWorkTicketInfoAsync(workTicket, transaction, transaction.subEntity, workTicketID);
             }
             catch (Exception ex)
             {
@@ -2235,29 +2242,25 @@ namespace FSMobileApp.Services.SyncService
         {
             try
             {
-                List<TicketItem> workTicketItems = await DataManager.Instance.FSTicketItemService.GetTicketItems(WorkOrderData.ID);
-                WorkOrderData.WorkTicketItems = workTicketItems?.ToAutoMap<List<TicketItem>>();
+                List<TicketItem> workTicketItems = await DataManager.Instance.TicketItemService.GetAllWithChildren(x => x.TicketID == WorkOrderData.ID);
+                WorkOrderData.Items = workTicketItems?.ToAutoMap<List<TicketItem>>();
                 // The subtotal counts only approved, taxable lines, with negative prices counted
-                // as zero. A missing or empty item list gives 0.
-                WorkOrderData.Payment.Subtotal = Convert.ToDecimal(WorkOrderData.WorkTicketItems?.Where(x => x.IsApproved == true && x.IsTaxable == true)?.Sum(x => x.TotalPrice <= 0 ? 0 : x.TotalPrice));
-                TicketDiscount discount = await DataManager.Instance.TicketDiscountService.GetDiscountOnTicketID(WorkOrderData.ID, false);
-                double discountAmount = await CalculateNewDiscount(Convert.ToDouble(WorkOrderData.Payment.Subtotal), discount);
+                // as zero. A line is approved when it holds the "Approved" item status. A missing
+                // or empty item list gives 0.
+                Guid approvedStatusID = await DataManager.Instance.TicketItemService.GetStatusId();
+                WorkOrderData.Payment.TotalApprovedPrice = Convert.ToDecimal(WorkOrderData.Items?.Where(x => x.StatusID == approvedStatusID && x.IsTaxable == true)?.Sum(x => x.TotalPrice <= 0 ? 0 : x.TotalPrice));
+                TicketDiscount discount = await DataManager.Instance.TicketDiscountService.Get(x => x.TicketID == WorkOrderData.ID);
+                double discountAmount = await CalculateNewDiscount(Convert.ToDouble(WorkOrderData.Payment.TotalApprovedPrice), discount);
                 // Tax receives the full item list and filters taxable lines itself, while the
                 // discount above is based on the filtered subtotal.
-                double TaxAmount = await CalculateTaxV2(WorkOrderData, discount, WorkOrderData.WorkTicketItems);
-                WorkOrderData.Payment.Discount = Convert.ToDecimal(discountAmount);
-                WorkOrderData.Payment.Tax = Convert.ToDecimal(TaxAmount);
-                // Total = subtotal + tax - discount. For example, 200 + 16 - 20 = 196, and with 50
-                // already paid, TotalDue below is 146. TotalPaid must already be loaded on
-                // WorkOrderData, because it is not refreshed before these lines.
-                WorkOrderData.Payment.Total = Convert.ToDecimal((Convert.ToDouble(WorkOrderData.Payment.Subtotal) + TaxAmount) - discountAmount);
-                WorkOrderData.Payment.TotalDue = Convert.ToDecimal((Convert.ToDouble(WorkOrderData.Payment.Subtotal) + TaxAmount) - discountAmount - Convert.ToDouble(WorkOrderData.Payment.TotalPaid));
-                WorkOrderData.Payment.LastUpdatedOn = DateTime.Now.ToUniversalTime();
+                double TaxAmount = await CalculateTaxV2(WorkOrderData, discount, WorkOrderData.Items);
+                WorkOrderData.Payment.TotalDiscount = Convert.ToDecimal(discountAmount);
+                WorkOrderData.Payment.TaxedAmount = Convert.ToDecimal(TaxAmount);
                 // The payment is persisted before the ticket is saved and read back below.
-                await DataManager.Instance.PaymentService.Save(new List<Payment>() { WorkOrderData.Payment.ToAutoMap<Payment>() });
+                await DataManager.Instance.PaymentService.Save(WorkOrderData.Payment.ToAutoMap<Payment>());
 
                 // Updating Changes in WorkTicket and reloading Work Ticket from Local DB
-                await ViewModelLocator.Resolve<IWorkTicketService>().SaveWorkTicketAsync(WorkOrderData.ToAutoMap<WorkTicket>());
+                await DataManager.Instance.WorkTicketService.UpdateWorkTicket(WorkOrderData.ToAutoMap<WorkTicket>());
 
                 List<WorkTicket> workTicketLite = await DataManager.Instance.WorkTicketService.GetAllWithChildren(x => x.ID == WorkOrderData.ID);
                 List<WorkTicket> _workTicket = workTicketLite?.ToAutoMap<List<WorkTicket>>();
@@ -2266,12 +2269,13 @@ namespace FSMobileApp.Services.SyncService
                 if (_workTicket.Count > 0)
                     await GetTotalPaidsFromDB(_workTicket.FirstOrDefault());
 
-                WorkOrder WorkOrderData1 = ViewModelLocator.Resolve<IWorkOrderService>().WorkOrderData;
+                Guid? userID = configurationService?.UserInfo?.ID;
 
-                // Raise the event about what happened during sync.
-                await ViewModelLocator.Resolve<IWorkTicketService>().RaiseLockAndSyncCompleted(new LockAndSyncEventArgs(_workTicket.FirstOrDefault(), WorkOrderData1?.UserInfo?.ID));
+                // Raise the event about what happened during sync: once for the ticket as read
+                // back, once for the work order as calculated.
+                await ViewModelLocator.Resolve<IWorkTicketService>().RaiseLockAndSyncCompleted(new LockAndSyncEventArgs(_workTicket.FirstOrDefault(), userID));
 
-                await ViewModelLocator.Resolve<IWorkOrderService>().RaiseLockAndSyncCompleted(new LockAndSyncEventArgs(WorkOrderData, WorkOrderData1?.UserInfo?.ID, true));
+                await ViewModelLocator.Resolve<IWorkTicketService>().RaiseLockAndSyncCompleted(new LockAndSyncEventArgs(WorkOrderData, userID, true));
             }
             catch (Exception)
             {
@@ -2563,46 +2567,6 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
                 InsertFailedTransaction(workTicketID, OperationType.DeclineEstimate, transaction.UserAppointmentID);
-            }
-        }
-
-        #endregion
-
-        #region Complete Estimate
-
-        /// <summary>
-        /// Completes the estimate.
-        /// </summary>
-        /// <returns>The estimate.</returns>
-        /// <param name="workTicketID">Work ticket I.</param>
-        /// <param name="transaction">Transaction.</param>
-        /// <param name="entityID">Entity I.</param>
-        private async Task CompleteEstimate(Guid workTicketID, OfflineTransaction transaction, Guid? entityID)
-        {
-            // Get record from local Database
-            Estimate estimate = await DataManager.Instance.EstimateService.Get(x => x.ID == entityID);
-            bool isCompleted = false;
-
-            // An estimate missing locally counts as failure. On success, no local status is
-            // changed here.
-            if (estimate != null)
-            {
-                isCompleted = await ViewModelLocator.Resolve<IEstimateService>().CompleteEstimate(estimate.ID);
-            }
-
-            if (isCompleted)
-            {
-                transaction.IsProcessed = true;
-                await DataManager.Instance.OfflineTransactionService.Delete(transaction);
-
-                // Remove all transactions related to this estimate
-                await DataManager.Instance.OfflineTransactionService.DeleteTransactionsWithEntityId(entityID);
-            }
-            else
-            {
-                transaction.IsProcessed = true;
-                await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(workTicketID, OperationType.CompleteEstimate, transaction.UserAppointmentID);
             }
         }
 
@@ -3264,28 +3228,28 @@ namespace FSMobileApp.Services.SyncService
 					option.Attachments = option.Attachments?.Where(x => x.IsPriceBook == false).ToList();
 					await AttachEstimateItemLinkedEquipment(option.Items);
 				});
-				var syncedEstimate = await ViewModelLocator.Resolve<IEstimateService>().SaveEstimateOnServer(estimate, isBulkSave: false);
+				var syncedEstimate = await ViewModelLocator.Resolve<IEstimateService>().SaveEstimateOnServer(estimate, false);
 				estimate = syncedEstimate?.Item1;
 			}
 			if (estimate != null)
 			{
 				transaction.IsProcessed = true;
-				await DataManager.Instance.OfflineTransactionService.Delete(transaction, StateStatus.Original);
+				await DataManager.Instance.OfflineTransactionService.Delete(transaction, Utils.Connection.DBType.Default);
 				await DataManager.Instance.OfflineTransactionService.DeleteTransactionsWithEntityId(entityID);
 				var ticketOfTransactionsToDelete = await DataManager.Instance.FailedTransactionService.Get(x => x.WorkTicketID == estimate.ID &&
 																					 x.TransactionType == "EstimateComplete" &&
-																				   x.UserAppointmentID == transaction.UserAppointmentID, StateStatus.Original);
+																				   x.UserAppointmentID == transaction.UserAppointmentID, Utils.Connection.DBType.Default);
 				if (ticketOfTransactionsToDelete != null)
 				{
-					await DataManager.Instance.FailedTransactionService.Delete(ticketOfTransactionsToDelete, StateStatus.Original);
+					await DataManager.Instance.FailedTransactionService.Delete(ticketOfTransactionsToDelete, Utils.Connection.DBType.Default);
 				}
-				var currentEstimate = await DataManager.Instance.EstimateService.GetWithChildren(entityID, StateStatus.Original);
-				var estimateLit = await DataManager.Instance.EstimateLiteService.Get(entityID, StateStatus.Original);
+				var currentEstimate = await DataManager.Instance.EstimateService.GetWithChildren(entityID, Utils.Connection.DBType.Default);
+				var estimateLit = await DataManager.Instance.EstimateLiteService.Get(entityID, Utils.Connection.DBType.Default);
 				try
 				{
 					if (currentEstimate != null)
 					{
-						await DataManager.Instance.EstimateService.DeleteWithChildren(currentEstimate, StateStatus.Original);
+						await DataManager.Instance.EstimateService.DeleteWithChildren(currentEstimate, Utils.Connection.DBType.Default);
 					}
 				}
 				catch (Exception ex)

@@ -1,4 +1,5 @@
 using FSMobileApp.Models.Base;
+using FSMobileApp.Helpers;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.Services.RequestProvider;

@@ -11,6 +11,7 @@ using FSMobileApp.Services.Configuration;
 using FSMobileApp.Services.Logger;
 using FSMobileApp.Services.RequestProvider;
 using FSMobileApp.ViewModels.Base;
+using EvleLio.Extension;
 using EvleLio.Utils;
 
 namespace FSMobileApp.Services.Ticket

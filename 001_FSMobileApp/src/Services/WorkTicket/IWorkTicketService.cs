@@ -38,5 +38,13 @@ namespace FSMobileApp.Services.WorkTicket
         Task SaveOfflineTransactionEstimate(Guid estimateID, string operation);
 
         Task<EvleLio.Entity.FS.WorkTicket> CreateWorkTicket(EvleLio.Entity.FS.WorkTicket ticket);
+
+        /// <summary>
+        /// Raised by the sync when a queued ticket's totals have been worked out and saved
+        /// locally.
+        /// </summary>
+        event EventHandler<LockAndSyncEventArgs> LockAndSyncCompleted;
+
+        Task RaiseLockAndSyncCompleted(LockAndSyncEventArgs args);
     }
 }

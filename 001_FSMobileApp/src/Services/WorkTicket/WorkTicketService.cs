@@ -216,5 +216,16 @@ namespace FSMobileApp.Services.WorkTicket
             else
                 return null;
         }
+
+        public event EventHandler<LockAndSyncEventArgs> LockAndSyncCompleted;
+
+        /// <summary>
+        /// Listeners run on the caller's thread, before the returned task completes.
+        /// </summary>
+        public Task RaiseLockAndSyncCompleted(LockAndSyncEventArgs args)
+        {
+            LockAndSyncCompleted?.Invoke(this, args);
+            return Task.CompletedTask;
+        }
     }
 }

@@ -12,6 +12,7 @@ using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Extension;
 using EvleLio.Utils;
 using EvleLio.Entity.FS;
+using EvleLio.Extension;
 using System.Linq;
 using FSMobileApp.Services.Logger;
 using System.Collections.ObjectModel;
@@ -136,7 +137,7 @@ namespace FSMobileApp.Services.WorkTicketAttachments
             }
             //add new attachments 
             var workTicketAttachment = ToWorkTicketAttachment(WorkOrderData, Files, Description);
-            var workTicket = await WorkOrderData.ToDBWorkTicket(workTicketPayment: null, offlineType: null, files: Files?.ToList());
+            var workTicket = await WorkOrderData.ToDBWorkTicket(null, null, Files?.ToList());
             #endregion Get Local Data
 
             #region Online Data
@@ -178,7 +179,7 @@ namespace FSMobileApp.Services.WorkTicketAttachments
                     // Both objects are rebuilt because Files now holds the server entries plus the
                     // local ones.
                     workTicketAttachment = ToWorkTicketAttachment(WorkOrderData, Files, Description);
-                    workTicket = await WorkOrderData.ToDBWorkTicket(workTicketPayment: null, offlineType: null, files: Files?.ToList());
+                    workTicket = await WorkOrderData.ToDBWorkTicket(null, null, Files?.ToList());
 
                     var result = await PostSaveWorkTicketAttachmentsAsync(workTicket, workTicketAttachment);
                     // If the link step fails, nothing is written locally, even though the files
@@ -189,7 +190,7 @@ namespace FSMobileApp.Services.WorkTicketAttachments
                     }
                     // The local record is rebuilt from the list the server returned, so the
                     // offline copy matches the server's IDs and paths.
-                    workTicket = await WorkOrderData.ToDBWorkTicket(workTicketPayment: null, offlineType: null, files: result);
+                    workTicket = await WorkOrderData.ToDBWorkTicket(null, null, result);
                     if (workTicket != null)
                     {
                         WorkOrderData = workTicket.ToAutoMap<Models.Ticket.Ticket>();

@@ -97,27 +97,27 @@ namespace FSMobileApp.ViewModels.Base
             new PaymentMethods
             {
                 PaymentName=AppResources.CreditCardTitle,
-                PaymentMethod=Models.PaymentMethod.Card,
+                PaymentMethod=PaymentMethod.Card,
                 PaymentIcon=MaterialIcon.CreditCard
             },
             new PaymentMethods
             {
                 PaymentName=AppResources.CashTitle,
-                PaymentMethod=Models.PaymentMethod.Cash,
+                PaymentMethod=PaymentMethod.Cash,
                 PaymentIcon=MaterialIcon.Cash,
                 IsSelected=true
             },
             new PaymentMethods
             {
                 PaymentName=AppResources.ChequeTitle ,
-                PaymentMethod=Models.PaymentMethod.Check,
+                PaymentMethod=PaymentMethod.Check,
                 PaymentIcon=MaterialIcon.Cheque,
 
             },
             new PaymentMethods
             {
                 PaymentName=AppResources.OtherTitle ,
-                PaymentMethod=Models.PaymentMethod.Other,
+                PaymentMethod=PaymentMethod.Other,
                 PaymentIcon=MaterialIcon.Other,
 
             }

@@ -10,6 +10,8 @@ using FSMobileApp.Views;
 using EvleLio.Models;
 using im = talrerio.im.Db_Entity;
 using EvleLio.Utils;
+using EvleLio.Utils.Connection;
+using EvleLio.Extension;
 using Newtonsoft.Json;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -28,6 +30,8 @@ using FSMobileApp.Services.Dialog;
 using FSMobileApp.Services.Configuration;
 using EvleLio.Entity;
 using FSMobileApp.Services.Logger;
+using StringExtension = FSMobileApp.Extension.StringExtension;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace FSMobileApp.ViewModels.Base
 {
@@ -96,8 +100,8 @@ namespace FSMobileApp.ViewModels.Base
                 LocationMnemonic = stockingLocationObj?.Mnemonic,
                 Location = stockingLocationObj?.Name,
                 LocationID = materialItemObj?.LocationID,
-                InitialRequired = Convert.ToInt32(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ItemCategoryType.PriceBookItem ? ParentItemLink?.Quantity : materialItemObj?.ReqQty : materialItemObj?.Quantity),
-                Required = Convert.ToDecimal(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ItemCategoryType.PriceBookItem ? ParentItemLink?.Quantity : (ParentItemLink?.Quantity * materialItemObj?.ReqQty) > _nbt ? _nbt : ParentItemLink?.Quantity * materialItemObj?.ReqQty : materialItemObj?.Quantity),
+                InitialRequired = Convert.ToInt32(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem ? ParentItemLink?.Quantity : materialItemObj?.ReqQty : materialItemObj?.Quantity),
+                Required = Convert.ToDecimal(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem ? ParentItemLink?.Quantity : (ParentItemLink?.Quantity * materialItemObj?.ReqQty) > _nbt ? _nbt : ParentItemLink?.Quantity * materialItemObj?.ReqQty : materialItemObj?.Quantity),
                 ParentPriceBookItemID = ParentItemLink?.ID,
                 ParentItemNo = ParentItemLink?.ItemNumber,
                 ParentDescription = ParentItemLink?.Description,
@@ -438,7 +442,7 @@ namespace FSMobileApp.ViewModels.Base
         /// </summary>
         public static async Task<List<Attachment>> GetAttachments(Guid itemID)
         {
-            List<EvleLio.Entity.FS.ItemAttachments> itemAttachments = (await DataManager.Instance.ItemAttachmentService.Get((int)UserType.FieldTechnician)).Where(x => x.ItemID == itemID).ToList();
+            List<EvleLio.Entity.FS.ItemAttachments> itemAttachments = (await DataManager.Instance.ItemAttachmentService.Get(DBType.Default)).Where(x => x.ItemID == itemID).ToList();
             return itemAttachments?.ToAutoMap<List<Attachment>>();
         }
 
@@ -447,7 +451,7 @@ namespace FSMobileApp.ViewModels.Base
         /// </summary>
         public static async Task<List<Attachment>> GetServiceAgreementItemAttachments(Guid itemID)
         {
-            List<EvleLio.Entity.FS.ServiceAgreementItemAttachment> serviceAgreementAttachments = await DataManager.Instance.ServiceAgreementItemAttachmentService.Get((int)UserType.FieldTechnician);
+            List<EvleLio.Entity.FS.ServiceAgreementItemAttachment> serviceAgreementAttachments = await DataManager.Instance.ServiceAgreementItemAttachmentService.Get(DBType.Default);
             serviceAgreementAttachments = serviceAgreementAttachments.Where(x => x.ServiceAgreementItemId == itemID).ToList();
             List<Attachment> itemAttachments = new List<Attachment>();
             for (int i = 0; i < serviceAgreementAttachments?.Count; i++)
@@ -483,11 +487,11 @@ namespace FSMobileApp.ViewModels.Base
         {
             string categoryPath = string.Empty;
             string ParentFolderName = string.Empty;
-            EvleLio.Entity.FS.PricebookItem pricebookItem = await DataManager.Instance.PricebookItemService.Get(x => x.ID == pricebookItemID, (int)UserType.FieldTechnician);
+            EvleLio.Entity.FS.PricebookItem pricebookItem = await DataManager.Instance.PricebookItemService.Get(x => x.ID == pricebookItemID, DBType.Default);
             if (pricebookItem != null)
             {
                 categoryPath = pricebookItem.CategoryPath;
-                var productCategory = await DataManager.Instance.ProductCategoryService.Get(x => x.ID == pricebookItem.CategoryID, (int)UserType.FieldTechnician);
+                var productCategory = await DataManager.Instance.ProductCategoryService.Get(x => x.ID == pricebookItem.CategoryID, DBType.Default);
                 ParentFolderName = productCategory?.Name;
             }
             return Tuple.Create<string, string>(ParentFolderName, categoryPath);
@@ -713,7 +717,7 @@ namespace FSMobileApp.ViewModels.Base
             if (loginResponseLocations?.Count > 0)
             {
                 #region Delete Inventory
-                var invs = await DataManager.Instance.InventoryService.Get((int)UserType.FieldTechnician);
+                var invs = await DataManager.Instance.InventoryService.Get(DBType.Default);
                 var excludedIDs = new HashSet<Guid>(loginResponseLocations.Select(p => p.LocationId));
                 if (invs?.Count > 0)
                 {
@@ -724,19 +728,19 @@ namespace FSMobileApp.ViewModels.Base
                         {
                             for (int i = 0; i < result?.Count; i++)
                             {
-                                await DataManager.Instance.InventoryService.Delete(result[i], (int)UserType.FieldTechnician);
+                                await DataManager.Instance.InventoryService.Delete(result[i], DBType.Default);
                             }
                         }
                     }
                 }
                 #endregion Delete Inventory
-                var locationStocks = await DataManager.Instance.LocationStockService.Get((int)UserType.FieldTechnician);
+                var locationStocks = await DataManager.Instance.LocationStockService.Get(DBType.Default);
                 var otherStockingLocations = locationStocks.Where(x => !excludedIDs.Contains(x.LocationId));
                 if (otherStockingLocations != null && otherStockingLocations.Count() > 0)
                 {
-                    await DataManager.Instance.LocationStockService.DeleteAllWithChildren(otherStockingLocations, (int)UserType.FieldTechnician);
+                    await DataManager.Instance.LocationStockService.DeleteAllWithChildren(otherStockingLocations, DBType.Default);
                 }
-                locationStocks = await DataManager.Instance.LocationStockService.Get((int)UserType.FieldTechnician);
+                locationStocks = await DataManager.Instance.LocationStockService.Get(DBType.Default);
                 var locationIdsInDb = new HashSet<Guid>(locationStocks.Select(p => p.LocationId));
                 var newLocations = loginResponseLocations.Where(x => !locationIdsInDb.Contains(x.LocationId));
                 Ids = String.Join(",", newLocations?.Select(x => x.LocationId));
@@ -756,7 +760,7 @@ namespace FSMobileApp.ViewModels.Base
         {
             try
             {
-                (await DataManager.Instance.InventoryService.Get((int)UserType.FieldTechnician))?.ForEach(inv =>
+                (await DataManager.Instance.InventoryService.Get(DBType.Default))?.ForEach(inv =>
                 {
                     List<MaterialsRequired> workTicketMaterials = materialsRequireds?.Where(mat => mat?.ItemId == inv?.ItemID && mat?.LocationID == inv?.InventoryLocationID)?.ToList();
                     if (workTicketMaterials?.Count > 0)
@@ -787,7 +791,7 @@ namespace FSMobileApp.ViewModels.Base
                 // key.
                 if (await Launcher.CanOpenAsync("QuasaLio://"))
                 {
-                    (await DataManager.Instance.IMInventoryService.Get((int)UserType.FieldTechnician))?.ForEach(inv =>
+                    (await DataManager.Instance.IMInventoryService.Get(DBType.Default))?.ForEach(inv =>
                     {
                         List<MaterialsRequired> workTicketMaterials = materialsRequireds?.Where(mat => mat?.Item_n_Loc == inv?.item_n_loc)?.ToList();
                         if (workTicketMaterials?.Count > 0)
@@ -839,7 +843,7 @@ namespace FSMobileApp.ViewModels.Base
                 {
                     inv.Quantity -= (obj.Issue * inv.IssueConversionFactor); // QOH -= Issue
                 }
-                await DataManager.Instance.InventoryService.Update(inv, (int)UserType.FieldTechnician);
+                await DataManager.Instance.InventoryService.Update(inv, DBType.Default);
             }
             catch (Exception ex)
             {
@@ -869,7 +873,7 @@ namespace FSMobileApp.ViewModels.Base
                 {
                     inv.qoh -= (issue_qty * conv_factor); // QOH -= Issue
                 }
-                await DataManager.Instance.IMInventoryService.Update(inv, (int)UserType.FieldTechnician);
+                await DataManager.Instance.IMInventoryService.Update(inv, DBType.Default);
             }
             catch (Exception ex)
             {
@@ -894,7 +898,7 @@ namespace FSMobileApp.ViewModels.Base
                 {
                     inv.Quantity += (obj.Issue * inv.IssueConversionFactor); // QOH += Issue
                 }
-                await DataManager.Instance.InventoryService.Update(inv, (int)UserType.FieldTechnician);
+                await DataManager.Instance.InventoryService.Update(inv, DBType.Default);
             }
             catch (Exception ex)
             {
@@ -921,7 +925,7 @@ namespace FSMobileApp.ViewModels.Base
                 {
                     inv.qoh += (issue_qty * conv_factor); // QOH += Issue
                 }
-                await DataManager.Instance.IMInventoryService.Update(inv, (int)UserType.FieldTechnician);
+                await DataManager.Instance.IMInventoryService.Update(inv, DBType.Default);
             }
             catch (Exception ex)
             {
@@ -933,8 +937,8 @@ namespace FSMobileApp.ViewModels.Base
         /// <summary>
         /// With an agreement, only items in that agreement's selected categories that are not
         /// exempt get a new agreement price and selling price. ServiceAgreementID is still cleared
-        /// on them. Without an agreement, every non-charge item with a positive standard price
-        /// loses its agreement price and is repriced.
+        /// on them. Without an agreement, every item other than a service agreement line with a
+        /// positive standard price loses its agreement price and is repriced.
         /// </summary>
         public static async Task ApplyPriceOverride(List<WorkTicketItem> workTicketItems, ServiceAgreement serviceAgreement)
         {
@@ -953,7 +957,7 @@ namespace FSMobileApp.ViewModels.Base
             }
             else
             {
-                workTicketItems?.Where(x => x.ItemType != (int)ItemCategoryType.Charge && x.StandardPrice > 0)
+                workTicketItems?.Where(x => x.ItemType != (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem && x.StandardPrice > 0)
                     ?.ForEach(item =>
                 {
                     item.AgreementPrice = null;
@@ -964,25 +968,25 @@ namespace FSMobileApp.ViewModels.Base
         }
 
         /// <summary>
-        /// Only items that are not charges, have a positive standard price and an unedited price
-        /// count. A null AgreementPrice fails the &gt;= 0 test, so items without an agreement price
-        /// are left out. For example, quantity 2, standard 100 and selling 90 add 20. The sum can
+        /// Only items that are not service agreement lines, have a positive standard price and an
+        /// unedited price count. A null AgreementPrice fails the &gt;= 0 test, so items without an
+        /// agreement price are left out. For example, quantity 2, standard 100 and selling 90 add 20. The sum can
         /// go negative if the selling price exceeds the standard price, and it is 0 for a null or
         /// empty list.
         /// </summary>
         public static decimal GetTotalSavings(List<WorkTicketItem> approvedItems)
         {
             decimal totalSavings = 0;
-            approvedItems?.Where(x => x.ItemType != (int)ItemCategoryType.Charge && x.StandardPrice > 0 && x.Price == x.StandardPrice && x.AgreementPrice >= 0)
+            approvedItems?.Where(x => x.ItemType != (int)ConstantVariables.PriceBookItemType.ServiceAgreementItem && x.StandardPrice > 0 && x.Price == x.StandardPrice && x.AgreementPrice >= 0)
                 .ForEach(item => { totalSavings += (item.Quantity * (item.StandardPrice - item.ActualSellingPrice)); });
             return totalSavings;
         }
 
         public static async Task<HashSet<Guid>> GetServiceAgreementCategories(Guid? id)
         {
-            await DataManager.Instance.ServiceAgreementItemCategoryService.GetAllWithChildren(x => x.ServiceAgreementItemID == id, (int)UserType.FieldTechnician);
+            await DataManager.Instance.ServiceAgreementItemCategoryService.GetAllWithChildren(x => x.ServiceAgreementItemID == id, DBType.Default);
 
-            await DataManager.Instance.ProductCategoryService.GetCategoryTreeAsList((int)UserType.FieldTechnician);
+            await DataManager.Instance.ProductCategoryService.GetCategoryTreeAsList(DBType.Default);
 
             return new HashSet<Guid>();
         }

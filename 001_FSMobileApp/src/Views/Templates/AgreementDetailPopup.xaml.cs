@@ -42,5 +42,29 @@ namespace FSMobileApp.Views.Templates
 		public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(AgreementDetailPopup), default(bool), propertyChanged: null);
         public static readonly BindableProperty IsShowingSavingProperty = BindableProperty.Create(nameof(IsShowingSaving), typeof(bool), typeof(AgreementDetailPopup), default(bool), propertyChanged: null);
         public static readonly BindableProperty ModelProperty = BindableProperty.Create(nameof(Model), typeof(object), typeof(AgreementDetailPopup), null, BindingMode.TwoWay);
+
+		public double ChangeWidth
+		{
+			get => (double)GetValue(ChangeWidthProperty);
+			set => SetValue(ChangeWidthProperty, value);
+		}
+
+		public bool IsOpen
+		{
+			get => (bool)GetValue(IsOpenProperty);
+			set => SetValue(IsOpenProperty, value);
+		}
+
+		public bool IsShowingSaving
+		{
+			get => (bool)GetValue(IsShowingSavingProperty);
+			set => SetValue(IsShowingSavingProperty, value);
+		}
+
+		public object Model
+		{
+			get => GetValue(ModelProperty);
+			set => SetValue(ModelProperty, value);
+		}
 	}
 }

@@ -7,6 +7,8 @@ using Xamarin.Forms.Internals;
 namespace FSMobileApp.Views.Templates {
 	public partial class ShoppingCartTemplate : global::Xamarin.Forms.ContentView {
 		private sealed partial class gi {
+			internal object[] parentValues;
+			internal ShoppingCartTemplate root;
 			internal object LoadDataTemplate () {
 				var rootGrid = new Grid {
 					Padding = new Thickness (0d, 0d, 20d, 0d),

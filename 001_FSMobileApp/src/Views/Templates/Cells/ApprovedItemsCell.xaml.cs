@@ -559,6 +559,8 @@ namespace FSMobileApp.Views.Templates.Cells
         }
 
     private sealed partial class gp {
+        internal object[] parentValues;
+        internal ApprovedItemsCell root;
       /// <summary>
       /// Builds the cell in code: an icon row of 30 units over a title row of 25 units, plus a
       /// transparent tap layer over both rows. Every resource or reference lookup throws

@@ -487,7 +487,7 @@ namespace FSMobileApp.Views.Templates.Cells
             AutomationProperties.SetIsInAccessibleTree(stackList, true);
             Grid.SetRow(stackList, 0);
             stackList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("RowActionsRadioList", source: EquipmentsCell));
-            BindableLayout.SetItemTemplate(stackList, new DataTemplate(CreateRowActionTemplate));
+            BindableLayout.SetItemTemplate(stackList, CreateItemTemplate());
             actionsGrid.Children.Add(stackList);
 
             popupFrame.Content = actionsGrid;

@@ -450,6 +450,8 @@ namespace FSMobileApp.Views.Templates.Cells
 
 		private sealed partial class ha
 		{
+			internal object[] parentValues;
+			internal EstimateCell root;
 			internal object LoadDataTemplate()
 			{
 				var grid = new Grid
