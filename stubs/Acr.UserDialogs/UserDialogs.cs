@@ -22,6 +22,9 @@ namespace Acr.UserDialogs
 
         public static IUserDialogs Instance { get; } = new ConsoleUserDialogs();
 
+        /// <summary>The last alert's message, for a run to read back what was shown.</summary>
+        public static string LastAlert { get; private set; }
+
         /// <summary>Queues the answer of a coming confirm: true for OK, false for Cancel.</summary>
         public static void QueueConfirmAnswer(bool ok) => confirmAnswers.Enqueue(ok);
 
@@ -33,6 +36,7 @@ namespace Acr.UserDialogs
             public Task AlertAsync(string message, string title = null, string okText = null)
             {
                 Console.WriteLine($"[UserDialogs] Alert '{title}': {message} [{okText ?? "OK"}]");
+                LastAlert = message;
                 return Task.CompletedTask;
             }
 

@@ -155,7 +155,7 @@ namespace FSMobileApp.Host
         public HeadlessTicker(Dispatcher dispatcher) => this.dispatcher = dispatcher;
 
         protected override void EnableTimer() =>
-            timer = new Timer(_ => dispatcher.Invoke(SendSignals), null, 16, 16);
+            timer = new Timer(_ => dispatcher.Invoke(() => SendSignals()), null, 16, 16);
 
         protected override void DisableTimer() => timer?.Dispose();
     }

@@ -7,5 +7,10 @@ namespace Telerik.XamarinForms.Input
     public class RadEntry : Entry
     {
         public string WatermarkText { get => Placeholder; set => Placeholder = value; }
+
+        public BorderStyle BorderStyle { get; set; }
     }
+
+    /// <summary>The look of an entry's border; nothing is drawn here.</summary>
+    public class BorderStyle { }
 }

@@ -1,6 +1,8 @@
 // Stand-in for Telerik UI for Xamarin (Telerik.XamarinForms.Primitives), written from this app's calls:
 // RadSlideView, which shows one item of ItemsSource at a time (SelectedIndex, two-way). Nothing is drawn.
 using System.Collections;
+using System.Windows.Input;
+using Telerik.XamarinForms.Primitives.SlideView.Commands;
 using Telerik.XamarinForms.Common;
 using Xamarin.Forms;
 
@@ -10,7 +12,10 @@ namespace Telerik.XamarinForms.Primitives
     {
         public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<RadSlideView, IEnumerable>(nameof(ItemsSource));
         public static readonly BindableProperty ItemTemplateProperty = Bindable.Create<RadSlideView, DataTemplate>(nameof(ItemTemplate));
-        public static readonly BindableProperty SelectedIndexProperty = Bindable.Create<RadSlideView, int>(nameof(SelectedIndex), 0, BindingMode.TwoWay);
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(RadSlideView), 0, BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((RadSlideView)bindable).SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext()));
+        /// <summary>Runs with a SlideViewSlidedToIndexCommandContext each time another slide is shown.</summary>
+        public static readonly BindableProperty SlidedToIndexCommandProperty = Bindable.Create<RadSlideView, ICommand>(nameof(SlidedToIndexCommand));
         public static readonly BindableProperty ShowButtonsProperty = Bindable.Create<RadSlideView, bool>(nameof(ShowButtons), true);
         public static readonly BindableProperty ShowIndicatorsProperty = Bindable.Create<RadSlideView, bool>(nameof(ShowIndicators), true);
         public static readonly BindableProperty IsSwipingEnabledProperty = Bindable.Create<RadSlideView, bool>(nameof(IsSwipingEnabled), true);
@@ -20,6 +25,7 @@ namespace Telerik.XamarinForms.Primitives
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public ICommand SlidedToIndexCommand { get => (ICommand)GetValue(SlidedToIndexCommandProperty); set => SetValue(SlidedToIndexCommandProperty, value); }
         public bool ShowButtons { get => (bool)GetValue(ShowButtonsProperty); set => SetValue(ShowButtonsProperty, value); }
         public bool ShowIndicators { get => (bool)GetValue(ShowIndicatorsProperty); set => SetValue(ShowIndicatorsProperty, value); }
         public bool IsSwipingEnabled { get => (bool)GetValue(IsSwipingEnabledProperty); set => SetValue(IsSwipingEnabledProperty, value); }

@@ -56,13 +56,7 @@ namespace FSMobileApp.Views
             // PickerDailogVisible; change both together.
             PickerContainer.TranslationY = 250;
 
-            var vm = new EmailViewModel();
-            vm.Model = Model;
-
-            if (ViewType == ViewType.SINGLE_PAGE)
-            {
-                vm.IsFromPopup = true;
-            }
+            var vm = ViewModelLocator.Resolve<EmailViewModel>();
 
             // The template runs once per attachment card, and each card's BindingContext is that
             // attachment item. Inside it, bare paths such as "Name", "ImagePath", "CanDelete" and
@@ -180,11 +174,7 @@ namespace FSMobileApp.Views
                 return containerGrid;
             });
 
-            // The callbacks are assigned after BindingContext is set. Any attachment update the
-            // view model raises before this point reaches no handler.
             BindingContext = vm;
-            vm.AttachmentsUpdatedAction = vm_AttachmentsUpdated;
-            vm.AttachmentButtonTextAction = vm_AttachmentButtonText;
         }
 
         protected override void OnAppearing()
@@ -269,32 +259,6 @@ namespace FSMobileApp.Views
             PickerOverlay.IsVisible = flag;
             PickerOverlayClose.IsVisible = flag;
             PickerContainer.IsVisible = flag;
-        }
-
-        IEnumerable<string> EmailAttachments = new List<string>();
-
-        /// <summary>
-        /// Option 1 yields the service invoice button label. Any other value gives an empty string
-        /// rather than null.
-        /// </summary>
-        private string vm_AttachmentButtonText(int getTextOption)
-        {
-            switch(getTextOption)
-            {
-                case 1:
-                    //Email attachment button text
-                    return "Attach Service Invoice";
-                default:
-                    return "";
-            }
-        }
-
-        /// <summary>
-        /// This forwards the view model's attachment list to the base view's handler.
-        /// </summary>
-        void vm_AttachmentsUpdated(List<string> attachments)
-        {
-            HandleAttachmentsUpdated(attachments);
         }
     }
 }

@@ -81,6 +81,9 @@ namespace FSMobileApp.Views
 		/// </summary>
 		private void InitializeComponent()
 		{
+			var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+			Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+			nameScope.RegisterName("ImageView", this);
 			ImageView = this;
 
 			var resources = new ResourceDictionary();

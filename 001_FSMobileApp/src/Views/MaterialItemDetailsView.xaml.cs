@@ -85,22 +85,7 @@ namespace FSMobileApp.Views
 
             try
             {
-                // On tablets the inner page's content replaces this view's own content, with this
-                // view as its binding context. This must follow InitializeComponent, which creates
-                // the named controls.
-                if (Constants.IsTablet)
-                {
-                    MaterialItemDetailsPage.BindingContext = this;
-                    Content = MaterialItemDetailsPage.Content;
-                }
-
-                _mediaService = ContainerService.Container.Resolve<IMediaService>();
-
-                // Price is capped at two decimal places. Quantity follows the app-wide setting and
-                // may not go below zero.
-                priceEntry.Behaviors.Add(new MaximumDecimalDigits { MaximumDecimalPlaces = 2 });
-                QuantityEntry.Behaviors.Add(new MaximumDecimalDigits { MaximumDecimalPlaces = Constants.NumberOfDecimalPlaces });
-                QuantityEntry.Behaviors.Add(new MinimumEntryValidation { MinimumValue = 0 });
+                _mediaService = DependencyService.Get<IMediaService>();
 
                 // Subscribed last, after the services the handler uses have been resolved.
                 BindingContextChanged += OnBindingContextChanged;
@@ -281,12 +266,11 @@ namespace FSMobileApp.Views
         #region Methods
         private void OnBindingContextChanged(object sender, EventArgs e)
         {
-            KeyboardHelper.HideKeyboard();
-            FocusHelper.Unfocus();
-            // The binding context must be a MaterialItemDetailsViewModel. Any other type makes the
+            DependencyService.Get<IKeyboardHelper>().HideKeyboard();
+            // The binding context must be a MaterialItemViewModel. Any other type makes the
             // cast throw, and null fails on the member access.
-            attachmentsView.ItemsSource = ((MaterialItemDetailsViewModel)BindingContext).MaterialAttachmentCollection;
-            attachmentsView.ItemTemplate = _mediaService.GetMaterialAttachmentTemplate();
+            attachmentsView.ItemsSource = ((MaterialItemViewModel)BindingContext).Attachments;
+            attachmentsView.ItemTemplate = CreateAttachmentItemTemplate();
         }
         #endregion
 

@@ -130,6 +130,9 @@ namespace FSMobileApp.Views
 		/// </summary>
 		private void InitializeComponent()
 		{
+			var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+			Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+			nameScope.RegisterName("MaterialItemParentView", this);
 			MaterialItemParentView = this;
 
 			var actionLabelStyle = new Style(typeof(Label));

@@ -34,6 +34,9 @@ namespace FSMobileApp.Views
         /// </summary>
         private void InitializeComponent()
         {
+            var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("MaterialRequiredItem", this);
             MaterialRequiredItem = this;
 
             var resources = new ResourceDictionary();
@@ -318,7 +321,7 @@ namespace FSMobileApp.Views
             };
             AutomationProperties.SetIsInAccessibleTree(stockInfoStack, true);
             stockInfoStack.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("WorkTicketMaterialsRequired.OtherLocationStockInfo"));
-            BindableLayout.SetItemTemplate(stockInfoStack, new DataTemplate(new OtherLocationRowTemplate { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(stockInfoStack, new DataTemplate(LoadDataTemplate));
             scrollView.Content = stockInfoStack;
             popupGrid.Children.Add(scrollView);
 

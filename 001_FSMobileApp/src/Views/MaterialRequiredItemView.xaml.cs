@@ -36,6 +36,12 @@ namespace FSMobileApp.Views
             BackToWorkOrder();
             return true;
         }
+        private MaterialRequiredItemView MaterialRequiredItem;
+        private Telerik.XamarinForms.Primitives.RadPopup OtherLocPopup;
+        private Grid GridInnerLayoutOtherLocation;
+        private Button CloseButton;
+        private FSMobileApp.Views.Templates.LongTextEditor LongTextPopup;
+
         //**************Methods**************//
         public async Task BackToWorkOrder()
         {

@@ -30,8 +30,6 @@ namespace FSMobileApp.Views
         public MaterialsRequiredView()
         {
             InitializeComponent();
-
-            AllowHotLoad = false;
         }
 
         #endregion
@@ -84,6 +82,11 @@ namespace FSMobileApp.Views
             DeletePopupContainer.ChangeWidth = width;
             LongDescriptionTextPopup.ChangeWidth = width;
         }
+
+        private MaterialsRequiredView MaterialsRequired;
+        private RadListView listView;
+        private LongTextEditor LongDescriptionTextPopup;
+        private DeletePopupTemplate DeletePopupContainer;
 
         protected override bool OnBackButtonPressed()
         {
@@ -338,7 +341,7 @@ namespace FSMobileApp.Views
 			materialsList.SetValue(RadListView.LayoutDefinitionProperty, new ListViewLinearLayout { ItemLength = 72 });
 
 			var headerTemplate = new DataTemplate();
-			var headerTemplateContent = new HeaderTemplateContent
+			var headerTemplateContent = new dt
 			{
 				parentValues = new object[] { headerTemplate, materialsList, expander, contentGrid, scrollView, mainGrid, this },
 				root = this,
@@ -347,7 +350,7 @@ namespace FSMobileApp.Views
 			materialsList.SetValue(RadListView.HeaderTemplateProperty, headerTemplate);
 
 			var itemTemplate = new DataTemplate();
-			var itemTemplateContent = new ItemTemplateContent
+			var itemTemplateContent = new ds
 			{
 				parentValues = new object[] { itemTemplate, materialsList, expander, contentGrid, scrollView, mainGrid, this },
 				root = this,
@@ -355,14 +358,7 @@ namespace FSMobileApp.Views
 			((IDataTemplate)itemTemplate).LoadTemplate = itemTemplateContent.LoadDataTemplate;
 			materialsList.SetValue(RadListView.ItemTemplateProperty, itemTemplate);
 
-			var swipeTemplate = new DataTemplate();
-			var swipeTemplateContent = new SwipeTemplateContent
-			{
-				parentValues = new object[] { swipeTemplate, materialsList, expander, contentGrid, scrollView, mainGrid, this },
-				root = this,
-			};
-			((IDataTemplate)swipeTemplate).LoadTemplate = swipeTemplateContent.LoadDataTemplate;
-			materialsList.SetValue(RadListView.ItemSwipeContentTemplateProperty, swipeTemplate);
+			materialsList.SetValue(RadListView.ItemSwipeContentTemplateProperty, CreateDeleteMaterialItemTemplate());
 
 			expander.SetValue(RadExpander.ContentProperty, materialsList);
 			contentGrid.Children.Add(expander);

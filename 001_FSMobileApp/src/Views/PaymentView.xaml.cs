@@ -1,5 +1,6 @@
 using System;
 using FSMobileApp.ViewModels;
+using FSMobileApp.ViewModels.Base;
 using FSMobileApp.Models;
 using System.IO;
 using System.Reflection;
@@ -213,6 +214,115 @@ namespace FSMobileApp.Views
             BindableLayout.SetItemTemplate(stack, new DataTemplate(CreatePaymentMethodItem));
 
             return stack;
+        }
+
+        /// <summary>
+        /// One payment method tile: its icon and name in a frame, the amount already paid by that
+        /// method while it is selected, and a tick under the selected tile. The tile is as wide as
+        /// the view model's PaymentTypeWidth and a tap selects its method.
+        /// </summary>
+        private object CreatePaymentMethodItem()
+        {
+            var grid = new Grid
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Visual = VisualMarker.Default,
+                Margin = new Thickness(0)
+            };
+            grid.SetBinding(VisualElement.WidthRequestProperty, new Binding("BindingContext.PaymentTypeWidth", source: this));
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20) });
+
+            var selectTap = new TapGestureRecognizer();
+            selectTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.SelectPaymentCommand", source: this));
+            selectTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+            selectTap.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PaymentView_PaymentMethod_SelectPaymentCommand_{0}"));
+            grid.GestureRecognizers.Add(selectTap);
+
+            var tileStack = new StackLayout
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Spacing = 0,
+                Visual = VisualMarker.Default,
+                Padding = new Thickness(10, 10, 10, 0)
+            };
+            Grid.SetRow(tileStack, 0);
+
+            var frame = new Frame
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Visual = VisualMarker.Material,
+                HeightRequest = 120,
+                Padding = new Thickness(0, 10),
+                Margin = new Thickness(0, 4)
+            };
+            frame.Triggers.Add(CreateSelectionTrigger(typeof(Frame), "true", VisualElement.StyleProperty, Application.Current.Resources["SelectedFrameStyle"]));
+            frame.Triggers.Add(CreateSelectionTrigger(typeof(Frame), "false", VisualElement.StyleProperty, Application.Current.Resources["UnselectedFrameStyle"]));
+
+            var creditCardLayout = new StackLayout
+            {
+                Visual = VisualMarker.Default,
+                Spacing = 0,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            var iconLabel = new Label { Style = (Style)Application.Current.Resources["UnselectedIconStyle"] };
+            iconLabel.SetBinding(Label.TextProperty, new Binding("PaymentIcon"));
+            iconLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PaymentView_PaymentMethod_PaymentIcon_{0}"));
+            iconLabel.Triggers.Add(CreateSelectionTrigger(typeof(Label), "true", VisualElement.StyleProperty, Application.Current.Resources["SelectedIconStyle"]));
+            iconLabel.Triggers.Add(CreateSelectionTrigger(typeof(Label), "false", VisualElement.StyleProperty, Application.Current.Resources["UnselectedIconStyle"]));
+            creditCardLayout.Children.Add(iconLabel);
+
+            var nameLabel = new Label
+            {
+                Style = (Style)Application.Current.Resources["ActionTextStyle"],
+                Margin = new Thickness(0, 5, 0, 0)
+            };
+            nameLabel.SetBinding(Label.TextProperty, new Binding("PaymentName"));
+            nameLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PaymentView_PaymentMethod_PaymentName_{0}"));
+            creditCardLayout.Children.Add(nameLabel);
+
+            var previouslyPaidLabel = new Label
+            {
+                Style = (Style)Application.Current.Resources["ActionTextStyle"],
+                TextColor = (Color)Application.Current.Resources["BlueColor"]
+            };
+            previouslyPaidLabel.SetBinding(Label.TextProperty, new Binding("BindingContext.TotalPaidBasedOnType", BindingMode.OneWay, stringFormat: "Previously Paid: {0:C}", source: this));
+            previouslyPaidLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsSelected"));
+            previouslyPaidLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PaymentView_PaymentMethod_TotalPaidBasedOnType_{0}"));
+            creditCardLayout.Children.Add(previouslyPaidLabel);
+
+            frame.Content = creditCardLayout;
+            tileStack.Children.Add(frame);
+            grid.Children.Add(tileStack);
+
+            var completeLabel = new Label
+            {
+                Text = MaterialIcon.Complete,
+                Style = (Style)Application.Current.Resources["SelectedIconStyle"],
+                TextColor = (Color)Application.Current.Resources["BlueColor"],
+                VerticalOptions = LayoutOptions.End,
+                TranslationY = 0,
+                BackgroundColor = Color.White,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            Grid.SetRow(completeLabel, 0);
+            completeLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsSelected"));
+            completeLabel.SetBinding(Element.AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "PaymentView_PaymentMethod_Complete_{0}"));
+            grid.Children.Add(completeLabel);
+
+            return grid;
+        }
+
+        private static DataTrigger CreateSelectionTrigger(Type targetType, string isSelected, BindableProperty property, object value)
+        {
+            var trigger = new DataTrigger(targetType)
+            {
+                Binding = new Binding("IsSelected"),
+                Value = isSelected
+            };
+            trigger.Setters.Add(new Setter { Property = property, Value = value });
+            return trigger;
         }
 	}
 }

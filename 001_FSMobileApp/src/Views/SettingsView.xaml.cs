@@ -1,4 +1,5 @@
 using FSMobileApp.Extension;
+using EvleLio.Extension;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.ViewModels;

@@ -115,6 +115,10 @@ namespace FSMobileApp.Views
             });
 		}
 
+		private SingleImageEditView EditImages;
+		private MaterialEditor commentEntry;
+		private RadSlideView imageCarousel;
+
 		private void InitializeComponent()
 		{
 			var resources = new ResourceDictionary();
@@ -328,14 +332,6 @@ namespace FSMobileApp.Views
 			slideView.SetValue(RadSlideView.ShowButtonsProperty, false);
 			slideView.Style = (Style)GetStaticResource("ImageSliderViewStyle");
 
-			var slideTemplate = new DataTemplate();
-			var slideTemplateLoader = new SlideItemTemplateLoader
-			{
-				parentValues = new object[] { slideTemplate, slideView, carouselGrid, mainGrid, this },
-				root = this
-			};
-			((IDataTemplate)slideTemplate).LoadTemplate = new Func<object>(slideTemplateLoader.LoadDataTemplate);
-			slideView.SetValue(RadSlideView.ItemTemplateProperty, slideTemplate);
 			carouselGrid.Children.Add(slideView);
 
 			var swipeLeftButton = new Button { HorizontalOptions = LayoutOptions.StartAndExpand };
@@ -406,6 +402,7 @@ namespace FSMobileApp.Views
 
 			EditImages = this;
 			commentEntry = commentEditor;
+			imageCarousel = slideView;
 
 			SetValue(MainContentProperty, mainGrid);
 		}

@@ -46,12 +46,10 @@ namespace FSMobileApp.Views {
 			var percentLabel = new Label ();
 			var amountLabel = new Label ();
 			var taxCodesLayout = new StackLayout ();
-			var taxCodeTemplate = new DataTemplate ();
 			var doneButtonStack = new StackLayout ();
 			var doneButton = new Button ();
 			var taxList = new CollectionView ();
 			var taxListLayout = new GridItemsLayout (ItemsLayoutOrientation.Vertical);
-			var taxItemTemplate = new DataTemplate ();
 
 			// Names must be registered before the fields below are assigned, so lookups by name
 			// and the fields point to the same instances.
@@ -242,16 +240,7 @@ namespace FSMobileApp.Views {
 			Grid.SetRow (taxCodesLayout, 2);
 			taxCodesLayout.SetBinding (BindableLayout.ItemsSourceProperty, new Binding ("TaxGroupDetails.TaxCodes"));
 			taxCodesLayout.Orientation = StackOrientation.Vertical;
-			// The loader's type is used as it stands; only its wiring into the template is set up
-			// here.
-			var taxCodeLoader = new fi ();
-			// The template loader gets every ancestor from the item template up to this view,
-			// innermost first, so templated rows can resolve names and resources against the same
-			// chain the page uses.
-			taxCodeLoader.parentValues = new object[] { taxCodeTemplate, taxCodesLayout, popupGrid, popupFrame, innerLayoutGrid, popupBorder, taxGroupPopup, mainLayout, this };
-			taxCodeLoader.root = this;
-			((IDataTemplate)taxCodeTemplate).LoadTemplate = taxCodeLoader.LoadDataTemplate;
-			BindableLayout.SetItemTemplate (taxCodesLayout, taxCodeTemplate);
+			BindableLayout.SetItemTemplate (taxCodesLayout, CreateTaxCodeItemTemplate ());
 			popupGrid.Children.Add (taxCodesLayout);
 
 			Grid.SetRow (doneButtonStack, 3);
@@ -290,13 +279,7 @@ namespace FSMobileApp.Views {
 			taxList.SetBinding (ItemsView.ItemsSourceProperty, new Binding ("MockTicketTotalTaxSelector"));
 			taxListLayout.Span = 3;
 			taxList.ItemsLayout = taxListLayout;
-			var taxItemLoader = new fj ();
-			// Same lazy template scheme as the tax code rows, with the shorter ancestor chain of
-			// the main list.
-			taxItemLoader.parentValues = new object[] { taxItemTemplate, taxList, mainLayout, this };
-			taxItemLoader.root = this;
-			((IDataTemplate)taxItemTemplate).LoadTemplate = taxItemLoader.LoadDataTemplate;
-			taxList.ItemTemplate = taxItemTemplate;
+			taxList.ItemTemplate = CreateTaxItemTemplate ();
 			mainLayout.Children.Add (taxList);
 
 			SetValue (BaseView.MainContentProperty, mainLayout);

@@ -14,6 +14,11 @@ namespace FSMobileApp.Views
             InitializeComponent();
         }
 
+        private TaxSelectorView TaxSelector;
+        private Telerik.XamarinForms.Primitives.RadPopup popup;
+        private Grid GridInnerLayout;
+        private CollectionView collectionView;
+
 
         protected override void OnSizeAllocated(double width, double height)
         {
@@ -141,7 +146,7 @@ namespace FSMobileApp.Views
                 };
                 // Restores the same padding the frame starts with, so an unselected row keeps a
                 // one-unit inset on every side but the right.
-                unselectedTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(1, 1, 0, 1) });
+                unselectedTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(1, 1, 0, 1) });
                 frame.Triggers.Add(unselectedTrigger);
 
                 var grid = new Grid

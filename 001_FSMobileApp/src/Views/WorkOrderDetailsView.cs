@@ -53,7 +53,7 @@ namespace FSMobileApp.Views
                 var grid = new Grid();
                 grid.SetValue(Grid.RowProperty, 0);
                 grid.SetValue(Grid.ColumnSpacingProperty, 15.0);
-                grid.SetValue(Layout.PaddingProperty, new Thickness(15.0, 0.0));
+                grid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(15.0, 0.0));
                 grid.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
                 var col1 = new ColumnDefinition();
                 // The star column takes whatever width is left after the fixed 80-unit column, so
@@ -122,7 +122,7 @@ namespace FSMobileApp.Views
                 stackLayout1.Children.Add(grid);
                 var stackLayout3 = new StackLayout();
                 stackLayout3.SetValue(Grid.RowProperty, 1);
-                stackLayout3.SetValue(Layout.PaddingProperty, new Thickness(0.0));
+                stackLayout3.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0));
                 stackLayout3.SetValue(StackLayout.SpacingProperty, 0.0);
                 stackLayout3.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
                 var label5 = new Label();
@@ -169,7 +169,7 @@ namespace FSMobileApp.Views
                 stackLayout4.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
                 stackLayout4.SetValue(View.HorizontalOptionsProperty, LayoutOptions.FillAndExpand);
                 stackLayout4.BackgroundColor = (Color) GetResource("WhiteColor");
-                stackLayout4.SetValue(Layout.PaddingProperty, new Thickness(0.0, 5.0, 10.0, 10.0));
+                stackLayout4.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0, 5.0, 10.0, 10.0));
                 var label6 = new Label();
                 label6.AutomationId = "WorkOrderDetailsView_ItemsStaticLabel";
                 label6.Text = Translate("ItemsStaticLabel");
@@ -189,7 +189,7 @@ namespace FSMobileApp.Views
                 var addGrid = new Grid();
                 addGrid.SetValue(Grid.RowProperty, 0);
                 addGrid.SetValue(Grid.ColumnSpacingProperty, 15.0);
-                addGrid.SetValue(Layout.PaddingProperty, new Thickness(0.0));
+                addGrid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0.0));
                 addGrid.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
                 addGrid.SetValue(View.HorizontalOptionsProperty, LayoutOptions.End);
                 var col3 = new ColumnDefinition();

@@ -114,7 +114,7 @@ namespace FSMobileApp.Views
             {
                 // Subscribers learn that this work order screen is showing through this message,
                 // sent after the base page has run its own appearing work.
-                viewModel.NotificationCenter.NotifyMessageToSubscriber(this, MessageKeys.WorkOrderDetailOnAppearingNotification);
+                MessagingCenter.Send(this, MessageKeys.WorkOrderDetailOnAppearingNotification);
             }
         }
 
@@ -126,7 +126,7 @@ namespace FSMobileApp.Views
 
             if (viewModel != null)
             {
-                viewModel.NotificationCenter.NotifyMessageToSubscriber(this, MessageKeys.WorkOrderDetailOnDisappearedNotification);
+                MessagingCenter.Send(this, MessageKeys.WorkOrderDetailOnDisappearedNotification);
             }
         }
 

@@ -148,6 +148,8 @@ namespace FSMobileApp.ViewModels.Base
         public const string UpdateDashboardAfterEstimateComplete = "UpdateDashboardAfterEstimateComplete";
         public const string UpdateDashboardAfterEstimateConvert = "UpdateDashboardAfterEstimateConvert";
         public const string UpdateNewWorkOrderOnCustomerInfo = "UpdateNewWorkOrderOnCustomerInfo";
+        public const string WorkOrderDetailOnAppearingNotification = "WorkOrderDetailOnAppearingNotification";
+        public const string WorkOrderDetailOnDisappearedNotification = "WorkOrderDetailOnDisappearedNotification";
 
 
     }

@@ -43,6 +43,12 @@ namespace FSMobileApp.Views.Templates
         public static readonly BindableProperty IsShowingSavingProperty = BindableProperty.Create(nameof(IsShowingSaving), typeof(bool), typeof(AgreementDetailPopup), default(bool), propertyChanged: null);
         public static readonly BindableProperty ModelProperty = BindableProperty.Create(nameof(Model), typeof(object), typeof(AgreementDetailPopup), null, BindingMode.TwoWay);
 
+		public string Title
+		{
+			get => (string)GetValue(TitleProperty);
+			set => SetValue(TitleProperty, value);
+		}
+
 		public double ChangeWidth
 		{
 			get => (double)GetValue(ChangeWidthProperty);

@@ -242,9 +242,7 @@ namespace FSMobileApp.Views.Templates {
 			/// </summary>
 			private object FindStaticResource (string key) {
 				foreach (var parent in parentValues) {
-					// A provider whose resources were never created is skipped, so reading
-					// Resources does not create an empty dictionary.
-					if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue (key, out var value))
+					if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue (key, out var value))
 						return value;
 				}
 				if (Application.Current != null && Application.Current.Resources.TryGetValue (key, out var appValue))

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
 using FSMobileApp.Extension;
 using FSMobileApp.ViewModels.Base;
 using System;
@@ -54,6 +55,9 @@ namespace FSMobileApp.Views.Templates
         /// Throws if the key is absent from the application resources; callers cast the result, so
         /// the resource type must match each cast.
         /// </summary>
+        private ShoppingCartTemplate ShoppingCartView;
+        private Grid CartContent;
+
         private static object AppResource(string key) {
             return Application.Current.Resources[key];
         }
@@ -62,6 +66,9 @@ namespace FSMobileApp.Views.Templates
         /// Builds the whole view in code; bindings resolve against the inherited BindingContext.
         /// </summary>
         private void InitializeComponent() {
+            var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("ShoppingCartView", this);
             StyleId = "ShoppingCartView";
             ShoppingCartView = this;
 

@@ -53,7 +53,7 @@ namespace FSMobileApp.Views.Templates.Cells
             GridInnerLayout.Children.Remove(stackList);
 
             // On desktop platforms the counter and status labels get a one-unit top margin.
-            if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.UWP || DeviceInfo.Platform == DevicePlatform.macOS)
+            if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.UWP || Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.macOS)
             {
                 LabelCounter.Margin = new Thickness(0, 1, 0, 0);
                 WorkStatus.Margin = new Thickness(0, 1, 0, 0);
@@ -230,6 +230,15 @@ namespace FSMobileApp.Views.Templates.Cells
             // Toggles IsOpenPopup again, closing the popup opened for this item.
             OpenPopUpCommand?.Execute(workTicketItem);
         }
+
+        private ApprovedItemsCell ApprovedCell;
+        private ColumnDefinition StatusActionGridColumn;
+        private Label LabelCounter;
+        private Label WorkStatus;
+        private StackLayout StatusActionContainer;
+        private RadPopup statusPopup;
+        private Grid GridInnerLayout;
+        private StackLayout stackList;
 
         private object GetStaticResource(string key)
         {
@@ -528,7 +537,10 @@ namespace FSMobileApp.Views.Templates.Cells
             radioStack.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ApprovedRadioList", source: this));
             radioStack.Orientation = StackOrientation.Horizontal;
             radioStack.VerticalOptions = LayoutOptions.CenterAndExpand;
-            BindableLayout.SetItemTemplate(radioStack, new DataTemplate(LoadApprovedRadioItemTemplate));
+            var radioTemplateLoader = new gp { root = this };
+            var radioTemplate = new DataTemplate(radioTemplateLoader.LoadDataTemplate);
+            radioTemplateLoader.parentValues = new object[] { radioTemplate, this };
+            BindableLayout.SetItemTemplate(radioStack, radioTemplate);
             popupGrid.Children.Add(radioStack);
 
             popupFrame.Content = popupGrid;
@@ -545,6 +557,10 @@ namespace FSMobileApp.Views.Templates.Cells
             Grid.SetRow(bottomLine, 2);
             bottomLine.Style = (Style)GetStaticResource("LineStyle");
             rootGrid.Children.Add(bottomLine);
+
+            var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("ApprovedCell", this);
 
             ApprovedCell = this;
             StatusActionGridColumn = statusActionGridColumn;

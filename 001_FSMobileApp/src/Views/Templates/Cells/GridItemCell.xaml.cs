@@ -34,6 +34,10 @@ namespace FSMobileApp.Views.Templates.Cells
         private const int serviceAgreementItemType = 4;
         private const int materialItemType = 2;
 
+        private GridItemCell GridItemView;
+        private MaterialEntry QuantityEty;
+        private Label minusLbl;
+
         public ICommand DetailCommand
         {
             get { return (ICommand)GetValue(DetailCommandProperty); }
