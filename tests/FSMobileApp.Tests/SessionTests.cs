@@ -51,7 +51,7 @@ namespace FSMobileApp.Tests
             var login = ShowLogin();
             SignIn(login, "alice", "not-the-password");
 
-            Assert.True(AppFixture.WaitFor(() => !login.IsBusy && UserDialogs.LastAlert == AppResources.ErrorInvalidCredentials));
+            Assert.True(AppFixture.WaitFor(() => !login.IsBusy && UserDialogs.LastAlert == "Invalid Credentials"));
             Assert.IsType<LoginView>(fixture.ShownPage);
         }
 
