@@ -4,6 +4,7 @@
 // host's own dispatcher loop.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -172,6 +173,27 @@ namespace FSMobileApp.Host
     public class HeadlessSystemResources : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>Application.Properties, kept in a file of the data directory as the platform keeps them.</summary>
+    public class HeadlessPropertiesStore : IDeserializer
+    {
+        private static string FilePath => Path.Combine(Program.DataDirectory, "properties.json");
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            IDictionary<string, object> properties = File.Exists(FilePath)
+                ? Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath))
+                : new Dictionary<string, object>();
+            return Task.FromResult(properties);
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            lock (typeof(HeadlessPropertiesStore))
+                File.WriteAllText(FilePath, Newtonsoft.Json.JsonConvert.SerializeObject(properties));
+            return Task.CompletedTask;
+        }
     }
 
     /// <summary>The app's isolated storage, in a folder of the data directory.</summary>

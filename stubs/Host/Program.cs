@@ -29,6 +29,7 @@ namespace FSMobileApp.Host
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
+            DependencyService.Register<IDeserializer, HeadlessPropertiesStore>();
             HeadlessDevices.Register();
             App app = null;
             MainThread.Invoke(() => app = new App());

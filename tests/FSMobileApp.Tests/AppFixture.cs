@@ -6,6 +6,10 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using FSMobileApp.Host;
+using FSMobileApp.Services.Navigation;
+using FSMobileApp.ViewModels;
+using FSMobileApp.ViewModels.Base;
+using FSMobileApp.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -69,6 +73,29 @@ namespace FSMobileApp.Tests
         public static bool WaitFor(Func<bool> condition) => Program.MainThread.Pump(condition, TimeSpan.FromSeconds(60));
 
         public Page ShownPage => Program.ShownPage(App);
+
+        /// <summary>
+        /// Signs the user in from the login page and, the first time, saves the settings page, whose
+        /// full sync ends on the dashboard. Returns the dashboard's view model.
+        /// </summary>
+        public DashboardViewModel SignInAndSetUp(string user, string password)
+        {
+            if (ShownPage is DashboardView && ViewModelLocator.Resolve<Services.Configuration.IConfigurationService>().UserInfo?.UserName == user)
+                return (DashboardViewModel)ShownPage.BindingContext;
+            OnMain(() => ViewModelLocator.Resolve<INavigationService>().InitializeAsync(true));
+            WaitFor(() => ShownPage is LoginView);
+            var login = (LoginViewModel)ShownPage.BindingContext;
+            login.UserName.Value = user;
+            login.Password.Value = password;
+            login.LoginUserCommand.Execute(null);
+            WaitFor(() => ShownPage is SettingsView || ShownPage is DashboardView);
+            if (ShownPage.BindingContext is SettingsViewModel settings)
+            {
+                settings.SaveCommand.Execute(null);
+                WaitFor(() => ShownPage is DashboardView);
+            }
+            return Assert.IsType<DashboardViewModel>(ShownPage.BindingContext);
+        }
 
         public void Dispose()
         {
