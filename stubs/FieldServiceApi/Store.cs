@@ -113,7 +113,8 @@ public sealed class Store
     /// Every array at the top of the data file is a data set (its name is the key). Dates in the file may be
     /// written relative to the day the server starts ("today", "today+7", "today-30", with an optional time
     /// "todayT08:00:00"); they are rewritten to real dates here, so the sample appointments are always today's.
-    /// Attachments in the file may carry their bytes as base64 "Content"; those go to the file store.
+    /// Attachments in the file may carry their bytes as base64 "Content", and items, categories, service and
+    /// agreement items their picture as base64 "ImageContent"; those go to the file store (FilePath, ImagePath).
     /// </summary>
     public void Load(string path)
     {
@@ -125,13 +126,20 @@ public sealed class Store
         foreach (var p in root.Properties())
             if (p.Value is JArray a)
                 All(p.Name).AddRange(a.OfType<JObject>().Select(o => new Rec { Data = o, Modified = now }));
-        foreach (var r in All("workorderattachments").Concat(All("estimateattachments")))
-            if (S(r.Data, "Content") is string content)
+        foreach (var a in All("workorderattachments").Concat(All("estimateattachments")).Select(r => r.Data)
+                     .Concat(Agreements().SelectMany(x => Arr(x.Agreement, "Attachments").OfType<JObject>())))
+            if (S(a, "Content") is string content)
             {
-                r.Data.Remove("Content");
-                var url = AddFile(S(r.Data, "ID"), S(r.Data, "FileName"), Convert.FromBase64String(content));
-                Set(r.Data, "FilePath", url);
-                Set(r.Data, "StorageLocation", url);
+                a.Remove("Content");
+                var url = AddFile(S(a, "ID"), S(a, "FileName"), Convert.FromBase64String(content));
+                Set(a, "FilePath", url);
+                Set(a, "StorageLocation", url);
+            }
+        foreach (var r in new[] { "items", "categories", "serviceitems", "serviceagreementitem" }.SelectMany(All))
+            if (S(r.Data, "ImageContent") is string image)
+            {
+                r.Data.Remove("ImageContent");
+                Set(r.Data, "ImagePath", AddFile(S(r.Data, "ID"), S(r.Data, "ID") + ".png", Convert.FromBase64String(image)));
             }
         foreach (var r in All("workorders").Concat(All("estimates")))
             if (Regex.Match(S(r.Data, "TicketNumber") ?? S(r.Data, "EstimateNo") ?? "", @"(\d+)$") is { Success: true } m)
@@ -295,7 +303,9 @@ public sealed class Store
         var site = Clone(Find("jobsites", id));
         if (site == null) return null;
         Set(site, ownerKey, ownerId);
-        Set(site, "Equipments", new JArray(All("equipment").Where(r => Same(S(r.Data, "JobSiteID"), id) && !B(r.Data, "IsDeleted")).Select(r => r.Data.DeepClone())));
+        // IsPreviouslyLinked: a work-order line is linked to the equipment (the app offers its linking history then).
+        Set(site, "Equipments", new JArray(All("equipment").Where(r => Same(S(r.Data, "JobSiteID"), id) && !B(r.Data, "IsDeleted"))
+            .Select(r => { var e = Clone(r); Set(e, "IsPreviouslyLinked", EquipmentHistory(S(e, "ID")).Count > 0); return e; })));
         Set(site, "Estimates", new JArray(All("estimates").Where(r => Same(S(r.Data, "JobSiteID"), id)).Select(r => EstimateLite(r.Data))));
         Set(site, "IsServiceAgreementExist", Arr(site, "ServiceAgreements").Count > 0);
         return site;
@@ -374,10 +384,10 @@ public sealed class Store
     /// <summary>The parts of the work order each SubEntity saves; the others (Task, WorkOrder, Master, ...) save every part the app edits.</summary>
     static readonly Dictionary<string, string[]> SubEntityParts = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["Default"] = ["Items", "Issue", "DispatchComment"],
+        ["Default"] = ["Items", "Issue", "DispatchComment", "MaterialItems"],
         ["WorkOrderDetails"] = ["Items", "Issue", "DispatchComment"],
         ["WorkItem"] = ["Items", "Issue", "DispatchComment"],
-        ["AddItem"] = ["Items", "Issue", "DispatchComment"],
+        ["AddItem"] = ["Items", "Issue", "DispatchComment", "MaterialItems"],
         ["Approval"] = ["Items"],
         ["Parts"] = ["MaterialItems"],
         ["MaterialReqired"] = ["MaterialItems"],
@@ -638,9 +648,12 @@ public sealed class Store
         var eq = (JObject)body.DeepClone();
         if (NoId(S(eq, "ID"))) Set(eq, "ID", Guid.NewGuid().ToString());
         if (Find("jobsites", S(eq, "JobSiteID")) == null) throw new ApiError(404, "Job site not found.");
+        // A warranty keeps its ID only when it is already one of this equipment's; any other (a new pick
+        // sent with its warranty type's ID, a duplicate's copy of another equipment's) is a new link.
+        var links = Arr(Find("equipment", S(eq, "ID"))?.Data, "EquipmentWarranties").Select(w => S(w, "ID")).ToList();
         foreach (var w in Arr(eq, "EquipmentWarranties").OfType<JObject>())
         {
-            if (NoId(S(w, "ID"))) Set(w, "ID", Guid.NewGuid().ToString());
+            if (NoId(S(w, "ID")) || !links.Contains(S(w, "ID"), StringComparer.OrdinalIgnoreCase)) Set(w, "ID", Guid.NewGuid().ToString());
             Set(w, "EquipmentID", S(eq, "ID"));
             if (P(w, "CreateDate") == null || S(w, "CreateDate") == null) Set(w, "CreateDate", Iso(DateTime.Now));
             Set(w, "ModifyDate", Iso(DateTime.Now));

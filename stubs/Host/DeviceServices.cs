@@ -157,6 +157,7 @@ namespace FSMobileApp.Host
             Name = Path.GetFileName(filePath),
             AttachmentPath = filePath,
             OriginalImageFilePath = filePath,
+            FileStream = File.ReadAllBytes(filePath),
             IsImageStored = true,
             CreatedDate = DateTime.Now.ToString()
         };

@@ -34,7 +34,45 @@ namespace FSMobileApp.Host
             App app = null;
             MainThread.Invoke(() => app = new App());
             MainThread.Pump(() => app != null, TimeSpan.FromSeconds(30));
+            ShowPages(app);
             return app;
+        }
+
+        private static Page appeared;
+
+        /// <summary>
+        /// As the platform does for the page it puts on screen: the page shown gets Appearing and the
+        /// one it replaces Disappearing, each time the main page changes or its navigation stack
+        /// pushes or pops.
+        /// </summary>
+        private static void ShowPages(Application app)
+        {
+            void Show()
+            {
+                var page = ShownPage(app);
+                if (page == appeared)
+                    return;
+                var left = appeared;
+                appeared = page;
+                (left as IPageController)?.SendDisappearing();
+                (page as IPageController)?.SendAppearing();
+            }
+            void Watch()
+            {
+                if (app.MainPage is NavigationPage navigation)
+                {
+                    navigation.Pushed += (s, e) => Show();
+                    navigation.Popped += (s, e) => Show();
+                    navigation.PoppedToRoot += (s, e) => Show();
+                }
+                Show();
+            }
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    Watch();
+            };
+            Watch();
         }
 
         /// <summary>The page on top: the navigation page's current page, else the main page.</summary>

@@ -432,10 +432,10 @@ namespace SQLiteNetExtensions.Extensions
 namespace SQLiteNetExtensionsAsync.Extensions
 {
     /// <summary>
-    /// The async calls Repository.cs makes. Writes go through sqlite-net's RunInTransactionAsync,
-    /// which holds the connection's transaction lock: the async connection is opened FullMutex, so
-    /// SQLiteConnectionWithLock.SkipLock is true and Lock() alone does not keep two transactions on
-    /// the shared connection apart. Reads run like sqlite-net's own reads, under Lock().
+    /// The async calls Repository.cs makes. Writes run one at a time (each in the savepoint of its
+    /// synchronous call): the async connection is opened FullMutex, so
+    /// SQLiteConnectionWithLock.SkipLock is true and Lock() alone does not keep two writes on the
+    /// shared connection apart. Reads run like sqlite-net's own reads, under Lock().
     /// </summary>
     public static class AsyncExtensions
     {
@@ -451,11 +451,30 @@ namespace SQLiteNetExtensionsAsync.Extensions
             }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
         }
 
+        private static readonly object WriteGate = new object();
+
+        /// <summary>
+        /// Writes one at a time, without a transaction of sqlite-net's: its BEGIN fails, and can leave
+        /// the shared connection's transaction count stuck, while another caller's InsertAll holds a
+        /// savepoint on the same connection.
+        /// </summary>
+        private static Task Write(SQLiteAsyncConnection conn, Action<SQLiteConnection> work)
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                var c = conn.GetConnection();
+                lock (WriteGate)
+                {
+                    work(c);
+                }
+            }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
+        }
+
         public static Task InsertWithChildrenAsync(this SQLiteAsyncConnection conn, object element, bool recursive = false) =>
-            conn.RunInTransactionAsync(c => c.InsertWithChildren(element, recursive));
+            Write(conn, c => c.InsertWithChildren(element, recursive));
 
         public static Task UpdateWithChildrenAsync(this SQLiteAsyncConnection conn, object element) =>
-            conn.RunInTransactionAsync(c => c.UpdateWithChildren(element));
+            Write(conn, c => c.UpdateWithChildren(element));
 
         public static Task<T> GetWithChildrenAsync<T>(this SQLiteAsyncConnection conn, object pk, bool recursive = false) where T : new() =>
             Read(conn, c => c.GetWithChildren<T>(pk, recursive));
@@ -464,9 +483,9 @@ namespace SQLiteNetExtensionsAsync.Extensions
             Read(conn, c => c.GetAllWithChildren(filter, recursive));
 
         public static Task DeleteAsync(this SQLiteAsyncConnection conn, object element, bool recursive) =>
-            conn.RunInTransactionAsync(c => c.Delete(element, recursive));
+            Write(conn, c => c.Delete(element, recursive));
 
         public static Task DeleteAllAsync(this SQLiteAsyncConnection conn, IEnumerable elements, bool recursive) =>
-            conn.RunInTransactionAsync(c => c.DeleteAll(elements, recursive));
+            Write(conn, c => c.DeleteAll(elements, recursive));
     }
 }

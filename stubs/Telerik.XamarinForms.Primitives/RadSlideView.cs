@@ -10,7 +10,9 @@ namespace Telerik.XamarinForms.Primitives
 {
     public class RadSlideView : ContentView
     {
-        public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<RadSlideView, IEnumerable>(nameof(ItemsSource));
+        /// <summary>A new ItemsSource shows its slide at SelectedIndex: SlidedToIndexCommand runs as for a slide.</summary>
+        public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<RadSlideView, IEnumerable>(nameof(ItemsSource),
+            changed: (bindable, oldValue, newValue) => ((RadSlideView)bindable).SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext()));
         public static readonly BindableProperty ItemTemplateProperty = Bindable.Create<RadSlideView, DataTemplate>(nameof(ItemTemplate));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(RadSlideView), 0, BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => ((RadSlideView)bindable).SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext()));

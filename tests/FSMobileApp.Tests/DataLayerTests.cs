@@ -9,6 +9,7 @@ using Xunit;
 
 namespace FSMobileApp.Tests
 {
+    /// <summary>Runs on the app's main thread, as the app's own calls to the data layer do.</summary>
     [Collection("app")]
     public class DataLayerTests
     {
@@ -30,7 +31,7 @@ namespace FSMobileApp.Tests
         };
 
         [Fact]
-        public async Task TodaysWorkOrderIsReadBackWithItsChildrenForItsTechnician()
+        public void TodaysWorkOrderIsReadBackWithItsChildrenForItsTechnician() => AppFixture.OnMain(async () =>
         {
             var userId = Guid.NewGuid();
             var ticket = NewTicket(userId, "dispatched");
@@ -45,20 +46,20 @@ namespace FSMobileApp.Tests
             Assert.Equal(DateTime.Today.AddHours(9.5), loaded.DispatchedStartDate);
 
             Assert.Empty(await DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(Guid.NewGuid()));
-        }
+        });
 
         [Fact]
-        public async Task OnlyOpenDispatchedReceivedOrWorkingAppointmentsAreListed()
+        public void OnlyOpenDispatchedReceivedOrWorkingAppointmentsAreListed() => AppFixture.OnMain(async () =>
         {
             var userId = Guid.NewGuid();
             await DataManager.Instance.WorkTicketService.Save(new List<WorkTicket> { NewTicket(userId, "completed"), NewTicket(userId, "working") });
 
             var mine = await DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(userId);
             Assert.Equal("working", Assert.Single(mine).UserAppointments.Single().SubStatus);
-        }
+        });
 
         [Fact]
-        public async Task DeletingAWorkOrderRemovesItsChildRows()
+        public void DeletingAWorkOrderRemovesItsChildRows() => AppFixture.OnMain(async () =>
         {
             var ticket = NewTicket(Guid.NewGuid(), "working");
             await DataManager.Instance.WorkTicketService.Save(new List<WorkTicket> { ticket });
@@ -67,10 +68,10 @@ namespace FSMobileApp.Tests
 
             Assert.Null(await DataManager.Instance.WorkTicketService.Get(x => x.ID == ticket.ID));
             Assert.Null(await DataManager.Instance.TicketItemService.Get(x => x.TicketID == ticket.ID));
-        }
+        });
 
         [Fact]
-        public async Task EachEstimateKeepsItsOwnContact()
+        public void EachEstimateKeepsItsOwnContact() => AppFixture.OnMain(async () =>
         {
             Estimate NewEstimate(string name) => new Estimate
             {
@@ -83,10 +84,10 @@ namespace FSMobileApp.Tests
 
             Assert.Equal("First", (await DataManager.Instance.ContactService.Get(x => x.EstimateID == first.ID)).FirstName);
             Assert.Equal("Second", (await DataManager.Instance.ContactService.Get(x => x.EstimateID == second.ID)).FirstName);
-        }
+        });
 
         [Fact]
-        public async Task LastSyncDateIsKeptPerSyncType()
+        public void LastSyncDateIsKeptPerSyncType() => AppFixture.OnMain(async () =>
         {
             Assert.Equal(new DateTime(1900, 1, 1), await DataManager.Instance.SettingService.GetLastSyncDate(SyncType.AppointmentService));
 
@@ -95,10 +96,10 @@ namespace FSMobileApp.Tests
 
             Assert.Equal(synced, await DataManager.Instance.SettingService.GetLastSyncDate(SyncType.AppointmentService));
             Assert.Equal(new DateTime(1900, 1, 1), await DataManager.Instance.SettingService.GetLastSyncDate(SyncType.UpdateEstimate));
-        }
+        });
 
         [Fact]
-        public async Task QueuedOfflineTransactionIsClearedForItsWorkOrder()
+        public void QueuedOfflineTransactionIsClearedForItsWorkOrder() => AppFixture.OnMain(async () =>
         {
             var transaction = new OfflineTransaction
             {
@@ -112,6 +113,6 @@ namespace FSMobileApp.Tests
                 transaction.WorkTicketID, "Working", WorkOrderSubEntity.Default, transaction.UserAppointmentID.Value);
 
             Assert.Null(await DataManager.Instance.OfflineTransactionService.Get(x => x.ID == transaction.ID));
-        }
+        });
     }
 }

@@ -482,9 +482,11 @@ namespace FSMobileApp.ViewModels
 
                 // A duplicate keeps its fields and warranties but gets an empty ID, an active
                 // state and a blank serial number. The offline save then gives it a fresh Guid.
+                // Its warranties are new links (empty IDs), not the original's warranty rows.
                 if (EquipmentDuplicate)
                 {
                     Equipment.ID = Guid.Empty;
+                    SelectedWarranties?.ForEach(x => x.ID = Guid.Empty);
                     Equipment.IsActive = true;
                     Equipment.SerialNumber = string.Empty;
                 }

@@ -3481,7 +3481,7 @@ namespace FSMobileApp.ViewModels
         /// </summary>
         public ICommand TaxLabelCommand => new Command(async () => await this.TaxLabelClicked());
 
-        public ICommand DiscountSelectionCommand => new Command(() => this.DiscountClicked());
+        public ICommand DiscountSelectionCommand => new Command(() => this.OnDiscountEvent());
 
         public ICommand TotalPaidCommand => new Command(async () => await this.OnTotalPaidEvent());
 
@@ -3675,19 +3675,6 @@ namespace FSMobileApp.ViewModels
         }
 
         /// <summary>
-        /// On Discount Clicked
-        /// </summary>
-        private async void DiscountClicked()
-        {
-            if (IsEditable)
-            {
-                LoggerService.ACTrackEvent(AnalyticsConstants.EstimateOption_View, "Open Discount Selector");
-                // The chosen discount comes back through the "DiscountObject" message.
-                await this.NavigationService.NavigateToAsync<DiscountSelectorViewModel>(this.TotalAmount, false);
-            }
-        }
-
-        /// <summary>
         /// On Warranty Clicked
         /// </summary>
         private async void WarrantyClicked()
@@ -3826,9 +3813,9 @@ namespace FSMobileApp.ViewModels
             LoggerService.ACTrackEvent(AnalyticsConstants.FINISH_AND_PAY, "Accept Signature popup");
 
             SignaturePopup = !SignaturePopup;
-            // The signature is copied from the temporary image to the stored one only when the
-            // user accepts.
-            WorkOrderData.Payment.CustomerSignImg = WorkOrderData.Payment.TempCustomerSignImg;
+            // The signature is copied from the temporary image to the estimate's only when the
+            // user accepts; the estimate's is what Save sends.
+            Estimate.CustomerSignImg = WorkOrderData.Payment.TempCustomerSignImg;
             CustomerSignImage = ImageSource.FromStream(() => new System.IO.MemoryStream(Convert.FromBase64String(SignatureText)));
             CustomerSignBtnTitle = string.Empty;
             SignaturePopup = false;
@@ -3950,6 +3937,7 @@ namespace FSMobileApp.ViewModels
 
                 await AssignRelatedEntitiesNames();
                 await GetOptionItems(optionNo);
+                await GetOptionMaterialItems();
                 await GetActiveServiceAgreements(serviceAgreementService);
                 await AttachmentsInitialize();
 
@@ -4386,8 +4374,11 @@ namespace FSMobileApp.ViewModels
                 // No payment record or zero paid opens nothing.
                 if (WorkOrderData?.Payment?.TotalPaid > 0)
                 {
+                    // The list shows the ticket's paid details, which the ticket's read leaves out.
+                    var paidDetails = await DataManager.Instance.PaidDetailService.GetAllWithChildren(x => x.PaymentID == WorkOrderData.Payment.ID);
+                    WorkOrderData.Payment.PaidDetails = paidDetails.ToAutoMap<List<FSMobileApp.Models.Ticket.PaidDetail>>().ToObservableCollection();
                     await
-                    NavigationService.NavigateToAsync<TotalPaidViewModel>(new { WorkOrderData, Mode });
+                    NavigationService.NavigateToAsync<TotalPaidViewModel>(new Tuple<Ticket, WorkOrderMode>(WorkOrderData, Mode));
                 }
                 totalPaidTap = 0;
             }

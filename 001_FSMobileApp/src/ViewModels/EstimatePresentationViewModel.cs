@@ -3051,6 +3051,7 @@ namespace FSMobileApp.ViewModels
 				AddValidations();
 				await LoadSelectedEstimate();
 				await GetOptionItems(optionNo);
+				await GetOptionMaterialItems();
 				await GetActiveServiceAgreements(serviceAgreementService);
 				await AttachmentsInitialize();
 				var termsAndCondition = await DataManager.Instance.EstimateTermsAndConditionTrackerService.Get();
@@ -3609,8 +3610,7 @@ namespace FSMobileApp.ViewModels
                             estimateLiteData.UserAppointmentSubStatusCode = savedEstimate?.UserAppointments?.FirstOrDefault()?.SubStatus;
                             await DataManager.Instance.EstimateLiteService.SaveEstimateLite(estimateLiteData, WorkOrderData.JobSite.ID);
                             await DataManager.Instance.EstimateService.Save(new List<EvleLio.Entity.FS.Estimate.Estimate> { savedEstimate });
-                            IsEstimateApproved = true;
-                            SignatureExist = true;
+                            IsEstimateApproved = false;
                             // The final Guid is the job site ID for job-site views and TicketId
                             // otherwise.
                             MessagingCenter.Send(this, "UpdateEstimates", new Tuple<Models.Ticket.WorkOrder, bool, bool, Guid>(ConfigurationService?.WorkOrder, GlobalUserAppointment?.IsHelper ?? false, IsJobsite, IsJobsite ? ConfigurationService.WorkOrder.JobSiteID : TicketId));
@@ -3743,8 +3743,7 @@ namespace FSMobileApp.ViewModels
 
 	                        await DataManager.Instance.EstimateService.Save(new List<Estimate> { savedEstimate });
 
-                            this.IsEstimateApproved = true;
-	                        this.SignatureExist = true;
+                            this.IsEstimateDeclined = false;
 
 	                        // The last tuple item is the job site ID for a job site, otherwise the
 	                        // ticket ID.

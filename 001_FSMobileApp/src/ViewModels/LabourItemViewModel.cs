@@ -1053,14 +1053,14 @@ namespace FSMobileApp.ViewModels
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
 
             // Completed items with ItemType other than 4 skip the in-page popup. They need a
-            // warning alert and are sent as a material deletion, not through Delete.
+            // warning alert and are sent straight away, not through Delete.
             if (item.WorkStatusCode?.ToLower() == "completed" && item.ItemType != 4)
             {
                 bool isDeleteConfirmed = await DialogService.ShowOptionsAlertAsync(AppResources.DeleteCompletedItemWarning, AppResources.Warning, AppResources.Yes, AppResources.No);
                 if (isDeleteConfirmed)
                 {
                     IsBusy = true;
-                    MessagingCenter.Send(this, "DeleteMaterialWorkTicketItem", WorkTicketItemDetail);
+                    MessagingCenter.Send(this, "DeleteServiceWorkTicketItem", WorkTicketItemDetail);
                     await NavigationService.NavigateToPopAsync<WorkOrderDetailsViewModel>();
                     IsBusy = false;
                 }

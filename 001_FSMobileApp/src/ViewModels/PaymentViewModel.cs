@@ -323,17 +323,16 @@ namespace FSMobileApp.ViewModels
             LoadPaymentOptions();
             if (navigationData != null)
             {
-                // Late-bound access through Microsoft.CSharp. The navigation object must expose
-                // IsTotal, Payment and TotalAmount, or a RuntimeBinderException is thrown at
-                // runtime.
+                // Late-bound access through Microsoft.CSharp. The callers pass a Tuple of (Payment,
+                // TotalAmount, IsTotal), read here as Item1, Item2 and Item3.
                 dynamic data = navigationData;
-                IsTotal = data.IsTotal;
+                IsTotal = data.Item3;
                 PaymentKey = IsTotal ? "AddPaymentTotal" : "AddPayment";
                 // PaidDetail and its validators are created only here. Every later method
                 // dereferences them, so the navigation data must carry a Payment.
-                if (data.Payment is Payment cc)
+                if (data.Item1 is Payment cc)
                 {
-                    TotalAmount = data.TotalAmount;
+                    TotalAmount = data.Item2;
                     Payment = cc;
                     // Goes through a string so BalanceDue parses whatever its type. A failed parse
                     // leaves 0.

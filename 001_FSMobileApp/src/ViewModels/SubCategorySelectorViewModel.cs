@@ -206,7 +206,9 @@ namespace FSMobileApp.ViewModels
         }
         public override Task PreviousPageViewModel(ViewModelBase previousViewModel)
         {
-            parentInstance = previousViewModel;
+            // A category opened from a selector page keeps the page the selector was opened from.
+            if (!(previousViewModel is SubCategorySelectorViewModel))
+                parentInstance = previousViewModel;
             return base.PreviousPageViewModel(previousViewModel);
         }
         /// <summary>

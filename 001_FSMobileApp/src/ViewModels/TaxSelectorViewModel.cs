@@ -145,16 +145,15 @@ namespace FSMobileApp.ViewModels
             saveTaps = cancelTaps = backTaps = 0;
             if (navigationData != null)
             {
-                // navigationData must expose TaxGroup and NetTaxable members, or the dynamic
-                // access throws at runtime.
+                // navigationData is the Tuple of (TaxGroup, NetTaxable) that Finish & Pay passes.
                 dynamic navigationCollections = navigationData;
 
-                SelectedTaxGroup = navigationCollections.TaxGroup;
+                SelectedTaxGroup = navigationCollections.Item1;
                 decimal netTaxable;
                 // Any value type is accepted via its string form and parsed with the current
                 // culture. A null or unparsable value leaves NetTaxable at 0, so all computed tax
                 // is 0.
-                decimal.TryParse((string)Convert.ToString(navigationCollections.NetTaxable), out netTaxable);
+                decimal.TryParse((string)Convert.ToString(navigationCollections.Item2), out netTaxable);
                 NetTaxable = netTaxable;
                 // SelectedTaxGroup must be set before this call so the matching row gets marked
                 // selected.

@@ -172,14 +172,14 @@ namespace FSMobileApp.ViewModels
             deletedTotalPaids = new List<PaidDetail>();
             if (navigationData != null)
             {
-                // Runtime binding: navigationData must expose Mode and
-                // WorkOrderData.Payment.PaidDetails, or these lines throw when run.
+                // Runtime binding: navigationData is the Tuple of (ticket, mode) that Finish & Pay
+                // passes; the ticket's Payment.PaidDetails are listed.
                 dynamic data = navigationData;
-                Mode = data.Mode;
+                Mode = data.Item2;
                 // Only Edit mode lets the delete popup open.
                 Editable = Mode == WorkOrderMode.Edit;
-                WorkOrderPayment = data.WorkOrderData.Payment;
-                ViewTotalPaids = data.WorkOrderData.Payment.PaidDetails;
+                WorkOrderPayment = data.Item1.Payment;
+                ViewTotalPaids = data.Item1.Payment.PaidDetails;
             }
 
             IsBusy = false;

@@ -15,6 +15,7 @@ namespace FSMobileApp.Views
     /// <summary>
     /// Este contenido muestra la vista de los materiales relacionados a un estima
     /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EstimateMaterialsView : ContentView
     {
         public EstimateMaterialsView()

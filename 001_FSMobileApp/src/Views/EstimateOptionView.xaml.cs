@@ -22,19 +22,6 @@ namespace FSMobileApp.Views
         }
 
         /// <summary>
-        /// The Done label in the nav bar. The view model has no command for DoneClicked (the save
-        /// that uploads attachments and posts the estimate), so the tap calls it here; its own
-        /// re-entry guard drops repeated taps.
-        /// </summary>
-        private async void OnDoneTapped(object sender, EventArgs e)
-        {
-            if (BindingContext is EstimateOptionViewModel viewModel)
-            {
-                await viewModel.DoneClicked();
-            }
-        }
-
-        /// <summary>
         /// Each finished stroke on the signature popup's pad hands the pad to the view model, which
         /// keeps it and encodes the signature.
         /// </summary>

@@ -1800,6 +1800,8 @@ namespace FSMobileApp.Services.SyncService
                 {
                     case WorkOrderSubEntity.Task:
                     case WorkOrderSubEntity.WorkItem:
+                    case WorkOrderSubEntity.Default:
+                    case WorkOrderSubEntity.Parts:
                         await SaveWorkTicket(workTicketID, transaction, workTicket, transaction.subEntity);
                         break;
                     case WorkOrderSubEntity.ReleaseBack:

@@ -77,14 +77,15 @@ namespace FSMobileApp.Services.User
             else if (user.UserName.EndsWith("#@#", StringComparison.Ordinal))
             {
                 // For "tech#@#env#@#" the split gives ["tech", "env"], and "env" fills {0} in the
-                // endpoint template. With nothing between the markers the endpoints stay
-                // unchanged. This branch strips nothing from UserName and leaves UserNameSuffix
-                // unset.
+                // endpoint template; the user name sent is "tech". With nothing between the
+                // markers the endpoints and the name stay unchanged.
+                user.UserNameSuffix = user.UserName;
                 string[] arrStrings = user.UserName.Split(new string[] { "#@#" }, StringSplitOptions.RemoveEmptyEntries);
                 if(arrStrings.Length > 1)
                 {
                     GlobalSetting.Instance.BaseEndpoint = string.Format(GlobalSetting.URLDetails["#@#"].MobileAPIEndpoint, arrStrings[1]);
                     GlobalSetting.Instance.CardConnectURL =GlobalSetting.URLDetails["#@#"].CardConnectEndpoint;
+                    user.UserName = arrStrings[0];
                 }
             }
             else

@@ -42,9 +42,6 @@ namespace EvleLio.Utils
         Approval = 2,
         Total = 3,
         PayAndComplete = 4,
-        Default,
-        Master,
-        Parts,
         Payment,
         Task,
         WorkItem,
@@ -54,7 +51,13 @@ namespace EvleLio.Utils
         WorkTicket_ALL,
         WorkTicketAttachment_ALL,
         MaterialsRequired_ALL,
-        AddItem
+        AddItem,
+        // The names the work-order screens save under, for the parts WorkTicketService's
+        // UpdateWorkTicketByEntity refreshes: the details page's lines (AddItem) and their
+        // materials, the materials page's lines (MaterialReqired).
+        Default = AddItem,
+        Master = MaterialReqired,
+        Parts = MaterialReqired
     }
 
     /// <summary>
@@ -69,22 +72,28 @@ namespace EvleLio.Utils
         Catalog = 4,
         BuisnessEntities = 5,
         All = 6,
-        Store,
-        AllWithOutImages,
-        SystemTablesWeb,
-        CategoriesWeb,
-        PriceBookWeb,
-        CatalogWeb,
-        BusinessEntitiesWeb,
-        WebAPI,
-        ExportImport,
-        FieldService,
-        Default,
-        Estimate,
-        ItemMaster,
-        GetSyncList,
-        items,
-        UpdateEstimate,
-        AppointmentService
+        // Written: each group of the sync screen (SyncApiViewModel; its PriceBook group is
+        // Pricebook), WebAPI once every group has synced, items after a background sync.
+        SystemTablesWeb = 9,
+        CategoriesWeb = 10,
+        PriceBookWeb = Pricebook,
+        CatalogWeb = 12,
+        BusinessEntitiesWeb = 13,
+        WebAPI = 14,
+        items = 21,
+        // Read: each name is the date written for what its reader asks. Store (sign-in: first-time
+        // setup done), AllWithOutImages (settings: last sync time) and ExportImport (system tables
+        // and catalog, two groups) are the last complete sync; FieldService, Default and Estimate
+        // are the groups that fetch those lists.
+        Store = WebAPI,
+        AllWithOutImages = WebAPI,
+        ExportImport = WebAPI,
+        FieldService = Pricebook,
+        Default = CategoriesWeb,
+        Estimate = BusinessEntitiesWeb,
+        ItemMaster = 19,
+        GetSyncList = 20,
+        UpdateEstimate = 22,
+        AppointmentService = 23
     }
 }

@@ -312,10 +312,9 @@ namespace EvleLio.Utils
             {
                 using (await AsyncLock.LockAsync())
                 {
-                    // The table name is built from the class name, so this only works while the
-                    // mapped table name equals typeof(T).Name.
+                    // The mapped table name: [Table("FS_...")] entities differ from their class name.
                     if (db != null)
-                        await db.ExecuteScalarAsync<T>("DELETE FROM " + typeof(T).Name);
+                        await db.ExecuteScalarAsync<T>("DELETE FROM \"" + (await db.GetMappingAsync<T>()).TableName + "\"");
                 }
             }
             catch (SQLiteException ex)

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 
 namespace FSMobileApp.Views.Templates.Cells
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ServiceAgreementAttachmentCell : ContentView
     {
         #region Commands

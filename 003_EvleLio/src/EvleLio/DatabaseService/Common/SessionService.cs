@@ -56,11 +56,18 @@ namespace EvleLio.DatabaseService.Common
             return null;
         }
 
+        /// <summary>
+        /// The user's stock location (its Mnemonic) in the session row shared with the inventory
+        /// app; 0 when the user has no session row.
+        /// </summary>
         public async Task<int> UpdateStockLocation(string userName, string mnemonic)
         {
-            await Get(x => x.UserName == userName);
+            var session = await Get(x => x.UserName == userName);
+            if (session == null)
+                return 0;
 
-            return 0;
+            session.Mnemonic = mnemonic;
+            return await Update(session);
         }
     }
 }

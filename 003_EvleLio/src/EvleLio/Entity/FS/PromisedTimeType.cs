@@ -1,12 +1,14 @@
 using System;
+using SQLite;
 
 namespace EvleLio.Entity.FS
 {
     /// <summary>
-    /// No table attributes, so it is used as plain data rather than a mapped table.
+    /// Synced reference data (sync/promisedtimetype), kept in its own table by ID.
     /// </summary>
     public class PromisedTimeType
     {
+        [PrimaryKey, NotNull]
         public Guid ID { get; set; }
 
         public Guid CompanyID { get; set; }
