@@ -60,6 +60,12 @@ namespace FSMobileApp.Tests
             return Shown<SettingsViewModel>();
         }
 
+        /// <summary>
+        /// The dashboard's own loading done: signing in as another user (or under another suffix)
+        /// clears the local tables, which must not meet that loading halfway.
+        /// </summary>
+        private static void WaitForDashboardLoading() => Wait(() => !DashboardViewModel.SyncInProgress);
+
         private static void ForgetLastAlert() => typeof(UserDialogs).GetProperty(nameof(UserDialogs.LastAlert)).SetValue(null, null);
 
         /// <summary>Runs a bound command on the main thread, as a tap does.</summary>
@@ -96,6 +102,7 @@ namespace FSMobileApp.Tests
         {
             // The other sample user than the one signed in last: the local database starts empty.
             var (user, password) = Settings.Username == "bob" ? ("alice", "alice123") : ("bob", "bob123");
+            WaitForDashboardLoading();
             SignIn(ShowLogin(), user, password);
             var settings = WaitForSettings();
             Assert.True(settings.InitUserSetting);
@@ -114,6 +121,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(ServerCount("users"), Db(d => d.IMUserService.Get()).Count);
             Assert.Equal(ServerCount("departments"), Db(d => d.DepartmentsService.Get()).Count);
             Assert.NotEqual(new DateTime(1900, 1, 1), Db(d => d.SettingService.GetLastSyncDate(SyncType.Store)));
+            WaitForDashboardLoading();
         }
 
         [Fact]
@@ -149,6 +157,7 @@ namespace FSMobileApp.Tests
         [InlineData("alice", "")]
         public void UserNameSuffixSignsInAtItsEnvironment(string typed, string folder)
         {
+            WaitForDashboardLoading();
             SignIn(ShowLogin(), typed, "alice123");
 
             Wait(() => Shown<SettingsViewModel>()?.LastSyncDateTime != null || fixture.ShownPage is DashboardView);
