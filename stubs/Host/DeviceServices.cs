@@ -1,15 +1,20 @@
 // Stand-ins for the device services that the Android host (002_FSMobileAppDroid) registers with
 // DependencyService: keyboard, files, downloads, barcode scanner, media picker, permissions,
-// text measuring, toasts, the inventory app launcher and closing the app. Answers that need a
-// person (a scanned code, picked photos) come from what the run queued.
+// text measuring, toasts, the inventory app launcher and closing the app, and the camera of its
+// CameraViewServiceRenderer. Answers that need a person (a scanned code, picked photos, a shot
+// taken) come from what the run queued.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using FSMobileApp.Helpers;
+using FSMobileApp.Models.Camera;
 using FSMobileApp.Models.Ticket;
+using FSMobileApp.Renderer.CameraView;
+using FSMobileApp.ViewModels;
 using Xamarin.Forms;
 
 namespace FSMobileApp.Host
@@ -18,12 +23,16 @@ namespace FSMobileApp.Host
     {
         internal static readonly ConcurrentQueue<string> Barcodes = new ConcurrentQueue<string>();
         internal static readonly ConcurrentQueue<string> GalleryFiles = new ConcurrentQueue<string>();
+        internal static readonly ConcurrentQueue<string> CameraFiles = new ConcurrentQueue<string>();
 
         /// <summary>The code the next barcode scan answers.</summary>
         public static void QueueBarcode(string code) => Barcodes.Enqueue(code);
 
         /// <summary>A file the next gallery pick answers.</summary>
         public static void QueueGalleryFile(string path) => GalleryFiles.Enqueue(path);
+
+        /// <summary>A photo file the camera of the next capture page shown takes.</summary>
+        public static void QueueCameraFile(string path) => CameraFiles.Enqueue(path);
 
         public static void Register()
         {
@@ -163,6 +172,27 @@ namespace FSMobileApp.Host
         };
 
         public void Clean() { }
+    }
+
+    /// <summary>
+    /// 002's CameraViewServiceRenderer with its native camera: when a page with a CameraView is
+    /// shown, the shot is the photo file the run queued; it is saved to TempMedia and delivered to
+    /// ImageCaptureViewModel.OnImageCaptured as the renderer delivers it.
+    /// </summary>
+    public static class CameraViewRenderer
+    {
+        public static void Shown(Page page)
+        {
+            if (page == null || !page.Descendants().OfType<CameraView>().Any() || !HeadlessDevices.CameraFiles.TryDequeue(out var path))
+                return;
+            var bytes = File.ReadAllBytes(path);
+            var savedPath = new FileUtility().SaveFile("TempMedia", Path.GetFileName(path), bytes);
+            ImageCaptureViewModel.OnImageCaptured(new ImageModel
+            {
+                ImageSource = ImageSource.FromStream(() => new MemoryStream(bytes)),
+                Attachment = new Attachment { AttachmentPath = savedPath, FileStream = bytes, Name = Path.GetFileName(savedPath) }
+            });
+        }
     }
 
     public class CheckPermission : ICheckPermission

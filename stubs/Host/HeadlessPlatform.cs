@@ -1,7 +1,7 @@
 // Stand-in for the Android host's Xamarin.Forms platform: the platform services, device info and
-// system resources that Forms.Init sets up on a phone, so that Application, pages, bindings and
-// animations run headless on this machine. Everything marshalled to the main thread runs on the
-// host's own dispatcher loop.
+// system resources that Forms.Init sets up on a phone, and its alert and action-sheet dialogs, so
+// that Application, pages, bindings and animations run headless on this machine. Everything
+// marshalled to the main thread runs on the host's own dispatcher loop.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -145,6 +145,39 @@ namespace FSMobileApp.Host
             var width = double.IsInfinity(widthConstraint) ? 100 : widthConstraint;
             var height = double.IsInfinity(heightConstraint) ? 40 : Math.Min(40, heightConstraint);
             return new SizeRequest(new Size(width, height));
+        }
+    }
+
+    /// <summary>
+    /// The platform's alert and action-sheet dialogs for the pages it shows: each is written to the
+    /// console and answered with the button the run queued (QueueAnswer), else the cancel button;
+    /// an alert with one button just closes.
+    /// </summary>
+    public static class HeadlessDialogs
+    {
+        private static readonly ConcurrentQueue<string> answers = new ConcurrentQueue<string>();
+
+        /// <summary>The last alert's message, for a run to read back what was shown.</summary>
+        public static string LastAlert { get; private set; }
+
+        /// <summary>The button the next alert with two buttons, or the next action sheet, answers.</summary>
+        public static void QueueAnswer(string button) => answers.Enqueue(button);
+
+        public static void Register()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(HeadlessDialogs), Page.AlertSignalName, (page, args) =>
+            {
+                var answer = args.Accept != null && answers.TryDequeue(out var button) ? button : args.Cancel;
+                Console.WriteLine($"Alert '{args.Title}': {args.Message} [{args.Accept}/{args.Cancel}] -> {answer}");
+                LastAlert = args.Message;
+                args.SetResult(answer == args.Accept);
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(HeadlessDialogs), Page.ActionSheetSignalName, (page, args) =>
+            {
+                var answer = answers.TryDequeue(out var button) ? button : args.Cancel;
+                Console.WriteLine($"Action sheet '{args.Title}': [{args.Destruction}/{string.Join("/", args.Buttons)}/{args.Cancel}] -> {answer}");
+                args.SetResult(answer);
+            });
         }
     }
 

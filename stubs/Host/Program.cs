@@ -30,6 +30,7 @@ namespace FSMobileApp.Host
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
             DependencyService.Register<IDeserializer, HeadlessPropertiesStore>();
+            HeadlessDialogs.Register();
             HeadlessDevices.Register();
             App app = null;
             MainThread.Invoke(() => app = new App());
@@ -43,7 +44,8 @@ namespace FSMobileApp.Host
         /// <summary>
         /// As the platform does for the page it puts on screen: the page shown gets Appearing and the
         /// one it replaces Disappearing, each time the main page changes or its navigation stack
-        /// pushes or pops.
+        /// pushes or pops. It and the main page are marked shown by a platform (IsPlatformEnabled),
+        /// so their alerts and action sheets reach HeadlessDialogs; a CameraView on it takes its shot.
         /// </summary>
         private static void ShowPages(Application app)
         {
@@ -54,8 +56,11 @@ namespace FSMobileApp.Host
                     return;
                 var left = appeared;
                 appeared = page;
+                if (page != null)
+                    app.MainPage.IsPlatformEnabled = page.IsPlatformEnabled = true;
                 (left as IPageController)?.SendDisappearing();
                 (page as IPageController)?.SendAppearing();
+                CameraViewRenderer.Shown(page);
             }
             void Watch()
             {

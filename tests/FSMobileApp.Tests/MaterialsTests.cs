@@ -74,6 +74,9 @@ namespace FSMobileApp.Tests
             Assert.Equal(issue, (decimal)ServerMaterial(materials)["Issue"]);
             var local = AppFixture.OnMain(() => DataManager.Instance.TicketMaterialItemService.GetAllWithChildren(x => x.TicketID == materials.TicketID, 1));
             Assert.Equal(issue, local.Single().Issue);
+            var again = fixture.OpenMaterials("bob", "bob123", materials.WorkOrderData.TicketNumber);
+            Assert.Equal(issue, again.MaterialRequiredList?.SingleOrDefault()?.Issue);
+            Leave(again);
         }
 
         [Fact]

@@ -5,8 +5,6 @@ using System.Net.Http;
 using Acr.UserDialogs;
 using EvleLio.Utils;
 using FSMobileApp.Host;
-using FSMobileApp.Models.Camera;
-using FSMobileApp.Models.Ticket;
 using FSMobileApp.Services.Configuration;
 using FSMobileApp.ViewModels;
 using FSMobileApp.ViewModels.Base;
@@ -85,16 +83,13 @@ namespace FSMobileApp.Tests
             return add;
         }
 
-        /// <summary>A photo taken: the camera page's capture as its renderer reports it, then OK.</summary>
+        /// <summary>A photo taken: the camera page's camera takes the file queued, then OK.</summary>
         private void TakePicture(AddImagesViewModel add, string path)
         {
+            HeadlessDevices.QueueCameraFile(path);
             add.PictureOptionCommand.Execute(null);
             add.TakePictureCommand.Execute(null);
             var camera = fixture.WaitForPage<ImageCaptureView, ImageCaptureViewModel>();
-            ImageCaptureViewModel.OnImageCaptured(new ImageModel
-            {
-                Attachment = new Attachment { AttachmentPath = path, FileStream = File.ReadAllBytes(path), Name = Path.GetFileName(path) },
-            });
             Assert.False(camera.CameraVisibility);
             camera.ImageSelectionCommand.Execute(null);
             Assert.True(AppFixture.WaitFor(() => fixture.ShownPage.BindingContext == add));

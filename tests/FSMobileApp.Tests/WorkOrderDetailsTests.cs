@@ -175,6 +175,8 @@ namespace FSMobileApp.Tests
         public void SearchingThePriceBookShowsTheMatchingItems()
         {
             var selector = OpenPriceBook(OpenNew(Line(Diagnostic, "Diagnostic fee", 89)));
+            selector.FilterClickCommand.Execute(null);
+            Assert.Equal("Coming Soon!", HeadlessDialogs.LastAlert);
             selector.EntryFocusedCommand.Execute(null);
             Assert.True(AppFixture.WaitFor(() => Shown(selector).Contains("LAB-HR") && !selector.IsBusy));
 
@@ -242,6 +244,8 @@ namespace FSMobileApp.Tests
             Assert.True(AppFixture.WaitFor(() => fixture.ShownPage.GetType() == page && !((ViewModels.Base.ViewModelBase)fixture.ShownPage.BindingContext).IsBusy));
             dynamic item = fixture.ShownPage.BindingContext;
             Assert.True(AppFixture.WaitFor(() => item.Equipments != null && item.WorkTicketItemDetail.ID == line.ID));
+            var price = Tree(fixture.ShownPage).OfType<Entry>().First(e => e.AutomationId?.EndsWith("_PriceEntry") == true);
+            Assert.True(AppFixture.WaitFor(() => price.Text == 50m.ToString("C")));
             item.OpenWorkStatusPopUpCommand.Execute(null);
             foreach (var status in (System.Collections.Generic.IEnumerable<RadioStaticList>)item.WorkStatusList)
                 if (status.Title == AppResources.CompletedCheckBoxTitle)
@@ -261,7 +265,7 @@ namespace FSMobileApp.Tests
             details.MBCustomerInformationCommand.Execute(null);
             fixture.WaitForPage<CustomerInfoView, CustomerInfoViewModel>();
             var saved = ServerWorkOrder(number)["Items"].Single();
-            Assert.Equal(("Checked with the customer.", Completed), ((string)saved["Note"], (string)saved["WorkStatusID"]));
+            Assert.Equal(("Checked with the customer.", Completed, 50m), ((string)saved["Note"], (string)saved["WorkStatusID"], (decimal)saved["Price"]));
             Assert.Equal(new[] { Furnace }, saved["EquipmentPriceBookItemLites"].Select(e => (string)e["JobSiteEquipmentID"]));
         }
 

@@ -646,9 +646,9 @@ namespace FSMobileApp.ViewModels
 
             if (transactions != null && transactions.Count() > 0)
             {
-                // Each transaction is handled in its own async lambda. A failure on one does not
-                // stop the others.
-                transactions?.ForEach(async (transaction) =>
+                // Each transaction is resent and awaited in turn, before the day's work is reloaded.
+                // A failure on one does not stop the others.
+                foreach (var transaction in transactions)
                     {
                         try
                         {
@@ -725,7 +725,7 @@ namespace FSMobileApp.ViewModels
                         }
 
 
-                    });
+                    }
             }
         }
 
@@ -742,7 +742,7 @@ namespace FSMobileApp.ViewModels
 
             if (transactions != null && transactions.Count() > 0)
             {
-                transactions?.ForEach(async (transaction) =>
+                foreach (var transaction in transactions)
                     {
                         try
                         {
@@ -774,7 +774,7 @@ namespace FSMobileApp.ViewModels
                             LoggerService.Info("ArgumentOutOfRangeException in PostFailedEstimate: " + ex.Message);
                             LoggerService.ACTrackError(ex, new Dictionary<string, string>() { { "Method", "DashboardViewModel >> PostFailedWorkOrder" } });
                         }
-                    });
+                    }
             }
         }
 
