@@ -183,7 +183,7 @@ namespace FSMobileApp.Host
     {
         public static void Shown(Page page)
         {
-            if (page == null || !page.Descendants().OfType<CameraView>().Any() || !HeadlessDevices.CameraFiles.TryDequeue(out var path))
+            if (page == null || HeadlessDevices.CameraFiles.IsEmpty || !page.Descendants().OfType<CameraView>().Any() || !HeadlessDevices.CameraFiles.TryDequeue(out var path))
                 return;
             var bytes = File.ReadAllBytes(path);
             var savedPath = new FileUtility().SaveFile("TempMedia", Path.GetFileName(path), bytes);
