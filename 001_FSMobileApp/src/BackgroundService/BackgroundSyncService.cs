@@ -77,42 +77,47 @@ namespace FSMobileApp.BackgroundService
             // Captured before the first fetch, so the recorded sync time comes before every
             // request made in this run.
             var lastSyncDateTime = DateTime.UtcNow;
-            
-            // Steps run one after another in this order. An exception from any step skips every
-            // later step and the sync-time record below.
-            await GetCodeTypeSystem();
-            await GetDiscount();
-            await GetTaxGroups();
-            await GetTaxCodes();
-            await GetPriorityLookups();
-            await GetServiceType();
-            await GetProductCategories();
-            await GetPricebookItems();
-            await GetPriceBucket();
-            await GetPricebookItemPrices();
-            await GetServiceItems();
-            await GetLaborItems();
-            await GetServiceItemLabors();
-            await GetServiceItemMaterials();
-            await GetMaterialItems();
-            await GetServiceAgreementItems();
-            await GetServiceAgreementItemCategory();
-            await GetServiceAgreementItemAttachments();
-            await GetItems();
-            await GetItemAliases();
-            await GetItemAttachments();
-            await GetServiceItemAttachments();
-            await GetInventories();
-            await GetUsers();
-            await GetEquipmentCategiories();
-            await GetEquipmentManufacturers();
-            await GetWarrantyTerms();
-            await GetWarrantyTypes();
-            await GetDepartments();
-            await GetWarrantyTermsTracker();
-            // The flag is cleared before the sync time is saved, so a new sync can start while
-            // that save is still pending.
-            SyncInprogress = false;
+            try
+            {
+                // Steps run one after another in this order. An exception from any step skips every
+                // later step and the sync-time record below.
+                await GetCodeTypeSystem();
+                await GetDiscount();
+                await GetTaxGroups();
+                await GetTaxCodes();
+                await GetPriorityLookups();
+                await GetServiceType();
+                await GetProductCategories();
+                await GetPricebookItems();
+                await GetPriceBucket();
+                await GetPricebookItemPrices();
+                await GetServiceItems();
+                await GetLaborItems();
+                await GetServiceItemLabors();
+                await GetServiceItemMaterials();
+                await GetMaterialItems();
+                await GetServiceAgreementItems();
+                await GetServiceAgreementItemCategory();
+                await GetServiceAgreementItemAttachments();
+                await GetItems();
+                await GetItemAliases();
+                await GetItemAttachments();
+                await GetServiceItemAttachments();
+                await GetInventories();
+                await GetUsers();
+                await GetEquipmentCategiories();
+                await GetEquipmentManufacturers();
+                await GetWarrantyTerms();
+                await GetWarrantyTypes();
+                await GetDepartments();
+                await GetWarrantyTermsTracker();
+            }
+            finally
+            {
+                // The flag is cleared before the sync time is saved, so a new sync can start while
+                // that save is still pending.
+                SyncInprogress = false;
+            }
             // Reached only when every step above finished without throwing.
             await DataManager.Instance.SettingService.SyncInformationByType(SyncType.items, lastSyncDateTime);
             Common.PrintMessage("Syncing Completed!");
