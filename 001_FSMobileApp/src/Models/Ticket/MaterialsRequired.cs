@@ -127,6 +127,7 @@ namespace FSMobileApp.Models.Ticket
             {
                 issuedQty = value;
                 OnPropertyChanged("IssuedQty");
+                OnPropertyChanged("HideSwapArrowVisible");
             }
         }
 
