@@ -63,7 +63,7 @@ namespace FSMobileApp.Models.Ticket
                         ExpirationDate = InstallDate.AddDays(DurationValue).Subtract(TimeSpan.FromDays(1));
                         break;
                     case "quarters":
-                        ExpirationDate = InstallDate.AddMonths(DurationValue).Subtract(TimeSpan.FromDays(1));
+                        ExpirationDate = InstallDate.AddMonths(DurationValue * 3).Subtract(TimeSpan.FromDays(1));
                         break;
                     case "months":
                         ExpirationDate = InstallDate.AddMonths(DurationValue).Subtract(TimeSpan.FromDays(1));
