@@ -153,8 +153,8 @@ namespace FSMobileApp.Services.Logger
         {
             // Callers cannot await this method. An exception thrown after the await is raised on
             // the synchronization context rather than returned to the caller. A caller's
-            // dictionary is extended in place, and Add throws if it already holds one of these
-            // keys.
+            // dictionary is extended in place, and any of these keys it already holds are
+            // overwritten.
             if(properties == null)
             {
                 properties = new Dictionary<string, string>();
@@ -163,12 +163,12 @@ namespace FSMobileApp.Services.Logger
             Guid? installid = await Microsoft.AppCenter.AppCenter.GetInstallIdAsync();
             if (installid != null)
             {
-                properties.Add("AppCenter.InstallId", Convert.ToString(installid.Value));
+                properties["AppCenter.InstallId"] = Convert.ToString(installid.Value);
             }
-            properties.Add("UserID", SettingsService.UserID);
-            properties.Add("UserName", SettingsService.Username);
-            properties.Add("CompanyID", SettingsService.CompanyID);
-            properties.Add("LocationID", SettingsService.LocationID);
+            properties["UserID"] = SettingsService.UserID;
+            properties["UserName"] = SettingsService.Username;
+            properties["CompanyID"] = SettingsService.CompanyID;
+            properties["LocationID"] = SettingsService.LocationID;
 
             if (attachments?.Length == 0)
             {
