@@ -106,7 +106,7 @@ namespace FSMobileApp.Services.Navigation
             var mainPage = Application.Current.MainPage as NavigationPage;
             if (mainPage != null)
             {
-                for (int i = 0; i < mainPage.Navigation.NavigationStack.Count; i++)
+                for (int i = mainPage.Navigation.NavigationStack.Count - 2; i >= 0; i--)
                 {
                     var page = mainPage.Navigation.NavigationStack[i];
                     {
@@ -259,6 +259,12 @@ namespace FSMobileApp.Services.Navigation
             //If we found page with same view model type in stack navigating "back" to that page
             if (pageToPopUntill != null)
             {
+                // Removes the pages between the found page and the top page, so the pop lands on the found page.
+                int foundIndex = Application.Current.MainPage.Navigation.NavigationStack.IndexOf(pageToPopUntill);
+                for (int j = Application.Current.MainPage.Navigation.NavigationStack.Count - 2; j > foundIndex; j--)
+                {
+                    Application.Current.MainPage.Navigation.RemovePage(Application.Current.MainPage.Navigation.NavigationStack[j]);
+                }
                 //using following function to run all the post popup / navigate back code
                 await InternalNavigateToPopAsync(typeof(TViewModel), parameter);
             }
