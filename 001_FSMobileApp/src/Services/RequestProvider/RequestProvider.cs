@@ -843,9 +843,9 @@ namespace FSMobileApp.Services.RequestProvider
                 }
                 serialized = jsonResponse;
 
-                // Only 200 counts as success. A 201 or 204 takes the error branch, where the body
-                // is read as an Error.
-                if (response.StatusCode == System.Net.HttpStatusCode.OK)
+                // Any 2xx status counts as success. Other statuses take the error branch, where
+                // the body is read as an Error.
+                if (response.IsSuccessStatusCode)
                 {
                     // Deserialization runs on the thread pool through Task.Run, so a large body is
                     // not parsed on the calling thread.
