@@ -393,7 +393,7 @@ namespace FSMobileApp.Services.SyncService
                     CompanyId = configurationService.UserInfo.Company.ID,
                     Page = page,
                     hierarchical = true,
-                    LastSyncDateTime = lastSyncDate,
+                    LastSyncDateTime = LastSyncDateTime,
                     invLocIds = locIds
                 };
 
@@ -1561,141 +1561,147 @@ namespace FSMobileApp.Services.SyncService
                 return;
 
             isSyncing = true;
-            var offlineTransactions = await DataManager.Instance.OfflineTransactionService.GetAllWithChildren(x => x.IsProcessed == false);
-            // With no pending transactions nothing else runs, neither the progress bar nor the
-            // failed-completion check.
-            if (offlineTransactions?.Count > 0)
+            try
             {
-                // Taken before replay, so the failure check afterwards covers only the completions
-                // that were pending when this run began.
-                var completedTransactions =
-                await DataManager.Instance.OfflineTransactionService.GetAllWithChildren(x => x.TransactionType == "Complete" && x.IsProcessed == false);
-                var completedTicketIds = completedTransactions?.Select(x => x.WorkTicketID);
-                // Runs the replay loop on a pool thread; the awaits inside still handle one
-                // transaction at a time, in stored order.
-                await Task.Run(async () =>
+                var offlineTransactions = await DataManager.Instance.OfflineTransactionService.GetAllWithChildren(x => x.IsProcessed == false);
+                // With no pending transactions nothing else runs, neither the progress bar nor the
+                // failed-completion check.
+                if (offlineTransactions?.Count > 0)
                 {
-                    for (int i = 0; i < offlineTransactions.Count; i++)
+                    // Taken before replay, so the failure check afterwards covers only the completions
+                    // that were pending when this run began.
+                    var completedTransactions =
+                    await DataManager.Instance.OfflineTransactionService.GetAllWithChildren(x => x.TransactionType == "Complete" && x.IsProcessed == false);
+                    var completedTicketIds = completedTransactions?.Select(x => x.WorkTicketID);
+                    // Runs the replay loop on a pool thread; the awaits inside still handle one
+                    // transaction at a time, in stored order.
+                    await Task.Run(async () =>
                     {
-                        // Connectivity is checked before each transaction. Once it drops, the
-                        // remaining transactions are not attempted in this run.
-                        if (!Utility.IsInternetConnected())
-                            break;
-
-                        var transaction = offlineTransactions[i];
-                        ShowSyncLoader();
-                        // Transaction types with no case here are passed over without any action.
-                        switch (transaction.TransactionType)
+                        for (int i = 0; i < offlineTransactions.Count; i++)
                         {
-                            case "Save":
-                                await SyncSaveTransaction(transaction.WorkTicketID, transaction);
-
+                            // Connectivity is checked before each transaction. Once it drops, the
+                            // remaining transactions are not attempted in this run.
+                            if (!Utility.IsInternetConnected())
                                 break;
 
-                            case "CreateWorkOrder":
-                                await SyncCreateWorOrderTransaction(transaction.WorkTicketID, transaction);
+                            var transaction = offlineTransactions[i];
+                            ShowSyncLoader();
+                            // Transaction types with no case here are passed over without any action.
+                            switch (transaction.TransactionType)
+                            {
+                                case "Save":
+                                    await SyncSaveTransaction(transaction.WorkTicketID, transaction);
 
-                                break;
+                                    break;
 
-                            case "Complete":
-                                await SyncCompleteTransaction(transaction.WorkTicketID, transaction);
-                                break;
+                                case "CreateWorkOrder":
+                                    await SyncCreateWorOrderTransaction(transaction.WorkTicketID, transaction);
 
-                            case "Working":
-                                await UpdateWorkingStatus(transaction.WorkTicketID, transaction, true);
+                                    break;
 
-                                break;
+                                case "Complete":
+                                    await SyncCompleteTransaction(transaction.WorkTicketID, transaction);
+                                    break;
 
-                            case "Estimate_Working":
-                                await UpdateWorkingStatusOfEstimate(transaction.EstimateID, transaction, true);
+                                case "Working":
+                                    await UpdateWorkingStatus(transaction.WorkTicketID, transaction, true);
 
-                                break;
+                                    break;
 
-                            case "SaveAttachments":
-                                await SaveAttachments(transaction.WorkTicketID, transaction);
+                                case "Estimate_Working":
+                                    await UpdateWorkingStatusOfEstimate(transaction.EstimateID, transaction, true);
 
-                                break;
+                                    break;
 
-                            case "DeleteAttachment":
-                            case "EditAttachment":
-                                await UpdateAttachments(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "SaveAttachments":
+                                    await SaveAttachments(transaction.WorkTicketID, transaction);
 
-                                break;
+                                    break;
 
-                            case "AddEquipment":
-                                await SaveEquipment(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "DeleteAttachment":
+                                case "EditAttachment":
+                                    await UpdateAttachments(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
+                                    break;
 
-                            case "EditEquipment":
-                                await EditEquipment(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "AddEquipment":
+                                    await SaveEquipment(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
+                                    break;
 
-                            case "AddEstimate":
-                                // In every estimate case that sends attachments, they are sent
-                                // before the estimate call for the same transaction.
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "EditEquipment":
+                                    await EditEquipment(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
+                                    break;
 
-                            case "EditEstimate":
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "AddEstimate":
+                                    // In every estimate case that sends attachments, they are sent
+                                    // before the estimate call for the same transaction.
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
+                                    break;
 
-                            case "DeclineEstimate":
-                                await DeclineEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "EditEstimate":
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
-                            case "UndoApproveEstimate":
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                    break;
 
-                                break;
-                            case "UndoDeclinedEstimate":
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                case "DeclineEstimate":
+                                    await DeclineEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
-                            case "EstimateComplete":
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
-                                await SaveEstimate(transaction, transaction.EntityID, transaction.WorkTicketID);
+                                    break;
+                                case "UndoApproveEstimate":
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
-                            case "SaveEstimateAttachments":
-                                await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    break;
+                                case "UndoDeclinedEstimate":
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    await SaveEstimate(transaction.WorkTicketID, transaction, transaction.EntityID);
 
-                                break;
-                            case "DeleteEstimateAttachment":
-                            case "EditEstimateAttachment":
-                                await UpdateEstimateAttachments(transaction.WorkTicketID, transaction, transaction.EntityID);
+                                    break;
+                                case "EstimateComplete":
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+                                    await SaveEstimate(transaction, transaction.EntityID, transaction.WorkTicketID);
 
-                                break;
+                                    break;
+                                case "SaveEstimateAttachments":
+                                    await SaveEstimateAttachments(transaction.WorkTicketID, transaction);
+
+                                    break;
+                                case "DeleteEstimateAttachment":
+                                case "EditEstimateAttachment":
+                                    await UpdateEstimateAttachments(transaction.WorkTicketID, transaction, transaction.EntityID);
+
+                                    break;
+                            }
                         }
-                    }
-                });
+                    });
 
-                // Cleared after the loop whether it ran to the end or broke early on lost
-                // connectivity.
-                SyncProgressBar.Instance.Run = false;
+                    // Cleared after the loop whether it ran to the end or broke early on lost
+                    // connectivity.
+                    SyncProgressBar.Instance.Run = false;
 
-                if (completedTicketIds?.Count() > 0)
-                {
-                    // Restricted to the ticket IDs captured above, so failed completions from
-                    // earlier runs do not raise the message again.
-                    var failedCompleteTransactions = (await DataManager.Instance.FailedTransactionService.GetAllWithChildren(x => x.TransactionType == "Complete")).Where(x => completedTicketIds.Contains(x.WorkTicketID));
-                    // The message is sent only when the dashboard is the top page of the
-                    // navigation stack; on any other page no warning is raised for this run.
-                    if (failedCompleteTransactions != null && failedCompleteTransactions.Count() > 0 && Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is Views.DashboardView)
+                    if (completedTicketIds?.Count() > 0)
                     {
-                        MessagingCenter.Send(this, "FailedTransactionsMessage", true);
+                        // Restricted to the ticket IDs captured above, so failed completions from
+                        // earlier runs do not raise the message again.
+                        var failedCompleteTransactions = (await DataManager.Instance.FailedTransactionService.GetAllWithChildren(x => x.TransactionType == "Complete")).Where(x => completedTicketIds.Contains(x.WorkTicketID));
+                        // The message is sent only when the dashboard is the top page of the
+                        // navigation stack; on any other page no warning is raised for this run.
+                        if (failedCompleteTransactions != null && failedCompleteTransactions.Count() > 0 && Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is Views.DashboardView)
+                        {
+                            MessagingCenter.Send(this, "FailedTransactionsMessage", true);
+                        }
                     }
                 }
             }
-            isSyncing = false;
+            finally
+            {
+                isSyncing = false;
+            }
         }
 
         private async Task UpdateWorkingStatusOfEstimate(Guid estimateID, OfflineTransaction transaction, bool isTransactionDelete)
@@ -2592,11 +2598,11 @@ namespace FSMobileApp.Services.SyncService
             if (estimate != null)
             {
                 // Price-book attachments are removed from each option before the estimate is sent.
-                estimate.Options?.ForEach(async option =>
+                foreach (var option in estimate.Options ?? new List<EvleLio.Entity.FS.Estimate.EstimateOption>())
                 {
                     option.Attachments = option.Attachments?.Where(x => x.IsPriceBook == false)?.ToList();
                     await AttachEstimateItemLinkedEquipment(option.Items);
-                });
+                }
                 var result = await ViewModelLocator.Resolve<IEstimateService>()
                     .SaveEstimateOnServer(estimate);
                 estimate = result?.Item1;
@@ -3127,7 +3133,7 @@ namespace FSMobileApp.Services.SyncService
                 if (item is DashboardView)
                 {
                     var appointment = workTicket?.UserAppointments?.FirstOrDefault(x => x.ID == transaction.UserAppointmentID);
-                    MessagingCenter.Send(this, "UpdateDashboardAfterSync", new Tuple<Guid, Guid, string>(workTicket.ID, transaction.UserAppointmentID.Value, appointment?.AppointmentType));
+                    MessagingCenter.Send(this, "UpdateDashboardAfterSync", new Tuple<Guid, Guid, string>(workTicket.ID, transaction.UserAppointmentID.GetValueOrDefault(), appointment?.AppointmentType));
                 }
             }
             else
@@ -3225,11 +3231,11 @@ namespace FSMobileApp.Services.SyncService
 			var estimate = await DataManager.Instance.EstimateService.GetEstimateWithOptions(entityID);
 			if (estimate != null)
 			{
-				estimate.Options?.ForEach(async option =>
+				foreach (var option in estimate.Options ?? new List<EvleLio.Entity.FS.Estimate.EstimateOption>())
 				{
 					option.Attachments = option.Attachments?.Where(x => x.IsPriceBook == false).ToList();
 					await AttachEstimateItemLinkedEquipment(option.Items);
-				});
+				}
 				var syncedEstimate = await ViewModelLocator.Resolve<IEstimateService>().SaveEstimateOnServer(estimate, false);
 				estimate = syncedEstimate?.Item1;
 			}
@@ -3263,7 +3269,7 @@ namespace FSMobileApp.Services.SyncService
 				if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is DashboardView)
 				{
 					var userAppointment = estimate?.UserAppointments?.FirstOrDefault(x => x.ID == transaction.UserAppointmentID);
-					MessagingCenter.Send(this, "UpdateEstimatesOnDashboardAfterSync", new Tuple<Guid, Guid, string>(estimate.ID, transaction.UserAppointmentID.Value, userAppointment?.AppointmentType));
+					MessagingCenter.Send(this, "UpdateEstimatesOnDashboardAfterSync", new Tuple<Guid, Guid, string>(estimate.ID, transaction.UserAppointmentID.GetValueOrDefault(), userAppointment?.AppointmentType));
 				}
 				currentEstimate = null;
 			}
