@@ -101,7 +101,7 @@ namespace FSMobileApp.Services.Ticket
             Payment.TotalApprovedPrice = Convert.ToDecimal(ApprovedItems != null ? ApprovedItems.Sum(x => x.TotalPrice) : 0.0M);
             Payment.TotalDiscount = Convert.ToDecimal(CalculateNewDiscount(Convert.ToDouble(Payment?.TotalApprovedPrice), Discount));            
             // With no tax group the rate converts to 0, so no tax is added.
-            var Tax = CalculateTaxV2(Payment.NetTaxable, Payment?.TaxGroup?.GroupTax, Discount, ApprovedItems);
+            var Tax = CalculateTaxV2(Payment.NetTaxable, Payment?.TaxGroup?.GroupTax, Discount, ApprovedItems ?? new List<WorkTicketItem>());
             Payment.NetTaxable = Tax.Item1;
             Payment.TaxedAmount = Tax.Item2;
             // Example: approved 200 + tax 8.25 - discount 20 - paid 50 - credit 0 = 138.25. The
@@ -211,7 +211,7 @@ namespace FSMobileApp.Services.Ticket
             var netTaxable = workTicketItems.Where(i => i.IsTaxable).Sum(i => i.TotalPrice);
             // Taxable lines carry their share of the discount by price. Example: 30 off, taxable
             // 100 of 300 gives 100 - 10 = 90.
-            NetTaxable = Discounted > 0 ? netTaxable - Math.Round(Discounted * netTaxable / totalApproved, 2) : netTaxable;
+            NetTaxable = Discounted > 0 && totalApproved != 0 ? netTaxable - Math.Round(Discounted * netTaxable / totalApproved, 2) : netTaxable;
             // Tax is not rounded here.
             TaxedAmount = (NetTaxable * _groupTax) / 100;
             return Tuple.Create(NetTaxable, Convert.ToDecimal(TaxedAmount));
@@ -225,7 +225,7 @@ namespace FSMobileApp.Services.Ticket
         {
             estimateOption.TotalApprovedPrice = Convert.ToDecimal(ApprovedItems != null ? ApprovedItems.Sum(x => x.TotalPrice) : 0.0M);
             estimateOption.TotalDiscount = Convert.ToDecimal(CalculateNewDiscount(Convert.ToDouble(estimateOption?.TotalApprovedPrice), Discount));
-            var Tax = CalculateTaxV2(estimateOption.NetTaxable, estimate?.Payment?.TaxGroup?.GroupTax, Discount, ApprovedItems);
+            var Tax = CalculateTaxV2(estimateOption.NetTaxable, estimate?.Payment?.TaxGroup?.GroupTax, Discount, ApprovedItems ?? new List<WorkTicketItem>());
             estimateOption.NetTaxable = Tax.Item1;
             estimateOption.TaxedAmount = Tax.Item2;
         }
