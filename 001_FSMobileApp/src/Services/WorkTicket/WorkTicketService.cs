@@ -74,9 +74,9 @@ namespace FSMobileApp.Services.WorkTicket
             }
             else
                 transactionDetail.UserAppointmentID = userAppointmentId;
-            // UserAppointmentID must have a value here, since .Value throws when it is null. The
+            // A missing UserAppointmentID is passed as Guid.Empty. The
             // delete runs before the save so the new entry is not removed.
-            await DataManager.Instance.OfflineTransactionService.DeleteTransactionsOfWorkTicket(workTicketID, operation, subEntity, transactionDetail.UserAppointmentID.Value);
+            await DataManager.Instance.OfflineTransactionService.DeleteTransactionsOfWorkTicket(workTicketID, operation, subEntity, transactionDetail.UserAppointmentID.GetValueOrDefault());
             await DataManager.Instance.OfflineTransactionService.Save(transactionDetail);
         }
 

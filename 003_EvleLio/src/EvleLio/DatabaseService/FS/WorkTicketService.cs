@@ -182,6 +182,7 @@ namespace EvleLio.DatabaseService.FS
                 ticket.Issue = workTicket.Issue;
                 await Update(ticket);
             }
+            ticket = ticket ?? workTicket;
 
             if (workTicket.Payment != null && entity == WorkOrderSubEntity.PayAndComplete)
                 await DataManager.Instance.PaymentService.Update(workTicket.Payment, ticket.ID);
@@ -225,6 +226,7 @@ namespace EvleLio.DatabaseService.FS
             {
                 await Update(ticket);
             }
+            ticket = ticket ?? workTicket;
 
             if (workTicket.Payment != null && entity == WorkOrderSubEntity.Total)
                 await DataManager.Instance.PaymentService.Update(workTicket.Payment, ticket.ID);
