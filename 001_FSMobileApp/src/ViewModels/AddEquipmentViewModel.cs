@@ -551,7 +551,7 @@ namespace FSMobileApp.ViewModels
                                 break;
                             case "quarters":
                                 expiryDate = warranty.InstallDate;
-                                expiryDate = expiryDate.AddMonths(warranty.DurationValue);
+                                expiryDate = expiryDate.AddMonths(warranty.DurationValue * 3);
                                 warranty.ExpirationDate = expiryDate.Subtract(TimeSpan.FromDays(1));
                                 break;
                             case "months":
@@ -948,8 +948,8 @@ namespace FSMobileApp.ViewModels
                                         {
                                             if (string.IsNullOrEmpty(Equipment.Note) || string.Equals(Equipment.Note, SelectedEquipmentTuple?.Item2?.Note))
                                             {
-                                                // SelectedUser must not be null here.
-                                                var installedByID = SelectedUser.ID;
+                                                // A null SelectedUser gives a null installer ID.
+                                                var installedByID = SelectedUser?.ID;
                                                 if (installedByID == SelectedEquipmentTuple?.Item2?.InstalledByID)
                                                 {
                                                     var installDate = Equipment.InstallDate.Date;
