@@ -256,27 +256,48 @@ namespace FSMobileApp.ViewModels.Base
         }
 
         /// <summary>
-        /// The handler is removed before it is added so that this instance stays attached to the
-        /// static ConnectivityChanged event only once, even if this method runs again.
+        /// The static ConnectivityChanged event holds this instance only weakly, and the handler
+        /// detaches itself once the instance has been collected.
         /// </summary>
         private void CheckConnection()
         {
-            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            var weakSelf = new WeakReference<ViewModelBase>(this);
+            EventHandler<ConnectivityChangedEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (weakSelf.TryGetTarget(out ViewModelBase viewModel))
+                {
+                    viewModel.Connectivity_ConnectivityChanged(sender, e);
+                }
+                else
+                {
+                    Connectivity.ConnectivityChanged -= handler;
+                }
+            };
+            Connectivity.ConnectivityChanged += handler;
             SetInternetTemplate();
         }
 
         /// <summary>
-        /// Polls every 30 seconds for as long as the process runs, because the loop has no exit.
-        /// Every view model instance starts its own loop, and a sync can start on each tick while
-        /// online.
+        /// Polls every 30 seconds while this instance is alive. The loop holds it only weakly and
+        /// ends once it has been collected. Every view model instance starts its own loop, and a
+        /// sync can start on each tick while online.
         /// </summary>
-        private async void ConnectivityChecker()
+        private void ConnectivityChecker()
+        {
+            PollConnectivity(new WeakReference<ViewModelBase>(this));
+        }
+
+        private static async void PollConnectivity(WeakReference<ViewModelBase> weakSelf)
         {
             while (true)
             {
                 await Task.Delay(30000);
-                SetInternetTemplate();
+                if (!weakSelf.TryGetTarget(out ViewModelBase viewModel))
+                {
+                    break;
+                }
+                viewModel.SetInternetTemplate();
             }
         }
 
