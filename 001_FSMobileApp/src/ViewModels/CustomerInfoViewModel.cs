@@ -561,11 +561,11 @@ namespace FSMobileApp.ViewModels
             // daddr asks for directions to the coordinates, with the location text in parentheses.
             if (Device.RuntimePlatform == "iOS")
             {
-                Device.OpenUri(new Uri($"http://maps.apple.com/?daddr={Latitude},{Longitude}({JobSiteLocation})"));
+                Device.OpenUri(new Uri($"http://maps.apple.com/?daddr={Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}({JobSiteLocation})"));
             }
             else if (Device.RuntimePlatform == "Android")
             {
-                Device.OpenUri(new Uri($"http://maps.google.com/?daddr={Latitude},{Longitude}({JobSiteLocation})"));
+                Device.OpenUri(new Uri($"http://maps.google.com/?daddr={Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}({JobSiteLocation})"));
             }
         }
         public async Task BackToHomePressed()
@@ -674,7 +674,7 @@ namespace FSMobileApp.ViewModels
             {
                 await DialogService.ShowAlertAsync(AppResources.OfflineErrorAlert, "", AppResources.OkButtonTitle);
             }
-            else
+            else if (WorkOrderData?.JobSite != null)
             {
                 // Passes the job site ID and the work order ID.
                 await NavigationService?.NavigateToAsync<WorkOrderHistoryViewModel>(Tuple.Create(WorkOrderData.JobSite.ID,WorkOrderData.ID), true);
@@ -736,9 +736,12 @@ namespace FSMobileApp.ViewModels
                 return;
             LoggerService.ACTrackEvent(Constant.CUSTOMER_INFORMATION, "Estimates");
             // Tuple holds the work order, the helper flag, true, and the job site ID.
-            await NavigationService.NavigateToAsync<EstimatesViewModel>(Tuple.Create(ConfigurationService?.WorkOrder, GlobalUserAppointment?.IsHelper ?? false, true, WorkOrderData.JobSite.ID));
-            // Sent only after the navigation call has returned.
-            MessagingCenter.Send(this, "HideMenuContainer", true);
+            if (WorkOrderData?.JobSite != null)
+            {
+                await NavigationService.NavigateToAsync<EstimatesViewModel>(Tuple.Create(ConfigurationService?.WorkOrder, GlobalUserAppointment?.IsHelper ?? false, true, WorkOrderData.JobSite.ID));
+                // Sent only after the navigation call has returned.
+                MessagingCenter.Send(this, "HideMenuContainer", true);
+            }
             estimatesTaps = 0;
         }
     }
