@@ -279,7 +279,8 @@ namespace FSMobileApp.ViewModels
         {
             LoggerService.ACTrackEvent(DISCOUNT_SELECTOR, "Close discount popup", null);
             DiscountDTO = parameter;
-            TempSelectedDiscount = DiscountDTO;
+            if (parameter.IsSelected)
+                TempSelectedDiscount = DiscountDTO;
             DiscountDTO.IsOpenPopup = false;
         }
 
@@ -466,15 +467,12 @@ namespace FSMobileApp.ViewModels
             ShowCancel = false;
             ShowBackTitle = true;
             NavBackTitle = AppResources.Total;
-            UnSelectCell();
-            SelectedDiscount = TempSelectedDiscount;
-            SelectedDiscount.AppliedDiscount = Convert.ToDecimal(TotalDiscount);
             // A fixed amount may not exceed TotalApprovedPrice. A percentage result may not exceed
             // totalAmount: 120% of 50 is 60, which is rejected. A fixed amount with a total of 0
             // or less is not checked.
-            if ((SelectedDiscount.Type?.Code == ConstantVariables.PriceAmt) && (TotalApprovedPrice > 0))
+            if ((TempSelectedDiscount.Type?.Code == ConstantVariables.PriceAmt) && (TotalApprovedPrice > 0))
             {
-                if (SelectedDiscount?.AppliedDiscount > TotalApprovedPrice)
+                if (Convert.ToDecimal(TotalDiscount) > TotalApprovedPrice)
                 {
                     await DialogService?.ShowAlertAsync(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle), string.Empty, AppResources.OkButtonTitle);
                     // Resetting the guard lets the user correct the value and save again.
@@ -483,9 +481,9 @@ namespace FSMobileApp.ViewModels
                 }
             }
 
-            else if (SelectedDiscount.Type?.Code != ConstantVariables.PriceAmt)
+            else if (TempSelectedDiscount.Type?.Code != ConstantVariables.PriceAmt)
             {
-                if (SelectedDiscount?.AppliedDiscount > totalAmount)
+                if (Convert.ToDecimal(TotalDiscount) > totalAmount)
                 {
                     await DialogService?.ShowAlertAsync(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle), string.Empty, AppResources.OkButtonTitle);
                     saveDiscountTaps = 0;
@@ -493,6 +491,9 @@ namespace FSMobileApp.ViewModels
                 }
             }
 
+            UnSelectCell();
+            SelectedDiscount = TempSelectedDiscount;
+            SelectedDiscount.AppliedDiscount = Convert.ToDecimal(TotalDiscount);
             // Subscribers must listen for this key with DiscountSelectorViewModel as the sender
             // type. The message is sent before the pop, so the payment screen has it when it
             // reappears.
