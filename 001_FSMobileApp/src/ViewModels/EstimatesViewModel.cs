@@ -182,7 +182,7 @@ namespace FSMobileApp.ViewModels
             {
                 // Sorting by negated ticks puts the newest estimates first.
                 this.Estimates = this.Estimates.OrderBy(d => -d.CreateDate.Ticks).Distinct().ToObservableCollection();
-                this.Estimates?.ForEach(async (estimate) =>
+                foreach (var estimate in this.Estimates)
               {
                   // AssignedUserID may hold several comma-separated IDs, and only the first is
                   // resolved to a name. An unparsable ID leaves userID as Guid.Empty.
@@ -197,7 +197,7 @@ namespace FSMobileApp.ViewModels
                       var Assignee = await DataManager.Instance.IMUserService?.Get(x => x.ID == userID);
                       estimate.AssignedUser = $"{Assignee?.FirstName} {Assignee?.LastName}";
                   }
-              });
+              }
                 UpdateEstimateMenuAvailability();
             }
 
