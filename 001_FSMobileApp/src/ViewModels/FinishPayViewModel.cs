@@ -1230,9 +1230,8 @@ namespace FSMobileApp.ViewModels
                     WorkOrderData.Payment.InvoiceComment = WorkOrderData?.Payment?.InvoiceComment?.TrimStart(' ');
                     WorkOrderData.Payment.InvoiceComment = WorkOrderData?.Payment?.InvoiceComment?.TrimEnd(' ');
 
-                    // The one-second pause follows UpdateStatusIds, whose per-item lookups ForEach
-                    // starts without awaiting. The items are copied for the save only after this
-                    // pause.
+                    // The one-second pause follows UpdateStatusIds, which awaits each item's
+                    // lookups. The items are copied for the save only after this pause.
                     await Task.Delay(1000);
 
                     //Work Order Items
@@ -1298,6 +1297,7 @@ namespace FSMobileApp.ViewModels
                         catch (Exception ex)
                         {
                             workTicketData = null;
+                            isSuccess = false;
                             LoggerService.Info("WORK ORDER:Save:Local Database >> " + ex.Message);
                             LoggerService.ACTrackError(ex, new Dictionary<string, string>
                                 {
@@ -1330,7 +1330,7 @@ namespace FSMobileApp.ViewModels
 
         private async Task UpdateStatusIds()
         {
-            MockApprovedItems.ForEach(async obj =>
+            foreach (var obj in MockApprovedItems)
             {
                 if (!string.IsNullOrEmpty(obj.WorkStatusName))
                 {
@@ -1341,7 +1341,7 @@ namespace FSMobileApp.ViewModels
                 }
                 obj.StatusID = await DataManager.Instance.TicketItemService.GetStatusId();
 
-            });
+            }
         }
 
         /// <summary>
@@ -1873,11 +1873,17 @@ namespace FSMobileApp.ViewModels
                                         {
                                             { "Method", "FinishPayViewModel >> CompleteWorkOrderClicked"},
                                         });
+                                        // Online, the server already holds the completion;
+                                        // offline, the failed local write or queue stops here.
+                                        if (!this.IsInternetAvailable)
+                                        {
+                                            await this.DialogService.ShowAlertAsync(AppResources.CompleteFailAlert, "", AppResources.OkButtonTitle);
+                                            IsBusy = false;
+                                            completeTaps = 0;
+                                            return;
+                                        }
                                     }
 
-                                    // The success alert and the inventory update run even if the
-                                    // local database step above threw, because the catch only logs
-                                    // the error.
                                     await this.DialogService.ShowAlertAsync(AppResources.CompleteSuccessAlert, "", AppResources.OkButtonTitle);
 
                                     //Update Local Database Inventory
