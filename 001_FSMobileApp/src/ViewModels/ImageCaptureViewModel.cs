@@ -19,6 +19,7 @@ namespace FSMobileApp.ViewModels
         private bool cameraVisible = true;
         private Attachment Attachment;
         private bool isNavigatedBack;
+        private static EventHandler<ImageModel> currentCaptureHandler;
         public bool CameraVisibility
         {
             get { return cameraVisible; }
@@ -41,22 +42,25 @@ namespace FSMobileApp.ViewModels
 
         public ImageCaptureViewModel()
         {
-            // Every instance subscribes to the static event, so one capture updates each instance
-            // built so far: the camera is hidden, the preview is shown and the attachment is kept
-            // for confirmation.
-            PhotoCapturedEvent += async (sender, imageModel) =>
+            // The latest instance replaces the previous one on the static event, so a capture updates
+            // the current screen only: the camera is hidden, the preview is shown and the attachment
+            // is kept for confirmation.
+            if (currentCaptureHandler != null)
+                PhotoCapturedEvent -= currentCaptureHandler;
+            currentCaptureHandler = async (sender, imageModel) =>
             {
                 CameraVisibility = false;
                 ImageSource = imageModel.ImageSource;
                 Attachment = imageModel.Attachment;
             };
+            PhotoCapturedEvent += currentCaptureHandler;
         }
 
         public static void OnImageCaptured(ImageModel imageModel)
         {
             // With no subscribers a capture is dropped without error.
             if (PhotoCapturedEvent != null)
-                PhotoCapturedEvent(new ImageCaptureViewModel(), imageModel);
+                PhotoCapturedEvent(null, imageModel);
         }
 
         public ICommand RetryCommand => new Command(() => RetryPictureAction());
