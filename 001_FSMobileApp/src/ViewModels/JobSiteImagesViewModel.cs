@@ -278,8 +278,8 @@ namespace FSMobileApp.ViewModels
 
                 if (CheckImageExtension(JobSiteAttachment.FileName))
                 {
-                    IsRightSwipeButtonShow = AttachmentsForCarousel?.Count > 1;
                     PositionIndex = AttachmentsForCarousel.IndexOf(JobSiteAttachment);
+                    IsRightSwipeButtonShow = PositionIndex < AttachmentsForCarousel?.Count - 1;
                     IsLeftSwipeButtonShow = PositionIndex >= 1;
                     ItemDetailPopup = true;
                     MessagingCenter.Send(this, "RadSlidePickerDailog", ItemDetailPopup);
