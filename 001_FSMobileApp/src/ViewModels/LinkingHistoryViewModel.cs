@@ -153,14 +153,21 @@ namespace FSMobileApp.ViewModels
                 if (IsInternetAvailable)
                 {
                     IsBusy = true;
-                    var doc = await workTicketService.GetWorkOrderInvoice(EquipmentLinked.WorkTicketID);
-                    // With no document, nothing opens and the busy state is simply cleared.
-                    if (doc != null)
+                    try
                     {
-                        Tuple<Stream, string> data = Tuple.Create(new MemoryStream(doc) as Stream, EquipmentLinked.WorkTicketNo);
-                        await NavigationService.NavigateToAsync<PdfViewerViewModel>(data);
+                        var doc = await workTicketService.GetWorkOrderInvoice(EquipmentLinked.WorkTicketID);
+                        // With no document, nothing opens and the busy state is simply cleared.
+                        if (doc != null)
+                        {
+                            Tuple<Stream, string> data = Tuple.Create(new MemoryStream(doc) as Stream, EquipmentLinked.WorkTicketNo);
+                            await NavigationService.NavigateToAsync<PdfViewerViewModel>(data);
+                        }
                     }
-                    IsBusy = false;
+                    finally
+                    {
+                        IsBusy = false;
+                        rowActionTaps = 0;
+                    }
                 }
                 else
                 {
