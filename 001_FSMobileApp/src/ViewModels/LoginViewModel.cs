@@ -379,6 +379,7 @@ namespace FSMobileApp.ViewModels
             catch (Exception ex)
             {
                 LoggerService.Info($"[SignIn] Error signing in: {ex.Message}");
+                await DialogService.ShowAlertAsync(AppResources.SomethingWentWrong, AppResources.LoginFailedTitle, AppResources.OkButtonTitle);
             }
             loginTaps = 0;
 
