@@ -1406,6 +1406,7 @@ namespace FSMobileApp.ViewModels
                             var fileName = System.IO.Path.GetFileNameWithoutExtension(ImagePath);
                             var extension = System.IO.Path.GetExtension(SelectedAttachment.Name);
                             var documentName = fileName + extension;
+                            downloader = downloader ?? DependencyService.Get<IDownloader>();
                             downloader.OnFileDownloaded += Downloader_OnFileDownloaded;
                             downloader.DownloadFile(ImagePath, documentName);
                             // IsBusy stays set on this path until Downloader_OnFileDownloaded
