@@ -848,8 +848,8 @@ namespace FSMobileApp.ViewModels
                     // The unit of measure comes from the inventory record for the new location.
                     // When no record matches, the UOM fields are set to null.
                     WorkTicketMaterialsRequired.UOMCode = currentModel?.UOM?.Code;
-                    WorkTicketMaterialsRequired.UOMID = currentModel?.UOM.ID;
-                    WorkTicketMaterialsRequired.UOMName = currentModel?.UOM.Name;
+                    WorkTicketMaterialsRequired.UOMID = currentModel?.UOM?.ID;
+                    WorkTicketMaterialsRequired.UOMName = currentModel?.UOM?.Name;
                 }
                 else
                 {
@@ -1148,6 +1148,7 @@ namespace FSMobileApp.ViewModels
                             // On Android the method returns here with the tap counter still at 1
                             // and IsBusy still true. Downloader_OnFileDownloaded resets both, so
                             // further taps are ignored until the download reports back.
+                            downloader ??= DependencyService.Get<IDownloader>();
                             downloader.OnFileDownloaded += Downloader_OnFileDownloaded;
                             downloader.DownloadFile(ImagePath, file);
                             return;
