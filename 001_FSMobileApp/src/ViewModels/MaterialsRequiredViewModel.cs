@@ -961,6 +961,11 @@ namespace FSMobileApp.ViewModels
                         {
                             MaterialRequiredList?.Remove(AllLinkedMaterialItems[i]);
                         }
+                        int lineCounter = 0;
+                        MaterialRequiredList?.ForEach(x => x.LineCounter = ++lineCounter);
+                        MatItemsCount = MaterialRequiredList?.Count ?? 0;
+                        IsIssuedCheckboxVisible = Mode == WorkOrderMode.Edit && MaterialRequiredList?.Count > 0;
+                        IsSaveVisible = true;
                     }
                     else
                     {
