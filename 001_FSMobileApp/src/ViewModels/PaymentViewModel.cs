@@ -506,7 +506,6 @@ namespace FSMobileApp.ViewModels
                         LoggerService.ACTrackEvent(PAYMENT, "Selected Check Payment");
                         var totalPaidCheckPayment = Payment.PaidDetails?.Where(x => x.PaymentTypeName?.ToUpper() == "Check".ToUpper()).ToList();
                         TotalPaidBasedOnType = Convert.ToDecimal(totalPaidCheckPayment?.Sum(x => x.Amount) ?? 0);
-                        TotalPaidBasedOnType = Payment.PaidDetails.Where(x => x.PaymentTypeName == "Check").Sum(x => x.Amount);
                         break;
                     case PaymentMethod.Other:
                         LoggerService.ACTrackEvent(PAYMENT, "Selected Other Payment");
