@@ -37,7 +37,7 @@ namespace FSMobileApp.ViewModels
         /// <summary>
         /// Static, so every instance of this page shares it, including the category pages opened
         /// from it. Initialize resets it to 1 when the page is opened from a work order or
-        /// estimate, and back or cancel decrements it. CartItemLevelLineCounter is 9999 times this
+        /// estimate and increments it when a category page opens, and back or cancel decrements it. CartItemLevelLineCounter is 9999 times this
         /// value: level 1 gives 9999, level 2 gives 19998.
         /// </summary>
         static int ItemLevel = 1;
@@ -1176,6 +1176,7 @@ namespace FSMobileApp.ViewModels
                 var data = navigationData as Tuple<Categories, JobSite>;
                 SelectedCategory = data.Item1;
                 JobSite = data.Item2;
+                ItemLevel++;
             }
             else if (navigationData is Tuple<WorkOrderDetailsViewModel, JobSite>)
             {
@@ -1935,6 +1936,10 @@ namespace FSMobileApp.ViewModels
                         }
                     }
                 }
+            }
+            else
+            {
+                return;
             }
             saveTaps = 0;
             IsBusy = false;
