@@ -268,11 +268,13 @@ namespace FSMobileApp.ViewModels
             {
                 if (CheckImageExtension(ServiceAgreementAttachment.FileName))
                 {
-                    // The right button shows only when a second image exists.
-                    IsRightSwipeButtonShow = AttachmentsForCarousel?.Count > 1;
                     // Position is the index within the carousel, not within the full attachment
                     // list.
                     Position = AttachmentsForCarousel.IndexOf(ServiceAgreementAttachment);
+                    // The right button shows only when a later image exists, the left only when an
+                    // earlier one does.
+                    IsRightSwipeButtonShow = Position < AttachmentsForCarousel.Count - 1;
+                    IsLeftSwipeButtonShow = Position > 0;
                     ItemDetailPopup = true;
                     MessagingCenter.Send<ServiceAgreementAttachmentsViewModel, bool>(this, "RadSlidePickerDailog", ItemDetailPopup);
                 }
@@ -291,6 +293,7 @@ namespace FSMobileApp.ViewModels
                         // FileName. For example, "files/8f3c.bin" and "report.pdf" give
                         // "8f3c.pdf".
                         var fileNameToStore = fileName + fileExtension;
+                        downloader.OnFileDownloaded -= Downloader_OnFileDownloaded;
                         downloader.OnFileDownloaded += Downloader_OnFileDownloaded;
                         downloader.DownloadFile(ServiceAgreementAttachment.FilePath, fileNameToStore);
                     }
@@ -317,6 +320,7 @@ namespace FSMobileApp.ViewModels
         {
             // The busy flag is cleared before the null check, so the spinner also stops after the
             // screen has been left.
+            DependencyService.Get<IDownloader>(DependencyFetchTarget.GlobalInstance).OnFileDownloaded -= Downloader_OnFileDownloaded;
             IsBusy = false;
             if (downloader == null)
                 return;
