@@ -848,7 +848,7 @@ namespace FSMobileApp.ViewModels
                     AllServiceAgreementCategories = serviceAgreementCategories.ToAutoMap<List<ServiceAgreementItemTree>>();
                     // The deepest level is where GetSelectedCategoryTreeList starts its upward
                     // walk.
-                    var maxLevle = AllServiceAgreementCategories.Max(x => x.Level);
+                    var maxLevle = AllServiceAgreementCategories.Select(x => x.Level).DefaultIfEmpty(1).Max();
                     SelectedServiceAgreementCategories = GetSelectedCategoryTreeList(new List<ServiceAgreementItemTree>(), maxLevle);
                     ServiceAgreementCategoryTree();
                     // Each category row is 44 units high, so 5 categories give a height of 220. A
@@ -1390,6 +1390,7 @@ namespace FSMobileApp.ViewModels
 
                             // On Android the method returns while the download runs, leaving
                             // IsBusy set. Downloader_OnFileDownloaded clears it.
+                            downloader = downloader ?? DependencyService.Get<IDownloader>();
                             downloader.OnFileDownloaded += Downloader_OnFileDownloaded;
                             downloader.DownloadFile(ImagePath, fileName);
                             selectImageTaps = 0;
