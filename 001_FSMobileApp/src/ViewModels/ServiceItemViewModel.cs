@@ -1178,14 +1178,14 @@ namespace FSMobileApp.ViewModels
         public async Task BackToHomePressed()
         {
             LoggerService.ACTrackEvent(SERVICE_ITEM, "Back", null);
-            // Clearing the downloader first makes any pending download callback return without
-            // opening a file.
-            RemoveDownloader();
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
             // In View mode nothing can be edited, so the page is popped without the
             // unsaved-changes prompt.
             if (Mode == WorkOrderMode.View)
             {
+                // Clearing the downloader first makes any pending download callback return without
+                // opening a file.
+                RemoveDownloader();
                 if (IsNavigateFromPricebookSearch)
                 {
                     await NavigationService.NavigateToPopAsync<PriceBookSubCategorySelectorViewModel>();
@@ -1214,6 +1214,7 @@ namespace FSMobileApp.ViewModels
                 back = await DialogService.ShowOptionsAlertAsync(AppResources.CancelWarning, "", AppResources.Yes, AppResources.No);
             if (back)
             {
+                RemoveDownloader();
                 if (IsNavigateFromPricebookSearch)
                 {
                     if (IsNavigateFromScanner)
