@@ -490,7 +490,7 @@ namespace FSMobileApp.ViewModels
                             {
                                 if (obj.LocationId != location.ID && !OtherLocationList.Any(x => x.LocationId == obj.LocationId))
                                 {
-                                    StockingLocation select = ConfigurationService?.UserInfo?.SyncedLocations?.FirstOrDefault(x => x.LocationId == location.LocationId);
+                                    StockingLocation select = ConfigurationService?.UserInfo?.SyncedLocations?.FirstOrDefault(x => x.LocationId == obj.LocationId);
                                     var item1 = Utility.GetStockingLocationsModel(obj);
                                     if (select != null)
                                     {
@@ -800,6 +800,7 @@ namespace FSMobileApp.ViewModels
             });
             // The popup's last-tapped ID returns to the saved default.
             previousLocationIDOutsideClickPopup = previousLocationID;
+            TempLocationStockItem = InitialLocationStockItem;
             SelectedLocationName = InitialLocationStockItem?.Name + " (" + InitialLocationStockItem?.LocationType + ") ";
 
             ResetOtherLocations();
