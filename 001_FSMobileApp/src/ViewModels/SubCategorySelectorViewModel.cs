@@ -375,7 +375,6 @@ namespace FSMobileApp.ViewModels
                 if (SelectedIndex == 1)
                 {
                     MaterialItems = LoadDataFilter(selectedMaterialList, SearchText).Result?.Skip(ItemOffset).Take(Limit).ToObservableCollection();
-                    ItemOffset = Limit;
                 }
                 else
                 {
@@ -979,9 +978,9 @@ namespace FSMobileApp.ViewModels
                 {
                     await DialogService?.ShowAlertAsync(String.Format(AppResources.NotAssignedBin,SelectedLocationInMaterial.Name, binNotAssignedMsg), "", AppResources.OkButtonTitle);
                 }
+                saveTaps = 0;
+                IsBusy = false;
             }
-            saveTaps = 0;
-            IsBusy = false;
         }
         /// <summary>
         /// With no picks there is nothing to confirm, and the page stays open.
