@@ -834,7 +834,7 @@ namespace FSMobileApp.ViewModels
 
                 List<WorkTicketItemModel>? TempWorkTicketItems = await DataManager.Instance.WorkTicketService.GetWorkTicketPriceBookItemByTicketID(TicketID);
 
-                WorkTicketItems = TempWorkTicketItems != null ? TempWorkTicketItems.ToAutoMap<List<WorkTicketItem>>().OrderBy(x => x.LineCounter).ToObservableCollection() : null;
+                WorkTicketItems = TempWorkTicketItems != null ? TempWorkTicketItems.ToAutoMap<List<WorkTicketItem>>().OrderBy(x => x.LineCounter).ToObservableCollection() : new ObservableCollection<WorkTicketItem>();
 
                 // Must run after ActiveServiceAgreements is assigned, because setting this to true
                 // adds to that list.
@@ -869,7 +869,7 @@ namespace FSMobileApp.ViewModels
 
                 // Missing bin and material warnings appear only in Edit mode with items. Each
                 // warning marks the ticket unsaved, so leaving the screen triggers a save.
-                if ((WorkTicketItems?.Count > 0) && Mode == WorkOrderMode.Edit)
+                if ((WorkTicketItems?.Count > 0) && Mode == WorkOrderMode.Edit && TempMaterialRequiredList != null)
                 {
                     string? binName = TempMaterialRequiredList.Item2, materialName = TempMaterialRequiredList.Item3;
 
@@ -1477,7 +1477,7 @@ namespace FSMobileApp.ViewModels
         {
             if (WorkTicketItems?.Count > 0)
             {
-                WorkTicketItems?.ForEach(async obj =>
+                foreach (var obj in WorkTicketItems!.ToList())
                     {
                         if (!string.IsNullOrEmpty(obj.WorkStatusName))
                         {
@@ -1487,7 +1487,7 @@ namespace FSMobileApp.ViewModels
 
 
                         obj.StatusID = await DataManager.Instance.TicketItemService.GetStatusId();
-                    });
+                    }
             }
         }
 
@@ -1538,7 +1538,7 @@ namespace FSMobileApp.ViewModels
 
                 var serviceAgreement = await GetServiceAgreementFromWorkTicketItemId(alreadyPriceOverrideModel.ID);
 
-                var agrement = ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
+                var agrement = serviceAgreement == null ? null : ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
                 if (agrement != null)
                 {
                     ActiveServiceAgreements?.Remove(agrement);
