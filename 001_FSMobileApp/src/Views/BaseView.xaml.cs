@@ -351,7 +351,10 @@ namespace FSMobileApp.Views
             // The delay equals the animation length, so the badge is hidden only after it has
             // left.
             await Task.Delay(1000);
-            baseView.IsVisible = false;
+            if (!SyncProgressBar.Instance.Run)
+            {
+                baseView.IsVisible = false;
+            }
         }
 
         private BaseView ContentPage;
