@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Input;
 using FFImageLoading.Forms;
 using FSMobileApp.ViewModels;
@@ -139,7 +140,10 @@ namespace FSMobileApp.Views
 
                 // Writing Text here re-enters this handler with the cleaned value, which then
                 // parses to itself.
-                QuantityReq.Text = isDecimal ? Convert.ToString(decimalValue) : Convert.ToString(enteredValue);
+                string separator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                QuantityReq.Text = isDecimal
+                    ? Convert.ToString(decimalValue) + (e.NewTextValue.EndsWith(separator) ? separator : string.Empty)
+                    : Convert.ToString(enteredValue);
             }
         }
 
@@ -224,7 +228,10 @@ namespace FSMobileApp.Views
                         out enteredValue);
                 }
 
-                QuantityIssue.Text = isDecimal ? Convert.ToString(decimalValue) : Convert.ToString(enteredValue);
+                string separator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                QuantityIssue.Text = isDecimal
+                    ? Convert.ToString(decimalValue) + (e.NewTextValue.EndsWith(separator) ? separator : string.Empty)
+                    : Convert.ToString(enteredValue);
             }
         }
 
