@@ -323,6 +323,14 @@ namespace FSMobileApp.Views.Templates.Cells
                 estimateSaved = await DataManager.Instance.EstimateService.GetEstimateWithOptions(estimate.EstimateID);
             }
 
+            if (estimateSaved == null && (item.Title == AppResources.EditOption || item.Title == AppResources.ViewEquipment || item.Title == AppResources.MBPresentEstimate))
+            {
+                await dialogService?.ShowAlertAsync(AppResources.OfflineErrorAlert, "", AppResources.OkButtonTitle);
+                RunBusyIndicatorCommand?.Execute(false);
+                rowActionTaps = 0;
+                return;
+            }
+
             // Edit needs Editable as well as the title match. View, present, PDF and email are
             // dispatched by title alone.
             if(item.Title == AppResources.EditOption && Editable)
