@@ -221,7 +221,7 @@ namespace FSMobileApp.Views.Templates.Cells
                         minimumValue = 0;
                     if (v > minimumValue)
                     {
-                        v--;
+                        v = Math.Max(v - 1, minimumValue);
                         row.Item.QuantityValue = v;
                     }
                 }
