@@ -201,6 +201,7 @@ namespace FSMobileApp.Views.Templates.Cells
                     {
                         number = 0;
                         Text = "0";
+                        e = new TextChangedEventArgs(e.OldTextValue, string.Empty);
                     }
 
                     item.Item.QuantityValue = result ? number : value;
@@ -317,7 +318,7 @@ namespace FSMobileApp.Views.Templates.Cells
                         minBound = 0;
                     if (result > minBound)
                     {
-                        result--;
+                        result = Math.Max(result - 1, minBound);
                         item.Item.QuantityValue = result;
                     }
                 }
