@@ -48,7 +48,7 @@ namespace FSMobileApp.Views.Templates
             InitializeComponent();
             // The display width is read once here, so a later rotation leaves the width unchanged.
             var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-            CartContent.WidthRequest = mainDisplayInfo.Width;
+            CartContent.WidthRequest = mainDisplayInfo.Width / mainDisplayInfo.Density;
         }
 
         /// <summary>
