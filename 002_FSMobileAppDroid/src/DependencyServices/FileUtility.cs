@@ -77,9 +77,8 @@ namespace FSMobileApp.Droid.DependencyServices
                 {
                     if (original != null)
                     {
-                        // Height and width are stored swapped in the Size, and the scaled
-                        // dimensions below swap them back, so both swaps must change together.
-                        Xamarin.Forms.Size sizeOriginal = new Xamarin.Forms.Size((int)original.GetBitmapInfo().Height, (int)original.GetBitmapInfo().Width);
+                        // Width and height are stored in the Size in their natural order.
+                        Xamarin.Forms.Size sizeOriginal = new Xamarin.Forms.Size((int)original.GetBitmapInfo().Width, (int)original.GetBitmapInfo().Height);
                         // The ratio picks the tighter bound; for example a 4000x3000 image with a
                         // 1000x1000 limit gives min(0.25, 0.333) = 0.25.
                         double ratio = Math.Min(maxWidth / sizeOriginal.Width, maxHeight / sizeOriginal.Height);
@@ -95,8 +94,8 @@ namespace FSMobileApp.Droid.DependencyServices
                         {
                             // Continuing the example, 0.25 gives a 1000x750 output, keeping the
                             // aspect ratio.
-                            int targetHeight = (int)(ratio * sizeOriginal.Width);
-                            int targetWidth = (int)(ratio * sizeOriginal.Height);
+                            int targetHeight = (int)(ratio * sizeOriginal.Height);
+                            int targetWidth = (int)(ratio * sizeOriginal.Width);
                             using (Bitmap scaled = Bitmap.CreateScaledBitmap(original, targetWidth, targetHeight, true))
                             {
                                 using (Stream stream = File.Create(targetFile))
