@@ -39,9 +39,14 @@ namespace FSMobileApp.Droid.DependencyServices
             if (inputMethodManager != null && context is Activity)
             {
                 var activity = context as Activity;
-                var token = activity.CurrentFocus?.WindowToken;
-                // The Forced flag keeps the keyboard open until it is hidden explicitly.
-                inputMethodManager.ShowSoftInputFromInputMethod(token, ShowFlags.Forced);
+                var renderer = Xamarin.Forms.Platform.Android.Platform.GetRenderer(entry);
+                var view = (renderer as EntryRenderer)?.Control ?? renderer?.View;
+                if (view != null)
+                {
+                    view.RequestFocus();
+                    // The Forced flag keeps the keyboard open until it is hidden explicitly.
+                    inputMethodManager.ShowSoftInput(view, ShowFlags.Forced);
+                }
             }
         }
     }
