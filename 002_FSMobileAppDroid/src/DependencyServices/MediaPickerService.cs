@@ -35,6 +35,7 @@ namespace FSMobileApp.Droid.DependencyServices
             MessagingCenter.Subscribe<App, List<Attachment>>(Xamarin.Forms.Application.Current, "ImagesSelected", (s, images) =>
             {
                 OnMediaPickedCompleted?.Invoke(this, images);
+                mediaPickedTcs?.TrySetResult(images);
             });
         }
         /// <summary>
