@@ -14,6 +14,7 @@ namespace FSMobileApp.Droid.DependencyServices
     public class TextMeterImplementation : ITextMeter
     {
         Typeface textTypeface;
+        string textTypefaceName;
 
         public int MeasureLineCount(string text, double width, double fontSize, string fontName = null)
         {
@@ -56,10 +57,13 @@ namespace FSMobileApp.Droid.DependencyServices
             if (fontName == null)
                 return Typeface.Default;
 
-            // The typeface for the first non-null fontName is cached. Later calls with a different
-            // name get that first typeface back.
-            if (textTypeface == null)
+            // The typeface for the last non-null fontName is cached. A call with a different
+            // name creates and caches a typeface for that name.
+            if (textTypeface == null || textTypefaceName != fontName)
+            {
                 textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                textTypefaceName = fontName;
+            }
 
             return textTypeface;
         }
