@@ -15,9 +15,9 @@ namespace FSMobileApp.Droid.FCM
         const string TAG = "MyFirebaseMsgService";
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // The body always stays empty here, so every notification shows no text and only the
-            // data payload carries content.
-            string messageBody = string.Empty;
+            // The body comes from the notification payload; data-only messages leave it empty and
+            // only the data payload carries content.
+            string messageBody = message.GetNotification()?.Body ?? string.Empty;
             Log.Debug(TAG, "From: " + message.From);
             Log.Debug(TAG, "Notification Message Body: " + messageBody);
             // Data payload is forwarded whole; the notification tap hands each key/value to
@@ -35,9 +35,9 @@ namespace FSMobileApp.Droid.FCM
                 intent.PutExtra(key, data[key]);
             }
 
-            // The same request code is reused for every message, so with OneShot each new
-            // notification replaces the previous pending intent.
-            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            // The same request code is reused for every message, so with UpdateCurrent each new
+            // notification replaces the previous pending intent's extras.
+            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var notificationBuilder = new Android.Support.V4.App.NotificationCompat.Builder(this, MainActivity.CHANNEL_ID)
                 .SetSmallIcon(Resource.Drawable.logo_smaller)
