@@ -69,6 +69,7 @@ namespace FSMobileApp.Droid.Helpers
     }
     public static class ImageHelpers
     {
+        private static TargetBitmap pendingTarget;
         /// <summary>
         /// Writes the bytes to the app's external Pictures/collectionName/fileName and overwrites
         /// any file of the same name. Returns the full path, or an empty string when there are no
@@ -134,12 +135,14 @@ namespace FSMobileApp.Droid.Helpers
             // 2 decodes at 2000×1500 and is then scaled to 1280×960.
             myBitmap = BitmapFactory.DecodeFile(path, options);
 
-            Bitmap resizedBitmap = Bitmap.CreateScaledBitmap(myBitmap,
-                    (int)resizedWidth, (int)resizedHeight, true);
-            Bitmap rotated = resizedBitmap;
+            Bitmap resizedBitmap = null;
+            Bitmap rotated = null;
             
             try
             {
+                resizedBitmap = Bitmap.CreateScaledBitmap(myBitmap,
+                    (int)resizedWidth, (int)resizedHeight, true);
+                rotated = resizedBitmap;
                 if (myBitmapRotation != 0)
                 {
                     Matrix matrix = new Matrix();
@@ -231,12 +234,13 @@ namespace FSMobileApp.Droid.Helpers
             options.InJustDecodeBounds = false;
             myBitmap = BitmapFactory.DecodeFile(path, options);
 
-            Bitmap resizedBitmap = Bitmap.CreateScaledBitmap(myBitmap,
-                    (int)resizedWidth, (int)resizedHeight, true);
-            
-            Bitmap rotated = resizedBitmap;
+            Bitmap resizedBitmap = null;
+            Bitmap rotated = null;
             try
             {
+                resizedBitmap = Bitmap.CreateScaledBitmap(myBitmap,
+                    (int)resizedWidth, (int)resizedHeight, true);
+                rotated = resizedBitmap;
                 if (myBitmapRotation != 0)
                 {
                     Matrix matrix = new Matrix();
@@ -385,6 +389,7 @@ namespace FSMobileApp.Droid.Helpers
             }
             TargetBitmap bitmapTarget = new TargetBitmap();
             bitmapTarget.isFrontCam = isFrontCam;
+            pendingTarget = bitmapTarget;
             try
             {
                 filePath = "file://" + filePath;
