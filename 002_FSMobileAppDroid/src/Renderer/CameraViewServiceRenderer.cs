@@ -34,14 +34,15 @@ namespace FSMobileApp.Droid.Renderer
     {
         CameraDroid _camera;
         readonly Android.Content.Context _context;
+        readonly EventHandler<byte[]> _imageCompressHandler;
 
         public CameraViewServiceRenderer(Android.Content.Context context) : base(context)
         {
             _context = context;
 
-            // The handler is added to a static event per renderer, so each renderer created stays
-            // subscribed and runs on every capture.
-            ImageCompressEvent += async (sender, imageRotated) =>
+            // The handler is added to a static event per renderer and removed when the renderer
+            // is disposed.
+            _imageCompressHandler = async (sender, imageRotated) =>
             {
                 try
                 {
@@ -80,9 +81,19 @@ namespace FSMobileApp.Droid.Renderer
                     Log.Debug("ImageCompressEvent Exception", ex.Message.ToString());
                 }
             };
+            ImageCompressEvent += _imageCompressHandler;
         }
 
         public string FilePath = "";
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ImageCompressEvent -= _imageCompressHandler;
+            }
+            base.Dispose(disposing);
+        }
 
         protected override void OnElementChanged(ElementChangedEventArgs<CameraView> e)
         {
