@@ -33,7 +33,7 @@ namespace FSMobileApp.Droid.Renderer
 
             if (Control != null)
             {
-                MaterialEditor editor = (MaterialEditor)Element;
+                MaterialEditor editor = Element as MaterialEditor;
                 // Editor grows to at most 4 lines, then scrolls inside itself.
                 Control.SetMaxLines(4);
                 var gd = new GradientDrawable();
@@ -45,7 +45,10 @@ namespace FSMobileApp.Droid.Renderer
                 addMe.SetOnTouchListener(new DroidTouchListener());
 
                 // Handler moves the caret to the end when the editor gains focus.
-                editor.Focused += Editor_Focused;
+                if (editor != null)
+                {
+                    editor.Focused += Editor_Focused;
+                }
             }
         }
 
