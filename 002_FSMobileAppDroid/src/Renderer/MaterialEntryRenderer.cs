@@ -42,9 +42,9 @@ namespace FSMobileApp.Droid.Renderer
                 Control.SetBackgroundDrawable(gd);
                 Control.VerticalScrollBarEnabled = false;
                 Control.HorizontalScrollBarEnabled = false;
-                // All Entries go through this renderer, so this cast assumes each one is a
-                // MaterialEntry.
-                var entry = (MaterialEntry)Element;
+                // All Entries go through this renderer, so an Entry that is not a
+                // MaterialEntry stops here after the shared setup.
+                var entry = Element as MaterialEntry;
                 if (entry == null)
                 {
                     return;
