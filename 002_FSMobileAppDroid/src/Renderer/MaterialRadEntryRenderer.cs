@@ -33,8 +33,9 @@ namespace FSMobileApp.Droid.Renderer
 
                 if (Element.Keyboard == customKeyboard)
                 {
-                    // Password variation stops auto-capitalisation and suggestions on this entry.
-                    Control.InputType = InputTypes.TextVariationPassword;
+                    // Visible-password variation stops auto-capitalisation and suggestions on this
+                    // entry without masking the text.
+                    Control.InputType = InputTypes.ClassText | InputTypes.TextVariationVisiblePassword;
                 }
             }
         }
