@@ -21,7 +21,7 @@ namespace EvleLio.DatabaseService.FS
 			else
 			{
 				// Save or update
-				discounts?.ForEach(async (item) =>
+				foreach (var item in discounts ?? new List<Discount>())
 				{
 					// Looks up by ID. If a row exists, it is replaced by the incoming record as a
 					// whole.
@@ -35,7 +35,7 @@ namespace EvleLio.DatabaseService.FS
 						//Update
 						await Update(item);
 					}
-				});
+				}
 			}
 		}
 	}
