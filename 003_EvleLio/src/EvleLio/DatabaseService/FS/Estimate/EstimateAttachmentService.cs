@@ -24,8 +24,8 @@ namespace EvleLio.DatabaseService.FS.Estimate
             // no count, so the branch below runs and does nothing.
             if ((await Get())?.Count <= 0)
                 await InsertAll(estimateAttachments);
-            else
-                estimateAttachments?.ForEach(async (estimateAttachment) =>
+            else if (estimateAttachments != null)
+                foreach (var estimateAttachment in estimateAttachments)
                 {
                     var dbAttachment = await Get(x => x.ID == estimateAttachment.ID);
                     if (dbAttachment == null)
@@ -49,7 +49,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
                         dbAttachment.IsImageStored = false;
                         await Update(dbAttachment);
                     }
-                });
+                }
         }
 
         public async Task UpdateAttachments(List<EstimateAttachment> estimateAttachments, Guid estimateOptionId)
@@ -98,10 +98,10 @@ namespace EvleLio.DatabaseService.FS.Estimate
 
         public async Task UpdateEstimateDescription(EstimateAttachment estimateAttachment, Guid estimateOptionId)
         {
-            // Matches on the estimate option alone, so only the row Get returns for that option
+            // Matches on ID and estimate option, so only the given attachment in that option
             // gets the new description.
             var dbEstimateAttachment =
-                await Get(x => x.EstimateOptionID == estimateOptionId);
+                await Get(x => x.ID == estimateAttachment.ID && x.EstimateOptionID == estimateOptionId);
             if (dbEstimateAttachment != null)
             {
                 dbEstimateAttachment.Description = estimateAttachment.Description;
