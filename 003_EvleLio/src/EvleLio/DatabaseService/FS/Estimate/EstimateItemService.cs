@@ -20,9 +20,9 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 var dbEstimateItem = await Get(x => x.ID == estimateItem.ID);
                 if (dbEstimateItem != null)
                 {
-                    // An existing item is written back as loaded, so its stored fields are not
-                    // replaced, but its linked equipment is still rebuilt below.
-                    await Update(dbEstimateItem);
+                    // An existing item is written back with the incoming values, and its linked
+                    // equipment is rebuilt below.
+                    await Update(estimateItem);
                 }
                 else
                 {
