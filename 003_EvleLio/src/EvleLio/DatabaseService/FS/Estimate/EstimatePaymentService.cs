@@ -13,7 +13,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
         public async Task Save(EstimatePayment payment, Guid estimateID)
         {
             // Fetch the payment from local database based on primary key(id)
-            var item = await Get(x => x.ID == payment.ID);
+            var item = await Get(x => x.ID == estimateID);
 
             // Insert into the local database for adding new payment, if payment is not available
             if (item == null)
