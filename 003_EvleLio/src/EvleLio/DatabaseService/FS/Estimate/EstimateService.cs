@@ -110,10 +110,9 @@ namespace EvleLio.DatabaseService.FS.Estimate
             var estimateNumbers = estimates.Select(x => x.EstimateNo)
                     .ToArray();
             var estimatesToBeDeleted = result.Where(x => !estimateNumbers.Contains(x.EstimateNo)).ToList();
-            // ForEach with an async lambda does not await: each deletion runs as fire-and-forget,
-            // so this method returns before the deletions finish and their exceptions are not
-            // observed here.
-            estimatesToBeDeleted?.ForEach(async estimate =>
+            // Each deletion is awaited in turn, so this method returns after the deletions finish
+            // and their exceptions reach the caller.
+            foreach (var estimate in estimatesToBeDeleted)
             {
                 var estimateLiteData = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == estimate.ID);
                 // Only estimates with a lite record whose IsCreatedByTechInCurrentSession is false
@@ -121,7 +120,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 // estimate is kept.
                 if (estimateLiteData?.IsCreatedByTechInCurrentSession == false)
                     await DeleteEstimateWithChildren(estimate.ID);
-            });
+            }
         }
 
         /// <summary>
@@ -149,9 +148,8 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 await DataManager.Instance.UserAppointmentService.DeleteAllWithChildren(userAppointments);
             }
 
-            // As above, ForEach with an async lambda is not awaited, so option rows may still be
-            // deleting when the estimate itself is deleted below.
-            estimateOptions?.ForEach(async option =>
+            // Each option is deleted and awaited in turn before the estimate itself is deleted below.
+            foreach (var option in estimateOptions ?? new List<EstimateOption>())
             {
                 var estimateItems = await DataManager.Instance.EstimateItemService.GetAllWithChildren(x => x.EstimateOptionID == option.ID);
                 var estimateAttachments = await DataManager.Instance.EstimateAttachmentService.GetAllWithChildren(x => x.EstimateOptionID == option.ID);
@@ -161,7 +159,7 @@ namespace EvleLio.DatabaseService.FS.Estimate
 
                 var optionModel = await DataManager.Instance.EstimateOptionService.GetWithChildren(option.ID);
                 if (optionModel != null) { await DataManager.Instance.EstimateOptionService.DeleteWithChildren(optionModel); }
-            });
+            }
 
             var estimateModel = await DataManager.Instance.EstimateService.GetWithChildren(estimateID);
             if (estimateModel != null) { await DataManager.Instance.EstimateService.DeleteWithChildren(estimateModel); }
