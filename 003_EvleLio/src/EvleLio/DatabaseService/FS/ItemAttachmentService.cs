@@ -26,9 +26,9 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                // The async lambda given to ForEach is not awaited, so Save can return before
+                // Each item is awaited in turn, so Save returns only after
                 // these writes finish.
-                entity?.ForEach(async item =>
+                foreach (var item in entity ?? new List<ItemAttachments>())
                 {
                     var result = await Get(x => x.ID == item.ID);
                     if (result == null)
@@ -51,7 +51,7 @@ namespace EvleLio.DatabaseService.FS
                         result.IsDeleted = item.IsDeleted;
                         await Update(result);
                     }
-                });
+                }
             }
         }
 
