@@ -20,9 +20,9 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                // The async lambda given to ForEach is not awaited, so Save can return before
+                // Each write is awaited in turn, so Save returns only after
                 // these writes finish.
-                entity?.ForEach(async item =>
+                foreach (var item in entity ?? new List<LaborItem>())
                 {
                     var result = await Get(x => x.ID == item.ID);
                     if (result == null)
@@ -33,7 +33,7 @@ namespace EvleLio.DatabaseService.FS
                     {
                         await Update(item);
                     }
-                });
+                }
             }
         }
     }
