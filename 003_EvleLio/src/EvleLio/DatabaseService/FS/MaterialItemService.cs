@@ -28,15 +28,15 @@ namespace EvleLio.DatabaseService.FS
             await InsertAll(entity, 1);
             else
             {
-                // The async lambda becomes async void inside ForEach, so Save returns before these
-                // inserts and updates finish and their exceptions are not observed here.
-                entity?.ForEach(async item =>
+                // Each item is awaited in turn, so Save returns after these inserts and updates
+                // finish and their exceptions reach the caller.
+                foreach (var item in entity ?? new List<MaterialItem>())
                 {
                     if (await Get(x => x.ID == item.ID, 1) == null)
                         await Insert(item, 1);
                     else
                         await Update(item, 1);
-                });
+                }
             }
         }
         public async Task CreateMaterialItemView()
