@@ -29,6 +29,7 @@ namespace EvleLio.DatabaseService.FS
                     {
                         // An existing attachment is flagged offline before it is overwritten.
                         entity[i].IsOffline = true;
+                        entity[i].ID = offlineAttachments.First(x => x.FileName == entity[i].FileName && x.WorkTicketID == entity[i].WorkTicketID).ID;
                         await Update(entity[i], 1);
                     }
                 }
