@@ -16,14 +16,14 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                entity?.ForEach(async item =>
+                foreach (var item in entity ?? new List<PricebookItemPrice>())
                 {
                     var model = await Get(x => x.ID == item.ID);
                     if (model == null)
                         await Insert(item);
                     else
                         await Update(item);
-                });
+                }
             }
         }
     }
