@@ -20,14 +20,14 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                pricebookItems?.ForEach(async item =>
+                foreach (var item in pricebookItems ?? new List<PricebookItem>())
                 {
                     var model = await Get(x => x.ID == item.ID);
                     if (model == null)
                         await Insert(item);
                     else
                         await Update(item);
-                });
+                }
             }
         }
 
