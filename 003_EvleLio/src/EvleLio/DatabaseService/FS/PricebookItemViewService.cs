@@ -16,14 +16,14 @@ namespace EvleLio.DatabaseService.FS
 			}
 			else
 			{
-				pricebookItems?.ForEach(async item =>
+				foreach (var item in pricebookItems ?? new List<PricebookItemView>())
 				{
 					var it = await Get(x => x.ID == item.ID);
 					if (it == null)
 						await Insert(item);
 					else
 						await Update(item);
-				});
+				}
 			}
 		}
 	}
