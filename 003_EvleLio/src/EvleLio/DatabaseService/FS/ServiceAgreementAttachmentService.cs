@@ -33,7 +33,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                entity?.ForEach(async item =>
+                foreach (var item in entity ?? Enumerable.Empty<ServiceAgreementAttachment>())
                 {
                     // A stored row counts as the same attachment only when both the ID and the
                     // agreement item ID match. The same ID under another item is inserted as a new
@@ -57,7 +57,7 @@ namespace EvleLio.DatabaseService.FS
                         AgreementAttach.ServiceAgreementItemId = item.ServiceAgreementItemId;
                         await Update(AgreementAttach, DBType.Default);
                     }
-                });
+                }
             }
         }
 
