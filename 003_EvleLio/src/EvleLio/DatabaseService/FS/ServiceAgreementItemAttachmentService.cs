@@ -31,7 +31,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                entity?.ForEach(async item =>
+                foreach (var item in entity ?? Enumerable.Empty<ServiceAgreementItemAttachment>())
                 {
 
                     // Unlike ServiceAgreementAttachmentService, a match here is by ID only.
@@ -53,7 +53,7 @@ namespace EvleLio.DatabaseService.FS
                         itm.ServiceAgreementItemId = item.ServiceAgreementItemId;
                         await Update(itm, DBType.Default);
                     }
-                });
+                }
 
             }
         }
