@@ -28,7 +28,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                serviceAgreementItemCategories?.ForEach(async item =>
+                foreach (var item in serviceAgreementItemCategories ?? new List<ServiceAgreementItemCategory>())
                 {
                     // A row is identified by the pair of agreement item ID and category ID. Only
                     // IsSelected is updated on a match.
@@ -43,7 +43,7 @@ namespace EvleLio.DatabaseService.FS
                         category.IsSelected = item.IsSelected;
                         await Update(category, DBType.Default);
                     }
-                });
+                }
             }
         }
 
