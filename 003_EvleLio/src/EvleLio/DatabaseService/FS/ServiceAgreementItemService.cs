@@ -32,7 +32,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                serviceAgreementItems?.ForEach(async item =>
+                foreach (var item in serviceAgreementItems ?? new List<ServiceAgreementItem>())
                 {
                     var items = await Get(x => x.ID == item.ID, DBType.Default);
                     if (items == null)
@@ -45,7 +45,7 @@ namespace EvleLio.DatabaseService.FS
                         // ImagePath and IsImageStored take the downloaded values.
                         await Update(item, DBType.Default);
                     }
-                });
+                }
 
             }
         }
