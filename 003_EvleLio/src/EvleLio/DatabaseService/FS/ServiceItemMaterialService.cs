@@ -26,9 +26,8 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                // The async lambda is not awaited by ForEach, so Save can return before these
-                // inserts and updates finish.
-                entity?.ForEach(async (item) =>
+                // Each insert or update is awaited in turn, so Save returns only after they finish.
+                foreach (var item in entity ?? new List<ServiceItemMaterial>())
                 {
                     if (await Get(x => x.ID == item.ID) == null)
                     {
@@ -39,7 +38,7 @@ namespace EvleLio.DatabaseService.FS
                         // The incoming object replaces the whole stored row.
                         await Update(item);
                     }
-                });
+                }
             }
         }
     }
