@@ -34,9 +34,8 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                // The async lambda is not awaited by ForEach, so Save can return before these
-                // writes finish.
-                serviceItem?.ForEach(async (item) =>
+                // Each item is awaited in turn, so Save returns only after these writes finish.
+                foreach (ServiceItem item in serviceItem ?? Enumerable.Empty<ServiceItem>())
                 {
                     ServiceItem serviceJobSiteAssetInDb = await Get(x => x.ID == item.ID);
                     if (serviceJobSiteAssetInDb == null)
@@ -57,7 +56,7 @@ namespace EvleLio.DatabaseService.FS
                         serviceJobSiteAssetInDb.IsImageStored = false;
                         await Update(serviceJobSiteAssetInDb);
                     }
-                });
+                }
             }
         }
 
