@@ -34,7 +34,7 @@ namespace EvleLio.DatabaseService.FS
                     checkUserAppointment.Status = userAppointment.Status;
                     checkUserAppointment.SubStatus = userAppointment.SubStatus;
                     checkUserAppointment.WorkTicketID = userAppointment.WorkTicketID;
-                    checkUserAppointment.User = new AppointmentUser()
+                    checkUserAppointment.User = userAppointment.User == null ? checkUserAppointment.User : new AppointmentUser()
                     {
                         ID = userAppointment.User.ID,
                         FirstName = userAppointment.User.FirstName,
@@ -63,12 +63,12 @@ namespace EvleLio.DatabaseService.FS
             if (userAppointmentFromDb != null && isEstimate && userAppointmentFromDb != null && userAppointmentFromDb.EstimateID == ticketId)
             {
                 userAppointmentFromDb.Note = userAppointment.Note;
-                await Update(userAppointment);
+                await Update(userAppointmentFromDb);
             }
             else if (userAppointmentFromDb != null && userAppointmentFromDb.WorkTicketID == ticketId)
             {
                 userAppointmentFromDb.Note = userAppointment.Note;
-                await Update(userAppointment);
+                await Update(userAppointmentFromDb);
             }
         }
 
