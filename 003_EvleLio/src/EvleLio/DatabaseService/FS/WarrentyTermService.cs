@@ -17,7 +17,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                warrenty?.ForEach(async item =>
+                foreach (var item in warrenty ?? new List<WarrentyTerm>())
                 {
                     var warrentyDB = await Get(x => x.ID == item.ID);
                     if (warrentyDB == null)
@@ -28,7 +28,7 @@ namespace EvleLio.DatabaseService.FS
                     {
                         await Update(item);
                     }
-                });
+                }
             }
         }
     }
