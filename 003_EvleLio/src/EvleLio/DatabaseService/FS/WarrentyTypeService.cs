@@ -18,7 +18,7 @@ namespace EvleLio.DatabaseService.FS
             }
             else
             {
-                warrenty?.ForEach(async item =>
+                foreach (var item in warrenty ?? new List<WarrantyTypes>())
                 {
                     var warrentyDB = await Get(x => x.ID == item.ID);
                     if (warrentyDB == null)
@@ -29,7 +29,7 @@ namespace EvleLio.DatabaseService.FS
                     {
                         await Update(item);
                     }
-                });
+                }
             }
         }
 
