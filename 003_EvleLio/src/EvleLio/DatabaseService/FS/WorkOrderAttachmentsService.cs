@@ -16,7 +16,7 @@ namespace EvleLio.DatabaseService.FS
                 item.OriginalImageFilePath = item.FilePath;
             });
 
-            entity?.ForEach(async item =>
+            foreach (var item in entity ?? new List<WorkOrderAttachmentLite>())
             {
                 var attachmentFromDb = await Get(x => x.ID == item.ID);
 
@@ -40,7 +40,7 @@ namespace EvleLio.DatabaseService.FS
                     await Update(attachmentFromDb);
                 }
 
-            });
+            }
             return;
         }
 
