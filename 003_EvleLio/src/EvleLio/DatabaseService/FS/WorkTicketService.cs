@@ -125,6 +125,7 @@ namespace EvleLio.DatabaseService.FS
                 ticket.ConvertedFromEstimateID = workTicket.ConvertedFromEstimateID;
                 await Update(ticket);
             }
+            ticket = ticket ?? workTicket;
             if (workTicket.PromisedTime != null)
                 await DataManager.Instance.PromisedTimeService.Update(workTicket.PromisedTime, ticket.ID);
             if (workTicket.JobSite != null)
@@ -201,8 +202,8 @@ namespace EvleLio.DatabaseService.FS
                 if (workTicket.JobSite != null)
                     await DataManager.Instance.JobSiteService.Update(workTicket.JobSite, ticket.ID, Guid.Empty);
 
-                if (ticket.UserAppointments?.Count > 0)
-                    await DataManager.Instance.UserAppointmentService.Save(ticket.UserAppointments, ticket.ID);
+                if (workTicket.UserAppointments?.Count > 0)
+                    await DataManager.Instance.UserAppointmentService.Save(workTicket.UserAppointments, ticket.ID);
             }
             // An empty MaterialItems list with MaterialReqired likewise removes all material
             // lines.
