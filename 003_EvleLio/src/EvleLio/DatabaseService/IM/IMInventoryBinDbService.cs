@@ -32,7 +32,7 @@ namespace EvleLio.DatabaseService.IM
 			else
 			{
 				// Save or update
-				inventoryAtBins?.ForEach(async (item) =>
+				foreach (var item in inventoryAtBins ?? new List<InventoryBin>())
 				{
 					if ((await Get(x => x.item_n_loc == item.item_n_loc)) == null)
 					{
@@ -44,7 +44,7 @@ namespace EvleLio.DatabaseService.IM
 						//Update
 						await Update(item);
 					}
-				});
+				}
 			}
 		}
 
