@@ -31,7 +31,7 @@ namespace EvleLio.DatabaseService.IM
 			else
 			{
 				// Save or update
-				inventories?.ForEach(async (item) =>
+				foreach (var item in inventories ?? new List<Inventory>())
 				{
 					if ((await Get(x => x.item_n_loc == item.item_n_loc)) == null)
 					{
@@ -43,7 +43,7 @@ namespace EvleLio.DatabaseService.IM
 						//Update
 						await Update(item);
 					}
-				});
+				}
 			}
 		}
 
