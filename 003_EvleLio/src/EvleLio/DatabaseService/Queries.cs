@@ -193,7 +193,7 @@ namespace EvleLio.DatabaseService
             PricebookItemPrice P 
                 ON P.PriceBookItemID = PBI.ID 
                 AND P.IsDeleted = 0 
-	 LEFT OUTER JOIN 
+	 INNER JOIN 
 	       PriceBucket PB 
 		   ON PB.ID = P.PriceBucketID            
                  AND PB.Name = 'Standard'            
@@ -249,6 +249,7 @@ namespace EvleLio.DatabaseService
         LEFT OUTER JOIN
             PricebookItemPrice P 
                 ON P.PriceBookItemID = PBI.ID 
+                AND P.PriceBucketID IN (SELECT ID FROM PriceBucket WHERE Name = 'Standard' AND IsDeleted = 0)
 	    LEFT OUTER JOIN 
 	       PriceBucket PB 
 		   ON PB.ID = P.PriceBucketID            
@@ -293,6 +294,7 @@ namespace EvleLio.DatabaseService
         LEFT OUTER JOIN
             PricebookItemPrice P 
                 ON P.PriceBookItemID = PBI.ID
+                AND P.PriceBucketID IN (SELECT ID FROM PriceBucket WHERE Name = 'Standard' AND IsDeleted = 0)
 	    LEFT OUTER JOIN 
 	       PriceBucket PB 
 		   ON PB.ID = P.PriceBucketID            
@@ -337,6 +339,7 @@ namespace EvleLio.DatabaseService
         LEFT OUTER JOIN
             PricebookItemPrice P 
                 ON P.PriceBookItemID = PBI.ID
+                AND P.PriceBucketID IN (SELECT ID FROM PriceBucket WHERE Name = 'Standard' AND IsDeleted = 0)
 	    LEFT OUTER JOIN 
 	       PriceBucket PB 
 		   ON PB.ID = P.PriceBucketID            
@@ -560,6 +563,7 @@ namespace EvleLio.DatabaseService
             LEFT OUTER JOIN
                 PricebookItemPrice P 
                     ON P.PriceBookItemID = PBI.ID
+                    AND P.PriceBucketID IN (SELECT ID FROM PriceBucket WHERE Name = 'Standard' AND IsDeleted = 0)
 	        LEFT OUTER JOIN 
 	           PriceBucket PB 
 		       ON PB.ID = P.PriceBucketID            
