@@ -50,20 +50,20 @@ namespace EvleLio.Entity.FS
         /// Cascading every operation means saving or deleting an item with relations also writes or
         /// removes its base unit code, which other rows may share.
         /// </summary>
-        [OneToOne("FK_Item_BaseUOM", nameof(BaseUOMID), CascadeOperations = CascadeOperation.All)]
+        [OneToOne(nameof(BaseUOMID), CascadeOperations = CascadeOperation.All)]
         public CodeTypeSystem BaseUOM { get; set; }
 
         /// <summary>
         /// The three child lists cascade too, so a recursive delete removes all material, price
         /// book and inventory rows for the item.
         /// </summary>
-        [OneToMany("Item_MaterialItems", CascadeOperations = CascadeOperation.All)]
+        [OneToMany("ItemID", CascadeOperations = CascadeOperation.All)]
         public List<MaterialItem> MaterialItems { get; set; }
 
         [OneToMany("Item_PricebookItems", CascadeOperations = CascadeOperation.All)]
         public List<PricebookItem> PricebookItems { get; set; }
 
-        [OneToMany("Item_Inventories", CascadeOperations = CascadeOperation.All)]
+        [OneToMany("ItemID", CascadeOperations = CascadeOperation.All)]
         public List<Inventory> Inventories { get; set; }
     }
 
