@@ -321,13 +321,15 @@ namespace EvleLio.Utils
             {
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
-                    // When the retries run out, this method returns without logging, unlike the
-                    // methods that return a value.
+                    // When the retries run out, the error is logged, as in the methods that
+                    // return a value.
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await DeleteAllFromTable(++recIteration);
-                    // This return also runs after a retry that succeeded, so the failed attempt is
-                    // never logged.
-                    return;
+                        // This return also runs after a retry that succeeded, so the failed attempt is
+                        // never logged.
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> DeleteAllFromTable SQLiteException------------");
@@ -361,11 +363,13 @@ namespace EvleLio.Utils
             {
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
-                    // With no result to return, a failure that lasts through every retry is logged
-                    // nowhere and the caller cannot see it.
+                    // With no result to return, a failure that lasts through every retry is only
+                    // logged and the caller cannot see it.
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await InsertWithChildren(entity, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> InsertWithChildren SQLiteException------------");
@@ -438,8 +442,10 @@ namespace EvleLio.Utils
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await UpdateWithChildren(entity, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> UpdateWithChildren SQLiteException------------");
@@ -513,8 +519,10 @@ namespace EvleLio.Utils
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await DeleteWithChildren(entity, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> DeleteWithChildren SQLiteException------------");
@@ -550,8 +558,10 @@ namespace EvleLio.Utils
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await DeleteAllWithChildren(entities, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> DeleteAllWithChildren SQLiteException------------");
@@ -587,8 +597,10 @@ namespace EvleLio.Utils
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await InsertAll(entities, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> InsertAll SQLiteException------------");
@@ -624,10 +636,12 @@ namespace EvleLio.Utils
             {
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {
-                    // Once the attempt count passes 3, the batch is dropped without any log entry.
+                    // Once the attempt count passes 3, the batch is dropped and the error is logged.
                     if (recIteration <= RECURSION_ITERATION)
+                    {
                         await InsertAllWithChildren(entities, ++recIteration);
-                    return;
+                        return;
+                    }
                 }
 
                 Common.PrintMessage("------------Repository<T> InsertAllWithChildren SQLiteException------------");
