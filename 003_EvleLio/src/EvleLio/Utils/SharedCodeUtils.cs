@@ -346,6 +346,7 @@ namespace EvleLio.Utils
             db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreementEquipment>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.EquipmentWarranty>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.WarrantyTypes>().Wait();
+            db.DropTableAsync<EvleLio.Entity.FS.ItemLinkedEquipment>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreementItem>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreementItemCategory>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreementItemAttachment>().Wait();
@@ -369,6 +370,7 @@ namespace EvleLio.Utils
             db.DropTableAsync<EvleLio.Entity.FS.CustomerContact>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.WorkOrderAttachmentLite>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreement>().Wait();
+            db.DropTableAsync<EvleLio.Entity.FS.ServiceAgreementAttachment>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.Estimate.Estimate>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.Estimate.EstimateAttachment>().Wait();
             db.DropTableAsync<EvleLio.Entity.FS.Estimate.EstimateDiscount>().Wait();
