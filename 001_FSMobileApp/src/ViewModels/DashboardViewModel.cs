@@ -927,11 +927,11 @@ namespace FSMobileApp.ViewModels
             LoggerService.ACTrackEvent(DASHBOARD, "Open Google Map");
             if (Device.RuntimePlatform == Device.iOS)
             {
-                Device.OpenUri(new Uri($"http://maps.apple.com/?daddr={Latitude},{Longitude}({JobSiteLocation})"));
+                Device.OpenUri(new Uri($"http://maps.apple.com/?daddr={Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}({JobSiteLocation})"));
             }
             else if (Device.RuntimePlatform == Device.Android)
             {
-                Device.OpenUri(new Uri($"http://maps.google.com/?daddr={Latitude},{Longitude}({JobSiteLocation})"));
+                Device.OpenUri(new Uri($"http://maps.google.com/?daddr={Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}({JobSiteLocation})"));
             }
         }
 
