@@ -1383,7 +1383,7 @@ namespace FSMobileApp.ViewModels
 		{
 			if (WorkTicketItems?.Count > 0)
 			{
-				WorkTicketItems.ForEach(async (obj) =>
+				foreach (var obj in WorkTicketItems)
 				{
 					// The work status is looked up only for items that have a status name.
 					// StatusID is set for every item.
@@ -1393,7 +1393,7 @@ namespace FSMobileApp.ViewModels
 						obj.WorkStatusID = await DataManager.Instance.TicketItemService.GetWorkStatusId(obj.WorkStatusCode);
 					}
 					obj.StatusID = await DataManager.Instance.TicketItemService.GetStatusId();
-				});
+				}
 			}
 		}
 
