@@ -368,7 +368,10 @@ namespace FSMobileApp.Views
             startingAnimation.Commit(this, "stopAnimation", 15, 1000, Easing.Linear, null, null);
 
             await Task.Delay(1000);
-            baseView.IsVisible = false;
+            if (!SyncProgressBar.Instance.Run)
+            {
+                baseView.IsVisible = false;
+            }
         }
 
         #endregion
