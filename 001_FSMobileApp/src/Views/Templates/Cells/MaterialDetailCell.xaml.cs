@@ -192,7 +192,7 @@ namespace FSMobileApp.Views.Templates.Cells
                     Lower = 0;
                 if (value > Lower)
                 {
-                    value--;
+                    value = Math.Max(value - 1, Lower);
                     matItem.Quantity = value;
                 }
             }
