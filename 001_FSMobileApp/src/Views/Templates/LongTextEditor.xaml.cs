@@ -337,8 +337,8 @@ namespace FSMobileApp.Views.Templates
             base.OnSizeAllocated(width, height);
             // The overlay is resized on every layout pass, so it follows the current display size,
             // for example after rotation.
-            popupContainer.HeightRequest = DeviceDisplay.MainDisplayInfo.Height;
-            popupContainer.WidthRequest = DeviceDisplay.MainDisplayInfo.Width;
+            popupContainer.HeightRequest = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
+            popupContainer.WidthRequest = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density;
         }
 
         private async void OnCancelPopupClicked(object sender, EventArgs e)
