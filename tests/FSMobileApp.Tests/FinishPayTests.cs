@@ -309,6 +309,63 @@ namespace FSMobileApp.Tests
             Assert.Equal(89.0, finish.TotalAmount);
         }
 
+        [Fact]
+        public void CancellingTheEditOfAnotherDiscountKeepsTheChosenOne()
+        {
+            var finish = OpenFinishPay("bob", "bob123", "WO-1003");
+            Run(finish.DiscountSelectionCommand);
+            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            Run(discounts.SelectDiscountCommand, discounts.DiscountList.Single(d => d.Name == "Returning customer"));
+            var custom = discounts.DiscountList.Single(d => d.Name == "Custom amount");
+            Run(discounts.EditDiscountCommand, custom);
+            Run(discounts.CancelPopupCommand, custom);
+
+            Run(discounts.SaveCommand);
+
+            WaitForPage<FinishPayView, FinishPayViewModel>();
+            Assert.Equal("Returning customer", finish.WorkOrderData.Discount.Name);
+            Assert.Equal(64.0, finish.TotalAmount);
+        }
+
+        [Fact]
+        public void DiscountRefusedOverTheTotalIsTakenOnceLowered()
+        {
+            var finish = OpenFinishPay("bob", "bob123", "WO-1003");
+            Run(finish.DiscountSelectionCommand);
+            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            var custom = discounts.DiscountList.Single(d => d.Name == "Custom amount");
+            Run(discounts.SelectDiscountCommand, custom);
+            Run(discounts.EditDiscountCommand, custom);
+            discounts.DiscountAmount = 100;
+            Run(discounts.SavePopupCommand, custom);
+            Run(discounts.SaveCommand);
+            Assert.True(AlertShown(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle)));
+
+            Run(discounts.EditDiscountCommand, custom);
+            discounts.DiscountAmount = 10;
+            Run(discounts.SavePopupCommand, custom);
+            Run(discounts.SaveCommand);
+
+            WaitForPage<FinishPayView, FinishPayViewModel>();
+            Assert.Equal(10m, finish.WorkOrderData.Payment.TotalDiscount);
+            Assert.Equal(79.0, finish.TotalAmount);
+        }
+
+        [Fact]
+        public void DollarDiscountOnAZeroTotalIsTaken()
+        {
+            var finish = OpenNewFinishPay(0m);
+            Run(finish.DiscountSelectionCommand);
+            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            Run(discounts.SelectDiscountCommand, discounts.DiscountList.Single(d => d.Name == "Returning customer"));
+
+            Run(discounts.SaveCommand);
+
+            WaitForPage<FinishPayView, FinishPayViewModel>();
+            Assert.True(AppFixture.WaitFor(() => finish.WorkOrderData.Discount?.Name == "Returning customer"));
+            Assert.Equal(0m, finish.WorkOrderData.Payment.NetTaxable);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
