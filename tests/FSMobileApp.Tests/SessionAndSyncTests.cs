@@ -341,6 +341,27 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
+        public void SavingAfterCancellingAnotherDefaultKeepsTheSavedOne()
+        {
+            var dashboard = fixture.SignInAndSetUp("alice", "alice123");
+            Tap(dashboard.SettingsCommand);
+            var settings = WaitForSettings();
+            var current = settings.TempLocationStockItem;
+            var other = settings.LocationList.First(l => l.LocationId != current.LocationId);
+            AppFixture.OnMain(async () => ((SettingsView)fixture.ShownPage).FindByName<ListView>("ItemsListview").SelectedItem = other);
+            Wait(() => settings.ShowCancel);
+            Tap(settings.CancelCommand);
+
+            Tap(settings.SaveCommand);
+
+            Assert.Equal(current.LocationId.ToString(), Settings.LocationID);
+            Assert.Equal(current.Mnemonic, Db(d => d.SessionService.GetSession()).Mnemonic);
+            Assert.IsType<SettingsView>(fixture.ShownPage);
+            Tap(settings.HomeCommand);
+            Wait(() => fixture.ShownPage is DashboardView);
+        }
+
+        [Fact]
         public void SyncAllFromSettingsSyncsEveryGroupAndRecordsItsDate()
         {
             var dashboard = fixture.SignInAndSetUp("alice", "alice123");
