@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FSMobileApp.Tests
 {
-    /// <summary>Customer information (jobs D1-D5): details, marking working online and offline, agreement banner, notes, links, the More menu.</summary>
+    /// <summary>Customer information: details, marking working online and offline, agreement banner, notes, links, the More menu.</summary>
     [Collection("app")]
     public class CustomerInfoTests
     {

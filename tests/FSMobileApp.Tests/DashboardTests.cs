@@ -144,7 +144,7 @@ namespace FSMobileApp.Tests
         }
     }
 
-    /// <summary>Dashboard (jobs C1-C6): today's work, sync, opening an appointment, release back, directions, dispatch comment.</summary>
+    /// <summary>Dashboard: today's work, sync, opening an appointment, release back, directions, dispatch comment.</summary>
     [Collection("app")]
     public class DashboardTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FSMobileApp.Tests
 {
-    /// <summary>Equipment at the job site (jobs E1-E3): list, add / edit / duplicate with warranties, linking history.</summary>
+    /// <summary>Equipment at the job site: list, add / edit / duplicate with warranties, linking history.</summary>
     [Collection("app")]
     public class EquipmentTests
     {

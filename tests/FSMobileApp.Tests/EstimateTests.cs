@@ -285,7 +285,7 @@ namespace FSMobileApp.Tests
             return presentation;
         }
 
-        // ------------------------------------------------------------ M1 list
+        // ------------------------------------------------------------ list
 
         [Fact]
         public void EstimatesOfTheJobSiteAreListedWithTheirAssignee()
@@ -316,7 +316,7 @@ namespace FSMobileApp.Tests
             Assert.True(list.Estimates.First(e => e.EstimateNo == office.Number).IsEstimateAvailableInDB);
         }
 
-        // ------------------------------------------------------------ M2 row actions
+        // ------------------------------------------------------------ row actions
 
         [Fact]
         public void ViewingAnEstimateNotStoredLocallyFetchesItFromTheServer()
@@ -393,7 +393,7 @@ namespace FSMobileApp.Tests
             finally { Network(null); }
         }
 
-        // ------------------------------------------------------------ M3 create and edit, M4 save
+        // ------------------------------------------------------------ create and edit, save
 
         [Fact]
         public void NewEstimateWithAPriceBookLineIsSavedOnTheServer()
@@ -632,7 +632,7 @@ namespace FSMobileApp.Tests
             }
         }
 
-        // ------------------------------------------------------------ M5 present
+        // ------------------------------------------------------------ present
 
         [Fact]
         public void ApprovalNeedsTheCustomersSignatureAndCanBeUndone()
@@ -728,7 +728,7 @@ namespace FSMobileApp.Tests
             Assert.StartsWith("This estimate is valid for 30 days.", ((WarrantyTermsViewModel)fixture.ShownPage.BindingContext).Content.Html);
         }
 
-        // ------------------------------------------------------------ M6 convert, M7 merge, M8 email
+        // ------------------------------------------------------------ convert, merge, email
 
         [Fact]
         public void ConvertingAnApprovedEstimateCreatesAWorkOrderAndShowsIt()

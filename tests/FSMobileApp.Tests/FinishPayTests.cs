@@ -22,7 +22,7 @@ using Xunit;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Finish and pay (jobs L1-L11): today's appointment opened from the dashboard, More → Finish &amp; Pay.
+    /// Finish and pay: today's appointment opened from the dashboard, More → Finish &amp; Pay.
     /// Bob's WO-1003 serves the tests that change nothing on the server; the others make their own
     /// work order on the server first (POST workorder/create, the signed-in user's appointment) and
     /// pull it onto the dashboard with its sync; those still open at the end are handed back to the
@@ -230,7 +230,7 @@ namespace FSMobileApp.Tests
         private static void Offline(bool offline) =>
             Xamarin.Essentials.HeadlessDevice.NetworkAccess = offline ? Xamarin.Essentials.NetworkAccess.None : (Xamarin.Essentials.NetworkAccess?)null;
 
-        // ------------------------------------------------------------------ L1 approved items and totals
+        // ------------------------------------------------------------------ approved items and totals
 
         [Fact]
         public void ApprovedItemsAndTotalsAreShownAndAllCanBeMarkedCompleted()
@@ -249,7 +249,7 @@ namespace FSMobileApp.Tests
             Assert.True(finish.IsSaveVisible);
         }
 
-        // ------------------------------------------------------------------ L2 tax group
+        // ------------------------------------------------------------------ tax group
 
         [Fact]
         public void TaxGroupChosenInTheSelectorTaxesTheTotal()
@@ -270,7 +270,7 @@ namespace FSMobileApp.Tests
             Assert.True(finish.IsSaveVisible);
         }
 
-        // ------------------------------------------------------------------ L3 discount
+        // ------------------------------------------------------------------ discount
 
         [Fact]
         public void DiscountChosenInTheSelectorLowersTheTotal()
@@ -392,7 +392,7 @@ namespace FSMobileApp.Tests
             Assert.DoesNotContain(discounts.DiscountList, d => d.IsSelected);
         }
 
-        // ------------------------------------------------------------------ L4 payments list
+        // ------------------------------------------------------------------ payments list
 
         [Fact]
         public void PaymentsListDeletesAPaymentAndEditsAComment()
@@ -420,7 +420,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(60m, finish.WorkOrderData.Payment.BalanceDue);
         }
 
-        // ------------------------------------------------------------------ L5 take a payment
+        // ------------------------------------------------------------------ take a payment
 
         [Theory]
         [InlineData(PaymentMethod.Cash, "Cash")]
@@ -540,7 +540,7 @@ namespace FSMobileApp.Tests
             Assert.Empty(finish.WorkOrderData.Payment.PaidDetails);
         }
 
-        // ------------------------------------------------------------------ L6 signatures
+        // ------------------------------------------------------------------ signatures
 
         [Fact]
         public void CustomerAndTechnicianSign()
@@ -573,7 +573,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(AppResources.MBSignatureClickTitle, finish.CustomerSignBtnTitle);
         }
 
-        // ------------------------------------------------------------------ L7 save
+        // ------------------------------------------------------------------ save
 
         [Fact]
         public void LeavingSavesPaymentCommentSignatureAndStatuses()
@@ -638,7 +638,7 @@ namespace FSMobileApp.Tests
             Assert.Equal("", (string)ServerWorkOrder(number)["Payment"]["InvoiceComment"]);
         }
 
-        // ------------------------------------------------------------------ L8 warranty terms
+        // ------------------------------------------------------------------ warranty terms
 
         [Fact]
         public void WarrantyTermsOfTheTicketAreShown()
@@ -654,7 +654,7 @@ namespace FSMobileApp.Tests
             WaitForPage<FinishPayView, FinishPayViewModel>();
         }
 
-        // ------------------------------------------------------------------ L9 documents
+        // ------------------------------------------------------------------ documents
 
         [Theory]
         [InlineData("DocumentInvoiceTitle")]
@@ -674,7 +674,7 @@ namespace FSMobileApp.Tests
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.ToArray(), 0, 4));
         }
 
-        // ------------------------------------------------------------------ L10 email
+        // ------------------------------------------------------------------ email
 
         [Fact]
         public void InvoiceIsEmailedToTheCustomer()
@@ -717,7 +717,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(sentBefore, ((JArray)Call(HttpMethod.Get, "_store/emails")).Count);
         }
 
-        // ------------------------------------------------------------------ L11 complete
+        // ------------------------------------------------------------------ complete
 
         private static void WithMaterial(JObject wo) => wo["MaterialItems"] = new JArray(new JObject
         {

@@ -10,7 +10,7 @@ using Xunit;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// The job site's past (jobs F, G, H): work-order history with its invoices, the attachments of its
+    /// The job site's past: work-order history with its invoices, the attachments of its
     /// other work orders, and its service agreements with their history, print, attachments and equipment.
     /// </summary>
     [Collection("app")]

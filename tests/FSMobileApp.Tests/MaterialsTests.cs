@@ -15,7 +15,7 @@ using static FSMobileApp.Tests.WorkOrderSteps;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Materials required (job J): issued quantities saved on leaving the page (PUT workorder
+    /// Materials required: issued quantities saved on leaving the page (PUT workorder
     /// Action=Save SubEntity=Parts, queued offline), materials added from the catalog, a line's
     /// detail page. Each test works on a work order of bob's made for it: a furnace tune-up with
     /// air filters taken from the warehouse.
@@ -53,7 +53,7 @@ namespace FSMobileApp.Tests
         private static JToken ServerMaterial(MaterialsRequiredViewModel materials) =>
             ServerWorkOrder(materials.WorkOrderData.TicketNumber)["MaterialItems"].Single();
 
-        // ------------------------------------------------------------------ J1 issued quantities
+        // ------------------------------------------------------------------ issued quantities
 
         [Theory]
         [InlineData(false, 3)]
@@ -99,7 +99,7 @@ namespace FSMobileApp.Tests
             Assert.True(AppFixture.WaitFor(() => (decimal)ServerMaterial(materials)["Issue"] == 2m));
         }
 
-        // ------------------------------------------------------------------ J2 add from the catalog
+        // ------------------------------------------------------------------ add from the catalog
 
         [Fact]
         public void MaterialsPickedFromTheCatalogAreAddedAndSaved()
@@ -132,7 +132,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(new[] { "FLT-1625", "IGN-HSI" }, saved.Select(m => (string)m["ItemNo"]));
         }
 
-        // ------------------------------------------------------------------ J3 line detail
+        // ------------------------------------------------------------------ line detail
 
         private MaterialRequiredItemViewModel OpenLine(MaterialsRequiredViewModel materials)
         {

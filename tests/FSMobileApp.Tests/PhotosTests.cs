@@ -16,7 +16,7 @@ using static FSMobileApp.Tests.WorkOrderSteps;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Photos of a work order (job K), from Work order details → Images: the photos shown, new ones
+    /// Photos of a work order, from Work order details → Images: the photos shown, new ones
     /// from the gallery or the camera uploaded (POST uploadfiles, queued offline), a description
     /// edited (PATCH workorder/attachment), a photo deleted, the full-screen view. Each test works
     /// on a work order of bob's made for it.
@@ -103,7 +103,7 @@ namespace FSMobileApp.Tests
             add.OpenGalleryCommand.Execute(null);
         }
 
-        // ------------------------------------------------------------------ K1, K2 view and add
+        // ------------------------------------------------------------------ view and add
 
         [Fact]
         public void PhotosFromTheGalleryAndTheCameraAreUploadedAndShown()
@@ -171,7 +171,7 @@ namespace FSMobileApp.Tests
             Assert.False(add.PictureOption);
         }
 
-        // ------------------------------------------------------------------ K3, K4, K5
+        // ------------------------------------------------------------------ edit a description, delete, full screen
 
         [Fact]
         public void APhotosDescriptionIsEditedOnTheServer()

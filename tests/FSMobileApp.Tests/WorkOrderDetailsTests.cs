@@ -15,7 +15,7 @@ using static FSMobileApp.Tests.WorkOrderSteps;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Work-order details (job I): items and issues found, saved on leaving the page (PUT workorder
+    /// Work-order details: items and issues found, saved on leaving the page (PUT workorder
     /// Action=Save SubEntity=Default, queued offline), lines added from the price book, edited and
     /// deleted. Each test works on a work order of bob's made for it.
     /// </summary>
@@ -35,7 +35,7 @@ namespace FSMobileApp.Tests
             return fixture.OpenDetails("bob", "bob123", number);
         }
 
-        // ------------------------------------------------------------------ I1 items and issues found
+        // ------------------------------------------------------------------ items and issues found
 
         [Fact]
         public void IssuesFoundAreEditedAndSavedWhenLeavingThePage()
@@ -100,7 +100,7 @@ namespace FSMobileApp.Tests
             Assert.Equal("Water heater pilot goes out.", (string)ServerWorkOrder(number)["Issue"]);
         }
 
-        // ------------------------------------------------------------------ I2 add from the price book
+        // ------------------------------------------------------------------ add from the price book
 
         private PriceBookSubCategorySelectorViewModel OpenPriceBook(WorkOrderDetailsViewModel details)
         {
@@ -227,7 +227,7 @@ namespace FSMobileApp.Tests
             Assert.DoesNotContain(details.WorkTicketItems, l => l.ItemNumber == "SVC-ACCHK");
         }
 
-        // ------------------------------------------------------------------ I3 edit a line
+        // ------------------------------------------------------------------ edit a line
 
         [Theory]
         [InlineData(Diagnostic, "Diagnostic fee", typeof(LabourItemView))]
@@ -269,7 +269,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(new[] { Furnace }, saved["EquipmentPriceBookItemLites"].Select(e => (string)e["JobSiteEquipmentID"]));
         }
 
-        // ------------------------------------------------------------------ I4 agreement line, price override
+        // ------------------------------------------------------------------ agreement line, price override
 
         [Fact]
         public void AnAgreementLineOverridesThePricesOfTheLinesItCovers()
@@ -299,7 +299,7 @@ namespace FSMobileApp.Tests
             Assert.Equal(109.65m, (decimal)saved.Single(i => (string)i["PriceBookItemID"] == AcCheck)["AgreementPrice"]);
         }
 
-        // ------------------------------------------------------------------ I5 delete a line
+        // ------------------------------------------------------------------ delete a line
 
         [Theory]
         [InlineData(Approved, 0, true, false)]

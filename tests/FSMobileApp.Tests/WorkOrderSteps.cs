@@ -17,9 +17,8 @@ using Xunit;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// The way a user reaches a work order for the work-order details, materials and photos tests
-    /// (jobs I, J, K): signed in, today's appointment opened from the dashboard, then the More
-    /// menu. Tests that change a work order make their own on the server first (POST
+    /// The way a user reaches a work order for the work-order details, materials and photos tests:
+    /// signed in, today's appointment opened from the dashboard, then the More menu. Tests that change a work order make their own on the server first (POST
     /// workorder/create, an appointment for the signed-in user) and pull it onto the dashboard.
     /// </summary>
     internal static class WorkOrderSteps
