@@ -1,6 +1,6 @@
 // Stand-in for the Plugin.Multilingual package, written from this app's calls.
-// The app only imports the namespace (no member is called yet); this keeps it there, with the
-// culture answer the brief asks for: the process's current UI culture.
+// The app only imports the namespace (no member is called yet); this keeps it there, and it
+// answers with the process's current UI culture.
 using System.Globalization;
 
 namespace Plugin.Multilingual

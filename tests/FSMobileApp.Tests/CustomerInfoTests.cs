@@ -24,9 +24,9 @@ namespace FSMobileApp.Tests
         [InlineData("WO-1002", false)]
         public void DetailsCommentsAndTheAgreementBannerAreShown(string number, bool agreement)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
 
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == number);
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == number);
 
             Assert.Equal("Order No. " + number, info.TicketNumber);
             Assert.StartsWith("Open & ", info.WorkOrderState);
@@ -47,33 +47,33 @@ namespace FSMobileApp.Tests
         [InlineData(false)]
         public void OpeningADispatchedWorkOrderMarksItWorking(bool online)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            var created = ChSteps.NewWorkOrder("Mark me working");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var created = DashboardSteps.NewWorkOrder("Mark me working");
             try
             {
                 dashboard.SyncDataCommand.Execute(true);
-                var ticket = ChSteps.Slide(dashboard, t => t.TicketNumber == (string)created["TicketNumber"]);
+                var ticket = DashboardSteps.Slide(dashboard, t => t.TicketNumber == (string)created["TicketNumber"]);
                 // As dispatched: the server's create starts its own work orders as working.
                 var local = AppFixture.OnMain(() => DataManager.Instance.WorkTicketService.GetWithChildren(ticket.ID));
                 local.SubStatusID = AppFixture.OnMain(() => DataManager.Instance.CodeTypeSystemService.Get(x => x.Code == "dispatched")).ID;
                 AppFixture.OnMain(() => DataManager.Instance.WorkTicketService.Update(local));
-                if (!online) ChSteps.Offline(dashboard);
+                if (!online) DashboardSteps.Offline(dashboard);
 
                 dashboard.OpenWorkOrderDetailCommand.Execute(null);
-                ChSteps.Shown<CustomerInfoViewModel>(fixture);
+                DashboardSteps.Shown<CustomerInfoViewModel>(fixture);
 
                 var working = AppFixture.OnMain(() => DataManager.Instance.CodeTypeSystemService.Get(x => x.Code == "working")).ID;
                 Assert.True(AppFixture.WaitFor(() => AppFixture.OnMain(() => DataManager.Instance.WorkTicketService.GetWithChildren(ticket.ID)).SubStatusID == working));
                 if (!online)
                 {
-                    Assert.Contains(ChSteps.Queue(), q => q.WorkTicketID == ticket.ID && q.TransactionType == "Working" && q.UserAppointmentID == ticket.UserAppointmentId);
-                    Assert.Equal("dispatched", (string)ChSteps.Stored("workorders", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
-                    ChSteps.Online();
-                    Assert.True(AppFixture.WaitFor(() => ChSteps.Queue().All(q => q.WorkTicketID != ticket.ID)));
+                    Assert.Contains(DashboardSteps.Queue(), q => q.WorkTicketID == ticket.ID && q.TransactionType == "Working" && q.UserAppointmentID == ticket.UserAppointmentId);
+                    Assert.Equal("dispatched", (string)DashboardSteps.Stored("workorders", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
+                    DashboardSteps.Online();
+                    Assert.True(AppFixture.WaitFor(() => DashboardSteps.Queue().All(q => q.WorkTicketID != ticket.ID)));
                 }
-                Assert.Equal("working", (string)ChSteps.Stored("workorders", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
+                Assert.Equal("working", (string)DashboardSteps.Stored("workorders", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
             }
-            finally { ChSteps.Online(); ChSteps.Release(created); }
+            finally { DashboardSteps.Online(); DashboardSteps.Release(created); }
         }
 
         [Theory]
@@ -82,39 +82,39 @@ namespace FSMobileApp.Tests
         [InlineData(false, true, "dispatched")]
         public void OpeningADispatchedEstimateMarksItWorkingInEditMode(bool edit, bool online, string subStatus)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            var created = ChSteps.NewEstimate("Mark me working");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var created = DashboardSteps.NewEstimate("Mark me working");
             try
             {
                 dashboard.SyncDataCommand.Execute(true);
-                var ticket = ChSteps.Slide(dashboard, t => t.EstimateNo == (string)created["EstimateNo"]);
-                if (!online) ChSteps.Offline(dashboard);
+                var ticket = DashboardSteps.Slide(dashboard, t => t.EstimateNo == (string)created["EstimateNo"]);
+                if (!online) DashboardSteps.Offline(dashboard);
 
                 (edit ? dashboard.OpenWorkOrderDetailCommand : dashboard.ViewWorkOrderDetailCommand).Execute(null);
-                var info = ChSteps.Shown<CustomerInfoViewModel>(fixture);
+                var info = DashboardSteps.Shown<CustomerInfoViewModel>(fixture);
 
                 Assert.Equal(subStatus, info.WorkOrderData.UserAppointment.SubStatus);
                 Assert.Equal(subStatus, AppFixture.OnMain(() => DataManager.Instance.UserAppointmentService.Get(x => x.EstimateID == ticket.ID)).SubStatus);
                 if (!online)
                 {
-                    Assert.Contains(ChSteps.Queue(), q => q.EstimateID == ticket.ID && q.TransactionType == "Estimate_Working");
-                    ChSteps.Online();
-                    Assert.True(AppFixture.WaitFor(() => ChSteps.Queue().All(q => q.EstimateID != ticket.ID)));
+                    Assert.Contains(DashboardSteps.Queue(), q => q.EstimateID == ticket.ID && q.TransactionType == "Estimate_Working");
+                    DashboardSteps.Online();
+                    Assert.True(AppFixture.WaitFor(() => DashboardSteps.Queue().All(q => q.EstimateID != ticket.ID)));
                 }
-                Assert.Equal(subStatus, (string)ChSteps.Stored("estimates", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
+                Assert.Equal(subStatus, (string)DashboardSteps.Stored("estimates", "ID", ticket.ID.ToString())["UserAppointments"][0]["SubStatus"]);
             }
-            finally { ChSteps.Online(); ChSteps.Release(created); }
+            finally { DashboardSteps.Online(); DashboardSteps.Release(created); }
         }
 
         [Fact]
         public void TheAppointmentNoteOfAnEstimateIsKeptLocally()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            var created = ChSteps.NewEstimate("Note me");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var created = DashboardSteps.NewEstimate("Note me");
             try
             {
                 dashboard.SyncDataCommand.Execute(true);
-                var info = ChSteps.Open(fixture, dashboard, t => t.EstimateNo == (string)created["EstimateNo"]);
+                var info = DashboardSteps.Open(fixture, dashboard, t => t.EstimateNo == (string)created["EstimateNo"]);
 
                 info.AppointmentEditCommand.Execute(null);
                 Assert.True(info.EditableEditor);
@@ -124,12 +124,12 @@ namespace FSMobileApp.Tests
                 Assert.Equal("Gate code 4321", info.AppointmentNote);
                 info.BackPressed.Execute(null);
 
-                ChSteps.Shown<DashboardViewModel>(fixture);
+                DashboardSteps.Shown<DashboardViewModel>(fixture);
                 var appointment = AppFixture.OnMain(() => DataManager.Instance.UserAppointmentService.Get(x => x.ID == info.WorkOrderData.UserAppointment.ID));
                 Assert.Equal("Gate code 4321", appointment.Note);
                 Assert.Equal(info.TicketID, appointment.EstimateID);
             }
-            finally { ChSteps.Release(created); }
+            finally { DashboardSteps.Release(created); }
         }
 
         [Theory]
@@ -144,8 +144,8 @@ namespace FSMobileApp.Tests
         [InlineData(nameof(ViewModelBase.MBEstimateCommand), typeof(EstimatesView))]
         public void LinksAndTheMoreMenuOpenTheirPages(string command, Type page)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
 
             ((ICommand)typeof(CustomerInfoViewModel).GetProperty(command).GetValue(info)).Execute(null);
 
@@ -155,14 +155,14 @@ namespace FSMobileApp.Tests
         [Fact]
         public void TheMoreMenuLeadsBackToCustomerInformation()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
             info.MBMaterialsRequiredCommand.Execute(null);
             Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is MaterialsRequiredView && !((ViewModelBase)fixture.ShownPage.BindingContext).IsBusy));
 
             ((ViewModelBase)fixture.ShownPage.BindingContext).MBCustomerInformationCommand.Execute(null);
 
-            var back = ChSteps.Shown<CustomerInfoViewModel>(fixture);
+            var back = DashboardSteps.Shown<CustomerInfoViewModel>(fixture);
             Assert.Equal("WO-1001 - Chen residence", back.NavTitle);
         }
 
@@ -171,17 +171,17 @@ namespace FSMobileApp.Tests
         [InlineData(nameof(CustomerInfoViewModel.JobSiteImagesCommand))]
         public void HistoryAndJobSiteImagesNeedTheServer(string command)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
             try
             {
-                ChSteps.Offline(info);
+                DashboardSteps.Offline(info);
                 var link = (ICommand)typeof(CustomerInfoViewModel).GetProperty(command).GetValue(info);
 
-                Assert.True(ChSteps.Alerts(() => link.Execute(null), AppResources.OfflineErrorAlert));
+                Assert.True(DashboardSteps.Alerts(() => link.Execute(null), AppResources.OfflineErrorAlert));
                 Assert.IsType<CustomerInfoView>(fixture.ShownPage);
             }
-            finally { ChSteps.Online(); }
+            finally { DashboardSteps.Online(); }
         }
     }
 }

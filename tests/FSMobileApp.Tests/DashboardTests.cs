@@ -15,7 +15,7 @@ using Xunit;
 namespace FSMobileApp.Tests
 {
     /// <summary>Steps shared by the dashboard, customer information, equipment and job-site tests.</summary>
-    internal static class ChSteps
+    internal static class DashboardSteps
     {
         public const string Bob = "a0000000-0000-4000-8000-000000000002";
         public const string AlvarezSite = "1c000000-0000-4000-8000-000000000003";
@@ -155,7 +155,7 @@ namespace FSMobileApp.Tests
         [Fact]
         public void TodaysWorkOrdersAndEstimatesAreShownAndStored()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
 
             Assert.True(AppFixture.WaitFor(() => dashboard.MockTickets.Any(t => t.TicketNumber == "WO-1001") && dashboard.MockTickets.Any(t => t.TicketNumber == "WO-1002")
                                                  && dashboard.MockTickets.Any(t => t.EstimateNo == "EST-2001" && t.WorkOrderType == WorkOrderType.Estimate)));
@@ -171,31 +171,31 @@ namespace FSMobileApp.Tests
         [Fact]
         public void OfflineTheDashboardComesFromTheDatabaseAndSyncIsRefused()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
             try
             {
-                ChSteps.Offline(dashboard);
+                DashboardSteps.Offline(dashboard);
                 dashboard.SettingsCommand.Execute(null);
-                ChSteps.Shown<SettingsViewModel>(fixture);
+                DashboardSteps.Shown<SettingsViewModel>(fixture);
                 Assert.True(AppFixture.WaitFor(() => !dashboard.IsBusy));
                 ((ViewModelBase)fixture.ShownPage.BindingContext).HomeCommand.Execute(null);
                 Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is DashboardView && fixture.ShownPage.BindingContext != dashboard));
                 var home = (DashboardViewModel)fixture.ShownPage.BindingContext;
 
                 Assert.True(AppFixture.WaitFor(() => home.MockTickets?.Count(t => t.TicketNumber == "WO-1001" || t.TicketNumber == "WO-1002" || t.EstimateNo == "EST-2001") == 3));
-                Assert.True(ChSteps.Alerts(() => home.SyncDataCommand.Execute(home.IsInternetAvailable), AppResources.OfflineErrorAlert));
+                Assert.True(DashboardSteps.Alerts(() => home.SyncDataCommand.Execute(home.IsInternetAvailable), AppResources.OfflineErrorAlert));
             }
-            finally { ChSteps.Online(); }
+            finally { DashboardSteps.Online(); }
         }
 
         [Fact]
         public void ManualSyncResendsAFailedCompletion()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            var created = ChSteps.NewWorkOrder("Completion failed to reach the office", "working");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var created = DashboardSteps.NewWorkOrder("Completion failed to reach the office", "working");
             var number = (string)created["TicketNumber"];
             dashboard.SyncDataCommand.Execute(true);
-            var ticket = ChSteps.Slide(dashboard, t => t.TicketNumber == number);
+            var ticket = DashboardSteps.Slide(dashboard, t => t.TicketNumber == number);
             // What the offline replay leaves when the completion is refused: the transaction marked processed, and a failed one.
             AppFixture.OnMain(() => DataManager.Instance.OfflineTransactionService.Save(new EvleLio.Entity.FS.OfflineTransaction
                 { WorkTicketID = ticket.ID, TransactionType = "Complete", subEntity = WorkOrderSubEntity.WorkOrder, UserAppointmentID = ticket.UserAppointmentId, IsProcessed = true }));
@@ -205,8 +205,8 @@ namespace FSMobileApp.Tests
             dashboard.SyncDataCommand.Execute(true);
 
             Assert.True(AppFixture.WaitFor(() => AppFixture.OnMain(() => DataManager.Instance.FailedTransactionService.Get(1)).All(f => f.WorkTicketID != ticket.ID)));
-            Assert.True(AppFixture.WaitFor(() => ChSteps.Queue().All(q => q.WorkTicketID != ticket.ID)));
-            var stored = ChSteps.Stored("workorders", "TicketNumber", number);
+            Assert.True(AppFixture.WaitFor(() => DashboardSteps.Queue().All(q => q.WorkTicketID != ticket.ID)));
+            var stored = DashboardSteps.Stored("workorders", "TicketNumber", number);
             Assert.Equal("completed", (string)stored["UserAppointments"][0]["Status"]);
             Assert.Equal("d0000009-0000-4000-8000-000000000002", (string)stored["StatusID"]);
             Assert.True(AppFixture.WaitFor(() => !DashboardViewModel.SyncInProgress && dashboard.MockTickets.All(t => t.TicketNumber != number)));
@@ -217,9 +217,9 @@ namespace FSMobileApp.Tests
         [InlineData(false, WorkOrderMode.View)]
         public void AnAppointmentOpensInCustomerInformation(bool edit, WorkOrderMode mode)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
 
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1002", edit);
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1002", edit);
 
             Assert.Equal(mode, info.Mode);
             Assert.Equal(Guid.Parse("20000000-0000-4000-8000-000000000002"), info.TicketID);
@@ -235,17 +235,17 @@ namespace FSMobileApp.Tests
         [InlineData(true)]
         public void ReleaseBackGivesTheAppointmentBack(bool estimate)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            var created = estimate ? ChSteps.NewEstimate("Release me") : ChSteps.NewWorkOrder("Release me");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var created = estimate ? DashboardSteps.NewEstimate("Release me") : DashboardSteps.NewWorkOrder("Release me");
             Func<Ticket, bool> mine = estimate ? t => t.EstimateNo == (string)created["EstimateNo"] : (Func<Ticket, bool>)(t => t.TicketNumber == (string)created["TicketNumber"]);
             dashboard.SyncDataCommand.Execute(true);
-            var ticket = ChSteps.Slide(dashboard, mine);
+            var ticket = DashboardSteps.Slide(dashboard, mine);
 
             UserDialogs.QueueConfirmAnswer(true);
             dashboard.ReleaseBackCommand.Execute(null);
 
             Assert.True(AppFixture.WaitFor(() => !dashboard.IsBusy && !dashboard.MockTickets.Any(mine)));
-            var stored = estimate ? ChSteps.Stored("estimates", "ID", ticket.ID.ToString()) : ChSteps.Stored("workorders", "ID", ticket.ID.ToString());
+            var stored = estimate ? DashboardSteps.Stored("estimates", "ID", ticket.ID.ToString()) : DashboardSteps.Stored("workorders", "ID", ticket.ID.ToString());
             Assert.Equal("cancelled", (string)stored["UserAppointments"][0]["Status"]);
             if (estimate)
             {
@@ -262,31 +262,31 @@ namespace FSMobileApp.Tests
         [InlineData(false, true)]
         public void ReleaseBackNeedsTheServerAndAYes(bool online, bool answer)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "bob", "bob123");
-            ChSteps.Slide(dashboard, t => t.TicketNumber == "WO-1003");
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            DashboardSteps.Slide(dashboard, t => t.TicketNumber == "WO-1003");
             try
             {
-                if (!online) ChSteps.Offline(dashboard);
+                if (!online) DashboardSteps.Offline(dashboard);
                 UserDialogs.ClearQueuedAnswers();
                 UserDialogs.QueueConfirmAnswer(answer);
                 if (online)
                     dashboard.ReleaseBackCommand.Execute(null);
                 else
-                    Assert.True(ChSteps.Alerts(() => dashboard.ReleaseBackCommand.Execute(null), AppResources.OfflineErrorAlert));
+                    Assert.True(DashboardSteps.Alerts(() => dashboard.ReleaseBackCommand.Execute(null), AppResources.OfflineErrorAlert));
                 Assert.True(AppFixture.WaitFor(() => !dashboard.IsBusy));
             }
-            finally { ChSteps.Online(); UserDialogs.ClearQueuedAnswers(); }
+            finally { DashboardSteps.Online(); UserDialogs.ClearQueuedAnswers(); }
             Assert.Contains(dashboard.MockTickets, t => t.TicketNumber == "WO-1003");
-            Assert.Equal("open", (string)ChSteps.Stored("workorders", "TicketNumber", "WO-1003")["UserAppointments"][0]["Status"]);
+            Assert.Equal("open", (string)DashboardSteps.Stored("workorders", "TicketNumber", "WO-1003")["UserAppointments"][0]["Status"]);
         }
 
         [Fact]
         public void DirectionsOpenTheMapAtTheJobSite()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            ChSteps.Slide(dashboard, t => t.TicketNumber == "WO-1001");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            DashboardSteps.Slide(dashboard, t => t.TicketNumber == "WO-1001");
 
-            var written = ChSteps.Console(() => dashboard.OpenGoogleMapCommand.Execute(null), text => text.Contains("Open: "));
+            var written = DashboardSteps.Console(() => dashboard.OpenGoogleMapCommand.Execute(null), text => text.Contains("Open: "));
 
             Assert.Contains("Open: http://maps.google.com/?daddr=39.7817,-89.6501(1420 Maple Ave, Springfield, IL 62704)", written);
         }
@@ -296,8 +296,8 @@ namespace FSMobileApp.Tests
         [InlineData("EST-2001", "MBEstimateInternalNote", "Old unit is R-22; quote both options.")]
         public void TheDispatchCommentOpensReadOnly(string number, string title, string comment)
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            ChSteps.Slide(dashboard, t => t.TicketNumber == number || t.EstimateNo == number);
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            DashboardSteps.Slide(dashboard, t => t.TicketNumber == number || t.EstimateNo == number);
 
             dashboard.DispatchEditCommand.Execute(null);
 

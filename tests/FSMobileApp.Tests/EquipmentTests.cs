@@ -21,10 +21,10 @@ namespace FSMobileApp.Tests
 
         private EquipmentsViewModel OpenEquipments(string user, string password, string number)
         {
-            var dashboard = ChSteps.Dashboard(fixture, user, password);
-            var info = ChSteps.Open(fixture, dashboard, t => t.TicketNumber == number, edit: true);
+            var dashboard = DashboardSteps.Dashboard(fixture, user, password);
+            var info = DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == number, edit: true);
             info.EquipmentCommand.Execute(null);
-            return ChSteps.Shown<EquipmentsViewModel>(fixture);
+            return DashboardSteps.Shown<EquipmentsViewModel>(fixture);
         }
 
         /// <summary>The list row of the equipment, as the page's list builds it, with its row actions opened.</summary>
@@ -40,7 +40,7 @@ namespace FSMobileApp.Tests
         {
             var cell = Row(equipments, which);
             cell.SelectedActionCommand.Execute(cell.RowActionsRadioList.First(r => r.Title == action));
-            var add = ChSteps.Shown<AddEquipmentViewModel>(fixture);
+            var add = DashboardSteps.Shown<AddEquipmentViewModel>(fixture);
             Assert.True(AppFixture.WaitFor(() => add.SelectedWarranties?.Count > 0));
             return add;
         }
@@ -49,9 +49,9 @@ namespace FSMobileApp.Tests
             ((ListView)fixture.ShownPage.FindByName("ItemsListview")).SelectedItem = add.WarrantyCategories.First(w => w.Name == name);
 
         /// <summary>A water heater of bob's own at the Alvarez residence with a ten-year parts warranty.</summary>
-        private static string NewWaterHeater(string model) => (string)ChSteps.Api(HttpMethod.Post, "jobsiteequipment", new JObject
+        private static string NewWaterHeater(string model) => (string)DashboardSteps.Api(HttpMethod.Post, "jobsiteequipment", new JObject
         {
-            ["JobSiteID"] = ChSteps.AlvarezSite, ["ManufacturerID"] = "eb000000-0000-4000-8000-000000000003", ["CategoryID"] = "ea000000-0000-4000-8000-000000000003",
+            ["JobSiteID"] = DashboardSteps.AlvarezSite, ["ManufacturerID"] = "eb000000-0000-4000-8000-000000000003", ["CategoryID"] = "ea000000-0000-4000-8000-000000000003",
             ["ModelNumber"] = model, ["SerialNumber"] = "S-1", ["ApproximateYear"] = 2012, ["IsActive"] = true, ["InstallDate"] = "2012-05-01T00:00:00",
             ["InstalledByID"] = "d0000015-0000-4000-8000-000000000001",
             ["EquipmentWarranties"] = new JArray(new JObject { ["InstallDate"] = "2012-05-01T00:00:00", ["WarrantyTypeID"] = "e7000000-0000-4000-8000-000000000001", ["ExpirationDate"] = "2022-04-30T00:00:00" })
@@ -83,7 +83,7 @@ namespace FSMobileApp.Tests
         {
             var equipments = OpenEquipments("bob", "bob123", "WO-1003");
             equipments.AddEquipment.Execute(null);
-            var add = ChSteps.Shown<AddEquipmentViewModel>(fixture);
+            var add = DashboardSteps.Shown<AddEquipmentViewModel>(fixture);
             add.SelectedManufacturer = add.Manufacturers.First(m => m.Name == "Carrier");
             add.SelectedType = add.CategoryTypes.First(t => t.Name == "Water heater");
             add.Equipment.ModelNumber = "NEW-" + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -95,10 +95,10 @@ namespace FSMobileApp.Tests
 
             add.DoneCommand.Execute(null);
 
-            equipments = ChSteps.Shown<EquipmentsViewModel>(fixture);
+            equipments = DashboardSteps.Shown<EquipmentsViewModel>(fixture);
             Assert.True(AppFixture.WaitFor(() => equipments.Equipments?.Any(e => e.ModelNumber == add.Equipment.ModelNumber && e.EquipmentWarranties?.Count == 1) == true));
-            var stored = ChSteps.Stored("equipment", "ModelNumber", add.Equipment.ModelNumber);
-            Assert.Equal(ChSteps.AlvarezSite, (string)stored["JobSiteID"]);
+            var stored = DashboardSteps.Stored("equipment", "ModelNumber", add.Equipment.ModelNumber);
+            Assert.Equal(DashboardSteps.AlvarezSite, (string)stored["JobSiteID"]);
             Assert.Equal("e7000000-0000-4000-8000-000000000002", (string)stored["EquipmentWarranties"][0]["WarrantyTypeID"]);
             Assert.NotEqual("e7000000-0000-4000-8000-000000000002", (string)stored["EquipmentWarranties"][0]["ID"]);
         }
@@ -110,13 +110,13 @@ namespace FSMobileApp.Tests
         {
             var equipments = OpenEquipments("bob", "bob123", "WO-1003");
             equipments.AddEquipment.Execute(null);
-            var add = ChSteps.Shown<AddEquipmentViewModel>(fixture);
+            var add = DashboardSteps.Shown<AddEquipmentViewModel>(fixture);
             add.SelectedManufacturer = add.Manufacturers.First();
             add.SelectedType = add.CategoryTypes.First();
             add.Equipment.ModelNumber = model;
             add.Equipment.ApproximateYear = year;
 
-            Assert.True(ChSteps.Alerts(() => add.DoneCommand.Execute(null), AppResources.ResourceManager.GetString(alert)));
+            Assert.True(DashboardSteps.Alerts(() => add.DoneCommand.Execute(null), AppResources.ResourceManager.GetString(alert)));
 
             Assert.False(add.IsBusy);
             Assert.IsType<Views.AddEquipmentView>(fixture.ShownPage);
@@ -127,11 +127,11 @@ namespace FSMobileApp.Tests
         {
             var equipments = OpenEquipments("bob", "bob123", "WO-1003");
             equipments.AddEquipment.Execute(null);
-            var add = ChSteps.Shown<AddEquipmentViewModel>(fixture);
+            var add = DashboardSteps.Shown<AddEquipmentViewModel>(fixture);
             PickWarranty(add, "Labor, 1 year");
             Assert.True(AppFixture.WaitFor(() => add.SelectedWarranties.Count == 1));
 
-            Assert.True(ChSteps.Alerts(() => PickWarranty(add, "Labor, 1 year"), string.Format(AppResources.DuplicateWarrantyAlert, "Labor, 1 year")));
+            Assert.True(DashboardSteps.Alerts(() => PickWarranty(add, "Labor, 1 year"), string.Format(AppResources.DuplicateWarrantyAlert, "Labor, 1 year")));
 
             Assert.Single(add.SelectedWarranties);
         }
@@ -139,7 +139,7 @@ namespace FSMobileApp.Tests
         [Fact]
         public void EditedEquipmentIsSaved()
         {
-            ChSteps.Dashboard(fixture, "bob", "bob123");
+            DashboardSteps.Dashboard(fixture, "bob", "bob123");
             var id = NewWaterHeater("EDIT-" + Guid.NewGuid().ToString("N").Substring(0, 6));
             Synced(id);
             var equipments = OpenEquipments("bob", "bob123", "WO-1003");
@@ -150,9 +150,9 @@ namespace FSMobileApp.Tests
             add.Equipment.Location = "Garage";
             add.DoneCommand.Execute(null);
 
-            equipments = ChSteps.Shown<EquipmentsViewModel>(fixture);
+            equipments = DashboardSteps.Shown<EquipmentsViewModel>(fixture);
             Assert.True(AppFixture.WaitFor(() => equipments.Equipments?.Any(e => e.ID.ToString() == id && e.Location == "Garage") == true));
-            var stored = ChSteps.Stored("equipment", "ID", id);
+            var stored = DashboardSteps.Stored("equipment", "ID", id);
             Assert.Equal("Garage", (string)stored["Location"]);
             Assert.Single(stored["EquipmentWarranties"]);
         }
@@ -160,7 +160,7 @@ namespace FSMobileApp.Tests
         [Fact]
         public void EquipmentDuplicatedOfflineIsSentWhenBackOnline()
         {
-            ChSteps.Dashboard(fixture, "bob", "bob123");
+            DashboardSteps.Dashboard(fixture, "bob", "bob123");
             var model = "DUP-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             var id = NewWaterHeater(model);
             Synced(id);
@@ -171,18 +171,18 @@ namespace FSMobileApp.Tests
             add.Equipment.SerialNumber = "S-2";
             try
             {
-                ChSteps.Offline(add);
+                DashboardSteps.Offline(add);
                 add.DoneCommand.Execute(null);
 
-                equipments = ChSteps.Shown<EquipmentsViewModel>(fixture);
+                equipments = DashboardSteps.Shown<EquipmentsViewModel>(fixture);
                 Assert.True(AppFixture.WaitFor(() => equipments.Equipments?.Count(e => e.ModelNumber == model) == 2));
                 var copy = equipments.Equipments.First(e => e.ModelNumber == model && e.SerialNumber == "S-2");
-                Assert.Contains(ChSteps.Queue(), q => q.TransactionType == "AddEquipment" && q.EntityID == copy.ID);
+                Assert.Contains(DashboardSteps.Queue(), q => q.TransactionType == "AddEquipment" && q.EntityID == copy.ID);
             }
-            finally { ChSteps.Online(); }
+            finally { DashboardSteps.Online(); }
 
-            Assert.True(AppFixture.WaitFor(() => ChSteps.Queue().All(q => q.TransactionType != "AddEquipment")));
-            var stored = ChSteps.Store("equipment").Where(e => (string)e["ModelNumber"] == model).ToList();
+            Assert.True(AppFixture.WaitFor(() => DashboardSteps.Queue().All(q => q.TransactionType != "AddEquipment")));
+            var stored = DashboardSteps.Store("equipment").Where(e => (string)e["ModelNumber"] == model).ToList();
             Assert.Equal(new[] { "S-1", "S-2" }, stored.Select(e => (string)e["SerialNumber"]).OrderBy(s => s));
             Assert.Equal(2, stored.Select(e => (string)e["EquipmentWarranties"][0]["ID"]).Distinct().Count());
             var original = AppFixture.OnMain(() => DataManager.Instance.EquipmentService.GetEquipmentModelWithEquipmentID(Guid.Parse(id)));
@@ -197,7 +197,7 @@ namespace FSMobileApp.Tests
             var viewHistory = cell.RowActionsRadioList.First(r => r.Title == AppResources.ViewHistory);
             Assert.True(viewHistory.IsSelected);
             cell.SelectedActionCommand.Execute(viewHistory);
-            var history = ChSteps.Shown<LinkingHistoryViewModel>(fixture);
+            var history = DashboardSteps.Shown<LinkingHistoryViewModel>(fixture);
             Assert.True(AppFixture.WaitFor(() => history.ItemsCount >= 2));
             Assert.Equal("Carrier", history.ManufacturerName);
             var line = history.EquipmentLinkedItems.First(i => i.WorkTicketNo == "WO-0990" && i.Description == "Furnace tune-up");
@@ -205,7 +205,7 @@ namespace FSMobileApp.Tests
             history.OpenPopUpCommand.Execute(line);
             history.SelectedActionCommand.Execute(new RadioStaticList { Title = AppResources.WorkOrderLabel });
 
-            var pdf = ChSteps.Shown<PdfViewerViewModel>(fixture);
+            var pdf = DashboardSteps.Shown<PdfViewerViewModel>(fixture);
             Assert.Equal("WO-0990", pdf.NavTitle);
             var bytes = new byte[4];
             pdf.ContentStream.Read(bytes, 0, 4);

@@ -21,7 +21,7 @@ using EstimateLite = FSMobileApp.Models.Estimate.EstimateLite;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Estimates (JOBS.md M): alice reaches them from today's estimate EST-2001 (its job site's list) or from a
+    /// Estimates: alice reaches them from today's estimate EST-2001 (its job site's list) or from a
     /// work order's More menu. Whatever a test approves, declines, converts or merges is its own: an estimate or
     /// a work order the office makes on the server for it (released from alice's dashboard when done).
     /// </summary>

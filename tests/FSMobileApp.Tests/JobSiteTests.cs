@@ -24,14 +24,14 @@ namespace FSMobileApp.Tests
 
         private CustomerInfoViewModel ChenResidence()
         {
-            var dashboard = ChSteps.Dashboard(fixture, "alice", "alice123");
-            return ChSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            return DashboardSteps.Open(fixture, dashboard, t => t.TicketNumber == "WO-1001");
         }
 
         private ServiceAgreementTileViewModel Agreements()
         {
             ChenResidence().ServiceAgreementsViewCommand.Execute(null);
-            var tiles = ChSteps.Shown<ServiceAgreementTileViewModel>(fixture);
+            var tiles = DashboardSteps.Shown<ServiceAgreementTileViewModel>(fixture);
             Assert.True(AppFixture.WaitFor(() => tiles.ServiceAgreementsList?.Count > 0));
             return tiles;
         }
@@ -47,7 +47,7 @@ namespace FSMobileApp.Tests
         public void WorkOrderHistoryListsTheSitesOtherWorkOrdersAndOpensTheInvoice()
         {
             ChenResidence().WorkOrderHistoryViewCommand.Execute(null);
-            var history = ChSteps.Shown<WorkOrderHistoryViewModel>(fixture);
+            var history = DashboardSteps.Shown<WorkOrderHistoryViewModel>(fixture);
             var fall = Assert.Single(history.WorkOrderHistoryItems, i => i.WorkTicketNo == "WO-0990");
             Assert.DoesNotContain(history.WorkOrderHistoryItems, i => i.WorkTicketNo == "WO-1001");
             Assert.Equal("Fall furnace tune-up (Gold plan visit).", fall.Issue);
@@ -55,7 +55,7 @@ namespace FSMobileApp.Tests
             history.OpenPopUpCommand.Execute(fall);
             history.SelectedActionCommand.Execute(new RadioStaticList { Title = AppResources.ViewPDFTitle });
 
-            var pdf = ChSteps.Shown<PdfViewerViewModel>(fixture);
+            var pdf = DashboardSteps.Shown<PdfViewerViewModel>(fixture);
             Assert.Equal("WO-0990", pdf.NavTitle);
             Assert.Equal("%PDF", Head(pdf.ContentStream));
         }
@@ -64,7 +64,7 @@ namespace FSMobileApp.Tests
         public void AJobSiteImageOpensFullScreen()
         {
             ChenResidence().JobSiteImagesCommand.Execute(null);
-            var images = ChSteps.Shown<JobSiteImagesViewModel>(fixture);
+            var images = DashboardSteps.Shown<JobSiteImagesViewModel>(fixture);
             var photo = Assert.Single(images.JobSiteAttachments, a => a.FileName == "filter-installed.png");
             Assert.Equal("WO-0990", photo.WorkTicketNo);
             Assert.DoesNotContain(images.JobSiteAttachments, a => a.WorkTicketNo == "WO-1001");
@@ -82,15 +82,15 @@ namespace FSMobileApp.Tests
             var info = ChenResidence();
             var name = "report-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".pdf";
             var upload = new MultipartFormDataContent { { new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF-1.4 tune-up report")), "file", name } };
-            ChSteps.Api(HttpMethod.Post, $"uploadfiles?workTicketId={FallTuneUp}&description=Report", content: upload);
+            DashboardSteps.Api(HttpMethod.Post, $"uploadfiles?workTicketId={FallTuneUp}&description=Report", content: upload);
             info.JobSiteImagesCommand.Execute(null);
-            var images = ChSteps.Shown<JobSiteImagesViewModel>(fixture);
+            var images = DashboardSteps.Shown<JobSiteImagesViewModel>(fixture);
             var report = Assert.Single(images.JobSiteAttachments, a => a.FileName == name);
 
             images.OpenPopUpCommand.Execute(report);
             images.SelectedActionCommand.Execute(new RadioStaticList { Title = AppResources.ViewEquipment });
 
-            var pdf = ChSteps.Shown<PdfViewerViewModel>(fixture);
+            var pdf = DashboardSteps.Shown<PdfViewerViewModel>(fixture);
             Assert.Equal(name, pdf.NavTitle);
             Assert.Equal("%PDF", Head(pdf.ContentStream));
         }
@@ -115,7 +115,7 @@ namespace FSMobileApp.Tests
         {
             var tiles = Agreements();
             tiles.ViewHistoryCommand.Execute(null);
-            var history = ChSteps.Shown<ServiceAgreementHistoryViewModel>(fixture);
+            var history = DashboardSteps.Shown<ServiceAgreementHistoryViewModel>(fixture);
             var gold = Assert.Single(history.ServiceAgreementHistorys);
             Assert.Equal("SA-3001", gold.AgreementID);
             Assert.Equal("Active", gold.AgreementStatus);
@@ -123,7 +123,7 @@ namespace FSMobileApp.Tests
             history.OpenPopUpCommand.Execute(gold);
             history.SelectedActionCommand.Execute(new RadioStaticList { Title = AppResources.ViewPDFTitle });
 
-            var pdf = ChSteps.Shown<PdfViewerViewModel>(fixture);
+            var pdf = DashboardSteps.Shown<PdfViewerViewModel>(fixture);
             Assert.Equal("SA-3001", pdf.NavTitle);
             Assert.Equal("%PDF", Head(pdf.ContentStream));
         }
@@ -133,11 +133,11 @@ namespace FSMobileApp.Tests
         {
             var tiles = Agreements();
             tiles.DocumentCommand.Execute(tiles.ServiceAgreementsList[0]);
-            var attachments = ChSteps.Shown<ServiceAgreementAttachmentsViewModel>(fixture);
+            var attachments = DashboardSteps.Shown<ServiceAgreementAttachmentsViewModel>(fixture);
             var terms = Assert.Single(attachments.ServiceAgreementAttachments);
             Assert.Equal("gold-plan-terms.pdf", terms.FileName);
 
-            var written = ChSteps.Console(() =>
+            var written = DashboardSteps.Console(() =>
             {
                 attachments.OpenPopUpCommand.Execute(terms);
                 attachments.SelectedActionCommand.Execute(new RadioStaticList { Title = AppResources.ViewEquipment });

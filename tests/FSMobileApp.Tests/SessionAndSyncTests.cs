@@ -20,8 +20,8 @@ using Xunit;
 namespace FSMobileApp.Tests
 {
     /// <summary>
-    /// Jobs A (start and session) and B (settings and sync) through the pages' commands, down to
-    /// the server and the local tables; SessionTests holds the first sign-in basics.
+    /// Start and session, settings and sync, through the pages' commands, down to the server and
+    /// the local tables; SessionTests holds the first sign-in basics.
     /// </summary>
     [Collection("app")]
     public class SessionAndSyncTests
