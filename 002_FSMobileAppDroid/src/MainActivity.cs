@@ -22,7 +22,6 @@ using Xamarin.Forms;
 using Matcha.BackgroundService.Droid;
 using Firebase.Iid;
 using Android.Util;
-using EvleLio.ViewModels.Ticket;
 using System.Collections.Generic;
 using Xamarin.Forms.GoogleMaps.Android;
 using System.IO;
@@ -534,26 +533,26 @@ namespace FSMobileApp.Droid
                     // Split at colon, use second item in the array
                     string[] ids = wholeID.Split(':');
                     string id = ids[1];
-                    string imei = "_id=?";
-                    string[] imgdt = { MediaStore.Images.Media.InterfaceConsts.Data };
-                    global::Android.Net.Uri images = MediaStore.Images.Media.InternalContentUri;
-                    global::Android.Net.Uri image = MediaStore.Images.Media.ExternalContentUri;
+                    string selection = "_id=?";
+                    string[] projection = { MediaStore.Images.Media.InterfaceConsts.Data };
+                    global::Android.Net.Uri internalUri = MediaStore.Images.Media.InternalContentUri;
+                    global::Android.Net.Uri externalUri = MediaStore.Images.Media.ExternalContentUri;
 
                     string type = ids[0];
 
                     if (type == "image")
                     {
-                        imei = "_id=?";
-                        imgdt = new string[] { MediaStore.Images.Media.InterfaceConsts.Data };
+                        selection = "_id=?";
+                        projection = new string[] { MediaStore.Images.Media.InterfaceConsts.Data };
                     }
 
-                    imgdt = new string[] { MediaStore.Images.Media.InterfaceConsts.Data };
+                    projection = new string[] { MediaStore.Images.Media.InterfaceConsts.Data };
                     // The first cursor is overwritten here without being closed; only the last
                     // cursor is closed in finally.
-                    cursor = CrossCurrentActivity.Current.Activity.ContentResolver.Query(images, imgdt, imei, new string[] { id }, null);
+                    cursor = CrossCurrentActivity.Current.Activity.ContentResolver.Query(internalUri, projection, selection, new string[] { id }, null);
                     if (cursor.Count == 0)
                     {
-                        cursor = CrossCurrentActivity.Current.Activity.ContentResolver.Query(image, imgdt, imei, new string[] { id }, null);
+                        cursor = CrossCurrentActivity.Current.Activity.ContentResolver.Query(externalUri, projection, selection, new string[] { id }, null);
                     }
 
                     int columnIndex = cursor.GetColumnIndexOrThrow(MediaStore.Images.Media.InterfaceConsts.Data);
