@@ -157,8 +157,7 @@ namespace EvleLio.DatabaseService.FS
             // @InCondition token.
             var sQuery = Queries.GetWarrantiesForEquipments.Replace("@InCondition", equipmentIds);
             Console.WriteLine("all query " + sQuery);
-            var result = await db.QueryAsync<EquipmentWarranty>(sQuery);
-            return result;
+            return await db.QueryAsync<EquipmentWarranty>(sQuery);
         }
 
         /// <summary>
@@ -169,8 +168,7 @@ namespace EvleLio.DatabaseService.FS
         {
             var sQuery = Queries.GetServiceAgreementsForEquipments.Replace("@InCondition", equipmentIds);
             Console.WriteLine("all query " + sQuery);
-            var result = await db.QueryAsync<ServiceAgreementEquipment>(sQuery);
-            return result;
+            return await db.QueryAsync<ServiceAgreementEquipment>(sQuery);
         }
 
         /// <summary>

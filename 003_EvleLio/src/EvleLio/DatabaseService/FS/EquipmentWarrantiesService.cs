@@ -17,11 +17,11 @@ namespace EvleLio.DatabaseService.FS
         {
             // Loads every warranty row once, so each lookup below is in memory rather than a query
             // per record.
-            var EquipmentWarranty = await Get();
+            var storedWarranties = await Get();
             for (int i = 0; i < warranties?.Count; i++)
             {
-                var isExist = EquipmentWarranty?.FirstOrDefault(x => x.ID == warranties[i].ID);
-                if (isExist == null)
+                var storedWarranty = storedWarranties?.FirstOrDefault(x => x.ID == warranties[i].ID);
+                if (storedWarranty == null)
                 {
                     // New rows are tied to the equipment passed in, whatever EquipmentID the
                     // downloaded record carried.
@@ -30,16 +30,16 @@ namespace EvleLio.DatabaseService.FS
                 }
                 else
                 {
-                    isExist.WarrantyTypeID = warranties[i].WarrantyTypeID;
-                    isExist.ID = warranties[i].ID;
-                    isExist.EquipmentID = EquipmentID;
-                    isExist.DeleteDate = warranties[i].DeleteDate;
-                    isExist.IsDeleted = warranties[i].IsDeleted;
-                    isExist.InstallDate = warranties[i].InstallDate;
-                    isExist.ExpirationDate = warranties[i].ExpirationDate;
-                    isExist.ModifyDate = warranties[i].ModifyDate;
-                    isExist.CreateDate = warranties[i].CreateDate;
-                    await Update(isExist);
+                    storedWarranty.WarrantyTypeID = warranties[i].WarrantyTypeID;
+                    storedWarranty.ID = warranties[i].ID;
+                    storedWarranty.EquipmentID = EquipmentID;
+                    storedWarranty.DeleteDate = warranties[i].DeleteDate;
+                    storedWarranty.IsDeleted = warranties[i].IsDeleted;
+                    storedWarranty.InstallDate = warranties[i].InstallDate;
+                    storedWarranty.ExpirationDate = warranties[i].ExpirationDate;
+                    storedWarranty.ModifyDate = warranties[i].ModifyDate;
+                    storedWarranty.CreateDate = warranties[i].CreateDate;
+                    await Update(storedWarranty);
                 }
             }
         }

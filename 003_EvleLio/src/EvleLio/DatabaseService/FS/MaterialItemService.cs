@@ -245,8 +245,7 @@ namespace EvleLio.DatabaseService.FS
                     }
                 }
             });
-            materialItems = locationMaterialItems;
-            return materialItems;
+            return locationMaterialItems;
         }
 
         /// <summary>
@@ -291,8 +290,7 @@ namespace EvleLio.DatabaseService.FS
                     }
                 }
             });
-            materialItems = locationMaterialItems;
-            return materialItems;
+            return locationMaterialItems;
         }
 
         /// <summary>

@@ -45,14 +45,14 @@ namespace EvleLio.DatabaseService.FS
         /// </summary>
         public async Task Save(OfflineTransaction log)
         {
-            var locations = await Get(1);
+            var storedTransactions = await Get(1);
             // A null result fails this test and falls through to the keyed lookup.
-            if (locations?.Count <= 0)
+            if (storedTransactions?.Count <= 0)
                 await Insert(log, 1);
             else
             {
-                var location = await Get(x => x.ID == log.ID && x.TransactionType==log.TransactionType, 1);
-                if (location == null)
+                var storedTransaction = await Get(x => x.ID == log.ID && x.TransactionType==log.TransactionType, 1);
+                if (storedTransaction == null)
                     await Insert(log, 1);
                 else
                     await Update(log, 1);

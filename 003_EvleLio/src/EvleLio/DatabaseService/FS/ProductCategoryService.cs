@@ -163,16 +163,16 @@ namespace EvleLio.DatabaseService.FS
                 return new List<Guid>();
 
 
-            List<Guid> testst = new List<Guid>();
+            List<Guid> categoryIds = new List<Guid>();
 
             foreach (ProductCategory category in tempCategoryLsit)
             {
-                testst.Add(category.ID);
+                categoryIds.Add(category.ID);
             }
 
 
             // Distinct removes the repeats that GetCategoryWithChildrenTreeAsList can produce.
-            return testst.Distinct().ToList();
+            return categoryIds.Distinct().ToList();
         }
 
 

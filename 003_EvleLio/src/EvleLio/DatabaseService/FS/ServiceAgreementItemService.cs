@@ -25,8 +25,8 @@ namespace EvleLio.DatabaseService.FS
                 item.OriginalImageFilePath = item.ImagePath;
             });
 
-            var serviceAgreementItem = await Get(DBType.Default);
-            if (serviceAgreementItem?.Count <= 0)
+            var storedItems = await Get(DBType.Default);
+            if (storedItems?.Count <= 0)
             {
                 await InsertAll(serviceAgreementItems, DBType.Default);
             }
@@ -34,8 +34,8 @@ namespace EvleLio.DatabaseService.FS
             {
                 foreach (var item in serviceAgreementItems ?? new List<ServiceAgreementItem>())
                 {
-                    var items = await Get(x => x.ID == item.ID, DBType.Default);
-                    if (items == null)
+                    var storedItem = await Get(x => x.ID == item.ID, DBType.Default);
+                    if (storedItem == null)
                     {
                         await Insert(item, DBType.Default);
                     }

@@ -37,24 +37,24 @@ namespace EvleLio.DatabaseService.FS
                 // Each item is awaited in turn, so Save returns only after these writes finish.
                 foreach (ServiceItem item in serviceItem ?? Enumerable.Empty<ServiceItem>())
                 {
-                    ServiceItem serviceJobSiteAssetInDb = await Get(x => x.ID == item.ID);
-                    if (serviceJobSiteAssetInDb == null)
+                    ServiceItem storedServiceItem = await Get(x => x.ID == item.ID);
+                    if (storedServiceItem == null)
                     {
                         await Insert(item);
                     }
                     else
                     {
-                        serviceJobSiteAssetInDb.Description = item.Description;
-                        serviceJobSiteAssetInDb.ItemNumber = item.ItemNumber;
-                        serviceJobSiteAssetInDb.Description = item.Description;
-                        serviceJobSiteAssetInDb.Note = item.Note;
-                        serviceJobSiteAssetInDb.ImagePath = item.ImagePath;
-                        serviceJobSiteAssetInDb.OriginalImageFilePath = item.ImagePath;
-                        serviceJobSiteAssetInDb.IsDirty = item.IsDirty;
+                        storedServiceItem.Description = item.Description;
+                        storedServiceItem.ItemNumber = item.ItemNumber;
+                        storedServiceItem.Description = item.Description;
+                        storedServiceItem.Note = item.Note;
+                        storedServiceItem.ImagePath = item.ImagePath;
+                        storedServiceItem.OriginalImageFilePath = item.ImagePath;
+                        storedServiceItem.IsDirty = item.IsDirty;
                         // A synced item points again at the server image, so the flag is reset and
                         // the image must be stored locally again.
-                        serviceJobSiteAssetInDb.IsImageStored = false;
-                        await Update(serviceJobSiteAssetInDb);
+                        storedServiceItem.IsImageStored = false;
+                        await Update(storedServiceItem);
                     }
                 }
             }

@@ -23,8 +23,8 @@ namespace EvleLio.DatabaseService.FS
             foreach (TaxCode taxCode in taxCodes)
             {
                 // Matching is by ID only; the stored row is used just to test existence.
-                TaxCode defaultTaxCode = await Get(x => x.ID == taxCode.ID);
-                if (defaultTaxCode != null)
+                TaxCode storedTaxCode = await Get(x => x.ID == taxCode.ID);
+                if (storedTaxCode != null)
                 {
                     // The incoming object overwrites the whole stored row, not only selected
                     // fields.

@@ -23,8 +23,8 @@ namespace EvleLio.DatabaseService.FS
             {
                 // Existence is checked by ID, then the group is written together with its related
                 // records.
-                TaxGroup defaultTaxCode = await Get(x => x.ID == taxGroup.ID);
-                if (defaultTaxCode != null)
+                TaxGroup storedTaxGroup = await Get(x => x.ID == taxGroup.ID);
+                if (storedTaxGroup != null)
                 {
                     // Children are written through SQLiteNetExtensions, so related records follow
                     // the incoming group.

@@ -35,12 +35,12 @@ namespace EvleLio.DatabaseService.FS
 
         public async Task<List<WarrantyTypeModel>> GetActiveWarrantyModel()
         {
-            return await db.QueryAsync<WarrantyTypeModel>(string.Format(Queries.GetActiveWarrantiesModel));
+            return await db.QueryAsync<WarrantyTypeModel>(Queries.GetActiveWarrantiesModel);
         }
 
         public async Task<List<WarrantyTypeModel>> GetAllWarrantyModel()
         {
-            return await db.QueryAsync<WarrantyTypeModel>(string.Format(Queries.GetAllWarrantiesModel));
+            return await db.QueryAsync<WarrantyTypeModel>(Queries.GetAllWarrantiesModel);
         }
 
     }

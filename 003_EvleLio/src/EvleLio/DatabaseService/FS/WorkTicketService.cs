@@ -247,31 +247,31 @@ namespace EvleLio.DatabaseService.FS
         {
             // Loads every ticket item and filters in memory by ticket, so the cost grows with the
             // whole table.
-            var ticketItemServices = await DataManager.Instance.TicketItemService.Get();
-            ticketItemServices = ticketItemServices?.Where(x => x.TicketID == ticketID).ToList();
-            if (ticketItemServices?.Count > 0)
+            var ticketItems = await DataManager.Instance.TicketItemService.Get();
+            ticketItems = ticketItems?.Where(x => x.TicketID == ticketID).ToList();
+            if (ticketItems?.Count > 0)
             {
-                await DataManager.Instance.TicketItemService.DeleteAllWithChildren(ticketItemServices);
+                await DataManager.Instance.TicketItemService.DeleteAllWithChildren(ticketItems);
             }
         }
 
         private async Task DeleteMaterialItemsBeforeUpdating(Guid ticketID)
         {
-            var ticketItemServices = await DataManager.Instance.TicketMaterialItemService.Get();
-            ticketItemServices = ticketItemServices?.Where(x => x.TicketID == ticketID).ToList();
-            if (ticketItemServices?.Count() > 0)
+            var materialItems = await DataManager.Instance.TicketMaterialItemService.Get();
+            materialItems = materialItems?.Where(x => x.TicketID == ticketID).ToList();
+            if (materialItems?.Count() > 0)
             {
-                await DataManager.Instance.TicketMaterialItemService.DeleteAllWithChildren(ticketItemServices);
+                await DataManager.Instance.TicketMaterialItemService.DeleteAllWithChildren(materialItems);
             }
         }
 
         private async Task DeleteAttachmentsBeforeUpdating(Guid ticketID)
         {
-            var ticketItemServices = await DataManager.Instance.WorkOrderAttachmentService.Get();
-            ticketItemServices = ticketItemServices?.Where(x => x.WorkTicketID == ticketID).ToList();
-            if (ticketItemServices?.Count > 0)
+            var attachments = await DataManager.Instance.WorkOrderAttachmentService.Get();
+            attachments = attachments?.Where(x => x.WorkTicketID == ticketID).ToList();
+            if (attachments?.Count > 0)
             {
-                await DataManager.Instance.WorkOrderAttachmentService.DeleteAllWithChildren(ticketItemServices);
+                await DataManager.Instance.WorkOrderAttachmentService.DeleteAllWithChildren(attachments);
             }
         }
 
@@ -652,7 +652,7 @@ namespace EvleLio.DatabaseService.FS
             var statuses = await db.QueryAsync<CodeTypeSystem>(sql, "%" + type + "%");
             // When several codes contain type, the first row returned is taken, and the query
             // fixes no order. Returns null when none match.
-            return statuses?.FirstOrDefault() != null ? statuses.FirstOrDefault() : null;
+            return statuses?.FirstOrDefault();
         }
 
         public async Task<CodeTypeSystem> GetWorkTicketSubStatus(string type)
@@ -661,7 +661,7 @@ namespace EvleLio.DatabaseService.FS
             // restricted to sub status code types.
             var sql = "SELECT CTS.ID, CTS.Code, CTS.Description, CTS.Name FROM FS_CodeTypeSystem CTS INNER JOIN FS_CodeType CT ON CT.ID = CTS.CodeTypeID WHERE CT.Code LIKE '%WorkTicketSubStatus%' AND CTS.Code LIKE ?";
             var statuses = await db.QueryAsync<CodeTypeSystem>(sql, "%" + type + "%");
-            return statuses?.FirstOrDefault() != null ? statuses.FirstOrDefault() : null;
+            return statuses?.FirstOrDefault();
         }
     }
 }

@@ -26,8 +26,8 @@ namespace EvleLio.DatabaseService.FS.Estimate
                 {
                     // Local fields are not overwritten while the matching appointment's SubStatus
                     // is "readyForReview"; the comparison is ordinal and case-sensitive.
-                    var est=await DataManager.Instance.UserAppointmentService.Get(x=>x.EstimateID==estimatesMap.EstimateID);
-                    if (!string.Equals(est?.SubStatus, "readyForReview"))
+                    var appointment=await DataManager.Instance.UserAppointmentService.Get(x=>x.EstimateID==estimatesMap.EstimateID);
+                    if (!string.Equals(appointment?.SubStatus, "readyForReview"))
                     {
                         dbEstimateItem.EstimateID = estimatesMap.EstimateID;
                         dbEstimateItem.EstimateNo = estimatesMap.EstimateNo;

@@ -361,22 +361,13 @@ namespace EvleLio.DatabaseService.FS.Estimate
         {
             string query = "SELECT CTS.ID, CTS.Code, CTS.Description, CTS.Name FROM FS_CodeTypeSystem CTS INNER JOIN FS_CodeType CT ON CT.ID = CTS.CodeTypeID WHERE CT.Code LIKE '%EstimateStatus%' AND CTS.Code LIKE ?";
             var result = await db.QueryAsync<CodeTypeSystem>(query, $"%{type}%");
-            if (result?.FirstOrDefault() != null)
-            {
-                return result.FirstOrDefault();
-            }
-            return null;
+            return result?.FirstOrDefault();
         }
         public async Task<CodeTypeSystem> GetEstimateUserAppointmentSubStatus(string type)
         {
             string query = "SELECT CTS.ID, CTS.Code, CTS.Description, CTS.Name FROM FS_CodeTypeSystem CTS INNER JOIN FS_CodeType CT ON CT.ID = CTS.CodeTypeID WHERE CT.Code LIKE '%WorkTicketSubStatus%' AND CTS.Code LIKE ?";
             var result = await db.QueryAsync<CodeTypeSystem>(query, $"%{type}%");
-            if (result?.FirstOrDefault() != null)
-            {
-                return result.FirstOrDefault();
-            }
-
-            return null;
+            return result?.FirstOrDefault();
         }
         /// <summary>
         /// Returns local-only estimates whose first appointment is the user's, with dispatch times

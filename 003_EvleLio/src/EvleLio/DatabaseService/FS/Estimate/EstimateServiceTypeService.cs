@@ -19,20 +19,20 @@ namespace EvleLio.DatabaseService.FS.Estimate
         {
             foreach (var estimateServiceType in estimateServiceTypes)
             {
-                var serverEstimateTerm = await Get(x => x.ID == estimateServiceType.ID);
+                var storedServiceType = await Get(x => x.ID == estimateServiceType.ID);
 
-                if (serverEstimateTerm != null)
+                if (storedServiceType != null)
                 {
-                    serverEstimateTerm.ID = estimateServiceType.ID;
-                    serverEstimateTerm.CompanyID = estimateServiceType.CompanyID;
-                    serverEstimateTerm.Name = estimateServiceType.Name;
-                    serverEstimateTerm.Description = estimateServiceType.Description;
+                    storedServiceType.ID = estimateServiceType.ID;
+                    storedServiceType.CompanyID = estimateServiceType.CompanyID;
+                    storedServiceType.Name = estimateServiceType.Name;
+                    storedServiceType.Description = estimateServiceType.Description;
                     // IsDeleted is copied rather than acted on, so deleted service types stay in
                     // the table with the flag set.
-                    serverEstimateTerm.IsDeleted = estimateServiceType.IsDeleted;
-                    serverEstimateTerm.IsActive = estimateServiceType.IsActive;
+                    storedServiceType.IsDeleted = estimateServiceType.IsDeleted;
+                    storedServiceType.IsActive = estimateServiceType.IsActive;
 
-                    await Update(serverEstimateTerm);
+                    await Update(storedServiceType);
                 }
                 else
                 {

@@ -18,18 +18,18 @@ namespace EvleLio.DatabaseService.FS.Estimate
         {
             foreach (var estimateTracker in estimateTermsTrackers)
             {
-                var serverEstimateTerm = await Get(x => x.ID == estimateTracker.ID);
+                var storedTracker = await Get(x => x.ID == estimateTracker.ID);
 
-                if (serverEstimateTerm != null)
+                if (storedTracker != null)
                 {
-                    serverEstimateTerm.EstimateTermsAndConditionID = estimateTracker.EstimateTermsAndConditionID;
-                    serverEstimateTerm.Content = estimateTracker.Content;
-                    serverEstimateTerm.TimeStamp = estimateTracker.TimeStamp;
-                    serverEstimateTerm.ID = estimateTracker.ID;
+                    storedTracker.EstimateTermsAndConditionID = estimateTracker.EstimateTermsAndConditionID;
+                    storedTracker.Content = estimateTracker.Content;
+                    storedTracker.TimeStamp = estimateTracker.TimeStamp;
+                    storedTracker.ID = estimateTracker.ID;
                     
                     // The children-aware update is used here, unlike the plain update for service
                     // types, so related child rows are written as well.
-                    await UpdateWithChildren(serverEstimateTerm);
+                    await UpdateWithChildren(storedTracker);
                 }
                 else
                 {
