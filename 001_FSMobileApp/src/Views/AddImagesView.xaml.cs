@@ -243,7 +243,7 @@ namespace FSMobileApp.Views
             AutomationProperties.SetIsInAccessibleTree(attachmentsView, true);
             attachmentsView.SetBinding(ItemsView.ItemsSourceProperty, "Attachments");
 
-            var templateLoader = new av();
+            var templateLoader = new AttachmentTileTemplate();
             var attachmentTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { attachmentTemplate, attachmentsView, attachmentsFrame, mainGrid, scrollView, this };
             templateLoader.root = this;
@@ -459,7 +459,7 @@ namespace FSMobileApp.Views
             return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
-        private sealed partial class av
+        private sealed partial class AttachmentTileTemplate
         {
             internal object[] parentValues;
             internal AddImagesView root;

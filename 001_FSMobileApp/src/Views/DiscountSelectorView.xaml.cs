@@ -25,7 +25,7 @@ namespace FSMobileApp.Views
             GridInnerLayout.WidthRequest = width;
         }
 
-        private sealed partial class bn
+        private sealed partial class DiscountCardTemplate
         {
             internal object[] parentValues;
             internal DiscountSelectorView root;

@@ -455,7 +455,7 @@ namespace FSMobileApp.Views
                 attachmentsList.SetBinding(AutomationIdProperty, new Binding("AutomationIndex", stringFormat: "ImagesView_SlideView_AttachmentFiles_{0}"));
                 AutomationProperties.SetIsInAccessibleTree(attachmentsList, true);
                 attachmentsList.SetBinding(RadListView.ItemsSourceProperty, new Binding("Attachments"));
-                attachmentsList.ItemTemplate = new DataTemplate(() => new ci.cj { root = this, parentValues = new object[] { attachmentsList, this } }.LoadDataTemplate());
+                attachmentsList.ItemTemplate = new DataTemplate(() => new EstimateAttachmentTemplates.AttachmentCellTemplate { root = this, parentValues = new object[] { attachmentsList, this } }.LoadDataTemplate());
                 attachmentsList.LayoutDefinition = new ListViewGridLayout
                 {
                     SpanCount = 3,

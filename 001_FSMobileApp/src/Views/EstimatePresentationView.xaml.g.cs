@@ -5,9 +5,9 @@ using System.Reflection;
 namespace FSMobileApp.Views {
     public partial class EstimatePresentationView : global::FSMobileApp.Views.WorkOrderBaseView {
 
-        private sealed partial class ci
+        private sealed partial class EstimateAttachmentTemplates
         {
-            internal sealed partial class cj
+            internal sealed partial class AttachmentCellTemplate
             {
                 internal object[] parentValues;
                 internal EstimatePresentationView root;
@@ -224,7 +224,7 @@ namespace FSMobileApp.Views {
                     namespaceResolver.Add("telerikInput", "clr-namespace:Telerik.XamarinForms.Input;assembly=Telerik.XamarinForms.Input");
                     namespaceResolver.Add("templates", "clr-namespace:FSMobileApp.Views.Templates");
                     namespaceResolver.Add("signBehv", "clr-namespace:FSMobileApp.Helpers");
-                    serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXamlTypeResolver), new Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof(global::FSMobileApp.Views.EstimatePresentationView.ci.cj).GetTypeInfo().Assembly));
+                    serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXamlTypeResolver), new Xamarin.Forms.Xaml.Internals.XamlTypeResolver(namespaceResolver, typeof(global::FSMobileApp.Views.EstimatePresentationView.EstimateAttachmentTemplates.AttachmentCellTemplate).GetTypeInfo().Assembly));
                     serviceProvider.Add(typeof(Xamarin.Forms.Xaml.IXmlLineInfoProvider), new Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider(new Xamarin.Forms.Xaml.XmlLineInfo(lineNumber, linePosition)));
                     return serviceProvider;
                 }

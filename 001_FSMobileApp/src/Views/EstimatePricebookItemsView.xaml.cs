@@ -213,7 +213,7 @@ namespace FSMobileApp.Views
             return Application.Current.Resources[key];
         }
 
-    private sealed partial class bw
+    private sealed partial class SpacerTemplate
     {
       internal object LoadDataTemplate ()
         {

@@ -70,7 +70,7 @@ namespace FSMobileApp.Views
                 listView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, new bool?(true));
                 listView.SetBinding(RadListView.ItemsSourceProperty, new Binding("AttachmentFiles"));
 
-                var fileTemplate = new bx.bz();
+                var fileTemplate = new AttachmentFilesLoader.AttachmentFileLoader();
                 // parentValues must be set before this runs, or this line throws.
                 int parentCount = parentValues.Length;
                 object[] values = new object[parentCount + 3];
@@ -117,9 +117,9 @@ namespace FSMobileApp.Views
         }
 
 #pragma warning disable
-		private sealed partial class bx
+		private sealed partial class AttachmentFilesLoader
 		{
-			internal sealed partial class bz
+			internal sealed partial class AttachmentFileLoader
 			{
 				internal object[] parentValues;
 				internal EstimatesAttachmentsView root;
@@ -345,7 +345,7 @@ namespace FSMobileApp.Views
 			}
 		}
 
-        private sealed partial class ca
+        private sealed partial class AttachmentGridTemplate
         {
             internal object[] parentValues;
             internal EstimatesAttachmentsView root;
@@ -362,7 +362,7 @@ namespace FSMobileApp.Views
                 radListView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
                 radListView.SetBinding(RadListView.ItemsSourceProperty, new Binding("Attachments"));
 
-                var itemTemplateLoader = new cb();
+                var itemTemplateLoader = new AttachmentCellTemplate();
                 var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
 
                 // Slots 0–2 hold this item's template, list view and container, and the parent's
@@ -412,7 +412,7 @@ namespace FSMobileApp.Views
                 return container;
             }
 
-            internal sealed partial class cb
+            internal sealed partial class AttachmentCellTemplate
             {
                 internal object[] parentValues;
                 internal EstimatesAttachmentsView root;

@@ -281,7 +281,7 @@ namespace FSMobileApp.Views
             }
         }
 
-        private sealed partial class da
+        private sealed partial class RadioItemTemplate
         {
             internal object[] parentValues;
             internal LaborItemDetailView root;

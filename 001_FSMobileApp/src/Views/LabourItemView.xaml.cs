@@ -94,7 +94,7 @@ namespace FSMobileApp.Views
         }
 
 
-        private sealed partial class dc
+        private sealed partial class AgreementRowTemplate
         {
             internal object[] parentValues;
             internal LabourItemView root;

@@ -10,12 +10,12 @@ namespace FSMobileApp.Views
 {
 	public partial class MaterialsRequiredView : WorkOrderBaseView
 	{
-		private sealed class ds
+		private sealed class MaterialRowTemplate
 		{
 			internal object[] parentValues;
 			internal MaterialsRequiredView root;
 
-			public ds() { }
+			public MaterialRowTemplate() { }
 
 			/// <summary>
 			/// A new cell and view are built on every call, so no row shares an instance.
@@ -53,12 +53,12 @@ namespace FSMobileApp.Views
 			}
 		}
 
-		private sealed partial class dt
+		private sealed partial class MaterialHeaderTemplate
 		{
 			internal object[] parentValues;
 			internal MaterialsRequiredView root;
 
-			public dt() { }
+			public MaterialHeaderTemplate() { }
 
 			/// <summary>
 			/// Builds the list header: the column titles over the material rows, with the

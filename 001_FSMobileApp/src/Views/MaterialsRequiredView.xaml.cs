@@ -341,7 +341,7 @@ namespace FSMobileApp.Views
 			materialsList.SetValue(RadListView.LayoutDefinitionProperty, new ListViewLinearLayout { ItemLength = 72 });
 
 			var headerTemplate = new DataTemplate();
-			var headerTemplateContent = new dt
+			var headerTemplateContent = new MaterialHeaderTemplate
 			{
 				parentValues = new object[] { headerTemplate, materialsList, expander, contentGrid, scrollView, mainGrid, this },
 				root = this,
@@ -350,7 +350,7 @@ namespace FSMobileApp.Views
 			materialsList.SetValue(RadListView.HeaderTemplateProperty, headerTemplate);
 
 			var itemTemplate = new DataTemplate();
-			var itemTemplateContent = new ds
+			var itemTemplateContent = new MaterialRowTemplate
 			{
 				parentValues = new object[] { itemTemplate, materialsList, expander, contentGrid, scrollView, mainGrid, this },
 				root = this,

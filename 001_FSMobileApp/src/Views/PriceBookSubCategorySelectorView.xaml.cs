@@ -129,7 +129,7 @@ namespace FSMobileApp.Views
             });
         }
 
-    private sealed partial class eb
+    private sealed partial class ItemHeaderTemplate
     {
         internal object[] parentValues;
         internal PriceBookSubCategorySelectorView root;

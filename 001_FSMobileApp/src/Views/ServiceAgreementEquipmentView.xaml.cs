@@ -42,7 +42,7 @@ namespace FSMobileApp.Views
             get { return "ServiceAgreementEquipmentView"; }
         }
 
-        private sealed partial class ek
+        private sealed partial class EquipmentHeaderTemplate
         {
             internal object[] parentValues;
             internal ServiceAgreementEquipmentView root;

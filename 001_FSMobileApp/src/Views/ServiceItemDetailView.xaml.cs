@@ -261,7 +261,7 @@ namespace FSMobileApp.Views
             IncrementBtnStyle = number >= maxQuantityBound ? (Style)Application.Current.Resources["IncrementBtnDisableStyle"] : (Style)Application.Current.Resources["IncrementBtnEnableStyle"];
         }
 
-		private sealed partial class eq
+		private sealed partial class RadioItemTemplate
 		{
 			internal object[] parentValues;
 			internal ServiceItemDetailView root;

@@ -276,7 +276,7 @@ namespace FSMobileApp.Views
 
         #endregion
 
-		private sealed partial class ez {
+		private sealed partial class LocationRowTemplate {
 			internal object[] parentValues;
 			internal SettingsView root;
 			

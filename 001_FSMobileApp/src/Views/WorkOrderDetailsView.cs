@@ -11,7 +11,7 @@ namespace FSMobileApp.Views
 {
     public partial class WorkOrderDetailsView
     {
-        private sealed partial class ft
+        private sealed partial class HeaderTemplate
         {
             internal object[] parentValues;
             internal WorkOrderDetailsView root;

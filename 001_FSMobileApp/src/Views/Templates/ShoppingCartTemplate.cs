@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 namespace FSMobileApp.Views.Templates {
 	public partial class ShoppingCartTemplate : global::Xamarin.Forms.ContentView {
-		private sealed partial class gi {
+		private sealed partial class CartItemTemplate {
 			internal object[] parentValues;
 			internal ShoppingCartTemplate root;
 			internal object LoadDataTemplate () {

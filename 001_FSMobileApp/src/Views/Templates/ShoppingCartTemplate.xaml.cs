@@ -201,7 +201,7 @@ namespace FSMobileApp.Views.Templates
             cartItemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("CartItems"));
             AutomationProperties.SetIsInAccessibleTree(cartItemsLayout, true);
 
-            var cartItemTemplateLoader = new gi { root = this };
+            var cartItemTemplateLoader = new CartItemTemplate { root = this };
             var cartItemTemplate = new DataTemplate(cartItemTemplateLoader.LoadDataTemplate);
             cartItemTemplateLoader.parentValues = new object[] { cartItemTemplate, cartItemsLayout, cartScrollView, cartContent, cartFrame, rootGrid, this };
             BindableLayout.SetItemTemplate(cartItemsLayout, cartItemTemplate);

@@ -537,7 +537,7 @@ namespace FSMobileApp.Views.Templates.Cells
             radioStack.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ApprovedRadioList", source: this));
             radioStack.Orientation = StackOrientation.Horizontal;
             radioStack.VerticalOptions = LayoutOptions.CenterAndExpand;
-            var radioTemplateLoader = new gp { root = this };
+            var radioTemplateLoader = new RadioItemTemplate { root = this };
             var radioTemplate = new DataTemplate(radioTemplateLoader.LoadDataTemplate);
             radioTemplateLoader.parentValues = new object[] { radioTemplate, this };
             BindableLayout.SetItemTemplate(radioStack, radioTemplate);
@@ -574,7 +574,7 @@ namespace FSMobileApp.Views.Templates.Cells
             Content = rootGrid;
         }
 
-    private sealed partial class gp {
+    private sealed partial class RadioItemTemplate {
         internal object[] parentValues;
         internal ApprovedItemsCell root;
       /// <summary>

@@ -158,8 +158,8 @@ namespace FSMobileApp.Views.Templates.Cells
             // AssignedUserID below.
             var tech = ViewModelLocator.Resolve<IConfigurationService>()?.UserInfo?.ID;
             string TechId = Convert.ToString(tech);
-            bool cR = false;
-            bool scR = false;
+            bool canEdit = false;
+            bool canPresent = false;
             bool pdf = false;
             bool email = false;
             if (estimate != null && Editable)
@@ -196,13 +196,13 @@ namespace FSMobileApp.Views.Templates.Cells
                             // appointment codes. Expired allows edit but not present.
                             if (actionsToShowSubChangeEstimate.Contains(estimate.StatusCode))
                             {
-                                scR = true;
+                                canPresent = true;
 
                             }
                             if (actionsToShowChangeEstimate.Contains(estimate.StatusCode))
                             {
 
-                                cR = true;
+                                canEdit = true;
                             }
                         }
                     }
@@ -240,12 +240,12 @@ namespace FSMobileApp.Views.Templates.Cells
                     RowActionsRadioList?.Add(new RadioStaticList { Title = AppResources.MBEmail, IsSelected = true, Icon = MaterialIcon.Email, AutomationIndex=1});
                 }
                 RowActionsRadioList?.Add(new RadioStaticList { Title = AppResources.ViewEquipment, IsSelected = true, Icon = MaterialIcon.Visibility, AutomationIndex=2});
-                if (cR)
+                if (canEdit)
                 {
                     RowActionsRadioList?.Add(new RadioStaticList { Title = AppResources.EditOption, IsSelected = true, Icon = MaterialIcon.Edit, AutomationIndex=3 });
                 }
 
-                if (scR)
+                if (canPresent)
                 {
 
                     RowActionsRadioList?.Add(new RadioStaticList { Title = AppResources.MBPresentEstimate, IsSelected = true, Icon = MaterialIcon.Present, AutomationIndex=4 });
@@ -456,7 +456,7 @@ namespace FSMobileApp.Views.Templates.Cells
               }
           });
 
-		private sealed partial class ha
+		private sealed partial class RadioItemTemplate
 		{
 			internal object[] parentValues;
 			internal EstimateCell root;
