@@ -103,44 +103,44 @@ namespace FSMobileApp.Behaviors
         private void OnEntryTextChanged(object sender, TextChangedEventArgs e)
         {
             var entry = sender as Entry;
-            var Tvalue = Convert.ToString(entry?.Text);
-            if (!string.IsNullOrEmpty(Tvalue))
+            var text = Convert.ToString(entry?.Text);
+            if (!string.IsNullOrEmpty(text))
             {
                 // Only digits, dots and minus signs are kept in the checked copy, so "$1,2a.5" is
                 // checked as "12.5".
-                Tvalue = System.Text.RegularExpressions.Regex.Replace(Tvalue, @"[^0-9.-]+", "");
+                text = System.Text.RegularExpressions.Regex.Replace(text, @"[^0-9.-]+", "");
                 double _val;
                 //.
-                if (Tvalue.Contains("."))
+                if (text.Contains("."))
                 {
                     // Only the part after the first dot is counted. With PlaceLength 2, "12.345"
                     // has three places and becomes "12.34".
-                    if (Tvalue.Split('.')[1].Length > PlaceLength)
+                    if (text.Split('.')[1].Length > PlaceLength)
                     {
                         // Only one character goes per event. Setting Text raises TextChanged
                         // again, so a pasted value is trimmed one character per pass until it
                         // fits.
-                        Tvalue = Tvalue.Remove(Tvalue.Length - 1); ;
-                        entry.Text = Tvalue;
+                        text = text.Remove(text.Length - 1); ;
+                        entry.Text = text;
                         return;
                     }
                 }
                 //-
-                else if (Tvalue.Contains("-"))
+                else if (text.Contains("-"))
                 {
                     double _val2;
                     // A failed parse, as for a lone "-", leaves _val2 at 0, which passes.
-                    double.TryParse(Tvalue.Split('-')[1], out _val2);
+                    double.TryParse(text.Split('-')[1], out _val2);
                     if (_val2 > MaxLength)
                     {
-                        Tvalue = Tvalue.Remove(Tvalue.Length - 1);
-                        entry.Text = Tvalue;
+                        text = text.Remove(text.Length - 1);
+                        entry.Text = text;
                         return;
                     }
                 }
                 // MaxLength is used here as a numeric ceiling, not a character count. Cleaned text
                 // that fails to parse leaves _val at 0, which passes.
-                double.TryParse(Tvalue, out _val);
+                double.TryParse(text, out _val);
                 //other
 
                 if (_val > MaxLength)

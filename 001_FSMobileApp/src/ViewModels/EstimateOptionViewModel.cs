@@ -599,7 +599,7 @@ namespace FSMobileApp.ViewModels
         /// </summary>
         void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-                SetdPresentButtonVisibility();
+                SetPresentButtonVisibility();
         }
 
         public override Task PreviousPageViewModel(ViewModelBase previousViewModel)
@@ -626,7 +626,7 @@ namespace FSMobileApp.ViewModels
                 Estimate.PropertyChanged += (object sender, System.ComponentModel.PropertyChangedEventArgs e) =>
                 {
                     IsEstimateDetailsTabDirty();
-                    SetdPresentButtonVisibility();
+                    SetPresentButtonVisibility();
                 };
         }
 
@@ -747,7 +747,7 @@ namespace FSMobileApp.ViewModels
                     IsEditChangedDirty = dirty;
                 GetCalculationsInTotalTab();
                 CalculateTotalSavings();
-                SetdPresentButtonVisibility();
+                SetPresentButtonVisibility();
             }
             SelectedTab(activeTab);
         }
@@ -797,7 +797,7 @@ namespace FSMobileApp.ViewModels
         /// previous value. Callers do not await this, so the flag can change after the caller
         /// returns.
         /// </summary>
-        async Task SetdPresentButtonVisibility()
+        async Task SetPresentButtonVisibility()
         {
             if (IsEditable)
             {
@@ -2899,10 +2899,10 @@ namespace FSMobileApp.ViewModels
                 CommonAttachments = attachments != null ? attachments.ToAutoMap<ObservableCollection<EstimateAttachmentModel>>() : null;
             }
 
-            List<Attachment> djangoAttachments = await Utility.GetAttachments(item.ItemID);
-            if (djangoAttachments?.Count > 0)
+            List<Attachment> itemAttachments = await Utility.GetAttachments(item.ItemID);
+            if (itemAttachments?.Count > 0)
             {
-                ObservableCollection<Attachment> attachmentsFiles = Utility.ReOrderAttachment(djangoAttachments, Convert.ToString(item?.OriginalImageFilePath));
+                ObservableCollection<Attachment> attachmentsFiles = Utility.ReOrderAttachment(itemAttachments, Convert.ToString(item?.OriginalImageFilePath));
 
                 if (attachmentsFiles?.Count > 0)
                 {

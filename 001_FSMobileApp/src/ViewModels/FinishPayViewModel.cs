@@ -1201,9 +1201,9 @@ namespace FSMobileApp.ViewModels
 
                 //Warning
                 {
-                    List<string> itemNoos = materialsRequireds?.Where(x => x.Returnable == false && x.Issue < 0)?.Select(x => x.ItemNo)?.ToList();
+                    List<string> itemNumbers = materialsRequireds?.Where(x => x.Returnable == false && x.Issue < 0)?.Select(x => x.ItemNo)?.ToList();
 
-                    await DialogService?.ShowAlertAsync(string.Join(", ", itemNoos), "", AppResources.OkButtonTitle);
+                    await DialogService?.ShowAlertAsync(string.Join(", ", itemNumbers), "", AppResources.OkButtonTitle);
                 }
 
 

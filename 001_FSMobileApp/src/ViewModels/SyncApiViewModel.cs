@@ -975,8 +975,8 @@ namespace FSMobileApp.ViewModels
             }
             else
             {
-                var list1 = SyncTemplateSource.Any(x => x.IsFailed == true);
-                if (list1 && screen == "Settings")
+                var anyFailed = SyncTemplateSource.Any(x => x.IsFailed == true);
+                if (anyFailed && screen == "Settings")
                 {
                     syncAllFlag = 0;
                     ShowBackButton = true;

@@ -67,8 +67,7 @@ namespace FSMobileApp.Models.Ticket
             {
                 // This formats CreatedDate. The CompletedDate string is not used here. An unset
                 // CreatedDate shows as the year-one minimum date, using the fixed dash pattern.
-                var completedDate = CreatedDate;
-                return completedDate.Date.ToString("MM-dd-yyyy");
+                return CreatedDate.Date.ToString("MM-dd-yyyy");
             }
         }
         /// <summary>

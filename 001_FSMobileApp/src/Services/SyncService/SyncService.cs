@@ -2826,21 +2826,21 @@ namespace FSMobileApp.Services.SyncService
         private async Task UpdateEstimateAttachments(Guid estimateOptionID, OfflineTransaction transaction, Guid? entityID)
         {
             // Getting data record from attachment lite
-            EstimateAttachment eA = await DataManager.Instance.EstimateAttachmentService.Get(x => x.ID == entityID);
+            EstimateAttachment estimateAttachment = await DataManager.Instance.EstimateAttachmentService.Get(x => x.ID == entityID);
 
             // This generic method is called for updating attachment description and deletion
             if (transaction.TransactionType == "DeleteEstimateAttachment")
             {
                 // A deletion is sent as an update with IsDeleted set. It is set before mapping so
                 // the flag carries into the FileData.
-                eA.IsDeleted = true;
+                estimateAttachment.IsDeleted = true;
             }
 
             // Mapping to FileData class
-            FileData eAModel = eA != null ? eA.ToAutoMap<FileData>() : null;
+            FileData attachmentData = estimateAttachment != null ? estimateAttachment.ToAutoMap<FileData>() : null;
 
             // Making api call to update record in remote database
-            if (await ViewModelLocator.Resolve<IEstimateService>().UpdateEstimateAttachmentsAsync(eAModel) == null)
+            if (await ViewModelLocator.Resolve<IEstimateService>().UpdateEstimateAttachmentsAsync(attachmentData) == null)
             {
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
@@ -3252,7 +3252,7 @@ namespace FSMobileApp.Services.SyncService
 					await DataManager.Instance.FailedTransactionService.Delete(ticketOfTransactionsToDelete, Utils.Connection.DBType.Default);
 				}
 				var currentEstimate = await DataManager.Instance.EstimateService.GetWithChildren(entityID, Utils.Connection.DBType.Default);
-				var estimateLit = await DataManager.Instance.EstimateLiteService.Get(entityID, Utils.Connection.DBType.Default);
+				var estimateLite = await DataManager.Instance.EstimateLiteService.Get(entityID, Utils.Connection.DBType.Default);
 				try
 				{
 					if (currentEstimate != null)

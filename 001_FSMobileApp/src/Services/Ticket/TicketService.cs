@@ -34,9 +34,9 @@ namespace FSMobileApp.Services.Ticket
         public async Task<WarrantyTerms> GetWarrantyTerms(Guid? companyId,Guid? workTicketID)
         {
             var uri = UriHelper.CombineUri(GlobalSetting.Instance.BaseEndpoint, $"/companies/{companyId}", $"WarrantyTems/{workTicketID}");
-            var wartTerms = await _requestProvider.GetAsync<WarrantyTerms>(uri, configurationService?.UserInfo?.Token);
+            var warrantyTerms = await _requestProvider.GetAsync<WarrantyTerms>(uri, configurationService?.UserInfo?.Token);
             // Null when there is no response, or the body is not a WarrantyTerms.
-            return wartTerms?.Body as WarrantyTerms;
+            return warrantyTerms?.Body as WarrantyTerms;
         }
 
         public async Task<PaidDetail> PayByCreditCard(Guid? companyId, PaidDetail paidDetail)
@@ -69,11 +69,11 @@ namespace FSMobileApp.Services.Ticket
             }
             if (Discount != null)
             {
-                var codyTypeSysm = await DataManager.Instance.CodeTypeSystemService.Get(x => x.ID == Discount.TypeID);
-                if (codyTypeSysm != null)
+                var codeTypeSystem = await DataManager.Instance.CodeTypeSystemService.Get(x => x.ID == Discount.TypeID);
+                if (codeTypeSystem != null)
                 {
                     // The calculations pick dollar or percent handling from Discount.Type.Code.
-                    Discount.Type = new CodeTypeSystem { ID = codyTypeSysm.ID, Name = codyTypeSysm.Name, Code = codyTypeSysm.Code, Description = codyTypeSysm.Description, CodeTypeID = codyTypeSysm.CodeTypeID };
+                    Discount.Type = new CodeTypeSystem { ID = codeTypeSystem.ID, Name = codeTypeSystem.Name, Code = codeTypeSystem.Code, Description = codeTypeSystem.Description, CodeTypeID = codeTypeSystem.CodeTypeID };
                 }
             }
             else

@@ -42,8 +42,7 @@ namespace FSMobileApp.Services.WorkTicket
             // The trailing "&" lets the query string from GetQueryString follow directly.
             uri += "?CompanyId=" + settingsService.CompanyID + "&Version=v2" + "&";
 
-            var urigQueryString = UriHelper.GetQueryString(appInfo);
-            uri += urigQueryString;
+            uri += UriHelper.GetQueryString(appInfo);
 
             var respone = await requestProvider.GetAsync<GetWork>(uri, settingsService.Token);
             // A failed request or a body that is not a GetWork both give null.
@@ -91,8 +90,7 @@ namespace FSMobileApp.Services.WorkTicket
             string uri = UriHelper.CombineUri(GlobalSetting.Instance.BaseEndpoint, "/workorder");
             uri += "?CompanyId=" + settingsService.CompanyID + "&";
 
-            var urigQueryString = UriHelper.GetQueryString(appInfo);
-            uri += urigQueryString;
+            uri += UriHelper.GetQueryString(appInfo);
 
             var response = await requestProvider.PutAsync<WorkTicket>(uri, ticket, settingsService.Token, "", displayError);
             // Item2 is passed through from the provider. A null response gives (null, false).
@@ -115,8 +113,7 @@ namespace FSMobileApp.Services.WorkTicket
             string uri = UriHelper.CombineUri(GlobalSetting.Instance.BaseEndpoint, "/workorder");
             uri += "?CompanyId=" + settingsService.CompanyID + "&";
 
-            var urigQueryString = UriHelper.GetQueryString(appInfo);
-            uri += urigQueryString;
+            uri += UriHelper.GetQueryString(appInfo);
 
             var response = await requestProvider.PutAsync<WorkTicket>(uri, ticket, settingsService.Token, "", displayError);
             if (response != null)

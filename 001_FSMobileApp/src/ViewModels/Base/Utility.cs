@@ -52,7 +52,7 @@ namespace FSMobileApp.ViewModels.Base
         /// </summary>
         public static MaterialsRequired GetMaterialRequiredItem(MaterialItem materialItemObj, int lineCounter = 0, WorkTicketItem ParentItemLink = null)
         {
-            int _nbt = 9999;
+            int maxRequiredQty = 9999;
             var otherStockingLocations = new List<StockingLocation>();
             // When the top page is one of the sub-category selectors, the selected location gets
             // no "(Default)" marker.
@@ -87,10 +87,10 @@ namespace FSMobileApp.ViewModels.Base
             // The quantities depend on the parent. With no parent, InitialRequired and Required
             // both come from Quantity. When the parent is a price-book item, both come from the
             // parent's Quantity. For any other parent, InitialRequired is ReqQty and Required is
-            // parent Quantity times ReqQty, capped at _nbt. For example, a parent quantity of 3
-            // and ReqQty of 4 gives 4 and 12, and 5000 times 2 gives 9999. Convert.ToInt32 rounds
-            // halves to even, so 2.5 becomes 2. ParentLineCounter is zero-padded, so 7 becomes
-            // "07".
+            // parent Quantity times ReqQty, capped at maxRequiredQty. For example, a parent
+            // quantity of 3 and ReqQty of 4 gives 4 and 12, and 5000 times 2 gives 9999.
+            // Convert.ToInt32 rounds halves to even, so 2.5 becomes 2. ParentLineCounter is
+            // zero-padded, so 7 becomes "07".
             materialsRequired = new MaterialsRequired
             {
                 ID = Guid.NewGuid(),
@@ -101,7 +101,7 @@ namespace FSMobileApp.ViewModels.Base
                 Location = stockingLocationObj?.Name,
                 LocationID = materialItemObj?.LocationID,
                 InitialRequired = Convert.ToInt32(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem ? ParentItemLink?.Quantity : materialItemObj?.ReqQty : materialItemObj?.Quantity),
-                Required = Convert.ToDecimal(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem ? ParentItemLink?.Quantity : (ParentItemLink?.Quantity * materialItemObj?.ReqQty) > _nbt ? _nbt : ParentItemLink?.Quantity * materialItemObj?.ReqQty : materialItemObj?.Quantity),
+                Required = Convert.ToDecimal(ParentItemLink != null ? ParentItemLink?.ItemType == (int)ConstantVariables.PriceBookItemType.MaterialItem ? ParentItemLink?.Quantity : (ParentItemLink?.Quantity * materialItemObj?.ReqQty) > maxRequiredQty ? maxRequiredQty : ParentItemLink?.Quantity * materialItemObj?.ReqQty : materialItemObj?.Quantity),
                 ParentPriceBookItemID = ParentItemLink?.ID,
                 ParentItemNo = ParentItemLink?.ItemNumber,
                 ParentDescription = ParentItemLink?.Description,

@@ -486,7 +486,7 @@ namespace FSMobileApp.Views.Templates
                         UserTextEditorAndroid.Text = string.Empty;
                     }
                 }
-                else if (BindingContext is EstimateOptionViewModel estimase)
+                else if (BindingContext is EstimateOptionViewModel estimateOptionViewModel)
                 {
                     // A title that matches none of the three estimate labels writes nothing and
                     // leaves the editor text as it is.
@@ -494,28 +494,28 @@ namespace FSMobileApp.Views.Templates
                     {
                         // The attachment-description path hands the text to DescriptionEdited and
                         // does not set IsEditChangedDirty here.
-                        if (!estimase.IsAttachmentDescriptionEdit)
+                        if (!estimateOptionViewModel.IsAttachmentDescriptionEdit)
                         {
-                            estimase.Estimate.Description = EditorText();
-                            estimase.IsEditChangedDirty = true;
+                            estimateOptionViewModel.Estimate.Description = EditorText();
+                            estimateOptionViewModel.IsEditChangedDirty = true;
                             UserTextEditorAndroid.Text = string.Empty;
                         }
                         else
                         {
-                            estimase.DescriptionEdited(EditorText());
+                            estimateOptionViewModel.DescriptionEdited(EditorText());
                             UserTextEditorAndroid.Text = string.Empty;
                         }
                     }
                     else if (title.Text == AppResources.MBEstimateExternalNote)
                     {
-                        estimase.Estimate.ExternalNote = EditorText();
-                        estimase.IsEditChangedDirty = true;
+                        estimateOptionViewModel.Estimate.ExternalNote = EditorText();
+                        estimateOptionViewModel.IsEditChangedDirty = true;
                         UserTextEditorAndroid.Text = string.Empty;
                     }
                     else if (title.Text == AppResources.MBEstimateInternalNote)
                     {
-                        estimase.Estimate.InternalNote = EditorText();
-                        estimase.IsEditChangedDirty = true;
+                        estimateOptionViewModel.Estimate.InternalNote = EditorText();
+                        estimateOptionViewModel.IsEditChangedDirty = true;
                         UserTextEditorAndroid.Text = string.Empty;
                     }
                 }
