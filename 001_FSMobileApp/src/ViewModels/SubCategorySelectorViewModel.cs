@@ -700,7 +700,7 @@ namespace FSMobileApp.ViewModels
         {
             talrerio.im.Helpers.AudioManager.Instance.NotifyWhenScan();
 
-            MaterialItemModel materialItemModel = await DataManager.Instance.MaterialItemService.GeMaterialItemsByItemNumber(SelectedLocationId, itemNo);
+            MaterialItemModel materialItemModel = await DataManager.Instance.MaterialItemService.GetMaterialItemsByItemNumber(SelectedLocationId, itemNo);
 
             if (materialItemModel != null)
             {

@@ -332,7 +332,7 @@ namespace EvleLio.DatabaseService.FS
         /// <summary>
         /// Scan lookup by item number; returns null when nothing matches.
         /// </summary>
-        public async Task<MaterialItemModel> GeMaterialItemsByItemNumber(Guid? locationID, string itemNo)
+        public async Task<MaterialItemModel> GetMaterialItemsByItemNumber(Guid? locationID, string itemNo)
         {
             itemNo = FormatSearchTextForQuery(itemNo);
             var query = Queries.GetMaterialItemsBaseQuery + Queries.MaterialScanSearchQuery;
