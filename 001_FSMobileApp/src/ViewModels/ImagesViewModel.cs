@@ -247,7 +247,7 @@ namespace FSMobileApp.ViewModels
                     dbAttachments.AddRange(offlineAttachments);
                 }
             }
-            var extensionList = new List<string> { ".jpeg", ".jpg", ".png", ".gif", ".tiff", ".mbp" };
+            var extensionList = new List<string> { ".jpeg", ".jpg", ".png", ".gif", ".tiff", ".bmp" };
             //Making only images to display
             List<WorkOrderAttachmentLite> downloadedImages = new List<WorkOrderAttachmentLite>();
             if (dbAttachments?.Count > 0)
