@@ -268,7 +268,7 @@ namespace FSMobileApp
             var noInternetLabel = new Label
             {
                 BackgroundColor = (Color)Resources["YellowColor"],
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = "NoInternetConnection" }).ProvideValue(null),
+                Text = (string)new TranslateExtension { Text = "NoInternetConnection" }.ProvideValue(null),
                 FontSize = (double)Resources["BigSize"],
                 TextColor = Color.Black,
                 VerticalTextAlignment = TextAlignment.Center,

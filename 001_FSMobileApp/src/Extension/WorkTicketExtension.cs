@@ -59,7 +59,7 @@ namespace FSMobileApp.Extension
             // Service agreements are fetched only when the ticket has a job site.
             if (WorkOrderData.JobSite != null)
             {
-                var serviceAgreementlList = (List<ServiceAgreement>)await DataManager.Instance.ServiceAgreementService.Get(1);
+                var serviceAgreementlList = await DataManager.Instance.ServiceAgreementService.Get(1);
                 // Only agreements for this job site are kept. If the service returns null,
                 // ServiceAgreements stays null rather than becoming an empty list.
                 serviceAgreementlList = serviceAgreementlList != null ? serviceAgreementlList.Where(x => x.JobSiteId == WorkOrderData.JobSite.ID).ToList() : null;
@@ -202,9 +202,9 @@ namespace FSMobileApp.Extension
                     if (MockTicketItems[i]?.EquipmentPriceBookItemLites?.Count <= 0)
                     {
                         // The full company-wide equipment list is fetched again for every item
-                        // that passes the check above. A null result casts to null and is caught
-                        // by the count check.
-                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
+                        // that passes the check above. A null result is caught by the count
+                        // check.
+                        var equipmentList = await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
 
                         if (equipmentList?.Count > 0)
                         {
@@ -479,7 +479,7 @@ namespace FSMobileApp.Extension
                     // triggers the lookup, and the result is written back onto the caller's item.
                     if (MockTicketItems[i]?.EquipmentPriceBookItemLites?.Count <= 0)
                     {
-                        var equipmentList = (List<EvleLio.Entity.FS.ItemLinkedEquipment>)await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
+                        var equipmentList = await DataManager.Instance.ItemLinkedEquipmentService.Get(1);
 
                         if (equipmentList?.Count > 0)
                         {

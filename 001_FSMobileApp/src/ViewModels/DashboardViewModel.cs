@@ -576,10 +576,8 @@ namespace FSMobileApp.ViewModels
                         {
                             var ticket = MockTickets[Index];
 
-                            // An estimate release sends only the appointment id. UserAppointmentId
-                            // is cast, so a null value throws InvalidOperationException, which the
-                            // catch below does not handle.
-                            var result = await workTicketService.PutReleaseBackEstimateAsync((Guid)ticket.UserAppointmentId, "");
+                            // An estimate release sends only the appointment id.
+                            var result = await workTicketService.PutReleaseBackEstimateAsync(ticket.UserAppointmentId, "");
                             if (result == true)
                             {
                                 await DeleteEstimateTicket(ticket.ID);

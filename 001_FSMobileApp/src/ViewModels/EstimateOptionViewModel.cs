@@ -1512,7 +1512,7 @@ namespace FSMobileApp.ViewModels
             var maxDynamicSizeValue = 9999;
 
             // Service items and a null argument never change material quantities.
-            if (arg != null && arg.ItemType != (int)WorkTicketItemType.WorkTicketServiceItem)
+            if (arg != null && arg.ItemType != WorkTicketItemType.WorkTicketServiceItem)
             {
                 if (MaterialRequiredList?.Count > 0)
                 {
@@ -1524,7 +1524,7 @@ namespace FSMobileApp.ViewModels
 
                     for (int j = 0; j < requiredParts?.Count; j++)
                     {
-                        if (arg.ItemType == (int)WorkTicketItemType.WorkTicketMaterialItem)
+                        if (arg.ItemType == WorkTicketItemType.WorkTicketMaterialItem)
                         { 
                             // A zero InitialRequired leaves Required as it was rather than forcing
                             // it to 0.
@@ -1537,7 +1537,7 @@ namespace FSMobileApp.ViewModels
                                 requiredParts[j].Required = Convert.ToDecimal((requiredParts[j]?.InitialRequired * arg.Quantity) > maxDynamicSizeValue ? maxDynamicSizeValue : requiredParts[j]?.InitialRequired * arg.Quantity);
                             }
                         }
-                        else if (arg.ItemType == (int)WorkTicketItemType.WorkTicketLabourItem)
+                        else if (arg.ItemType == WorkTicketItemType.WorkTicketLabourItem)
                         {
                             // Labour items copy their quantity straight into Required, with no
                             // per-unit scaling and no cap.
@@ -1621,7 +1621,7 @@ namespace FSMobileApp.ViewModels
                     item.WorkStatusID = await DataManager.Instance.TicketItemService.GetWorkStatusId(item.WorkStatusCode);
                 }
 
-                if (arg.ItemType == (int)WorkTicketItemType.PriceOverride)
+                if (arg.ItemType == WorkTicketItemType.PriceOverride)
                 {
                     SetPriceOverrideID(arg.ID);
                 }
@@ -1653,7 +1653,7 @@ namespace FSMobileApp.ViewModels
             // Deleting the price-override item that is in use goes through a separate
             // confirmation, which removes the override first. Everything else uses the standard
             // delete popup.
-            if (IsPriceOverride && item.ItemType == (int)WorkTicketItemType.PriceOverride && item.IsUsedToOverridePrice)
+            if (IsPriceOverride && item.ItemType == WorkTicketItemType.PriceOverride && item.IsUsedToOverridePrice)
             {
                 await DeleteItemWhenApplyPriceOverride(item);
                 return;
@@ -1835,7 +1835,7 @@ namespace FSMobileApp.ViewModels
         {
             // This is true only when the given ID is a price-override item that is currently
             // flagged. Passing any other ID clears IsPriceOverride.
-            IsPriceOverride = WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == (int)WorkTicketItemType.PriceOverride)
+            IsPriceOverride = WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == WorkTicketItemType.PriceOverride)
                 .Any(x => x.IsUsedToOverridePrice) ?? false;
 
             SetPriceOverrideTextVisiblity();
@@ -1926,7 +1926,7 @@ namespace FSMobileApp.ViewModels
                                                                                               workTicketItem,
                                                                                               WorkTicketItems,
                                                                                               WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
-                                                                                              WorkOrderData.WorkOrderType) as object, false);
+                                                                                              WorkOrderData.WorkOrderType), false);
                     break;
                 case 3:
                     // This static flag must be set before navigating so the service screen sees it
@@ -1939,7 +1939,7 @@ namespace FSMobileApp.ViewModels
                                                                                         MaterialRequiredList,
                                                                                         WorkTicketItems,
                                                                                         WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
-                                                                                        WorkOrderData.WorkOrderType) as object, false);
+                                                                                        WorkOrderData.WorkOrderType), false);
                     break;
                 case 1:
                     await NavigationService.NavigateToAsync<MaterialItemViewModel>(Tuple.Create(false,
@@ -1948,7 +1948,7 @@ namespace FSMobileApp.ViewModels
                                                                                         MaterialRequiredList,
                                                                                         WorkTicketItems,
                                                                                         WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
-                                                                                        WorkOrderData.WorkOrderType) as object, false);
+                                                                                        WorkOrderData.WorkOrderType), false);
                     break;
                 case 4:
                     await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.EstimateServiceAgreementItemDetail,
@@ -2292,7 +2292,7 @@ namespace FSMobileApp.ViewModels
             if (materialItem != null)
             {
                 // The tuple order must match what MaterialRequiredItemViewModel unpacks.
-                await NavigationService.NavigateToAsync<MaterialRequiredItemViewModel>(Tuple.Create(materialItem, item, WorkTicketItems, Mode, false, false) as object, false);
+                await NavigationService.NavigateToAsync<MaterialRequiredItemViewModel>(Tuple.Create(materialItem, item, WorkTicketItems, Mode, false, false), false);
             }
             navigateDetailTaps = 0;
             IsBusy = false;

@@ -843,7 +843,7 @@ namespace FSMobileApp.ViewModels
             {
                 // Busy is shown only while the navigation to the email screen is awaited.
                 IsBusy = true;
-                var navigationData = Tuple.Create((Guid)estimate.ID, true);
+                var navigationData = Tuple.Create(estimate.ID, true);
                 await NavigationService.NavigateToAsync<EmailViewModel>(navigationData, false);
                 IsBusy = false;
             }
@@ -1180,7 +1180,7 @@ namespace FSMobileApp.ViewModels
 			HideConvertPopUpForMerge();
 			IsBusy = true;
 			await GetCalculationsInTotalTab();
-			var currentWorkOrderData = (await ((Repository<EvleLio.Entity.FS.WorkTicket>)DataManager.Instance.WorkTicketService).GetWithChildren(TicketId, 1)).ToAutoMap<Ticket>();
+			var currentWorkOrderData = (await DataManager.Instance.WorkTicketService.GetWithChildren(TicketId, 1)).ToAutoMap<Ticket>();
 			// The payment and its paid details are made non-null because the total calculations
 			// below read them.
 			currentWorkOrderData.Payment = currentWorkOrderData.Payment ?? new Payment();
@@ -1313,7 +1313,7 @@ namespace FSMobileApp.ViewModels
 			foreach (var item in workOrderItems)
 			{
 				// Misc items are always marked Completed before merging.
-				if (item.ItemType == (int)WorkItemType.MiscItem)
+				if (item.ItemType == WorkItemType.MiscItem)
 				{
 					item.WorkStatusName = "Completed";
 					item.WorkStatusCode = GetStatus(item.WorkStatusName);
@@ -1683,7 +1683,7 @@ namespace FSMobileApp.ViewModels
 		{
 			int maxValue = 9999;
 			// Material lines are skipped, because only parent items drive required quantities.
-			if (arg != null && arg?.ItemType != (int)TicketItemTypes.Material && this.MaterialRequiredList?.Count > 0)
+			if (arg != null && arg?.ItemType != TicketItemTypes.Material && this.MaterialRequiredList?.Count > 0)
 			{
 				// A material belongs to an item only when both the parent ID and the parent line
 				// counter match. The same item on two lines therefore scales its own materials
@@ -1691,7 +1691,7 @@ namespace FSMobileApp.ViewModels
 				var materialItemAssociates = this.MaterialRequiredList?.Where(x => x?.ParentPriceBookItemID == arg?.ID && arg?.LineCounter == Convert.ToInt32(x?.ParentLineCounter))?.ToList();
 				for (int i = 0; i < materialItemAssociates?.Count; i++)
 				{
-					if (arg?.ItemType == (int)TicketItemTypes.Service)
+					if (arg?.ItemType == TicketItemTypes.Service)
 					{
 						if (materialItemAssociates[i]?.InitialRequired != 0)
 						{
@@ -1708,7 +1708,7 @@ namespace FSMobileApp.ViewModels
 							}
 						}
 					}
-					else if (arg?.ItemType == (int)TicketItemTypes.Kit)
+					else if (arg?.ItemType == TicketItemTypes.Kit)
 					{
 						// Kit items set Required to the kit quantity itself, with no multiplier
 						// and no cap.
@@ -1773,7 +1773,7 @@ namespace FSMobileApp.ViewModels
 		{
 			// IsPriceOverride becomes true only if this item is a ServiceAgreement-type item that
 			// is still flagged. Setting it true also adds the agreement to the active list.
-			IsPriceOverride = this.WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == (int)TicketItemTypes.ServiceAgreement)?.Any(x => x.IsUsedToOverridePrice == true) == true;
+			IsPriceOverride = this.WorkTicketItems?.Where(x => x.ID == workTicketID && x.ItemType == TicketItemTypes.ServiceAgreement)?.Any(x => x.IsUsedToOverridePrice == true) == true;
 			SetPriceOverrideTextVisiblity();
 		}
 		private void SetPriceOverrideTextVisiblity()

@@ -409,7 +409,7 @@ namespace FSMobileApp.ViewModels
 
         public async Task BackToHomePressed()
         {
-            (DependencyService.Get<IKeyboardHelper>() as IKeyboardHelper).HideKeyboard();
+            DependencyService.Get<IKeyboardHelper>().HideKeyboard();
             if (backTaps == 0)
             {
                 backTaps++;
@@ -518,7 +518,7 @@ namespace FSMobileApp.ViewModels
 
         private async Task SubmitPayment()
         {
-            (DependencyService.Get<IKeyboardHelper>() as IKeyboardHelper).HideKeyboard();
+            DependencyService.Get<IKeyboardHelper>().HideKeyboard();
             if (saveTaps == 0)
             {
                 saveTaps++;

@@ -1145,7 +1145,7 @@ namespace FSMobileApp.ViewModels
 
             await ScanClicked();
 
-            var priceBook = (ObservablePricebookItems as ListViewLoadOnDemandCollection)?
+            var priceBook = ObservablePricebookItems?
                 .Where(x => (x as SelectorTemplateClass).Item != null)
                 .Select(x => (x as SelectorTemplateClass).Item as PriceBookLineItem)?
                 .Where(x => x.ID == scannedItem.ID).FirstOrDefault();
@@ -1193,7 +1193,7 @@ namespace FSMobileApp.ViewModels
 
                 IsBusy = true;
 
-                var serviceAgreementItemIds = ActiveServiceAgreements?.Select(x => x.ServiceAgreementItemID).ToList() as List<Guid?>;
+                var serviceAgreementItemIds = ActiveServiceAgreements?.Select(x => x.ServiceAgreementItemID).ToList();
 
                 Selectedcategories = await DataManager.Instance.ServiceAgreementItemService.GetSelectedCategoriesForAllServiceAgreements();
 
@@ -1234,7 +1234,7 @@ namespace FSMobileApp.ViewModels
 
                 IsBusy = true;
 
-                var serviceAgreementItemIds = ActiveServiceAgreements?.Select(x => x.ServiceAgreementItemID).ToList() as List<Guid?>;
+                var serviceAgreementItemIds = ActiveServiceAgreements?.Select(x => x.ServiceAgreementItemID).ToList();
 
                 Selectedcategories = await DataManager.Instance.ServiceAgreementItemService.GetSelectedCategoriesForAllServiceAgreements();
 

@@ -625,7 +625,7 @@ namespace FSMobileApp.Views
             var textLabel = new Label
             {
                 AutomationId = "BaseView_" + automationName,
-                Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null)
+                Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null)
             };
             Grid.SetColumn(textLabel, 1);
             // The colour, style and command paths resolve against the page's BindingContext.

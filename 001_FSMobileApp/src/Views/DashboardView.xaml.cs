@@ -290,7 +290,7 @@ namespace FSMobileApp.Views
             BackgroundLayer.IsVisible = false;
 
             _isAnimationRun = true;
-            GetCollapseAnimation().Commit(this, CollapseAnimationName, 16, (uint)150, Easing.Linear);
+            GetCollapseAnimation().Commit(this, CollapseAnimationName, 16, 150, Easing.Linear);
 
             _isAnimationRun = false;
             IsOpen = false;

@@ -314,7 +314,7 @@ namespace FSMobileApp.Views
         {
             // ProvideValue is called with a null service provider, so the extension must not
             // depend on one.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

@@ -182,7 +182,7 @@ namespace FSMobileApp.Views
 
             string Translate(string text)
             {
-                return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+                return (string)new TranslateExtension { Text = text }.ProvideValue(null);
             }
 
             JobSiteImageView = this;

@@ -124,7 +124,7 @@ namespace FSMobileApp.Views
 			{
 				var heading = new Label
 				{
-					Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null),
+					Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null),
 					HorizontalTextAlignment = alignment,
 					Style = (Style)root.FindResource("HeadingLabelStyle")
 				};

@@ -212,7 +212,7 @@ namespace FSMobileApp.Views
 			homeStack.Children.Add(new Label
 			{
 				AutomationId = "MaterialsRequiredView_HomeTitle",
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Home" }).ProvideValue(null),
+				Text = (string)new TranslateExtension { Text = "Home" }.ProvideValue(null),
 				Style = (Style)FindResource("HomeTextStyle"),
 			});
 			navBar.Children.Add(homeStack);
@@ -263,7 +263,7 @@ namespace FSMobileApp.Views
 			var navTitle = new Label
 			{
 				AutomationId = "MaterialsRequiredView_MaterialsRequiredNavTitle",
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MaterialsRequired" }).ProvideValue(null),
+				Text = (string)new TranslateExtension { Text = "MaterialsRequired" }.ProvideValue(null),
 				Style = (Style)FindResource("NavTitleLabelStyle"),
 				TextColor = (Color)FindResource("BlueColor"),
 				Margin = new Thickness(20),
@@ -309,7 +309,7 @@ namespace FSMobileApp.Views
 			headerStack.Children.Add(new Label
 			{
 				AutomationId = "MaterialsRequiredView_MaterialsRequiredTitle",
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MaterialsRequired" }).ProvideValue(null),
+				Text = (string)new TranslateExtension { Text = "MaterialsRequired" }.ProvideValue(null),
 				Style = (Style)FindResource("HeaderTitleLabelStyle"),
 			});
 			var itemsCount = new Label
@@ -411,7 +411,7 @@ namespace FSMobileApp.Views
 			addStack.Children.Add(new Label
 			{
 				AutomationId = "MaterialsRequiredView_AddNewTitle",
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "AddNewTitle" }).ProvideValue(null),
+				Text = (string)new TranslateExtension { Text = "AddNewTitle" }.ProvideValue(null),
 				Style = (Style)FindResource("ActionTextStyle"),
 				FontSize = (double)FindResource("SmallSize"),
 			});

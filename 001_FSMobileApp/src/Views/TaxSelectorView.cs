@@ -298,7 +298,7 @@ namespace FSMobileApp.Views {
 		{
 			// Text is resolved once when the layout is built, so a later language change does not
 			// update these labels.
-			return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue (null);
+			return (string)new TranslateExtension { Text = key }.ProvideValue (null);
 		}
 	}
 }

@@ -104,9 +104,9 @@ namespace FSMobileApp.Models.Ticket
                 {
                     switch (ItemType)
                     {
-                        case (int)TicketItemTypes.Material: return "DefaultMaterial.png";
-                        case (int)TicketItemTypes.Labor: return "DefaultLabor.png";
-                        case (int)TicketItemTypes.ServiceAgreement: return "DefaultServiceAgreementItem.png";
+                        case TicketItemTypes.Material: return "DefaultMaterial.png";
+                        case TicketItemTypes.Labor: return "DefaultLabor.png";
+                        case TicketItemTypes.ServiceAgreement: return "DefaultServiceAgreementItem.png";
                         default: return "DefaultService.png";
                     }
                 }
@@ -271,7 +271,7 @@ namespace FSMobileApp.Models.Ticket
             get
             {
                 // Quantity on hand is shown only for material items.
-                return ItemType == (int)TicketItemTypes.Material;
+                return ItemType == TicketItemTypes.Material;
             }
         }
 

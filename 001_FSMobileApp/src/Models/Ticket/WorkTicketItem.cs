@@ -87,7 +87,7 @@ namespace FSMobileApp.Models.Ticket
         public decimal CalculateSellingPrice()
         {
             decimal actualSellingPrice = 0;
-            if (ItemType == (int)WorkTicketItemType.ServiceAgreement)
+            if (ItemType == WorkTicketItemType.ServiceAgreement)
             {
                 actualSellingPrice = StandardPrice;
             }
@@ -275,13 +275,13 @@ namespace FSMobileApp.Models.Ticket
                 // the service image.
                 switch (ItemType)
                 {
-                    case (int)WorkTicketItemType.Material:
+                    case WorkTicketItemType.Material:
                         return "DefaultMaterial.png";
-                    case (int)WorkTicketItemType.Labor:
+                    case WorkTicketItemType.Labor:
                         return "DefaultLabor.png";
-                    case (int)WorkTicketItemType.Service:
+                    case WorkTicketItemType.Service:
                         return "DefaultService.png";
-                    case (int)WorkTicketItemType.ServiceAgreement:
+                    case WorkTicketItemType.ServiceAgreement:
                         return "DefaultServiceAgreementItem.png";
                     default:
                         return "DefaultService.png";
@@ -304,13 +304,13 @@ namespace FSMobileApp.Models.Ticket
 
                 switch (ItemType)
                 {
-                    case (int)WorkTicketItemType.Material:
+                    case WorkTicketItemType.Material:
                         return "DefaultMaterial.png";
-                    case (int)WorkTicketItemType.Labor:
+                    case WorkTicketItemType.Labor:
                         return "DefaultLabor.png";
-                    case (int)WorkTicketItemType.Service:
+                    case WorkTicketItemType.Service:
                         return "DefaultService.png";
-                    case (int)WorkTicketItemType.ServiceAgreement:
+                    case WorkTicketItemType.ServiceAgreement:
                         return "DefaultServiceAgreementItem.png";
                     default:
                         return "DefaultService.png";

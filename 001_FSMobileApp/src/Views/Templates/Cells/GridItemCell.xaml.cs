@@ -672,7 +672,7 @@ namespace FSMobileApp.Views.Templates.Cells
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private object LookupResource(string key)
