@@ -313,8 +313,7 @@ namespace FSMobileApp.ViewModels
                 {
                     if (arg != null)
                     {
-                        var updatedEstimateNote = arg;
-                        UpdatedEstimateInternalNote(updatedEstimateNote);
+                        UpdatedEstimateInternalNote(arg);
                     }
                 });
 

@@ -402,8 +402,7 @@ namespace FSMobileApp.ViewModels
             {
                 if (arg != null)
                 {
-                    var estimate = arg;
-                    this.UpdatedEstimateInternalNote(estimate);
+                    this.UpdatedEstimateInternalNote(arg);
                 }
 
             });
@@ -744,8 +743,7 @@ namespace FSMobileApp.ViewModels
                     {
                         try
                         {
-                            var estimateRes = await DataManager.Instance.EstimateService.GetEstimateWithOptions(transaction.WorkTicketID);
-                            var estimate = estimateRes;
+                            var estimate = await DataManager.Instance.EstimateService.GetEstimateWithOptions(transaction.WorkTicketID);
 
                             if (estimate != null)
                             {

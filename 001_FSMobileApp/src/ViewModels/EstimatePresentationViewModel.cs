@@ -4025,8 +4025,7 @@ namespace FSMobileApp.ViewModels
                                                     DispatchComment,
                                                     CommonAttachments?.ToList(),
                                                     this.IsCopyAllChecked);
-                var newWorkTicket = await (newWorkTicketModel);
-                var newWO = newWorkTicket;
+                var newWO = await newWorkTicketModel;
                 if (newWO != null)
                 {
                     // Online, the server's created ticket replaces the local model; offline, the

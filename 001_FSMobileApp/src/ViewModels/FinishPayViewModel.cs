@@ -701,8 +701,7 @@ namespace FSMobileApp.ViewModels
                 this.ShowCompleteMenuOption = this.Mode == WorkOrderMode.Edit || GlobalUserAppointment.IsHelper;
                 TicketID = workOrder.TicketID;
                 AddValidations();
-                var result = await DataManager.Instance.WorkTicketService.GetWithChildren(TicketID);
-                var workTicket = result;
+                var workTicket = await DataManager.Instance.WorkTicketService.GetWithChildren(TicketID);
                 if (workTicket != null)
                 {
                     WorkOrderData = workTicket.ToAutoMap<Ticket>();
@@ -728,8 +727,7 @@ namespace FSMobileApp.ViewModels
                         //Work Order Items
                         {
                             MockApprovedItems = new ObservableCollection<WorkTicketItem>();
-                            var result1 = await DataManager.Instance.WorkTicketService.GetWorkTicketPriceBookItemByTicketID(TicketID);
-                            var workTicketItems = result1;
+                            var workTicketItems = await DataManager.Instance.WorkTicketService.GetWorkTicketPriceBookItemByTicketID(TicketID);
                             if (workTicketItems.Count > 0)
                             {
                                 MockApprovedItems = workTicketItems.ToAutoMap<List<WorkTicketItem>>().OrderBy(x => x.LineCounter).ToObservableCollection();
@@ -756,7 +754,7 @@ namespace FSMobileApp.ViewModels
                                 decimal savings = Utility.GetTotalSavings(MockApprovedItems?.ToList());
                                 // Savings text appears only when the job site enables it and the
                                 // savings are greater than 0.
-                                var showTotalSaving = ((result?.JobSite?.ShowTotalSaving) ?? false) && savings > 0;
+                                var showTotalSaving = ((workTicket?.JobSite?.ShowTotalSaving) ?? false) && savings > 0;
                                 this.TotalSavings = (showTotalSaving) ? string.Format(AppResources.TotalSavingsText, savings) : string.Empty;
                             }
                         }
@@ -783,8 +781,7 @@ namespace FSMobileApp.ViewModels
                     }
                 }
 
-                var resultWarrentyTerm = await DataManager.Instance.WarrentyTermService.Get();
-                var warrentyTerms = resultWarrentyTerm;
+                var warrentyTerms = await DataManager.Instance.WarrentyTermService.Get();
                 // IsWarrantyTermsExist is only written when the ticket has a warranty tracker and
                 // terms exist; otherwise it keeps its earlier value.
                 if (WorkOrderData?.Payment?.WarrantyTrackerID != null)
@@ -1085,8 +1082,7 @@ namespace FSMobileApp.ViewModels
             {
                 // IDs of the approved items on screen, used to find their materials.
                 List<Guid> priceBookItemIds = MockApprovedItems?.Select(x => x.ID)?.ToList();
-                var result1 = await DataManager.Instance.TicketMaterialItemService.GetAllWithChildren(x => x.TicketID == TicketID, 1);
-                var TicketMaterialItems = result1;
+                var TicketMaterialItems = await DataManager.Instance.TicketMaterialItemService.GetAllWithChildren(x => x.TicketID == TicketID, 1);
                 if (TicketMaterialItems?.Count > 0)
                 {
                     // Asks for confirmation when a material under any approved item is still

@@ -38,8 +38,7 @@ namespace FSMobileApp.Models.Material
         {
             get
             {
-                var uomid = UOM?.ID;
-                return uomid;
+                return UOM?.ID;
             }
         }
         public bool RestrictedIssue { get; set; }

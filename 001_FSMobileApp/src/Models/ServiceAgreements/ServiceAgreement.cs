@@ -92,12 +92,11 @@ namespace FSMobileApp.Models.ServiceAgreements
         public decimal CalculateSellingPrice(decimal Price)
         {
             int totalPercentage = 100;
-            var price = Price;
             var discountProduct = Price * Discount;
             var discountAmount = Convert.ToDecimal(discountProduct / totalPercentage);
             // Math.Round on decimal rounds half to even by default, so 10.125 becomes 10.12.
             // Setting SellingPrice also raises its change notification.
-            SellingPrice = Math.Round(price - discountAmount, 2);
+            SellingPrice = Math.Round(Price - discountAmount, 2);
             return SellingPrice;
         }
 

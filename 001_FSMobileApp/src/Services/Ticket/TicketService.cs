@@ -34,9 +34,8 @@ namespace FSMobileApp.Services.Ticket
         public async Task<WarrantyTerms> GetWarrantyTerms(Guid? companyId,Guid? workTicketID)
         {
             var uri = UriHelper.CombineUri(GlobalSetting.Instance.BaseEndpoint, $"/companies/{companyId}", $"WarrantyTems/{workTicketID}");
-            var warrantyTerms = await _requestProvider.GetAsync<WarrantyTerms>(uri, configurationService?.UserInfo?.Token);
             // Null when there is no response, or the body is not a WarrantyTerms.
-            return warrantyTerms?.Body as WarrantyTerms;
+            return (await _requestProvider.GetAsync<WarrantyTerms>(uri, configurationService?.UserInfo?.Token))?.Body as WarrantyTerms;
         }
 
         public async Task<PaidDetail> PayByCreditCard(Guid? companyId, PaidDetail paidDetail)

@@ -117,8 +117,7 @@ namespace FSMobileApp.Services.WorkTicketAttachments
 
             #region Get Local Data
             //get local attachments first
-            var workTicketAllData = await DataManager.Instance.WorkTicketService.GetWithChildren(TicketID);
-            var WorkTicket = workTicketAllData;
+            var WorkTicket = await DataManager.Instance.WorkTicketService.GetWithChildren(TicketID);
             FSMobileApp.Models.Ticket.Ticket WorkOrderData = null;
             if (WorkTicket.Payment != null)
             {
