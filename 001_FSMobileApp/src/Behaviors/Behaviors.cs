@@ -315,7 +315,7 @@ namespace FSMobileApp.Behaviors
                 if (!string.IsNullOrEmpty(entry?.LaborItemType))
                 {
                     // Only type 2 is limited, and other types accept any text.
-                    if (Convert.ToInt16(entry?.LaborItemType) == 2)
+                    if (Convert.ToInt16(entry?.LaborItemType) == Models.Ticket.TicketItemTypes.Labor)
                     {
                         string regex = @"^(\d+)?([.]?\d{0,2})?$";
                         if (!System.Text.RegularExpressions.Regex.IsMatch(args?.NewTextValue, regex))

@@ -619,7 +619,7 @@ namespace FSMobileApp.Extension
                     Note = x.Note,
                     TicketID = workTicket.ID,
                     StatusID = ticketItemStatusId,
-                    WorkStatusID = x.ItemType == 4 ? (Guid?)servcieAgreementItemWorkStatusId : null,
+                    WorkStatusID = x.ItemType == WorkTicketItemType.ServiceAgreement ? (Guid?)servcieAgreementItemWorkStatusId : null,
                     IsTaxable = x.IsTaxable,
                     PriceBookItemID = x.PriceBookItemID,
                     IsUsedToOverridePrice = x.IsUsedToOverridePrice,

@@ -759,7 +759,7 @@ namespace FSMobileApp.ViewModels
                 if (equipmentSaved)
                 {
                     string successMessage = EquipmentEditable ? AppResources.EquipmentEditSuccessAlert : AppResources.EquipmentAddSuccessAlert;
-                    DialogService.ShowToast(successMessage, 1500);
+                    DialogService.ShowToast(successMessage, ConstantVariables.ToastDuration);
                     await NavigationService.NavigateToPopAsync<EquipmentsViewModel>();
                     MessagingCenter.Send(this, "UpdateEquipments", ConfigurationService?.WorkOrder);
                 }

@@ -281,9 +281,9 @@ namespace FSMobileApp.ViewModels
 
             // At 20 files the option menu is forced closed and the guard is released, so the limit
             // alert can be shown again on the next tap.
-            if (this.Files?.Count >= 20)
+            if (this.Files?.Count >= ConstantVariables.MaxUploadLimit)
             {
-                await this.DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, 20), "", AppResources.OkButtonTitle);
+                await this.DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, ConstantVariables.MaxUploadLimit), "", AppResources.OkButtonTitle);
                 this.PictureOption = false;
                 addTaps = 0;
                 return;
@@ -598,9 +598,9 @@ namespace FSMobileApp.ViewModels
             // When Files is null the sum is null and the comparison is false, so nothing is
             // trimmed. Example: 17 held and 5 picked gives allowedFiles 3, so only the first 3
             // picked are kept and the limit alert is shown.
-            if (this.Files?.Count + selectedFiles?.Count > 20)
+            if (this.Files?.Count + selectedFiles?.Count > ConstantVariables.MaxUploadLimit)
             {
-                int allowedFiles = 20 - this.Files.Count;
+                int allowedFiles = ConstantVariables.MaxUploadLimit - this.Files.Count;
                 if (allowedFiles >= 0 && allowedFiles < selectedFiles?.Count)
                 {
                     selectedFiles = selectedFiles?.Take(allowedFiles).ToList();
@@ -609,7 +609,7 @@ namespace FSMobileApp.ViewModels
                 {
                     await Task.Delay(800);
                 }
-                await this.DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, 20), "", AppResources.OkButtonTitle);
+                await this.DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, ConstantVariables.MaxUploadLimit), "", AppResources.OkButtonTitle);
             }
             // A null input returns null, and the caller's loop then runs zero times.
             return selectedFiles?.ToList();
@@ -760,7 +760,7 @@ namespace FSMobileApp.ViewModels
                     FileStream = file.FileStream,
                     Name = !string.IsNullOrEmpty(file.Name) ? file.Name : string.Format("image/{0}.jpg", Guid.NewGuid())
                 };
-                if (this.Attachments.Count < 20)
+                if (this.Attachments.Count < ConstantVariables.MaxUploadLimit)
                 {
                     this.Attachments.Add(new Attachment() { DefaultItem = true, ImageItem = false });
                 }
@@ -862,7 +862,7 @@ namespace FSMobileApp.ViewModels
                 // the alert.
                 if (isSaved)
                 {
-                    this.DialogService.ShowToast(AppResources.AttachmentsSaveSuccessAlert, 1500);
+                    this.DialogService.ShowToast(AppResources.AttachmentsSaveSuccessAlert, ConstantVariables.ToastDuration);
                     // The calling list is refreshed directly when it was passed in. Otherwise
                     // listeners are told through "UpdateFiles".
                     if (this.imagesViewModelRef != null)
@@ -898,7 +898,7 @@ namespace FSMobileApp.ViewModels
             }
             // With 20 images there is no placeholder. After one is deleted this restores it, so
             // the add tile reappears.
-            if (this.Attachments.Count < 20)
+            if (this.Attachments.Count < ConstantVariables.MaxUploadLimit)
             {
                 if (!this.Attachments.Any(x => x.DefaultItem && !x.ImageItem))
                 {

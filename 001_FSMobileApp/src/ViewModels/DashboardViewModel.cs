@@ -373,7 +373,7 @@ namespace FSMobileApp.ViewModels
             MessagingCenter.Unsubscribe<SyncService, bool>(this, "FailedTransactionsMessage");
             MessagingCenter.Subscribe<SyncService, bool>(this, "FailedTransactionsMessage", async (sender, arg) =>
             {
-                DialogService.ShowToast(AppResources.TransferFailedError, 1500);
+                DialogService.ShowToast(AppResources.TransferFailedError, ConstantVariables.ToastDuration);
             });
 
             MessagingCenter.Unsubscribe<SyncService, Tuple<Guid, Guid, string>>(this, "UpdateDashboardAfterSync");

@@ -799,16 +799,16 @@ namespace FSMobileApp.ViewModels
         {
             var selectedFiles = e?.ToList();
 
-            if ((Attachments?.Count + selectedFiles?.Count) > 20)
+            if ((Attachments?.Count + selectedFiles?.Count) > ConstantVariables.MaxUploadLimit)
             {
-                var remainingFileCount = 20 - Attachments?.Count;
+                var remainingFileCount = ConstantVariables.MaxUploadLimit - Attachments?.Count;
                 if (remainingFileCount >= 0 && remainingFileCount < selectedFiles?.Count)
                     selectedFiles = selectedFiles?.Take(remainingFileCount.GetValueOrDefault()).ToList();
                 if (Device.RuntimePlatform == Device.iOS)
                 {
                     await Task.Delay(800);
                 }
-                await DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, 20), "", AppResources.OkButtonTitle);
+                await DialogService.ShowAlertAsync(string.Format(AppResources.UploadLimitAlert, ConstantVariables.MaxUploadLimit), "", AppResources.OkButtonTitle);
             }
             return selectedFiles?.ToList();
         }

@@ -1915,7 +1915,7 @@ namespace FSMobileApp.ViewModels
             // nowhere and only clears the tap guard.
             switch (item.ItemType)
             {
-                case 2:
+                case WorkTicketItemType.Labor:
                     // Receivers unpack these tuples by position, and the order differs per target.
                     // Here the detail constant comes first and Mode precedes the item, unlike the
                     // service and material tuples. When there is no job site, a new random ID is
@@ -1928,7 +1928,7 @@ namespace FSMobileApp.ViewModels
                                                                                               WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
                                                                                               WorkOrderData.WorkOrderType), false);
                     break;
-                case 3:
+                case WorkTicketItemType.Service:
                     // This static flag must be set before navigating so the service screen sees it
                     // while initialising.
                     ServiceItemViewModel.IsNavigateInitial = true;
@@ -1941,7 +1941,7 @@ namespace FSMobileApp.ViewModels
                                                                                         WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
                                                                                         WorkOrderData.WorkOrderType), false);
                     break;
-                case 1:
+                case WorkTicketItemType.Material:
                     await NavigationService.NavigateToAsync<MaterialItemViewModel>(Tuple.Create(false,
                                                                                         workTicketItem,
                                                                                         Mode,
@@ -1950,7 +1950,7 @@ namespace FSMobileApp.ViewModels
                                                                                         WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(),
                                                                                         WorkOrderData.WorkOrderType), false);
                     break;
-                case 4:
+                case WorkTicketItemType.ServiceAgreement:
                     await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(Tuple.Create(ConstantVariables.WorkOrderItemDetail.EstimateServiceAgreementItemDetail,
                                                                                         Mode,
                                                                                         MaterialRequiredList,
@@ -4147,7 +4147,7 @@ namespace FSMobileApp.ViewModels
                                 {
                                     var msg = IsNewEstimate ? AppResources.EstimateAddSuccessAlert : AppResources.EstimateEditSuccessAlert;
 
-                                    DialogService.ShowToast(msg, 1500);
+                                    DialogService.ShowToast(msg, ConstantVariables.ToastDuration);
                                     // A new estimate stays on this screen and reloads it with the
                                     // saved estimate, while an edit pops back to the list when
                                     // IsNavigate is set.

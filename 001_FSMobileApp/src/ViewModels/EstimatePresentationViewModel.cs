@@ -1284,7 +1284,7 @@ namespace FSMobileApp.ViewModels
 					}
 					if (dBworkTicket != null)
 					{
-						DialogService.ShowToast(string.Format(AppResources.ExistingWorkOrderSucessToast, dBworkTicket.TicketNumber), 1500);
+						DialogService.ShowToast(string.Format(AppResources.ExistingWorkOrderSucessToast, dBworkTicket.TicketNumber), ConstantVariables.ToastDuration);
 						await NavigationService.NavigateToAsyncWithoutSave<CustomerInfoViewModel>(WorkOrder);
 						await NavigationService.RemoveLastFromBackStackAsync();
 					}
@@ -3134,7 +3134,7 @@ namespace FSMobileApp.ViewModels
                         // The status is set again from the lookup result after the mapping.
                         if (Estimate != null)
                             Estimate.Status = res?.Code;
-                        DialogService.ShowToast(AppResources.EstimateApproveSuccess,1500, false);
+                        DialogService.ShowToast(AppResources.EstimateApproveSuccess,ConstantVariables.ToastDuration, false);
 
                         // Update estimate lite with new estimate in local DB
                         EstimateLite est = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == savedEstimate.ID);
@@ -3262,7 +3262,7 @@ namespace FSMobileApp.ViewModels
                     Estimate.Status = declinestatusData?.Code;
                 }
 
-                DialogService.ShowToast(AppResources.EstimateDeclineSuccess, 1500);
+                DialogService.ShowToast(AppResources.EstimateDeclineSuccess, ConstantVariables.ToastDuration);
                 var estimateLiteAssignedTechId = (await DataManager.Instance.EstimateLiteService.Get(r => r.EstimateID == savedEstimate.ID));
                 var estimateLite = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID, estimateLiteAssignedTechId?.AssignedUserID, estimateLiteAssignedTechId.IsCreatedByTechInCurrentSession);
 
@@ -3380,7 +3380,7 @@ namespace FSMobileApp.ViewModels
                 {
                     Estimate = savedEstimate?.ToAutoMap<Models.Estimate.Estimates>();
 
-                    DialogService.ShowToast(AppResources.EstimateCompleteSuccess, 1500);
+                    DialogService.ShowToast(AppResources.EstimateCompleteSuccess, ConstantVariables.ToastDuration);
 
                     // Read before conversion so the assigned user and session flag carry over to
                     // the new lite record.
@@ -3592,7 +3592,7 @@ namespace FSMobileApp.ViewModels
                         Estimate = savedEstimate.ToAutoMap<Estimates>();
                         if (Estimate != null)
                             Estimate.Status = statusData?.Code;
-                        DialogService.ShowToast(AppResources.MBEstimateUndoApproveToastMsg, 1500);
+                        DialogService.ShowToast(AppResources.MBEstimateUndoApproveToastMsg, ConstantVariables.ToastDuration);
 
                         //update EstimateLite to save current status
                         var estimateLiteEntity = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == savedEstimate.ID);
@@ -3717,7 +3717,7 @@ namespace FSMobileApp.ViewModels
 	                    // screen.
 	                    if (this.Estimate != null) this.Estimate.Status = openStatus?.Code;
 
-                        DialogService.ShowToast(AppResources.MBEstimateUndoDeclinedToastMsg, 1500, false);
+                        DialogService.ShowToast(AppResources.MBEstimateUndoDeclinedToastMsg, ConstantVariables.ToastDuration, false);
 
 	                    // To update Estimate status in Master lite table in local db
 	                    var estLite = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == savedEstimate.ID);
@@ -4067,7 +4067,7 @@ namespace FSMobileApp.ViewModels
                         // Picks the appointment of the signed-in user, or null when that user has
                         // none on the ticket.
                         GlobalUserAppointment = newWorkTicketCopy?.UserAppointments?.FirstOrDefault(x => x.User.ID == ConfigurationService.UserInfo.ID);
-                        DialogService.ShowToast(string.Format(AppResources.NewWorkOrderSucessToast, newWO.TicketNumber), 1500, false);
+                        DialogService.ShowToast(string.Format(AppResources.NewWorkOrderSucessToast, newWO.TicketNumber), ConstantVariables.ToastDuration, false);
 
                         // The dashboard is flagged to reload so the new ticket and the converted
                         // estimate show there.

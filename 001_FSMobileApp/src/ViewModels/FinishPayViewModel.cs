@@ -1209,7 +1209,7 @@ namespace FSMobileApp.ViewModels
                 // Save accepts totals from 0 up to but not including 1,000,000. At 1,000,000 or
                 // more it reports failure to the caller, and navigation that depends on it is
                 // cancelled.
-                if (TotalAmount < 1000000)
+                if (TotalAmount < ConstantVariables.TotalMax)
                 {
                     if (WorkOrderData.Payment == null)
                     {
@@ -1288,7 +1288,7 @@ namespace FSMobileApp.ViewModels
                             // Cleared after the reload, so nothing the reload sets can leave the
                             // screen flagged as changed.
                             IsSaveVisible = false;
-                            this.DialogService.ShowToast(AppResources.SaveSuccessAlert, 1500);
+                            this.DialogService.ShowToast(AppResources.SaveSuccessAlert, ConstantVariables.ToastDuration);
                         }
                         catch (Exception ex)
                         {
@@ -1782,7 +1782,7 @@ namespace FSMobileApp.ViewModels
                     {
                         // Same upper bound as Save: totals of 1,000,000 or more block completion,
                         // except for helpers.
-                        if (TotalAmount < 1000000 || GlobalUserAppointment.IsHelper)
+                        if (TotalAmount < ConstantVariables.TotalMax || GlobalUserAppointment.IsHelper)
                         {
                             if ((await IsRequestValidated()) == true)
                             {

@@ -468,7 +468,7 @@ namespace FSMobileApp.ViewModels
                     }
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DialogService.ShowToast(AppResources.AttachmentDeleteSuccessAlert, 1500);
+                        DialogService.ShowToast(AppResources.AttachmentDeleteSuccessAlert, ConstantVariables.ToastDuration);
                         // IsBusy is set on the main thread here. LoadAttachments and the line
                         // after the branch then set it back to false.
                         IsBusy = true;
@@ -478,7 +478,7 @@ namespace FSMobileApp.ViewModels
                 else
                 {
                     IsBusy = false;
-                    DialogService.ShowToast(AppResources.AttachmentDeleteFailAlert, 1500);
+                    DialogService.ShowToast(AppResources.AttachmentDeleteFailAlert, ConstantVariables.ToastDuration);
                     deleteTaps = 0;
                     return;
                 }

@@ -695,7 +695,7 @@ namespace FSMobileApp.ViewModels
             // category, ItemType is not 4, the standard price is above zero, and the item is not
             // excluded from agreements. Otherwise the handshake stays hidden and greyed out, and
             // the list stays empty.
-            if (serviceAgreementCategories != null && serviceAgreementCategories.Count() > 0 && WorkTicketItemDetail.ItemType != 4 && WorkTicketItemDetail.StandardPrice > 0 && !WorkTicketItemDetail.IsAgreementExcluded)
+            if (serviceAgreementCategories != null && serviceAgreementCategories.Count() > 0 && WorkTicketItemDetail.ItemType != WorkTicketItemType.ServiceAgreement && WorkTicketItemDetail.StandardPrice > 0 && !WorkTicketItemDetail.IsAgreementExcluded)
             {
                 IsAgreementHandShakeGreyOut = false;
                 IsAgreementHandShakeVisible = true;
@@ -1054,7 +1054,7 @@ namespace FSMobileApp.ViewModels
 
             // Completed items with ItemType other than 4 skip the in-page popup. They need a
             // warning alert and are sent straight away, not through Delete.
-            if (item.WorkStatusCode?.ToLower() == "completed" && item.ItemType != 4)
+            if (item.WorkStatusCode?.ToLower() == "completed" && item.ItemType != WorkTicketItemType.ServiceAgreement)
             {
                 bool isDeleteConfirmed = await DialogService.ShowOptionsAlertAsync(AppResources.DeleteCompletedItemWarning, AppResources.Warning, AppResources.Yes, AppResources.No);
                 if (isDeleteConfirmed)

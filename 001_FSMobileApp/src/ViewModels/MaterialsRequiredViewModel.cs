@@ -476,14 +476,14 @@ namespace FSMobileApp.ViewModels
                 // ItemType 1 Required becomes the quantity itself, with no cap. ItemType 2 changes
                 // nothing.
                 int maxRequiredQty = 9999;
-                if (arg != null && arg.ItemType != 2)
+                if (arg != null && arg.ItemType != WorkTicketItemType.Labor)
                 {
                     // A material line counts as linked only when both its parent ID and its parent
                     // line counter match the service item; a null ParentLineCounter converts to 0.
                     var linkedMaterialItems = MaterialRequiredList?.Where(x => x?.ParentPriceBookItemID == arg?.ID && arg?.LineCounter == Convert.ToInt32(x?.ParentLineCounter)).ToList();
                     for (int i = 0; i < linkedMaterialItems?.Count; i++)
                     {
-                        if (arg.ItemType == 3)
+                        if (arg.ItemType == WorkTicketItemType.Service)
                         {
                             if (linkedMaterialItems[i]?.InitialRequired != 0)
                             {
@@ -491,7 +491,7 @@ namespace FSMobileApp.ViewModels
                                 linkedMaterialItems[i].Required = Convert.ToDecimal(requiredQty > maxRequiredQty ? maxRequiredQty : requiredQty);
                             }
                         }
-                        else if (arg.ItemType == 1)
+                        else if (arg.ItemType == WorkTicketItemType.Material)
                         {
                             linkedMaterialItems[i].Required = Convert.ToDecimal(arg.Quantity);
                         }
@@ -1090,7 +1090,7 @@ namespace FSMobileApp.ViewModels
             var sumOfServiceItemTotalPrice = WorkTicketItems.Sum(x => x.TotalPrice);
             if (sumOfServiceItemTotalPrice >= 0)
             {
-                if (sumOfServiceItemTotalPrice < new decimal(1000000))
+                if (sumOfServiceItemTotalPrice < ConstantVariables.TotalMax)
                 {
                     // Any non-returnable line with a negative Issue ends the save here without an
                     // alert; a null list converts to false and lets the save continue.
@@ -1202,7 +1202,7 @@ namespace FSMobileApp.ViewModels
 
                     if (savedTicket != null)
                     {
-                        DialogService.ShowToast(AppResources.SaveSuccessAlert, 1500);
+                        DialogService.ShowToast(AppResources.SaveSuccessAlert, ConstantVariables.ToastDuration);
                         IsSaveVisible = false;
                         // After a save everything is reloaded, which renumbers LineCounter from 1.
                         // IsSaveVisible is cleared first, so an unchanged page does not save again

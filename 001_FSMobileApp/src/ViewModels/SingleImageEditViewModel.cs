@@ -346,7 +346,7 @@ namespace FSMobileApp.ViewModels
                     // if it is reopened.
                     if (Attachment.IsOffline)
                     {
-                        DialogService.ShowToast(AppResources.ReopenAttachmentAlert, 1500);
+                        DialogService.ShowToast(AppResources.ReopenAttachmentAlert, ConstantVariables.ToastDuration);
                         MessagingCenter.Send(this, "UpdateFiles", ConfigurationService?.WorkOrder);
                         await NavigationService.NavigateToPopAsync<ImagesViewModel>();
                         saveTaps = 0;
@@ -409,7 +409,7 @@ namespace FSMobileApp.ViewModels
                 }
                 if (dbWorkTicket != null)
                 {
-                    DialogService.ShowToast(AppResources.DescriptionUpdateSuccessAlert, 1500);
+                    DialogService.ShowToast(AppResources.DescriptionUpdateSuccessAlert, ConstantVariables.ToastDuration);
                     // Tells the images list to refresh its files.
                     MessagingCenter.Send(this, "UpdateFiles", ConfigurationService?.WorkOrder);
                 }

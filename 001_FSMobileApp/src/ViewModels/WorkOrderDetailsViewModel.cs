@@ -844,7 +844,7 @@ namespace FSMobileApp.ViewModels
                 {
                     // Items of type 4 are set to Completed on every load, with their status IDs
                     // looked up locally.
-                    if (item.ItemType == 4)
+                    if (item.ItemType == WorkTicketItemType.ServiceAgreement)
                     {
                         item.WorkStatusName = "Completed";
                         item.WorkStatusCode = ConstantVariables.GetStatus(item.WorkStatusName);
@@ -1380,7 +1380,7 @@ namespace FSMobileApp.ViewModels
             if (amount >= 0)
             {
                 // The limit is exclusive: 999999.99 saves and 1000000 does not.
-                if (amount < 1000000)
+                if (amount < ConstantVariables.TotalMax)
                 {
                     await UpdateStatusIds();
 
@@ -1441,7 +1441,7 @@ namespace FSMobileApp.ViewModels
 
                     if (savedTicket != null)
                     {
-                        DialogService.ShowToast(AppResources.SaveSuccessAlert, 1500);
+                        DialogService.ShowToast(AppResources.SaveSuccessAlert, ConstantVariables.ToastDuration);
                         IsSaveVisible = false;
                         Editable = false;
                         OperationText = "Edit";

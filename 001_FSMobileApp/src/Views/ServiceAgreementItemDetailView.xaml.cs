@@ -132,7 +132,7 @@ namespace FSMobileApp.Views
                 {
                     // Only items of type 4 are limited to maxQuantityBound. For them, a quantity
                     // above 1 clears the field, and unfocusing then sets it to "0".
-                    if (serviceAgreementItem.WorkTicketItemDetail.ItemType == 4)
+                    if (serviceAgreementItem.WorkTicketItemDetail.ItemType == Models.Ticket.WorkTicketItemType.ServiceAgreement)
                     {
                         // Text that isn't a number parses to 0, so it is never cleared here.
                         int.TryParse(QuantityEntry.Text, out int quantity);

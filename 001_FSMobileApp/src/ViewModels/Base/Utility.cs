@@ -244,7 +244,7 @@ namespace FSMobileApp.ViewModels.Base
                     }
                 }
             };
-            if (serviceAgreement != null && item.ItemType != 4)
+            if (serviceAgreement != null && item.ItemType != TicketItemTypes.ServiceAgreement)
             {
                 // Under a price override the agreement price is still worked out, but the item is
                 // not tied to the agreement by ID.
@@ -1001,12 +1001,12 @@ namespace FSMobileApp.ViewModels.Base
         {
             if (item is PriceBookItem priceItems)
             {
-                return priceItems.ItemType == 4 || priceItems.StandardPrice <= 0 || priceItems.IsAgreementExcluded || !(serviceAgreement.Discount > 0);
+                return priceItems.ItemType == TicketItemTypes.ServiceAgreement || priceItems.StandardPrice <= 0 || priceItems.IsAgreementExcluded || !(serviceAgreement.Discount > 0);
             }
             else
             {
                 var workTicketItem = item as WorkTicketItem;
-                return workTicketItem.ItemType == 4 || workTicketItem.StandardPrice <= 0 || workTicketItem.IsAgreementExcluded || !(serviceAgreement.Discount > 0);
+                return workTicketItem.ItemType == WorkTicketItemType.ServiceAgreement || workTicketItem.StandardPrice <= 0 || workTicketItem.IsAgreementExcluded || !(serviceAgreement.Discount > 0);
             }
         }
 

@@ -4,6 +4,7 @@ using FSMobileApp.Extension;
 using FSMobileApp.Helpers;
 using FSMobileApp.Models.Ticket;
 using FSMobileApp.ViewModels;
+using FSMobileApp.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -262,7 +263,7 @@ namespace FSMobileApp.Views.Templates
         /// truncation and for the editor's own limit.
         /// </summary>
         public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create("MaxLength", typeof(int), typeof(LongTextEditor),
-                                                                                            1024, BindingMode.OneWay);
+                                                                                            AppConstants.LongTextEditorMaximumLength, BindingMode.OneWay);
         public int MaxLength
         {
             get => (int)GetValue(MaxLengthProperty);

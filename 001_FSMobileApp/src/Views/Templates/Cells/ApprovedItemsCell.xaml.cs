@@ -134,7 +134,7 @@ namespace FSMobileApp.Views.Templates.Cells
         {
             if (Editable){
                 if(item == null) return;
-                if (item.ItemType == 4) return;
+                if (item.ItemType == WorkTicketItemType.ServiceAgreement) return;
                 workTicketItem = item;
                 // Preselects the entry whose title matches the item's current status, so at most
                 // one entry is selected.
