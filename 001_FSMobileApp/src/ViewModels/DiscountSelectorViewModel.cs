@@ -467,12 +467,13 @@ namespace FSMobileApp.ViewModels
             ShowCancel = false;
             ShowBackTitle = true;
             NavBackTitle = AppResources.Total;
+            var appliedDiscount = Convert.ToDecimal(TotalDiscount);
             // A fixed amount may not exceed TotalApprovedPrice. A percentage result may not exceed
             // totalAmount: 120% of 50 is 60, which is rejected. A fixed amount with a total of 0
             // or less is not checked.
             if ((TempSelectedDiscount.Type?.Code == ConstantVariables.PriceAmt) && (TotalApprovedPrice > 0))
             {
-                if (Convert.ToDecimal(TotalDiscount) > TotalApprovedPrice)
+                if (appliedDiscount > TotalApprovedPrice)
                 {
                     await DialogService?.ShowAlertAsync(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle), string.Empty, AppResources.OkButtonTitle);
                     // Resetting the guard lets the user correct the value and save again.
@@ -483,7 +484,7 @@ namespace FSMobileApp.ViewModels
 
             else if (TempSelectedDiscount.Type?.Code != ConstantVariables.PriceAmt)
             {
-                if (Convert.ToDecimal(TotalDiscount) > totalAmount)
+                if (appliedDiscount > totalAmount)
                 {
                     await DialogService?.ShowAlertAsync(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle), string.Empty, AppResources.OkButtonTitle);
                     saveDiscountTaps = 0;
@@ -493,7 +494,7 @@ namespace FSMobileApp.ViewModels
 
             UnSelectCell();
             SelectedDiscount = TempSelectedDiscount;
-            SelectedDiscount.AppliedDiscount = Convert.ToDecimal(TotalDiscount);
+            SelectedDiscount.AppliedDiscount = appliedDiscount;
             // Subscribers must listen for this key with DiscountSelectorViewModel as the sender
             // type. The message is sent before the pop, so the payment screen has it when it
             // reappears.

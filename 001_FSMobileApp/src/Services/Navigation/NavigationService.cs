@@ -260,10 +260,11 @@ namespace FSMobileApp.Services.Navigation
             if (pageToPopUntill != null)
             {
                 // Removes the pages between the found page and the top page, so the pop lands on the found page.
-                int foundIndex = Application.Current.MainPage.Navigation.NavigationStack.IndexOf(pageToPopUntill);
-                for (int j = Application.Current.MainPage.Navigation.NavigationStack.Count - 2; j > foundIndex; j--)
+                var navigation = Application.Current.MainPage.Navigation;
+                int foundIndex = navigation.NavigationStack.IndexOf(pageToPopUntill);
+                for (int j = navigation.NavigationStack.Count - 2; j > foundIndex; j--)
                 {
-                    Application.Current.MainPage.Navigation.RemovePage(Application.Current.MainPage.Navigation.NavigationStack[j]);
+                    navigation.RemovePage(navigation.NavigationStack[j]);
                 }
                 //using following function to run all the post popup / navigate back code
                 await InternalNavigateToPopAsync(typeof(TViewModel), parameter);

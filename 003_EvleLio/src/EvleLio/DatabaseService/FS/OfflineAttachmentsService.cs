@@ -19,7 +19,8 @@ namespace EvleLio.DatabaseService.FS
             {
                 for (int i = 0; i < entity.Count; i++)
                 {
-                    if (offlineAttachments.FirstOrDefault(x => x.FileName == entity[i].FileName && x.WorkTicketID == entity[i].WorkTicketID) == null)
+                    var storedAttachment = offlineAttachments.FirstOrDefault(x => x.FileName == entity[i].FileName && x.WorkTicketID == entity[i].WorkTicketID);
+                    if (storedAttachment == null)
                     {
 
                         var result = await Insert(entity[i], 1);
@@ -29,7 +30,7 @@ namespace EvleLio.DatabaseService.FS
                     {
                         // An existing attachment is flagged offline before it is overwritten.
                         entity[i].IsOffline = true;
-                        entity[i].ID = offlineAttachments.First(x => x.FileName == entity[i].FileName && x.WorkTicketID == entity[i].WorkTicketID).ID;
+                        entity[i].ID = storedAttachment.ID;
                         await Update(entity[i], 1);
                     }
                 }
