@@ -202,6 +202,21 @@ namespace FSMobileApp.Tests
             Assert.True(AppFixture.WaitFor(() => finish.WorkOrderData.Payment.PaidDetails.Count == paid + 1));
         }
 
+        /// <summary>The discount label → the discount selector.</summary>
+        private DiscountSelectorViewModel OpenDiscounts(FinishPayViewModel finish)
+        {
+            Run(finish.DiscountSelectionCommand);
+            return WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+        }
+
+        /// <summary>The discount's edit popup: the amount typed, then Save.</summary>
+        private static void TypeDiscountAmount(DiscountSelectorViewModel discounts, Discount discount, int amount)
+        {
+            Run(discounts.EditDiscountCommand, discount);
+            discounts.DiscountAmount = amount;
+            Run(discounts.SavePopupCommand, discount);
+        }
+
         private static void MarkAllCompleted(FinishPayViewModel finish)
         {
             Run(finish.AllCheckedCommand, false);
@@ -277,8 +292,7 @@ namespace FSMobileApp.Tests
         {
             var finish = OpenFinishPay("bob", "bob123", "WO-1003");
 
-            Run(finish.DiscountSelectionCommand);
-            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            var discounts = OpenDiscounts(finish);
             Run(discounts.SelectDiscountCommand, discounts.DiscountList.Single(d => d.Name == "Returning customer"));
             Assert.Equal(25.0, discounts.TotalDiscount);
             Run(discounts.SaveCommand);
@@ -290,16 +304,13 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
-        public void DiscountOverTheTotalIsRefused()
+        public void DiscountOverTheTotalIsRefusedUntilLowered()
         {
             var finish = OpenFinishPay("bob", "bob123", "WO-1003");
-            Run(finish.DiscountSelectionCommand);
-            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            var discounts = OpenDiscounts(finish);
             var custom = discounts.DiscountList.Single(d => d.Name == "Custom amount");
             Run(discounts.SelectDiscountCommand, custom);
-            Run(discounts.EditDiscountCommand, custom);
-            discounts.DiscountAmount = 100;
-            Run(discounts.SavePopupCommand, custom);
+            TypeDiscountAmount(discounts, custom, 100);
             ForgetLastAlert();
 
             Run(discounts.SaveCommand);
@@ -307,14 +318,20 @@ namespace FSMobileApp.Tests
             Assert.True(AlertShown(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle)));
             Assert.IsType<DiscountSelectorView>(fixture.ShownPage);
             Assert.Equal(89.0, finish.TotalAmount);
+
+            TypeDiscountAmount(discounts, custom, 10);
+            Run(discounts.SaveCommand);
+
+            WaitForPage<FinishPayView, FinishPayViewModel>();
+            Assert.Equal(10m, finish.WorkOrderData.Payment.TotalDiscount);
+            Assert.Equal(79.0, finish.TotalAmount);
         }
 
         [Fact]
         public void CancellingTheEditOfAnotherDiscountKeepsTheChosenOne()
         {
             var finish = OpenFinishPay("bob", "bob123", "WO-1003");
-            Run(finish.DiscountSelectionCommand);
-            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            var discounts = OpenDiscounts(finish);
             Run(discounts.SelectDiscountCommand, discounts.DiscountList.Single(d => d.Name == "Returning customer"));
             var custom = discounts.DiscountList.Single(d => d.Name == "Custom amount");
             Run(discounts.EditDiscountCommand, custom);
@@ -328,35 +345,10 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
-        public void DiscountRefusedOverTheTotalIsTakenOnceLowered()
-        {
-            var finish = OpenFinishPay("bob", "bob123", "WO-1003");
-            Run(finish.DiscountSelectionCommand);
-            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
-            var custom = discounts.DiscountList.Single(d => d.Name == "Custom amount");
-            Run(discounts.SelectDiscountCommand, custom);
-            Run(discounts.EditDiscountCommand, custom);
-            discounts.DiscountAmount = 100;
-            Run(discounts.SavePopupCommand, custom);
-            Run(discounts.SaveCommand);
-            Assert.True(AlertShown(string.Format(AppResources.ValueExceedAmount, AppResources.DiscountTitle)));
-
-            Run(discounts.EditDiscountCommand, custom);
-            discounts.DiscountAmount = 10;
-            Run(discounts.SavePopupCommand, custom);
-            Run(discounts.SaveCommand);
-
-            WaitForPage<FinishPayView, FinishPayViewModel>();
-            Assert.Equal(10m, finish.WorkOrderData.Payment.TotalDiscount);
-            Assert.Equal(79.0, finish.TotalAmount);
-        }
-
-        [Fact]
         public void DollarDiscountOnAZeroTotalIsTaken()
         {
             var finish = OpenNewFinishPay(0m);
-            Run(finish.DiscountSelectionCommand);
-            var discounts = WaitForPage<DiscountSelectorView, DiscountSelectorViewModel>();
+            var discounts = OpenDiscounts(finish);
             Run(discounts.SelectDiscountCommand, discounts.DiscountList.Single(d => d.Name == "Returning customer"));
 
             Run(discounts.SaveCommand);

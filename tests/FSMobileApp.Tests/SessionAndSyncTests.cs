@@ -307,16 +307,23 @@ namespace FSMobileApp.Tests
             Wait(() => fixture.ShownPage is DashboardView);
         }
 
-        [Fact]
-        public void SavingAnotherDefaultAndAnOtherLocationUpdatesTheSessionAndSyncs()
+        /// <summary>Alice's settings page, with another location picked as the default; returns the page and both locations.</summary>
+        private (SettingsViewModel Settings, Models.Ticket.StockingLocation Current, Models.Ticket.StockingLocation Other) PickAnotherDefault()
         {
             var dashboard = fixture.SignInAndSetUp("alice", "alice123");
             Tap(dashboard.SettingsCommand);
             var settings = WaitForSettings();
             var current = settings.TempLocationStockItem;
             var other = settings.LocationList.First(l => l.LocationId != current.LocationId);
-
             AppFixture.OnMain(async () => ((SettingsView)fixture.ShownPage).FindByName<ListView>("ItemsListview").SelectedItem = other);
+            return (settings, current, other);
+        }
+
+        [Fact]
+        public void SavingAnotherDefaultAndAnOtherLocationUpdatesTheSessionAndSyncs()
+        {
+            var (settings, current, other) = PickAnotherDefault();
+
             var tick = settings.OtherLocationList.First(l => l.LocationId == current.LocationId);
             tick.IsSelected = true;
             Tap(settings.ApplyOtherLocationsCommand);
@@ -343,12 +350,7 @@ namespace FSMobileApp.Tests
         [Fact]
         public void SavingAfterCancellingAnotherDefaultKeepsTheSavedOne()
         {
-            var dashboard = fixture.SignInAndSetUp("alice", "alice123");
-            Tap(dashboard.SettingsCommand);
-            var settings = WaitForSettings();
-            var current = settings.TempLocationStockItem;
-            var other = settings.LocationList.First(l => l.LocationId != current.LocationId);
-            AppFixture.OnMain(async () => ((SettingsView)fixture.ShownPage).FindByName<ListView>("ItemsListview").SelectedItem = other);
+            var (settings, current, _) = PickAnotherDefault();
             Wait(() => settings.ShowCancel);
             Tap(settings.CancelCommand);
 
