@@ -1,6 +1,7 @@
 // Stand-in for Telerik UI for Xamarin (Telerik.XamarinForms.Primitives), written from this app's calls:
 // RadSlideView, which shows one item of ItemsSource at a time (SelectedIndex, two-way). Nothing is drawn.
 using System.Collections;
+using System.Collections.Specialized;
 using System.Windows.Input;
 using Telerik.XamarinForms.Primitives.SlideView.Commands;
 using Telerik.XamarinForms.Common;
@@ -12,7 +13,7 @@ namespace Telerik.XamarinForms.Primitives
     {
         /// <summary>A new ItemsSource shows its slide at SelectedIndex: SlidedToIndexCommand runs as for a slide.</summary>
         public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<RadSlideView, IEnumerable>(nameof(ItemsSource),
-            changed: (bindable, oldValue, newValue) => ((RadSlideView)bindable).SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext()));
+            changed: (bindable, oldValue, newValue) => ((RadSlideView)bindable).OnItemsSourceChanged(oldValue as INotifyCollectionChanged, newValue as INotifyCollectionChanged));
         public static readonly BindableProperty ItemTemplateProperty = Bindable.Create<RadSlideView, DataTemplate>(nameof(ItemTemplate));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(RadSlideView), 0, BindingMode.TwoWay,
             propertyChanged: (bindable, oldValue, newValue) => ((RadSlideView)bindable).SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext()));
@@ -33,6 +34,27 @@ namespace Telerik.XamarinForms.Primitives
         public bool IsSwipingEnabled { get => (bool)GetValue(IsSwipingEnabledProperty); set => SetValue(IsSwipingEnabledProperty, value); }
         public Color SlideButtonsColor { get => (Color)GetValue(SlideButtonsColorProperty); set => SetValue(SlideButtonsColorProperty, value); }
         public LayoutOptions VerticalContentOptions { get => (LayoutOptions)GetValue(VerticalContentOptionsProperty); set => SetValue(VerticalContentOptionsProperty, value); }
+
+        private void OnItemsSourceChanged(INotifyCollectionChanged oldItems, INotifyCollectionChanged newItems)
+        {
+            if (oldItems != null)
+                oldItems.CollectionChanged -= OnItemsChanged;
+            if (newItems != null)
+                newItems.CollectionChanged += OnItemsChanged;
+            SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext());
+        }
+
+        /// <summary>A slide removed: SelectedIndex stays inside the list and the slide now at it is shown.</summary>
+        private void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action != NotifyCollectionChangedAction.Remove)
+                return;
+            var count = ((ICollection)sender).Count;
+            if (SelectedIndex >= count)
+                SelectedIndex = count - 1;
+            else
+                SlidedToIndexCommand?.Execute(new SlideViewSlidedToIndexCommandContext());
+        }
     }
 }
 

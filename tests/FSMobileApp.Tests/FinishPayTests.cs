@@ -780,13 +780,14 @@ namespace FSMobileApp.Tests
             var finish = OpenNewFinishPay(100m);
             var number = finish.WorkOrderData.TicketNumber;
             MarkAllCompleted(finish);
+            DashboardViewModel dashboard;
             try
             {
                 Offline(true);
                 UserDialogs.QueueConfirmAnswer(true);
                 Run(finish.CompleteWorkOrderCommand);
 
-                WaitForPage<DashboardView, DashboardViewModel>();
+                dashboard = WaitForPage<DashboardView, DashboardViewModel>();
                 var queued = AppFixture.OnMain(() => DataManager.Instance.OfflineTransactionService.Get());
                 Assert.Contains(queued, t => t.WorkTicketID == finish.TicketID && t.TransactionType == "Complete");
                 Assert.Equal("d0000009-0000-4000-8000-000000000001", (string)ServerWorkOrder(number)["StatusID"]);
@@ -794,6 +795,7 @@ namespace FSMobileApp.Tests
             finally { Offline(false); }
 
             Assert.True(AppFixture.WaitFor(() => (string)ServerWorkOrder(number)["StatusID"] == "d0000009-0000-4000-8000-000000000002"));
+            Assert.True(AppFixture.WaitFor(() => dashboard.MockTickets?.Any(t => t.TicketNumber == number) != true));
         }
     }
 }
