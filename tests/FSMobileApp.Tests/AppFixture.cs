@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using FSMobileApp.Helpers;
 using FSMobileApp.Host;
 using FSMobileApp.Services.Navigation;
 using FSMobileApp.ViewModels;
@@ -30,11 +31,7 @@ namespace FSMobileApp.Tests
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "FSMobileApp.sln")))
                 root = Path.GetDirectoryName(root);
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var url = $"http://127.0.0.1:{port}";
+            var url = $"http://127.0.0.1:{FreePort()}";
             var serverDll = Directory.GetFiles(Path.Combine(root, "stubs", "FieldServiceApi", "bin"), "FieldServiceApi.dll", SearchOption.AllDirectories)[0];
             server = Process.Start(new ProcessStartInfo("dotnet", $"\"{serverDll}\" --urls {url} --data \"{Path.Combine(root, "stubs", "FieldServiceApi", "data.json")}\"")
             {
@@ -56,6 +53,24 @@ namespace FSMobileApp.Tests
             Environment.SetEnvironmentVariable("FSMOBILE_DATA_DIR", folder);
             Environment.SetEnvironmentVariable("FSMOBILE_API_URL", url + "/");
             App = Program.Start();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Runs the steps with the app's server address at a port where nothing listens, as when the office can't be reached.</summary>
+        public static void ServerUnreachable(Action steps)
+        {
+            var endpoint = GlobalSetting.Instance.BaseEndpoint;
+            GlobalSetting.Instance.BaseEndpoint = $"http://127.0.0.1:{FreePort()}/";
+            try { steps(); }
+            finally { GlobalSetting.Instance.BaseEndpoint = endpoint; }
         }
 
         /// <summary>Runs the work on the app's main thread and pumps it until the work is done.</summary>

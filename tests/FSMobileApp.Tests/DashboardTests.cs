@@ -189,6 +189,24 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
+        public void ASyncTheServerDoesNotAnswerKeepsTheStoredWorkOrdersAndEstimates()
+        {
+            var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+
+            AppFixture.ServerUnreachable(() =>
+            {
+                dashboard.SyncDataCommand.Execute(true);
+                Assert.True(AppFixture.WaitFor(() => DashboardViewModel.SyncInProgress));
+                Assert.True(AppFixture.WaitFor(() => !DashboardViewModel.SyncInProgress));
+            });
+
+            var alice = Guid.Parse("a0000000-0000-4000-8000-000000000001");
+            Assert.Contains(AppFixture.OnMain(() => DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(alice)), w => w.TicketNumber == "WO-1001");
+            Assert.Contains(AppFixture.OnMain(() => DataManager.Instance.EstimateService.GetAllEstimateWithChildren(alice)), e => e.EstimateNo == "EST-2001");
+            Assert.Contains(dashboard.MockTickets, t => t.TicketNumber == "WO-1001");
+        }
+
+        [Fact]
         public void ManualSyncResendsAFailedCompletion()
         {
             var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");

@@ -762,8 +762,10 @@ namespace FSMobileApp.Tests
             finally { if (created != null) Release(created.Value); }
         }
 
-        [Fact]
-        public void MergingAnApprovedEstimateAddsItsLinesToTheWorkOrder()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MergingAnApprovedEstimateAddsItsLinesToTheWorkOrder(bool serverAnswers)
         {
             var office = OfficeWorkOrder();
             try
@@ -785,6 +787,20 @@ namespace FSMobileApp.Tests
                 presentation.MergeEstimateCommand.Execute(null);
                 Assert.True(AppFixture.WaitFor(() => presentation.MergePopUp));
                 presentation.RadioCopyAllCheckedCommand.Execute(null);
+                if (!serverAnswers)
+                {
+                    // The estimate's save is refused: it stays as it was, here and on the device.
+                    ClearAlert();
+                    AppFixture.ServerUnreachable(() =>
+                    {
+                        presentation.MergeToWorkOrderCommand.Execute(null);
+                        Assert.True(AppFixture.WaitFor(() => UserDialogs.LastAlert == AppResources.ConvertWorkOrderFailed));
+                    });
+                    var converted = AppFixture.OnMain(() => DataManager.Instance.EstimateService.GetEstimateStatus("Converted"));
+                    Assert.NotEqual(converted.ID, AppFixture.OnMain(() => DataManager.Instance.EstimateService.GetWithChildren(option.Estimate.ID)).StatusID);
+                    Assert.NotEqual(converted.ID, presentation.Estimate.StatusID);
+                    return;
+                }
                 presentation.MergeToWorkOrderCommand.Execute(null);
 
                 Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is CustomerInfoView));

@@ -514,6 +514,13 @@ namespace FSMobileApp.Tests
             var charged = ((JArray)Call(HttpMethod.Get, "_store/payments")).Single(p => (string)p["WorkOrderID"] == finish.TicketID.ToString());
             Assert.Equal(60m, (decimal)charged["Amount"]);
             Assert.Equal($"12/{DateTime.Today.Year + 1}", detail.Expiery);
+
+            Run(finish.BackPressed);
+            WaitForPage<DashboardView, DashboardViewModel>();
+            var stored = AppFixture.OnMain(() => DataManager.Instance.PaidDetailService.GetAllWithChildren(x => x.ID == detail.ID)).Single();
+            Assert.Equal(60m, stored.Amount);
+            Assert.Null(stored.Expiery);
+            Assert.Null(stored.CVV);
         }
 
         [Theory]

@@ -153,6 +153,32 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
+        public void OfflinePhotosStayOnTheDeviceWhenTheServerCannotBeReached()
+        {
+            var details = OpenNew();
+            try
+            {
+                Offline(true);
+                var add = OpenAdd(details);
+                PickFromGallery(add, Photo("kept.png"));
+                Assert.True(AppFixture.WaitFor(() => add.Files.Count == 1));
+                add.SaveCommand.Execute(null);
+                fixture.WaitForPage<WorkOrderDetailsView, WorkOrderDetailsViewModel>();
+            }
+            finally
+            {
+                AppFixture.ServerUnreachable(() =>
+                {
+                    Offline(false);
+                    Assert.True(AppFixture.WaitFor(() => AppFixture.OnMain(() => DataManager.Instance.OfflineTransactionService.Get(1))
+                        .Any(t => t.WorkTicketID == details.TicketID && t.TransactionType == "SaveAttachments" && t.IsProcessed)));
+                });
+            }
+            Assert.Contains(AppFixture.OnMain(() => DataManager.Instance.OfflineAttachmentsService.GetAllWithChildren(x => x.WorkTicketID == details.TicketID)),
+                a => a.FileName == "kept.png");
+        }
+
+        [Fact]
         public void NoMoreThanTwentyPhotosAreTakenAtOnce()
         {
             var details = OpenNew();

@@ -183,6 +183,7 @@ namespace FSMobileApp.Tests
             var login = Shown<LoginViewModel>();
             Assert.Equal(rememberMe ? "alice" : null, string.IsNullOrEmpty(login.UserName.Value) ? null : login.UserName.Value);
             Assert.Equal(rememberMe ? "alice123" : null, string.IsNullOrEmpty(login.Password.Value) ? null : login.Password.Value);
+            Assert.False(Application.Current.Properties.ContainsKey("Password"));
             Assert.Equal(rememberMe, login.IsRememberMeChecked);
             SignIn(login, "alice", "alice123");
             Wait(() => fixture.ShownPage is DashboardView);

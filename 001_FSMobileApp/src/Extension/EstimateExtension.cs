@@ -227,9 +227,8 @@ namespace FSMobileApp.Extension
         /// </summary>
         public async static Task<List<EvleLio.Entity.FS.Estimate.EstimateOption>> ToDBEstimateOptions(this List<EvleLio.Entity.FS.Estimate.EstimateOption> estimateOptions, Models.Estimate.Estimates estimate, List<WorkTicketItem> MockTicketItems, List<MaterialsRequired> MaterialRequiredList, List<EstimateAttachmentModel> EstimateAttachmentModels)
         {
-            // The options list is enumerated directly, so it must not be null; the caller passes
-            // the mapped options.
-            foreach (var estimateOption in estimateOptions)
+            // A null options list has nothing to fill and is returned as it is.
+            foreach (var estimateOption in estimateOptions ?? Enumerable.Empty<EvleLio.Entity.FS.Estimate.EstimateOption>())
             {
                 // Every option is given the estimate's status and total, replacing whatever the
                 // mapping produced.

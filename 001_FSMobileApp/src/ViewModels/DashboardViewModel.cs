@@ -978,7 +978,8 @@ namespace FSMobileApp.ViewModels
                                 // The server list is the source of truth. It is saved first, then
                                 // any local work order whose TicketNumber (compared
                                 // case-insensitively) is missing from it is deleted, and the list
-                                // is read back from the store with its children.
+                                // is read back from the store with its children. When the server
+                                // gives no list, the local one is kept and shown.
                                 if (workTickets?.Count > 0)
                                 {
                                     // Geocoding runs before Save, so any coordinates it finds are
@@ -996,13 +997,17 @@ namespace FSMobileApp.ViewModels
                                     }
                                     workTickets = await DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(UserId);
                                 }
-                                else
+                                else if (workTickets != null)
                                 {
                                     var workTicketsFromDB = await DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(UserId);
                                     foreach (var wo in workTicketsFromDB)
                                     {
                                         await DataManager.Instance.WorkTicketService.DeleteWorkTicketWithChildren(wo.ID);
                                     }
+                                }
+                                else
+                                {
+                                    workTickets = await DataManager.Instance.WorkTicketService.GetAllTicketWithChildren(UserId);
                                 }
 
                                 // Estimates follow the same save, prune and reload steps, keyed on
@@ -1024,7 +1029,7 @@ namespace FSMobileApp.ViewModels
 
                                     estimates = await DataManager.Instance.EstimateService.GetAllEstimateWithChildren(UserId);
                                 }
-                                else
+                                else if (estimates != null)
                                 {
                                     var estimateFromDB = await DataManager.Instance.EstimateService.GetAllEstimateWithChildren(UserId);
 
@@ -1032,6 +1037,10 @@ namespace FSMobileApp.ViewModels
                                     {
                                         await DataManager.Instance.EstimateService.DeleteEstimateWithChildren(est.ID);
                                     }
+                                }
+                                else
+                                {
+                                    estimates = await DataManager.Instance.EstimateService.GetAllEstimateWithChildren(UserId);
                                 }
                             }
                             else

@@ -737,6 +737,7 @@ namespace FSMobileApp.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 LoggerService.Info("EmailViewModel >> OpenGalleryAsync >> " + ex.StackTrace);
                 LoggerService.ACTrackError(ex, new Dictionary<string, string> { { "Method", "EmailViewModel >> " + nameof(OpenGalleryAsync) } });
                 if (await CrossPermissions.Current.CheckPermissionStatusAsync<PhotosPermission>() != PermissionStatus.Granted)

@@ -1772,7 +1772,7 @@ namespace FSMobileApp.ViewModels
 
                 // ...get the service agreement, then remove it...
                 var serviceAgreement = await GetServiceAgreementFromWorkTicketItemId(alreadyPriceOverrideModel.ID);
-                var selectedServiceAgreement = ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
+                var selectedServiceAgreement = serviceAgreement == null ? null : ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
                 if (selectedServiceAgreement != null)
                 {
                     ActiveServiceAgreements?.Remove(selectedServiceAgreement);
@@ -3862,15 +3862,17 @@ namespace FSMobileApp.ViewModels
                     
                     this.WorkOrderData = mp_estimate?.ToAutoMap<Ticket>();
                     // The type is set after mapping so it always matches the service the ticket
-                    // was loaded from.
-                    WorkOrderData.WorkOrderType = WorkOrderType.Estimate;
+                    // was loaded from; a ticket not in the store leaves WorkOrderData null.
+                    if (WorkOrderData != null)
+                        WorkOrderData.WorkOrderType = WorkOrderType.Estimate;
                 }
                 else
                 {
                     var mp_workorder = await Utils.Instance.WorkTicketService.GetWithChildren(workOrder.TicketID);
                     
                     this.WorkOrderData = mp_workorder?.ToAutoMap<Ticket>();
-                    WorkOrderData.WorkOrderType = WorkOrderType.WorkOrder;
+                    if (WorkOrderData != null)
+                        WorkOrderData.WorkOrderType = WorkOrderType.WorkOrder;
 
                 }
                 
@@ -3879,7 +3881,7 @@ namespace FSMobileApp.ViewModels
                 {
                     // In view mode the back label leads to Customer Info for estimate tickets and
                     // to Estimates otherwise.
-                    this.BackTextViewMode = WorkOrderData.WorkOrderType != WorkOrderType.Estimate ? this.BackTextViewMode = AppResources.MBEstimates : this.BackTextViewMode = AppResources.CustomerInfo;
+                    this.BackTextViewMode = WorkOrderData?.WorkOrderType != WorkOrderType.Estimate ? this.BackTextViewMode = AppResources.MBEstimates : this.BackTextViewMode = AppResources.CustomerInfo;
                 }
                 else
                     this.BackTextViewMode = AppResources.CancelNavTitle;
@@ -4110,7 +4112,7 @@ namespace FSMobileApp.ViewModels
                                                                 ConfigurationService.UserInfo.ID,
                                                                 IsNewEstimate ? (Guid?)TicketId : savedEstimate.OriginWorkTicketID,
                                                                 IsNewEstimate ? null : estimateLite?.AssignedUserID,
-                                                                (IsNewEstimate || estimateLite.IsCreatedByTechInCurrentSession)
+                                                                (IsNewEstimate || (estimateLite?.IsCreatedByTechInCurrentSession ?? false))
                                                                 );
                                 try
                                 {
@@ -4273,13 +4275,13 @@ namespace FSMobileApp.ViewModels
 
                 // Open/assigned and Completed/ReadyForReview show the main status with its first
                 // letter capitalised. Any other pair shows the looked-up sub-status name.
-                if (string.Equals(userAppointment.Status, "open", StringComparison.CurrentCultureIgnoreCase)
-                    && string.Equals(userAppointment.SubStatus, "assigned", StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(userAppointment?.Status, "open", StringComparison.CurrentCultureIgnoreCase)
+                    && string.Equals(userAppointment?.SubStatus, "assigned", StringComparison.CurrentCultureIgnoreCase))
                 {
                     EstimateAppointmentSubStatus = userAppointment?.Status?.FirstCharToUpper();
                 }
-                else if (string.Equals(userAppointment.Status, "Completed", StringComparison.CurrentCultureIgnoreCase)
-                    && string.Equals(userAppointment.SubStatus, "ReadyForReview", StringComparison.CurrentCultureIgnoreCase))
+                else if (string.Equals(userAppointment?.Status, "Completed", StringComparison.CurrentCultureIgnoreCase)
+                    && string.Equals(userAppointment?.SubStatus, "ReadyForReview", StringComparison.CurrentCultureIgnoreCase))
                 {
                     EstimateAppointmentSubStatus = userAppointment?.Status?.FirstCharToUpper();
                 }

@@ -1736,7 +1736,7 @@ namespace FSMobileApp.ViewModels
 			{
 				setPriceOverrideBoolToWorkTicketItem(alreadyPriceOverrideModel.ID, false);
 				var serviceAgreement = await GetServiceAgreementFromWorkTicketItemId(workTicketItemID: alreadyPriceOverrideModel.ID);
-				var activeServiceAgreement = this.ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
+				var activeServiceAgreement = serviceAgreement == null ? null : this.ActiveServiceAgreements?.FirstOrDefault(x => x.ServiceAgreementItemID == serviceAgreement.ServiceAgreementItemID);
 				if (activeServiceAgreement != null)
 				{
 					this.ActiveServiceAgreements?.Remove(activeServiceAgreement);
@@ -2671,7 +2671,7 @@ namespace FSMobileApp.ViewModels
             // decoding is deferred until the image stream is requested.
             if (!string.IsNullOrEmpty(Estimate?.CustomerSignImg) || IsEstimateApproved)
             {
-                CustomerSignImage = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(Estimate?.CustomerSignImg)));
+                CustomerSignImage = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(Estimate?.CustomerSignImg ?? string.Empty)));
                 CustomerSignBtnTitle = string.Empty;
                 IsCustomer = false;
                 SignatureExist = true;
@@ -2993,12 +2993,14 @@ namespace FSMobileApp.ViewModels
 				{
 					var savedEstimate = await DataManager.Instance.EstimateService.GetWithChildren(workOrderModel.TicketID);
 					WorkOrderData = savedEstimate?.ToAutoMap<Ticket>();
-					WorkOrderData.WorkOrderType = WorkOrderType.Estimate;
+					if (WorkOrderData != null)
+						WorkOrderData.WorkOrderType = WorkOrderType.Estimate;
 				}
 				else
 				{
 					WorkOrderData = (await DataManager.Instance.WorkTicketService.GetWithChildren(workOrderModel.TicketID))?.ToAutoMap<Ticket>();
-					WorkOrderData.WorkOrderType = WorkOrderType.WorkOrder;
+					if (WorkOrderData != null)
+						WorkOrderData.WorkOrderType = WorkOrderType.WorkOrder;
 					IsMergeButtonVisible = true;
 				}
 
@@ -3007,7 +3009,7 @@ namespace FSMobileApp.ViewModels
 				{
 					// In view mode, work orders go back to the estimates list and estimates go
 					// back to customer info.
-					BackTextViewMode = this.WorkOrderData.WorkOrderType != WorkOrderType.Estimate ? AppResources.MBEstimates : AppResources.CustomerInfo;
+					BackTextViewMode = this.WorkOrderData?.WorkOrderType != WorkOrderType.Estimate ? AppResources.MBEstimates : AppResources.CustomerInfo;
 				}
 				else
 				{
@@ -3264,7 +3266,7 @@ namespace FSMobileApp.ViewModels
 
                 DialogService.ShowToast(AppResources.EstimateDeclineSuccess, ConstantVariables.ToastDuration);
                 var estimateLiteAssignedTechId = (await DataManager.Instance.EstimateLiteService.Get(r => r.EstimateID == savedEstimate.ID));
-                var estimateLite = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID, estimateLiteAssignedTechId?.AssignedUserID, estimateLiteAssignedTechId.IsCreatedByTechInCurrentSession);
+                var estimateLite = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID, estimateLiteAssignedTechId?.AssignedUserID, estimateLiteAssignedTechId?.IsCreatedByTechInCurrentSession ?? false);
 
                 try
                 {
@@ -3386,7 +3388,7 @@ namespace FSMobileApp.ViewModels
                     // the new lite record.
                     var estimateApmt = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == savedEstimate.ID);
 
-                    var estimateLite = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID, estimateApmt?.AssignedUserID, estimateApmt.IsCreatedByTechInCurrentSession);
+                    var estimateLite = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID, estimateApmt?.AssignedUserID, estimateApmt?.IsCreatedByTechInCurrentSession ?? false);
 
                     try
                     {
@@ -3597,7 +3599,7 @@ namespace FSMobileApp.ViewModels
                         //update EstimateLite to save current status
                         var estimateLiteEntity = await DataManager.Instance.EstimateLiteService.Get(x => x.EstimateID == savedEstimate.ID);
                         var estimateLiteData = estimateService?.ConvertToEstimateLite(savedEstimate, ConfigurationService.UserInfo.ID, savedEstimate.OriginWorkTicketID,
-                        estimateLiteEntity?.AssignedUserID, estimateLiteEntity.IsCreatedByTechInCurrentSession);
+                        estimateLiteEntity?.AssignedUserID, estimateLiteEntity?.IsCreatedByTechInCurrentSession ?? false);
                         try
                         {
                             // The status code is resolved from StatusID before both the lite
@@ -4149,8 +4151,9 @@ namespace FSMobileApp.ViewModels
 			{
 				// Keeps the locally computed Total in place of the value returned by the server.
 				tuple.Item1.Total = savedEstimate.Total;
-				savedEstimate = tuple?.Item1;
 			}
+			// A null result leads to the failure branch below.
+			savedEstimate = tuple?.Item1;
 		}
 		else
 		{

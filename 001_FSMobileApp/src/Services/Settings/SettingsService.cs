@@ -3,6 +3,7 @@ using FSMobileApp.Services.Logger;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace FSMobileApp.Services.Settings
@@ -41,10 +42,19 @@ namespace FSMobileApp.Services.Settings
             get => GetValueOrDefault(UsernameKey, DefaultStringValue);
             set => AddOrUpdateValue(UsernameKey, value);
         }
+        /// <summary>
+        /// Kept in the device's secure storage, not in the application properties; null removes it.
+        /// </summary>
         public string Password
         {
-            get => GetValueOrDefault(PasswordKey, DefaultStringValue);
-            set => AddOrUpdateValue(PasswordKey, value);
+            get => SecureStorage.GetAsync(PasswordKey).Result ?? DefaultStringValue;
+            set
+            {
+                if (value == null)
+                    SecureStorage.Remove(PasswordKey);
+                else
+                    SecureStorage.SetAsync(PasswordKey, value);
+            }
         }
 
         public bool IsRememberMe

@@ -1737,7 +1737,7 @@ namespace FSMobileApp.Services.SyncService
                             transaction.IsProcessed = true;
                             await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                            InsertFailedTransaction(estimateID, "Estimate_Working", transaction.UserAppointmentID, true);
+                            await InsertFailedTransaction(estimateID, "Estimate_Working", transaction.UserAppointmentID, true);
                         }
                     }
                 }
@@ -1778,7 +1778,7 @@ namespace FSMobileApp.Services.SyncService
                             transaction.IsProcessed = true;
                             await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                            InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Working, transaction.UserAppointmentID);
+                            await InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Working, transaction.UserAppointmentID);
                         }
                     }
                 }
@@ -1838,7 +1838,7 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, "Save", transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, "Save", transaction.UserAppointmentID);
 
                 Common.PrintMessage("Sync Service:Save:Local Database:SyncSaveTransaction>> " + ex.Message);
                 LoggerService.ACTrackError(ex, new Dictionary<string, string>() { { "Method", "SyncService >> SyncSaveTransaction" } });
@@ -1858,7 +1858,7 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, "CreateWorkOrder", transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, "CreateWorkOrder", transaction.UserAppointmentID);
 
                 Common.PrintMessage("Sync Service:Create Work Order:Local Database:SyncCreateWorOrderTransaction>> " + ex.Message);
                 LoggerService.ACTrackError(ex, new Dictionary<string, string>() { { "Method", "SyncService >> SyncCreateWorOrderTransaction" } });
@@ -1890,7 +1890,7 @@ namespace FSMobileApp.Services.SyncService
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
                 // A failed completion is recorded under the "Save" type, not a type of its own.
-                InsertFailedTransaction(workTicketID, "Save", transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, "Save", transaction.UserAppointmentID);
 
                 Common.PrintMessage("Sync Service:Save:Local Database:SyncSaveTransaction>> " + ex.Message);
                 LoggerService.ACTrackError(ex, new Dictionary<string, string>() { { "Method", "SyncService >> SyncCompleteTransaction" } });
@@ -1898,13 +1898,13 @@ namespace FSMobileApp.Services.SyncService
         }
         /// <summary>
         /// There is no catch here, so exceptions propagate to the caller and leave the queue item
-        /// unchanged. A missing attachment throws on a delete request.
+        /// unchanged. A missing attachment is sent as no data and settles as the server answers.
         /// </summary>
         private async Task UpdateAttachments(Guid workTicketID, OfflineTransaction transaction, Guid? entityID)
         {
             var attachment = await DataManager.Instance.TicketAttachmentsService.Get(x => x.ID == entityID);
             // The deletion is sent as an update that carries IsDeleted set to true.
-            if (transaction.TransactionType == "DeleteAttachment")
+            if (transaction.TransactionType == "DeleteAttachment" && attachment != null)
             {
                 attachment.IsDeleted = true;
             }
@@ -1918,7 +1918,7 @@ namespace FSMobileApp.Services.SyncService
             {
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(workTicketID, transaction.TransactionType, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, transaction.TransactionType, transaction.UserAppointmentID);
             }
             else
             {
@@ -1994,7 +1994,7 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.CreateWorkOrder, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.CreateWorkOrder, transaction.UserAppointmentID);
                 // Only the dashboard is told about the failure, using the ticket ID.
                 if (lastPage is DashboardView)
                 {
@@ -2044,7 +2044,7 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Save, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Save, transaction.UserAppointmentID);
             }
         }
 
@@ -2115,7 +2115,7 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, "EditEquipment", transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, "EditEquipment", transaction.UserAppointmentID);
             }
         }
         private async Task SaveEquipment(Guid workTicketID, OfflineTransaction transaction, Guid? entityID)
@@ -2173,16 +2173,14 @@ namespace FSMobileApp.Services.SyncService
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
 
-                InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.AddEquipment, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.AddEquipment, transaction.UserAppointmentID);
             }
         }
         /// <summary>
-        /// Callers can't await this, so the failure record may be written after the caller has
-        /// moved on, and an exception thrown here never reaches the caller's catch block. Estimate
-        /// failures store the estimate ID with no UserAppointmentID; all other failures store the
-        /// work ticket ID and the appointment ID.
+        /// Estimate failures store the estimate ID with no UserAppointmentID; all other failures
+        /// store the work ticket ID and the appointment ID.
         /// </summary>
-        private async void InsertFailedTransaction(Guid entityId, string transactionType, Guid? userAppointmentID, bool isEstimate = false)
+        private async Task InsertFailedTransaction(Guid entityId, string transactionType, Guid? userAppointmentID, bool isEstimate = false)
         {
             var failedTransaction = new FailedTransactions
             {
@@ -2574,7 +2572,7 @@ namespace FSMobileApp.Services.SyncService
                 // record is added for the work ticket.
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(workTicketID, OperationType.DeclineEstimate, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, OperationType.DeclineEstimate, transaction.UserAppointmentID);
             }
         }
 
@@ -2698,17 +2696,17 @@ namespace FSMobileApp.Services.SyncService
                 switch (transaction.TransactionType)
                 {
                     case "AddEstimate":
-                        InsertFailedTransaction(workTicketID, OperationType.AddEstimate, transaction.UserAppointmentID);
+                        await InsertFailedTransaction(workTicketID, OperationType.AddEstimate, transaction.UserAppointmentID);
                         break;
                     case "EditEstimate":
-                        InsertFailedTransaction(workTicketID, OperationType.EditEstimate, transaction.UserAppointmentID);
+                        await InsertFailedTransaction(workTicketID, OperationType.EditEstimate, transaction.UserAppointmentID);
                         break;
                     case "UndoApproveEstimate":
-                        InsertFailedTransaction(workTicketID, "UndoApproveEstimate",
+                        await InsertFailedTransaction(workTicketID, "UndoApproveEstimate",
                             transaction.UserAppointmentID);
                         break;
                     case "UndoDeclinedEstimate":
-                        InsertFailedTransaction(workTicketID, "UndoDeclinedEstimate",
+                        await InsertFailedTransaction(workTicketID, "UndoDeclinedEstimate",
                             transaction.UserAppointmentID);
                         break;
                     default:
@@ -2745,23 +2743,25 @@ namespace FSMobileApp.Services.SyncService
                 attachmentfiles?.ForEach(x => x.IsOffline = false);
 
                 // Saving record to local and remote DB
-                bool attachmentsSaved = false;
+                bool attachmentsSaved = true;
                 // One upload is made per Description, with the group key passed as the
                 // description.
                 var attachmentGroups = attachmentfiles.GroupBy(x => x.Description);
                 foreach (var attachmentGroup in attachmentGroups)
                 {
-                    attachmentsSaved = await ViewModelLocator.Resolve<IEstimateService>()
+                    var groupSaved = await ViewModelLocator.Resolve<IEstimateService>()
                         .SaveEstimateAttachments(attachmentGroup.ToList(), estimateOptionID, attachmentGroup.Key);
-                    if (attachmentsSaved)
+                    attachmentsSaved &= groupSaved;
+                    if (groupSaved)
                     {
-                        // The first successful group deletes all offline attachments of the
-                        // option. Later groups still upload from the in-memory list.
-                        await DataManager.Instance.OfflineAttachmentsService.DeleteAttachmentsOfWorkTicket(estimateOptionID);
+                        // A group once uploaded deletes its own offline attachments, so a failed
+                        // group keeps its files for the retry.
+                        foreach (var file in attachmentGroup)
+                            await DataManager.Instance.OfflineAttachmentsService.DeleteAttachment(estimateOptionID, file.ID.Value);
                     }
                 }
 
-                // The flag holds the result of the last group only.
+                // The flag holds true only when every group was uploaded.
                 if (attachmentsSaved)
                 {
                     transaction.IsProcessed = true;
@@ -2780,7 +2780,7 @@ namespace FSMobileApp.Services.SyncService
                 {
                     transaction.IsProcessed = true;
                     await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                    InsertFailedTransaction(estimateOptionID, "SaveEstimateAttachments", transaction.UserAppointmentID);
+                    await InsertFailedTransaction(estimateOptionID, "SaveEstimateAttachments", transaction.UserAppointmentID);
                 }
             }
             catch (Exception ex)
@@ -2789,7 +2789,7 @@ namespace FSMobileApp.Services.SyncService
                 // upload.
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(estimateOptionID, "SaveEstimateAttachments", transaction.UserAppointmentID);
+                await InsertFailedTransaction(estimateOptionID, "SaveEstimateAttachments", transaction.UserAppointmentID);
                 Common.PrintMessage("Sync Service:Save:Local Database:SaveEstimateAttachments >> " + ex.Message);
                 LoggerService.ACTrackError(ex, new Dictionary<string, string>()
                 {
@@ -2844,7 +2844,7 @@ namespace FSMobileApp.Services.SyncService
             {
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(estimateOptionID, transaction.TransactionType, transaction.UserAppointmentID);
+                await InsertFailedTransaction(estimateOptionID, transaction.TransactionType, transaction.UserAppointmentID);
             }
             else
             {
@@ -3054,19 +3054,21 @@ namespace FSMobileApp.Services.SyncService
                     return;
                 }
                 fileDataList?.ForEach(x => x.IsOffline = false);
-                var isDeletedAll = false;
+                var isDeletedAll = true;
                 // Makes one upload call per distinct description, passing the description as the
                 // key. For example, five files with two descriptions make two calls.
                 var descriptionList = fileDataList.GroupBy(x => x.Description);
                 foreach (var fileData in descriptionList)
                 {
                     var result = await ViewModelLocator.Resolve<IWorkTicketAttachmentService>().SaveAttachments(fileData.ToList(), workTicketID, fileData.Key);
-                    isDeletedAll = result;
-                    // Removes every offline attachment of the ticket from local storage, not only
-                    // this group, after each call.
-                    await DataManager.Instance.OfflineAttachmentsService.DeleteAttachmentsOfWorkTicket(workTicketID);
+                    isDeletedAll &= result;
+                    // Removes this group's offline attachments from local storage once it is
+                    // uploaded, so a failed group keeps its files for the retry.
+                    if (result)
+                        foreach (var file in fileData)
+                            await DataManager.Instance.OfflineAttachmentsService.DeleteAttachment(workTicketID, file.ID.Value);
                 }
-                // Only the last group's upload result reaches this check.
+                // Every group's upload must have succeeded.
                 if (isDeletedAll)
                 {
                     transaction.IsProcessed = true;
@@ -3076,7 +3078,7 @@ namespace FSMobileApp.Services.SyncService
                 {
                     transaction.IsProcessed = true;
                     await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                    InsertFailedTransaction(workTicketID, nameof(SaveAttachments), transaction.UserAppointmentID);
+                    await InsertFailedTransaction(workTicketID, nameof(SaveAttachments), transaction.UserAppointmentID);
                 }
             }
             catch (Exception ex)
@@ -3085,7 +3087,7 @@ namespace FSMobileApp.Services.SyncService
                 // method name.
                 transaction.IsProcessed = true;
                 await DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(workTicketID, nameof(SaveAttachments), transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, nameof(SaveAttachments), transaction.UserAppointmentID);
                 Common.PrintMessage($"Sync Service:Save:Local Database:SaveAttachments >> {ex.Message}");
                 LoggerService.ACTrackError(ex, new Dictionary<string, string>() { { "Method", "SyncService >> SaveAttachments" } });
             }
@@ -3142,7 +3144,7 @@ namespace FSMobileApp.Services.SyncService
                 // added.
                 transaction.IsProcessed = true;
                 await Utils.DataManager.Instance.OfflineTransactionService.Save(transaction);
-                InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Complete, transaction.UserAppointmentID);
+                await InsertFailedTransaction(workTicketID, ConstantVariables.OperationType.Complete, transaction.UserAppointmentID);
 
                 var materialsRequireds = new List<MaterialsRequired>();
                 var materialItems =
@@ -3277,7 +3279,7 @@ namespace FSMobileApp.Services.SyncService
 			{
 				transaction.IsProcessed = true;
 				await DataManager.Instance.OfflineTransactionService.Save(transaction);
-				InsertFailedTransaction(workTicketID, "EstimateComplete", transaction.UserAppointmentID);
+				await InsertFailedTransaction(workTicketID, "EstimateComplete", transaction.UserAppointmentID);
 
 				if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is DashboardView)
 				{

@@ -76,7 +76,7 @@ namespace FSMobileApp.ViewModels.Base
         public static string Mail => Convert.ToChar(0xE0E1).ToString();
 
         public static string InsertPhoto => Convert.ToChar(0xE251).ToString();
-        public static string DeleteOutline => Convert.ToChar(0x7F79).ToString();
+        public static string DeleteOutline => Convert.ToChar(0xE92E).ToString();
         public static string Gallery => Convert.ToChar(0xEF6D).ToString() + "c";
         /// <summary>
         /// Same code point as InsertPhoto.

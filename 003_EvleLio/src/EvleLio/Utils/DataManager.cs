@@ -210,22 +210,29 @@ namespace EvleLio.Utils
 
             // The views are created last because InitialiseDatabaseViews reads
             // MaterialItemService, WorkTicketService and EstimateService. Moving this call above
-            // their construction would throw a NullReferenceException.
-            InitialiseDatabaseViews();
+            // their construction would throw a NullReferenceException. It runs on a pool thread
+            // and is waited for, so the views exist when this returns.
+            Task.Run(InitialiseDatabaseViews).Wait();
         }
 
         /// <summary>
-        /// Because this is async void, InitialiseDatabaseService returns as soon as the first await
-        /// yields, so callers cannot await the views or observe their exceptions. Each view is
-        /// created only after the previous one completes.
+        /// Each view is created only after the previous one completes. A failure is printed and
+        /// stops the views that follow.
         /// </summary>
-        private async void InitialiseDatabaseViews()
+        private async Task InitialiseDatabaseViews()
         {
-            await MaterialItemService.CreateMaterialItemView();
-            await WorkTicketService.CreateWorkTicketPriceItemView();
-            await WorkTicketService.CreateWorkTicketMaterialItemView();
-            await EstimateService.CreateEstimatePriceItemView();
-            await EstimateService.CreateEstimateMaterialItemView();
+            try
+            {
+                await MaterialItemService.CreateMaterialItemView();
+                await WorkTicketService.CreateWorkTicketPriceItemView();
+                await WorkTicketService.CreateWorkTicketMaterialItemView();
+                await EstimateService.CreateEstimatePriceItemView();
+                await EstimateService.CreateEstimateMaterialItemView();
+            }
+            catch (System.Exception ex)
+            {
+                Common.PrintMessage("Exception in InitialiseDatabaseViews method -> " + ex.StackTrace);
+            }
         }
 
         /// <summary>

@@ -92,13 +92,17 @@ namespace FSMobileApp.Views.Templates.Cells
             {
                 if (newVal is bool isActionVisible)
                 {
-                    // Only a false value changes the layout. A zero column width frees that space
-                    // for the other columns, and hiding the container keeps its content from
-                    // drawing.
+                    // A zero column width frees that space for the other columns, and hiding the
+                    // container keeps its content from drawing. True gives both back.
                     if (isActionVisible == false)
                     {
                         (bindable as ApprovedItemsCell).StatusActionGridColumn.Width = 0;
                         (bindable as ApprovedItemsCell).StatusActionContainer.IsVisible = false;
+                    }
+                    else
+                    {
+                        (bindable as ApprovedItemsCell).StatusActionGridColumn.Width = 40;
+                        (bindable as ApprovedItemsCell).StatusActionContainer.IsVisible = true;
                     }
                 }
 

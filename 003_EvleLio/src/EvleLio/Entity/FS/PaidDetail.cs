@@ -20,10 +20,12 @@ namespace EvleLio.Entity.FS
         public string CheckNumber { get; set; }
         public string Account { get; set; }
         /// <summary>
-        /// Card fields are stored in plain text columns on the device.
+        /// The card's security code and expiry are not stored on the device.
         /// </summary>
+        [Ignore]
         public string CVV { get; set; }
         public string PostalCode { get; set; }
+        [Ignore]
         public string Expiery { get; set; }
         public Guid? PaymentTypeID { get; set; }
         public string PaymentTypeName { get; set; }
