@@ -103,6 +103,17 @@ namespace FSMobileApp.Tests
             add.OpenGalleryCommand.Execute(null);
         }
 
+        /// <summary>Offline: a photo picked from the gallery and saved, back on the details page.</summary>
+        private void SaveOfflinePhoto(WorkOrderDetailsViewModel details, string name)
+        {
+            Offline(true);
+            var add = OpenAdd(details);
+            PickFromGallery(add, Photo(name));
+            Assert.True(AppFixture.WaitFor(() => add.Files.Count == 1));
+            add.SaveCommand.Execute(null);
+            fixture.WaitForPage<WorkOrderDetailsView, WorkOrderDetailsViewModel>();
+        }
+
         // ------------------------------------------------------------------ view and add
 
         [Fact]
@@ -133,13 +144,7 @@ namespace FSMobileApp.Tests
             var details = OpenNew();
             try
             {
-                Offline(true);
-                var add = OpenAdd(details);
-                PickFromGallery(add, Photo("offline.png"));
-                Assert.True(AppFixture.WaitFor(() => add.Files.Count == 1));
-                add.SaveCommand.Execute(null);
-
-                fixture.WaitForPage<WorkOrderDetailsView, WorkOrderDetailsViewModel>();
+                SaveOfflinePhoto(details, "offline.png");
                 Assert.Equal(1, OpenImages(details).AttachmentsCount);
                 var queued = AppFixture.OnMain(() => DataManager.Instance.OfflineTransactionService.Get(1));
                 Assert.Contains(queued, t => t.WorkTicketID == details.TicketID && t.TransactionType == "SaveAttachments");
@@ -158,12 +163,7 @@ namespace FSMobileApp.Tests
             var details = OpenNew();
             try
             {
-                Offline(true);
-                var add = OpenAdd(details);
-                PickFromGallery(add, Photo("kept.png"));
-                Assert.True(AppFixture.WaitFor(() => add.Files.Count == 1));
-                add.SaveCommand.Execute(null);
-                fixture.WaitForPage<WorkOrderDetailsView, WorkOrderDetailsViewModel>();
+                SaveOfflinePhoto(details, "kept.png");
             }
             finally
             {
