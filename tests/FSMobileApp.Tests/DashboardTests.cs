@@ -91,15 +91,17 @@ namespace FSMobileApp.Tests
         });
 
         /// <summary>A work order of bob's own at the Alvarez residence, with an open appointment (dispatched unless said).</summary>
-        public static JObject NewWorkOrder(string issue, string subStatus = "dispatched")
+        public static JObject NewWorkOrder(string issue, string subStatus = "dispatched", Action<JObject> change = null)
         {
             var id = Guid.NewGuid().ToString();
-            return (JObject)Api(HttpMethod.Post, "workorder/create", new JObject
+            var wo = new JObject
             {
                 ["ID"] = id, ["JobSiteID"] = AlvarezSite, ["CustomerID"] = AlvarezCustomer, ["Issue"] = issue,
                 ["Payment"] = new JObject { ["ID"] = Guid.NewGuid().ToString(), ["TicketID"] = id },
                 ["UserAppointments"] = Appointments(subStatus)
-            });
+            };
+            change?.Invoke(wo);
+            return (JObject)Api(HttpMethod.Post, "workorder/create", wo);
         }
 
         /// <summary>An open estimate of bob's own at the Alvarez residence, with a dispatched appointment.</summary>
@@ -172,6 +174,7 @@ namespace FSMobileApp.Tests
         public void OfflineTheDashboardComesFromTheDatabaseAndSyncIsRefused()
         {
             var dashboard = DashboardSteps.Dashboard(fixture, "alice", "alice123");
+            DashboardViewModel home;
             try
             {
                 DashboardSteps.Offline(dashboard);
@@ -180,12 +183,16 @@ namespace FSMobileApp.Tests
                 Assert.True(AppFixture.WaitFor(() => !dashboard.IsBusy));
                 ((ViewModelBase)fixture.ShownPage.BindingContext).HomeCommand.Execute(null);
                 Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is DashboardView && fixture.ShownPage.BindingContext != dashboard));
-                var home = (DashboardViewModel)fixture.ShownPage.BindingContext;
+                home = (DashboardViewModel)fixture.ShownPage.BindingContext;
 
                 Assert.True(AppFixture.WaitFor(() => home.MockTickets?.Count(t => t.TicketNumber == "WO-1001" || t.TicketNumber == "WO-1002" || t.EstimateNo == "EST-2001") == 3));
                 Assert.True(DashboardSteps.Alerts(() => home.SyncDataCommand.Execute(home.IsInternetAvailable), AppResources.OfflineErrorAlert));
             }
             finally { DashboardSteps.Online(); }
+
+            home.SyncDataCommand.Execute(true);
+            Assert.True(AppFixture.WaitFor(() => DashboardViewModel.SyncInProgress));
+            Assert.True(AppFixture.WaitFor(() => !DashboardViewModel.SyncInProgress));
         }
 
         [Fact]
@@ -210,10 +217,11 @@ namespace FSMobileApp.Tests
         public void ManualSyncResendsAFailedCompletion()
         {
             var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
-            var created = DashboardSteps.NewWorkOrder("Completion failed to reach the office", "working");
+            var created = DashboardSteps.NewWorkOrder("Completion failed to reach the office", "working", FinishPayTests.WithMaterial);
             var number = (string)created["TicketNumber"];
             dashboard.SyncDataCommand.Execute(true);
             var ticket = DashboardSteps.Slide(dashboard, t => t.TicketNumber == number);
+            var stock = FinishPayTests.LocalStock();
             // What the offline replay leaves when the completion is refused: the transaction marked processed, and a failed one.
             AppFixture.OnMain(() => DataManager.Instance.OfflineTransactionService.Save(new EvleLio.Entity.FS.OfflineTransaction
                 { WorkTicketID = ticket.ID, TransactionType = "Complete", subEntity = WorkOrderSubEntity.WorkOrder, UserAppointmentID = ticket.UserAppointmentId, IsProcessed = true }));
@@ -227,6 +235,7 @@ namespace FSMobileApp.Tests
             var stored = DashboardSteps.Stored("workorders", "TicketNumber", number);
             Assert.Equal("completed", (string)stored["UserAppointments"][0]["Status"]);
             Assert.Equal("d0000009-0000-4000-8000-000000000002", (string)stored["StatusID"]);
+            Assert.Equal(stock - 2, FinishPayTests.LocalStock());
             Assert.True(AppFixture.WaitFor(() => !DashboardViewModel.SyncInProgress && dashboard.MockTickets.All(t => t.TicketNumber != number)));
         }
 

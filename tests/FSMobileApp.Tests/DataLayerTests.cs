@@ -114,5 +114,16 @@ namespace FSMobileApp.Tests
 
             Assert.Null(await DataManager.Instance.OfflineTransactionService.Get(x => x.ID == transaction.ID));
         });
+
+        [Fact]
+        public void ASecondDiscountOfAnEstimateOptionReplacesTheFirst() => AppFixture.OnMain(async () =>
+        {
+            var optionId = Guid.NewGuid();
+            await DataManager.Instance.EstimateDiscountService.Save(new EstimateDiscount { ID = Guid.NewGuid(), EstimateOptionID = optionId, Name = "Senior discount", Amount = 10 });
+            await DataManager.Instance.EstimateDiscountService.Save(new EstimateDiscount { ID = Guid.NewGuid(), EstimateOptionID = optionId, Name = "Spring special", Amount = 25 });
+
+            var stored = Assert.Single(await DataManager.Instance.EstimateDiscountService.Get(), x => x.EstimateOptionID == optionId);
+            Assert.Equal(("Spring special", 25m), (stored.Name, stored.Amount));
+        });
     }
 }

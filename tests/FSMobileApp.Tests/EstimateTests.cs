@@ -57,9 +57,9 @@ namespace FSMobileApp.Tests
         /// <summary>
         /// An estimate the office makes at the Chen job site: EST-2001's options and lines under new IDs and the
         /// next number, in the status asked; with an appointment of alice's (dated yesterday, so it leaves her
-        /// dashboard once completed) or none; with a required material when asked.
+        /// dashboard once completed), two such when asked, or none; with a required material when asked.
         /// </summary>
-        private static (Guid Id, string Number) OfficeEstimate(string status, bool withAppointment = false, bool withMaterial = false)
+        private static (Guid Id, string Number) OfficeEstimate(string status, bool withAppointment = false, bool withMaterial = false, bool secondAppointment = false)
         {
             var e = (JObject)Store("estimates").First(x => (string)x["EstimateNo"] == "EST-2001").DeepClone();
             var id = Guid.NewGuid();
@@ -89,6 +89,8 @@ namespace FSMobileApp.Tests
                 if (e[part] is JObject o) o["EstimateID"] = id;
             e["Payment"]["ID"] = Guid.NewGuid();
             e["PromisedTime"]["ID"] = Guid.NewGuid();
+            if (secondAppointment)
+                ((JArray)e["UserAppointments"]).Add(e["UserAppointments"][0].DeepClone());
             if (withAppointment)
                 foreach (var a in e["UserAppointments"])
                 {
@@ -127,9 +129,9 @@ namespace FSMobileApp.Tests
             return (id, (string)saved["TicketNumber"]);
         }
 
-        /// <summary>Takes a work order of the test's own back from alice, so it leaves her dashboard.</summary>
-        private static void Release(Guid workOrderId) =>
-            server.Value.PutAsync("workorder?Action=Release", Json(new JObject { ["ID"] = workOrderId })).Wait();
+        /// <summary>Takes a work order of the test's own (or the appointment given) back from alice, so it leaves her dashboard.</summary>
+        private static void Release(Guid workOrderId, string appointmentId = null) =>
+            server.Value.PutAsync("workorder?Action=Release", Json(new JObject { ["ID"] = workOrderId, ["UserAppointmentId"] = appointmentId })).Wait();
 
         // ------------------------------------------------------------ the user's way
 
@@ -459,6 +461,29 @@ namespace FSMobileApp.Tests
             Assert.Equal("CAP-45-5", (string)ServerEstimate(office.Id)["Options"][0]["MaterialItems"].Single()["ItemNo"]);
         }
 
+        /// <summary>Attachments tab, Add images, the gallery once a photo: the photos saved with the description.</summary>
+        private string[] AddPhotos(EstimateOptionViewModel option, int count, string description)
+        {
+            option.AttachmentsTabCommand.Execute(null);
+            option.AddImagesCommand.Execute(null);
+            Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is AddImagesView));
+            var images = (AddImagesViewModel)fixture.ShownPage.BindingContext;
+            Assert.True(AppFixture.WaitFor(() => images.Files != null));
+            var photos = new string[count];
+            for (var i = 0; i < count; i++)
+            {
+                photos[i] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"condenser-{Guid.NewGuid():N}.png");
+                System.IO.File.WriteAllBytes(photos[i], Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+                Host.HeadlessDevices.QueueGalleryFile(photos[i]);
+                images.OpenGalleryCommand.Execute(null);
+                Assert.True(AppFixture.WaitFor(() => images.Files.Count == i + 1));
+            }
+            images.Description = description;
+            images.SaveCommand.Execute(null);
+            Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is EstimateOptionView));
+            return photos;
+        }
+
         [Fact]
         public void AttachmentsAreUploadedAndTheirDescriptionPatched()
         {
@@ -467,19 +492,7 @@ namespace FSMobileApp.Tests
             {
                 SyncDashboard();
                 var option = NewEstimate(office.Number);
-                option.AttachmentsTabCommand.Execute(null);
-                option.AddImagesCommand.Execute(null);
-                Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is AddImagesView));
-                var images = (AddImagesViewModel)fixture.ShownPage.BindingContext;
-                Assert.True(AppFixture.WaitFor(() => images.Files != null));
-                var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"condenser-{Guid.NewGuid():N}.png");
-                System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-                Host.HeadlessDevices.QueueGalleryFile(photo);
-                images.OpenGalleryCommand.Execute(null);
-                Assert.True(AppFixture.WaitFor(() => images.Files.Count == 1));
-                images.Description = "Old condenser";
-                images.SaveCommand.Execute(null);
-                Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is EstimateOptionView));
+                var photo = AddPhotos(option, 1, "Old condenser")[0];
 
                 SaveNew(option);
 
@@ -495,6 +508,25 @@ namespace FSMobileApp.Tests
 
                 Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is EstimatesView));
                 Assert.Equal("Old R-22 condenser", (string)Store("estimateattachments").Single(a => (string)a["ID"] == (string)file["ID"])["Description"]);
+            }
+            finally { Release(office.Id); }
+        }
+
+        [Fact]
+        public void APhotoSelectedPastTheFirstPageStaysSelectedWhenSaved()
+        {
+            var office = OfficeWorkOrder();
+            try
+            {
+                SyncDashboard();
+                var option = NewEstimate(office.Number);
+                var seventh = System.IO.Path.GetFileName(AddPhotos(option, 7, "Old condenser").Last());
+                Assert.Equal(2, option.TicketAttachments.Count);
+                option.AttachmentsForCarousel.Single(f => f.FileName == seventh).IsSelected = true;
+
+                SaveNew(option);
+
+                Assert.True((bool)Store("estimateattachments").Single(a => (string)a["FileName"] == seventh)["IsSelected"]);
             }
             finally { Release(office.Id); }
         }
@@ -733,10 +765,11 @@ namespace FSMobileApp.Tests
         [Fact]
         public void ConvertingAnApprovedEstimateCreatesAWorkOrderAndShowsIt()
         {
-            var office = OfficeEstimate("Approved", withAppointment: true);
+            var office = OfficeEstimate("Approved", withAppointment: true, secondAppointment: true);
             SyncDashboard();
             var presentation = Present(office.Number);
             Guid? created = null;
+            JToken appointments = null;
             try
             {
                 presentation.ConvertEstimateCommand.Execute(null);
@@ -753,13 +786,15 @@ namespace FSMobileApp.Tests
                 Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is CustomerInfoView));
                 var workOrder = Store("workorders").Single(w => (string)w["ConvertedFromEstimateID"] == office.Id.ToString());
                 created = (Guid)workOrder["ID"];
+                appointments = workOrder["UserAppointments"];
                 Assert.Equal("Install the new condenser", (string)workOrder["DispatchComment"]);
                 Assert.Equal(new[] { "Install A/C condenser, 2.5 ton", "Run capacitor 45/5 MFD" }, workOrder["Items"].Select(i => (string)i["Description"]));
                 Assert.Equal("Converted", (string)ServerEstimate(office.Id)["Status"]);
+                Assert.Equal(2, appointments.Select(a => (string)a["ID"]).Distinct().Count());
                 var info = (CustomerInfoViewModel)fixture.ShownPage.BindingContext;
                 Assert.True(AppFixture.WaitFor(() => info.WorkOrderData?.ID == created));
             }
-            finally { if (created != null) Release(created.Value); }
+            finally { if (created != null) foreach (var a in appointments) Release(created.Value, (string)a["ID"]); }
         }
 
         [Theory]

@@ -718,7 +718,7 @@ namespace FSMobileApp.Tests
 
         // ------------------------------------------------------------------ complete
 
-        private static void WithMaterial(JObject wo) => wo["MaterialItems"] = new JArray(new JObject
+        internal static void WithMaterial(JObject wo) => wo["MaterialItems"] = new JArray(new JObject
         {
             ["ID"] = Guid.NewGuid().ToString(),
             ["ItemNo"] = "FLT-1625",
@@ -738,7 +738,7 @@ namespace FSMobileApp.Tests
             ["TicketID"] = wo["ID"],
         });
 
-        private static decimal LocalStock() => AppFixture.OnMain(() => DataManager.Instance.InventoryService.Get(DBType.Default))
+        internal static decimal LocalStock() => AppFixture.OnMain(() => DataManager.Instance.InventoryService.Get(DBType.Default))
             .Single(i => i.ItemID == Guid.Parse(AirFilter) && i.InventoryLocationID == Guid.Parse(Warehouse)).Quantity;
 
         [Fact]
@@ -784,7 +784,7 @@ namespace FSMobileApp.Tests
         [Fact]
         public void CompletingOfflineIsQueuedAndSentWhenBackOnline()
         {
-            var finish = OpenNewFinishPay(100m);
+            var finish = OpenNewFinishPay(100m, wo => wo["Items"][0]["IsTaxable"] = false);
             var number = finish.WorkOrderData.TicketNumber;
             MarkAllCompleted(finish);
             DashboardViewModel dashboard;
@@ -802,6 +802,7 @@ namespace FSMobileApp.Tests
             finally { Offline(false); }
 
             Assert.True(AppFixture.WaitFor(() => (string)ServerWorkOrder(number)["StatusID"] == "d0000009-0000-4000-8000-000000000002"));
+            Assert.Equal(100m, (decimal)ServerWorkOrder(number)["Payment"]["TotalApprovedPrice"]);
             Assert.True(AppFixture.WaitFor(() => dashboard.MockTickets?.Any(t => t.TicketNumber == number) != true));
         }
     }

@@ -108,6 +108,10 @@ namespace FSMobileApp.Tests
             tiles.NoteCommand.Execute(gold);
             Assert.True(tiles.IsOpenPopup);
             Assert.Equal("Two visits a year", tiles.PopUpText);
+
+            AppFixture.OnMain(async () => { tiles.BackPressedCommand.Execute(null); tiles.BackPressedCommand.Execute(null); });
+            Assert.True(AppFixture.WaitFor(() => fixture.ShownPage is FSMobileApp.Views.CustomerInfoView));
+            Assert.False(FSMobileApp.Host.Program.MainThread.Pump(() => !(fixture.ShownPage is FSMobileApp.Views.CustomerInfoView), TimeSpan.FromSeconds(2)));
         }
 
         [Fact]

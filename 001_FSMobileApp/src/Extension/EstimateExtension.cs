@@ -703,7 +703,7 @@ namespace FSMobileApp.Extension
                     }
                     workTicket.UserAppointments.Add(new Entity.FS.UserAppointment()
                     {
-                        ID = workTicket.UserAppointmentId,
+                        ID = i == 0 ? workTicket.UserAppointmentId : Guid.NewGuid(),
                         AppointmentDate = estimate.UserAppointments[i].AppointmentDate,
                         StartTime = estimate.UserAppointments[i].StartTime,
                         EndTime = estimate.UserAppointments[i].EndTime,

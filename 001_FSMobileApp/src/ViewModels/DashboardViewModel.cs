@@ -464,6 +464,7 @@ namespace FSMobileApp.ViewModels
             if (!sync)
             {
                 await DialogService.ShowAlertAsync(AppResources.OfflineErrorAlert, "", AppResources.OkButtonTitle);
+                syncTaps = 0;
                 return;
             }
 
@@ -672,10 +673,12 @@ namespace FSMobileApp.ViewModels
                                     var _ticket = await workTicketService.PutSubWorkTicketAsync(ticket, ConstantVariables.OperationType.Complete, WorkOrderSubEntity.WorkOrder);
                                     if (_ticket?.Item1 != null)
                                     {
-                                        await DataManager.Instance.WorkTicketService.UpdateWorkTicket(_ticket.Item1, false);
-                                        await UpdateDashboardAfterSyncTransaction(_workTicket.ID, (Guid)transaction.UserAppointmentID);
+                                        // The materials are read as completed, before the server's
+                                        // copy replaces them and the ticket may be deleted.
                                         var allWorkorderMaterials = await DataManager.Instance.WorkTicketService.GetWorkTicketMaterialItemByTicketID(_workTicket.ID);
                                         var matReqs = allWorkorderMaterials?.Item1.ToAutoMap<List<MaterialsRequired>>().ToList();
+                                        await DataManager.Instance.WorkTicketService.UpdateWorkTicket(_ticket.Item1, false);
+                                        await UpdateDashboardAfterSyncTransaction(_workTicket.ID, (Guid)transaction.UserAppointmentID);
 
                                         if (matReqs?.Count > 0)
                                         {

@@ -162,10 +162,9 @@ namespace FSMobileApp.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await NavigationService.NavigateToPopAsync<CustomerInfoViewModel>();
+                // The counter is cleared once the pop has finished.
+                backTaps = 0;
             });
-            // The counter is cleared once the pop is queued on the main thread, not after the pop
-            // finishes.
-            backTaps = 0;
         }
 
         private async Task NavigateToAddEquipment()

@@ -3157,9 +3157,9 @@ namespace FSMobileApp.ViewModels
             {
                 foreach (var fileData in this.AttachmentsForCarousel)
                 {
-                    // Selection is looked up only in the first page of TicketAttachments. Files
-                    // not found there are treated as unselected.
-                    fileData.IsSelected = this.TicketAttachments?.FirstOrDefault()?.AttachmentFiles?.FirstOrDefault(x => x.ID == fileData.ID)?.IsSelected ?? false;
+                    // Selection is looked up in every page of TicketAttachments. Files not found
+                    // there are treated as unselected.
+                    fileData.IsSelected = this.TicketAttachments?.SelectMany(x => x.AttachmentFiles)?.FirstOrDefault(x => x.ID == fileData.ID)?.IsSelected ?? false;
                     var common = fileData.ToAutoMap<EstimateAttachmentModel>();
                     this.CommonAttachments.Add(common);
                 }
@@ -3169,9 +3169,9 @@ namespace FSMobileApp.ViewModels
             {
                 foreach (Attachment attachment in this.PricebookAttachmentsForCarousel)
                 {
-                    // Selection is looked up only in the first price-book page. Attachments not
-                    // found there are treated as unselected.
-                    attachment.IsSelected = this.PricebookItemsAttachments?.FirstOrDefault()?.Attachments?.FirstOrDefault(x => x.ID == attachment.ID)?.IsSelected ?? false;
+                    // Selection is looked up in every price-book page. Attachments not found
+                    // there are treated as unselected.
+                    attachment.IsSelected = this.PricebookItemsAttachments?.SelectMany(x => x.Attachments)?.FirstOrDefault(x => x.ID == attachment.ID)?.IsSelected ?? false;
                     var common = Utility.ConvertToEstimateAttachmentModel(attachment);
                     this.CommonAttachments.Add(common);
                 }

@@ -1838,16 +1838,16 @@ namespace FSMobileApp.ViewModels
                     // The tuple shape differs per target. Labour and service-agreement lead with a
                     // WorkOrderItemDetail, while service and material lead with a bool. When there
                     // is no job site, a fresh Guid.NewGuid() is passed in its place.
-                    await NavigationService.NavigateToAsync<LabourItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(ConstantVariables.WorkOrderItemDetail.EstimateLabourItemDetail, Mode, MaterialRequiredList, item1, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
+                    await NavigationService.NavigateToAsync<LabourItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(ConstantVariables.WorkOrderItemDetail.EstimateLabourItemDetail, Mode, MaterialRequiredList, item1, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData?.WorkOrderType ?? WorkOrder.WorkOrderType), false);
                     break;
                 case WorkTicketItemType.Service:
                     // This static flag is set before the navigation call, so it is already in
                     // place when the service screen is created.
                     ServiceItemViewModel.IsNavigateInitial = true;
-                    await NavigationService.NavigateToAsync<ServiceItemViewModel>(new Tuple<bool, WorkTicketItem, WorkOrderMode, ObservableCollection<MaterialsRequired>, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(false, item1, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
+                    await NavigationService.NavigateToAsync<ServiceItemViewModel>(new Tuple<bool, WorkTicketItem, WorkOrderMode, ObservableCollection<MaterialsRequired>, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(false, item1, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData?.WorkOrderType ?? WorkOrder.WorkOrderType), false);
                     break;
                 case WorkTicketItemType.Material:
-                    await NavigationService.NavigateToAsync<MaterialItemViewModel>(new Tuple<bool, WorkTicketItem, WorkOrderMode, ObservableCollection<MaterialsRequired>, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(false, item1, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData.WorkOrderType), false);
+                    await NavigationService.NavigateToAsync<MaterialItemViewModel>(new Tuple<bool, WorkTicketItem, WorkOrderMode, ObservableCollection<MaterialsRequired>, ObservableCollection<WorkTicketItem>, Guid, WorkOrderType>(false, item1, Mode, MaterialRequiredList, WorkTicketItems, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), WorkOrderData?.WorkOrderType ?? WorkOrder.WorkOrderType), false);
                     break;
                 case WorkTicketItemType.ServiceAgreement:
                     await NavigationService.NavigateToAsync<ServiceAgreementItemViewModel>(new Tuple<ConstantVariables.WorkOrderItemDetail, WorkOrderMode, ObservableCollection<MaterialsRequired>, WorkTicketItem, Guid, bool>(ConstantVariables.WorkOrderItemDetail.EstimateServiceAgreementItemDetail, Mode, MaterialRequiredList, item1, WorkOrderData?.JobSite?.ID ?? Guid.NewGuid(), IsPriceOverride), false);

@@ -214,8 +214,7 @@ namespace FSMobileApp.ViewModels
             RemoveDownloader();
             // Runs after RemoveDownloader, so a download that finishes after leaving is ignored by
             // the handler.
-            Device.BeginInvokeOnMainThread(async () => await NavigationService.NavigateToPopAsync<CustomerInfoViewModel>());
-            backTaps = 0;
+            Device.BeginInvokeOnMainThread(async () => { await NavigationService.NavigateToPopAsync<CustomerInfoViewModel>(); backTaps = 0; });
         }
 
         private void CloseSAPopup()

@@ -117,8 +117,7 @@ namespace FSMobileApp.ViewModels
             else
                 return;
             LoggerService.ACTrackEvent(AppModules.EQUIPMENT, "Back");
-            Device.BeginInvokeOnMainThread(async () => { await NavigationService.NavigateToPopAsync<ServiceAgreementTileViewModel>(); });
-            backTaps = 0;
+            Device.BeginInvokeOnMainThread(async () => { await NavigationService.NavigateToPopAsync<ServiceAgreementTileViewModel>(); backTaps = 0; });
         }
     }
 }

@@ -103,8 +103,7 @@ namespace FSMobileApp.ViewModels
                 return;
             LoggerService.ACTrackEvent(AppModules.JOB_SITE_IMAGE, "Back");
 
-            Device.BeginInvokeOnMainThread(async () => { await NavigationService.NavigateToPopAsync<ServiceAgreementHistoryViewModel>(); });
-            backTaps = 0;
+            Device.BeginInvokeOnMainThread(async () => { await NavigationService.NavigateToPopAsync<ServiceAgreementHistoryViewModel>(); backTaps = 0; });
         }
 
         public void OpenRowActionPopup(ServiceAgreementHistory item)

@@ -302,8 +302,8 @@ namespace FSMobileApp.ViewModels
         }
 
         /// <summary>
-        /// Extra taps are dropped while backTaps is 1. The pop is queued on the main thread, so
-        /// backTaps returns to 0 before it runs.
+        /// Extra taps are dropped while backTaps is 1. The pop is queued on the main thread, and
+        /// backTaps returns to 0 once it has run.
         /// </summary>
         public async void BackCustomerInfo()
         {
@@ -319,8 +319,8 @@ namespace FSMobileApp.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await NavigationService.NavigateToPopAsync<CustomerInfoViewModel>();
+                backTaps = 0;
             });
-            backTaps = 0;
         }
 
         /// <summary>

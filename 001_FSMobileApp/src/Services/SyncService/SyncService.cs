@@ -2250,11 +2250,11 @@ namespace FSMobileApp.Services.SyncService
             {
                 List<TicketItem> workTicketItems = await DataManager.Instance.TicketItemService.GetAllWithChildren(x => x.TicketID == WorkOrderData.ID);
                 WorkOrderData.Items = workTicketItems?.ToAutoMap<List<TicketItem>>();
-                // The subtotal counts only approved, taxable lines, with negative prices counted
-                // as zero. A line is approved when it holds the "Approved" item status. A missing
-                // or empty item list gives 0.
+                // The subtotal counts every approved line, taxable or not, with negative prices
+                // counted as zero. A line is approved when it holds the "Approved" item status. A
+                // missing or empty item list gives 0.
                 Guid approvedStatusID = await DataManager.Instance.TicketItemService.GetStatusId();
-                WorkOrderData.Payment.TotalApprovedPrice = Convert.ToDecimal(WorkOrderData.Items?.Where(x => x.StatusID == approvedStatusID && x.IsTaxable == true)?.Sum(x => x.TotalPrice <= 0 ? 0 : x.TotalPrice));
+                WorkOrderData.Payment.TotalApprovedPrice = Convert.ToDecimal(WorkOrderData.Items?.Where(x => x.StatusID == approvedStatusID)?.Sum(x => x.TotalPrice <= 0 ? 0 : x.TotalPrice));
                 TicketDiscount discount = await DataManager.Instance.TicketDiscountService.Get(x => x.TicketID == WorkOrderData.ID);
                 double discountAmount = await CalculateNewDiscount(Convert.ToDouble(WorkOrderData.Payment.TotalApprovedPrice), discount);
                 // Tax receives the full item list and filters taxable lines itself, while the
@@ -2829,7 +2829,7 @@ namespace FSMobileApp.Services.SyncService
             EstimateAttachment estimateAttachment = await DataManager.Instance.EstimateAttachmentService.Get(x => x.ID == entityID);
 
             // This generic method is called for updating attachment description and deletion
-            if (transaction.TransactionType == "DeleteEstimateAttachment")
+            if (transaction.TransactionType == "DeleteEstimateAttachment" && estimateAttachment != null)
             {
                 // A deletion is sent as an update with IsDeleted set. It is set before mapping so
                 // the flag carries into the FileData.

@@ -751,21 +751,20 @@ namespace FSMobileApp.ViewModels.Base
         /// <summary>
         /// For each stored inventory row, the materials with the same item and location are applied
         /// to it. A positive Issue is treated as an issue and a negative Issue as a return, and
-        /// revertTransaction flips the direction of both. Issue is overwritten with its absolute
-        /// value on the material itself, so the sign is gone after this call and a second call
-        /// treats a former return as an issue. Free-issue locations are skipped. Exceptions are
-        /// logged and not rethrown.
+        /// revertTransaction flips the direction of both. A return is applied by its absolute
+        /// value and keeps its sign on the material. Free-issue locations are skipped. Exceptions
+        /// are logged and not rethrown.
         /// </summary>
         public static async Task UpdateOrRevertInventoryInFS_IM(List<MaterialsRequired> materialsRequireds, bool revertTransaction)
         {
             try
             {
-                (await DataManager.Instance.InventoryService.Get(DBType.Default))?.ForEach(inv =>
+                foreach (var inv in await DataManager.Instance.InventoryService.Get(DBType.Default) ?? new List<EvleLio.Entity.FS.Inventory>())
                 {
                     List<MaterialsRequired> workTicketMaterials = materialsRequireds?.Where(mat => mat?.ItemId == inv?.ItemID && mat?.LocationID == inv?.InventoryLocationID)?.ToList();
                     if (workTicketMaterials?.Count > 0)
                     {
-                        workTicketMaterials?.ForEach(async materialItem =>
+                        foreach (var materialItem in workTicketMaterials)
                         {
                             var stockLocation = materialItem.LocationStockInfo?.FirstOrDefault(x => x.ID == materialItem.LocationID);
 
@@ -778,25 +777,24 @@ namespace FSMobileApp.ViewModels.Base
                                 }
                                 else if (materialItem?.Issue < 0)
                                 {
-                                    materialItem.Issue = Math.Abs(materialItem.Issue);
                                     await UpdateReturnedQty(materialItem, inv, revertTransaction);
                                 }
                             }
-                        });
+                        }
                     }
-                });
+                }
 
                 // The other inventory store is touched only when the launcher reports the checked
                 // URL scheme can be opened. Its rows are matched by the combined item-and-location
                 // key.
                 if (await Launcher.CanOpenAsync("QuasaLio://"))
                 {
-                    (await DataManager.Instance.IMInventoryService.Get(DBType.Default))?.ForEach(inv =>
+                    foreach (var inv in await DataManager.Instance.IMInventoryService.Get(DBType.Default) ?? new List<talrerio.im.Db_Entity.Inventory>())
                     {
                         List<MaterialsRequired> workTicketMaterials = materialsRequireds?.Where(mat => mat?.Item_n_Loc == inv?.item_n_loc)?.ToList();
                         if (workTicketMaterials?.Count > 0)
                         {
-                            workTicketMaterials?.ForEach(async materialItem =>
+                            foreach (var materialItem in workTicketMaterials)
                             {
                                 var stockLocation = materialItem.LocationStockInfo?.FirstOrDefault(x => x.ID == materialItem.LocationID);
 
@@ -809,13 +807,12 @@ namespace FSMobileApp.ViewModels.Base
                                     }
                                     else if (materialItem?.Issue < 0)
                                     {
-                                        materialItem.Issue = Math.Abs(materialItem.Issue);
                                         await UpdateIMReturnedQty(materialItem, inv, revertTransaction);
                                     }
                                 }
-                            });
+                            }
                         }
-                    });
+                    }
                 }
             }
             catch (Exception ex)
@@ -892,11 +889,11 @@ namespace FSMobileApp.ViewModels.Base
             {
                 if (revertTransaction)
                 {
-                    inv.Quantity -= (obj.Issue * inv.IssueConversionFactor); // QOH -= Issue
+                    inv.Quantity -= (Math.Abs(obj.Issue) * inv.IssueConversionFactor); // QOH -= Issue
                 }
                 else
                 {
-                    inv.Quantity += (obj.Issue * inv.IssueConversionFactor); // QOH += Issue
+                    inv.Quantity += (Math.Abs(obj.Issue) * inv.IssueConversionFactor); // QOH += Issue
                 }
                 await DataManager.Instance.InventoryService.Update(inv, DBType.Default);
             }
@@ -919,11 +916,11 @@ namespace FSMobileApp.ViewModels.Base
 
                 if (revertTransaction)
                 {
-                    inv.qoh -= (issue_qty * conv_factor); // QOH -= Issue
+                    inv.qoh -= (Math.Abs(issue_qty) * conv_factor); // QOH -= Issue
                 }
                 else
                 {
-                    inv.qoh += (issue_qty * conv_factor); // QOH += Issue
+                    inv.qoh += (Math.Abs(issue_qty) * conv_factor); // QOH += Issue
                 }
                 await DataManager.Instance.IMInventoryService.Update(inv, DBType.Default);
             }

@@ -16,9 +16,10 @@ namespace EvleLio.DatabaseService.FS.Estimate
             var dbDiscount = await Get(x => x.EstimateOptionID == discount.EstimateOptionID);
             if (dbDiscount != null)
             {
-                // The existing row is written back as loaded, so values in the incoming discount
-                // are not applied when a row already exists.
-                await Update(dbDiscount);
+                // The incoming discount takes the stored row's local key, so its values replace
+                // the row's.
+                discount.EntityID = dbDiscount.EntityID;
+                await Update(discount);
             }
             else
             {
