@@ -214,6 +214,30 @@ namespace FSMobileApp.Tests
         }
 
         [Fact]
+        public void AWorkOrderAndAnEstimateWithoutAJobSiteAreShown()
+        {
+            var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
+            var workOrder = DashboardSteps.NewWorkOrder("No job site yet", change: wo => wo.Remove("JobSiteID"));
+            var estimate = (JObject)DashboardSteps.Api(HttpMethod.Post, "estimate/save", new JObject
+            {
+                ["CustomerID"] = DashboardSteps.AlvarezCustomer, ["Description"] = "No job site yet", ["Status"] = "Open",
+                ["StatusID"] = "d0000019-0000-4000-8000-000000000001", ["UserAppointments"] = DashboardSteps.Appointments("dispatched")
+            });
+            try
+            {
+                dashboard.SyncDataCommand.Execute(true);
+
+                DashboardSteps.Slide(dashboard, t => t.TicketNumber == (string)workOrder["TicketNumber"]);
+                DashboardSteps.Slide(dashboard, t => t.EstimateNo == (string)estimate["EstimateNo"]);
+            }
+            finally
+            {
+                DashboardSteps.Release(workOrder);
+                DashboardSteps.Release(estimate);
+            }
+        }
+
+        [Fact]
         public void ManualSyncResendsAFailedCompletion()
         {
             var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");

@@ -1194,13 +1194,13 @@ namespace FSMobileApp.ViewModels
 
         /// <summary>
         /// Geocodes each job site that lacks a non-zero latitude and longitude. Sites that already
-        /// have both are left alone.
+        /// have both, and tickets without a job site, are left alone.
         /// </summary>
         private async Task UpdateJobsiteGeoLocation(List<WorkTicket> workTickets)
         {
             for (int i = 0; i < workTickets.Count; i++)
             {
-                if (!(Math.Abs(workTickets[i]?.JobSite?.Latitude ?? 0) > 0 && Math.Abs(workTickets[i]?.JobSite?.Longitude ?? 0) > 0))
+                if (workTickets[i]?.JobSite != null && !(Math.Abs(workTickets[i]?.JobSite?.Latitude ?? 0) > 0 && Math.Abs(workTickets[i]?.JobSite?.Longitude ?? 0) > 0))
                 {
                     // Empty parts are skipped in the join. For example StreetNo "12 Main St", no
                     // Unit, City "Springfield", State "IL" and ZIP "62701" give "12 Main St,
@@ -1234,7 +1234,7 @@ namespace FSMobileApp.ViewModels
         {
             for (int i = 0; i < workTickets.Count; i++)
             {
-                if (!(Math.Abs(workTickets[i]?.JobSite?.Latitude ?? 0) > 0 && Math.Abs(workTickets[i]?.JobSite?.Longitude ?? 0) > 0))
+                if (workTickets[i]?.JobSite != null && !(Math.Abs(workTickets[i]?.JobSite?.Latitude ?? 0) > 0 && Math.Abs(workTickets[i]?.JobSite?.Longitude ?? 0) > 0))
                 {
                     var address = new List<string>()
                     {
