@@ -104,12 +104,17 @@ namespace FSMobileApp.Tests
             return (JObject)Api(HttpMethod.Post, "workorder/create", wo);
         }
 
-        /// <summary>An open estimate of bob's own at the Alvarez residence, with a dispatched appointment.</summary>
-        public static JObject NewEstimate(string description) => (JObject)Api(HttpMethod.Post, "estimate/save", new JObject
+        /// <summary>An open estimate of bob's own at the Alvarez residence, with a dispatched appointment, as changed by change.</summary>
+        public static JObject NewEstimate(string description, Action<JObject> change = null)
         {
-            ["JobSiteID"] = AlvarezSite, ["CustomerID"] = AlvarezCustomer, ["Description"] = description, ["Status"] = "Open",
-            ["StatusID"] = "d0000019-0000-4000-8000-000000000001", ["UserAppointments"] = Appointments("dispatched")
-        });
+            var estimate = new JObject
+            {
+                ["JobSiteID"] = AlvarezSite, ["CustomerID"] = AlvarezCustomer, ["Description"] = description, ["Status"] = "Open",
+                ["StatusID"] = "d0000019-0000-4000-8000-000000000001", ["UserAppointments"] = Appointments("dispatched")
+            };
+            change?.Invoke(estimate);
+            return (JObject)Api(HttpMethod.Post, "estimate/save", estimate);
+        }
 
         /// <summary>Gives the appointment back on the server, so bob's day holds only the sample work again.</summary>
         public static void Release(JObject ticket)
@@ -218,11 +223,7 @@ namespace FSMobileApp.Tests
         {
             var dashboard = DashboardSteps.Dashboard(fixture, "bob", "bob123");
             var workOrder = DashboardSteps.NewWorkOrder("No job site yet", change: wo => wo.Remove("JobSiteID"));
-            var estimate = (JObject)DashboardSteps.Api(HttpMethod.Post, "estimate/save", new JObject
-            {
-                ["CustomerID"] = DashboardSteps.AlvarezCustomer, ["Description"] = "No job site yet", ["Status"] = "Open",
-                ["StatusID"] = "d0000019-0000-4000-8000-000000000001", ["UserAppointments"] = DashboardSteps.Appointments("dispatched")
-            });
+            var estimate = DashboardSteps.NewEstimate("No job site yet", e => e.Remove("JobSiteID"));
             try
             {
                 dashboard.SyncDataCommand.Execute(true);
